@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Reflection;
+
+namespace MSHTML
+{
+    [ComImport]
+    [Guid("332C4427-26CB-11D0-B483-00C04FD90119")]
+    [DefaultMember("item")]
+    public interface IHTMLWindow2 : IHTMLFramesCollection2
+    {
+        /// <summary>
+        /// Redeclares item with the same DispId 0 as the base collection interface.
+        /// </summary>
+        [DispId(0)]
+        [return: MarshalAs(UnmanagedType.Struct)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        object item([MarshalAs(UnmanagedType.Struct)] [In] ref object pvarIndex);
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Drawing;
+using sapfewse;
+
+namespace Sap.Handlers.Shell
+{
+    /// <summary>
+    /// Bounds use the general shell type, but text and close work only on dialog shells.
+    /// </summary>
+    class ShellHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase, EMMIpTkCvLkxGwhbnA.IControlAccessor
+    {
+        public Rectangle GetBounds(GuiComponent o)
+        {
+            var r = new Rectangle();
+            try
+            {
+                // Matches any GuiShell, so subtypes handled elsewhere also fit here.
+                if (o is GuiShell shell)
+                {
+                    r.X = shell.ScreenLeft;
+                    r.Y = shell.ScreenTop;
+                    r.Width = shell.Width;
+                    r.Height = shell.Height;
+                }
+            }
+            catch (Exception e)
+            {
+
+                throw new Exception(wQQNukFM9K5YXjRvSaB.MessageCatalog.O7OFVAraEW(4278), e);
+            }
+
+            return r;
+        }
+
+        public string GetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
+        {
+            try
+            {
+                // A non-dialog target gives null, and reading Text throws into the wrapped
+                // exception.
+                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiDialogShell;
+                return c.Text;
+            }
+            catch (Exception ex)
+            {
+
+                throw new Exception(wQQNukFM9K5YXjRvSaB.MessageCatalog.O7OFVAraEW(4126), ex);
+            }
+        }
+
+        public void SetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o, string s)
+        {
+            try
+            {
+                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiDialogShell;
+                // Writes the dialog's caption; the same null rule applies as for reading.
+                c.Text = s;
+            }
+            catch (Exception ex)
+            {
+
+                throw new Exception(wQQNukFM9K5YXjRvSaB.MessageCatalog.O7OFVAraEW(4336), ex);
+            }
+        }
+
+        /// <summary>
+        /// Same steps as ContainerHandler.Close2, with a different catalog message on failure.
+        /// </summary>
+        public void Close3(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
+        {
+            try
+            {
+                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiDialogShell;
+                c.Close();
+            }
+            catch (Exception ex)
+            {
+
+                throw new Exception(wQQNukFM9K5YXjRvSaB.MessageCatalog.O7OFVAraEW(4200), ex);
+            }
+            
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.IO;
+
+namespace Logging {
+
+    class Logger {
+
+        private static String dirPath;
+        private static String logFilePath;
+        static Logger() {
+            dirPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\CYVARO.RPA.BrowserAutomationServer";
+            logFilePath = dirPath + "\\log.txt";
+        }
+        public static void Write(String info) {
+            if (!Directory.Exists(dirPath)) {
+                Directory.CreateDirectory(dirPath);
+            }
+            File.AppendAllText(logFilePath, DateTime.Now.ToString("yyyy/M/d HH:mm:ss:fff")+"  start---"+info+"---end\r\n");
+        }
+    }
+}

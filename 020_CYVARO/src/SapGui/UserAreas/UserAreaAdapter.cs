@@ -1,0 +1,35 @@
+namespace SapGui.UserAreas
+{
+    using System.Runtime.CompilerServices;
+    using System.Drawing;
+    using qsqe3rnVGO9DLXDnBf;
+    using sapfewse;
+
+    /// <summary>
+    /// Adapter for the user area; it only reports screen bounds.
+    /// </summary>
+    internal class UserAreaAdapter : ControlAdapterBase
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Rectangle GetScreenBounds(GuiComponent component)
+        {
+            // Stays all zero if the component is not a user area.
+            Rectangle result = new Rectangle();
+            try
+            {
+                if (component is GuiUserArea comp)
+                {
+                    result.X = comp.ScreenLeft;
+                    result.Y = comp.ScreenTop;
+                    result.Width = comp.Width;
+                    result.Height = comp.Height;
+                }
+            }
+            catch (System.Exception ex)
+            {
+                throw new System.Exception(Resources2.StringTable.twngEIxItv(19582), ex);
+            }
+            return result;
+        }
+    }
+}
