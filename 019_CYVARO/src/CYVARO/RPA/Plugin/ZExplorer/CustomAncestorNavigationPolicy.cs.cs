@@ -24,7 +24,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             {
                 if (instanceId == 0)
                 {
-                    instanceId = Process.GetProcessesByName("CodedUIMF.engine.exe")[0].Id;
+                    instanceId = Process.GetProcessesByName("ZExplorer")[0].Id;
                 }
                 return _instance.GetOrAdd(instanceId, new ZExplorer(instanceId));
             }
@@ -109,7 +109,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
             do
             {
-                if (GetTabDetail(tabId, "ReadyState") == "complete")
+                if (GetTabDetail(tabId, "documentReadyState") == "complete")
                 {
                     stopWatch.Stop();
                     return true;
@@ -301,8 +301,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
 
             string pathToCopy = System.IO.Path.Combine(
-                  currentPath.Substring(0, currentPath.LastIndexOf("\\")),
-                  @"CodedUIMF.engine.exe");
+                  currentPath,
+                  @"ZExplorer.exe");
             if (System.IO.File.Exists(pathToCopy))
             {
                 return pathToCopy;

@@ -22,7 +22,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             {
                 // AutomationId is read only when the element supports it; otherwise an empty
                 // string is compared, which never matches the main window id.
-                if ((rootElement.Properties.AutomationId.IsSupported ? rootElement.Properties.AutomationId : "").Equals("ZExplorerMainWindow"))
+                if ((rootElement.Properties.AutomationId.IsSupported ? rootElement.Properties.AutomationId : "").Equals("ZExplore-MainWindow"))
                 {
                     return true;
                 }
@@ -93,11 +93,11 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                 var dic = args.ExtendParam.GetParamDic();
 
                 // A zero process id, or a missing ExtendParam, means no process was chosen, so
-                // each running ZExplorerClient process is tried in turn and the first non-null
+                // each running ZExplorer process is tried in turn and the first non-null
                 // node wins.
                 if (args.ExtendParam.GetProcessId() == 0)
                 {
-                    foreach (var process in System.Diagnostics.Process.GetProcessesByName("ZExplorerClient"))
+                    foreach (var process in System.Diagnostics.Process.GetProcessesByName("ZExplorer"))
                     {
                         // This writes into the caller's dictionary, so after the loop
                         // args.ExtendParam keeps the id of the last process tried, not the
@@ -128,7 +128,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
                 if (args.ExtendParam.GetProcessId() == 0)
                 {
-                    foreach (var process in System.Diagnostics.Process.GetProcessesByName("ZExplorerClient"))
+                    foreach (var process in System.Diagnostics.Process.GetProcessesByName("ZExplorer"))
                     {
 
                         dic["processId"] = process.Id;
@@ -154,7 +154,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             }
 
             // Null is returned when no running client process yields a node, including when no
-            // ZExplorerClient process is running at all.
+            // ZExplorer process is running at all.
             return null;
         }
 

@@ -541,6 +541,33 @@ namespace CYVARO.RPA.Plugin.ZExplorer
         #endregion
 
         [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public override string Download(string selector, string saveFile = "", string fileName = "", int timeout = 10000)
+        {
+            // The element is looked up as in ElementExecutejs, then clicked and its download saved.
+            Active();
+            ZExplorerNode.GetElementFromSelectorOld(selector, new Dictionary<string, object> { { "processId", _zexplorer.ProcessId } });
+            return ZExplorerNode.ElementDownload(saveFile, fileName, timeout);
+        }
+
+        [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public override string DownloadUrl(string downLoadUrl, string saveFile = "", int timeout = 10000)
+        {
+            return ZExplorerNode.DownloadUrl(downLoadUrl, saveFile, timeout);
+        }
+
+        [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public override string StartCapture(string jsPath, string config = null, string url = null)
+        {
+            throw new PluginException(eErrorMessageType.NotSupport);
+        }
+
+        [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public override string StartConfig(string jsPath, string config = null, string url = null)
+        {
+            throw new PluginException(eErrorMessageType.NotSupport);
+        }
+
+        [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void CaptureScreenshot(bool saveToClp, int cutRange, string savePath, bool cover, int height)
         {
             // Always throws; this browser type does not support this kind of capture.

@@ -104,7 +104,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             var res = Extension.ToPipeResponse(Tab.Connection.Dom.ExecuteScript(new JObject
             {
                 {"tabId",TabId},
-                {"scriptCode",scriptCode},
+                {"code",scriptCode},
                 {"elementId",this.ElementId}
             }
                 .ToString())).Result.Content.ToString();

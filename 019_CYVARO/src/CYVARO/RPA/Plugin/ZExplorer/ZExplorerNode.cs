@@ -109,17 +109,17 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                             break;
                         }
 
-                        _browserTab = _browser.Acquire(item.Value<string>("url").ToString(), item.Value<string>("title").ToString());
+                        _browserTab = _browser.Acquire(item.Value<string>("title").ToString(), item.Value<string>("url").ToString());
                         break;
                     }
                     if (!string.IsNullOrEmpty(item.Value<string>("url").ToString()))
                     {
-                        _browserTab = _browser.Acquire(item.Value<string>("url").ToString(), null);
+                        _browserTab = _browser.Acquire(null, item.Value<string>("url").ToString());
                         break;
                     }
                     if (!string.IsNullOrEmpty(item.Value<string>("title").ToString()))
                     {
-                        _browserTab = _browser.Acquire(null, item.Value<string>("title").ToString());
+                        _browserTab = _browser.Acquire(item.Value<string>("title").ToString(), null);
                         break;
                     }
                     _browserTab = _browser.Acquire(null, null);

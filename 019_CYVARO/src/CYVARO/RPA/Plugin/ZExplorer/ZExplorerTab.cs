@@ -400,7 +400,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                 var param = new JObject
                 {
                     {"tabId", _tabId},
-                    {"id", elementId }
+                    {"elementId", elementId }
                 };
                 var jtk = this._connection.Dom.ElementBounding(param.ToString()).ToPipeResponse();
                 // Unlike BuildElementBounding, no origin offset is added, so these coordinates
@@ -423,7 +423,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             {
                 var param = new JObject { 
                     {"tabId", _tabId}, 
-                    {"id", elementId } 
+                    {"elementId", elementId } 
                 };
                 var jtk = JToken.Parse(this._connection.Dom.ElementBounding(param.ToString()).ToPipeResponse().Result.Content.ToString());
                 // The page-relative left and top are shifted by the document origin from

@@ -77,10 +77,10 @@ namespace CYVARO.RPA.Plugin.ZExplorer.IPC
         {
             var obj = new
             {
-                X = Browser.Location.X,
-                Y = Browser.Location.Y,
-                Width = Browser.Width,
-                Height = Browser.Height
+                x = Browser.Location.X,
+                y = Browser.Location.Y,
+                width = Browser.Width,
+                height = Browser.Height
             };
             return JsonConvert.SerializeObject(obj);
         }
