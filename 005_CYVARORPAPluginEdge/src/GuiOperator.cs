@@ -88,7 +88,7 @@ namespace CYVARO.RPA.Plugin.Edge
             var isHasDialog = subElements.Where(e => (e.Properties.LocalizedControlType.IsSupported && e.Properties.LocalizedControlType.ValueOrDefault == "对话框") || (e.Patterns.LegacyIAccessible.IsSupported && (AccessibilityRole)e.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_DIALOG)).ToList().Count > 0;
             if (!isHasDialog)
             {
-                AndCondition andCondition = new AndCondition(new List<ConditionBase>() { new PropertyCondition(CYVARO.RPA.Plugin.GUI.Commons.UiCommon.UIAAutomation.PropertyLibrary.Element.ClassName, "BrowserRootView") });
+                AndCondition andCondition = new AndCondition(new List<ConditionBase>() { new PropertyCondition(CYVARO.RPA.WinAutomation.CommonUtility.UiCommon.UIAAutomation.PropertyLibrary.Element.ClassName, "BrowserRootView") });
                 // Takes the first BrowserRootView child; if there is none, indexing [0] throws.
                 subElements = rootElement.FindAllChildren(andCondition)[0].FindAllChildren();
                 System.Array.Reverse(subElements);

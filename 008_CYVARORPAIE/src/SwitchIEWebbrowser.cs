@@ -1,4 +1,4 @@
-using AI.ii.WinAutomation.CommonUtility;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 using MSHTML;
 using Newtonsoft.Json.Linq;
 using SHDocVw;

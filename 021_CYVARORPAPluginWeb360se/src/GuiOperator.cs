@@ -56,7 +56,7 @@ namespace CYVARO.RPA.Plugin.Web360se
             }
             catch (RPAException ex1)
             {
-                if (ex1.ErrorMessageType == ErrorMessageType.RecordExtensionUnopen)
+                if (ex1.ErrorMessageType == eErrorMessageType.RecordExtensionUnopen)
                 {
                     if (!sw_ChromeExtensionUnopen.IsRunning)
                     {

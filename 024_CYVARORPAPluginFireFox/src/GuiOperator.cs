@@ -5,7 +5,6 @@ using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Plugin.Core.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons.Params;
-using CYVARO.RPA.Plugin.GUI.Commons.UiCommon;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 using CYVARO.RPA.Plugin.GUI.Commons;
 using System.Runtime.CompilerServices;
 using CYVARO.RPA.Plugin.Core.Commons;

@@ -718,7 +718,7 @@ namespace DesktopAutomation
 				string extraInfo = null;
 				// Reads the process id from automationElement, so only nodes built with an element
 				// can supply it.
-				string mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, ref extraInfo);
+				string mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, out extraInfo);
 				string text = UiElementNode.browserTab.EeOm6TNPIg(UiElementNode.elementId);
 				return ExtractViewData.AddCommonProps(this.nodeSelector, eGuiType.WebBrowser, mainModuleFilepath, null, text, null, extraInfo);
 			}
@@ -2098,7 +2098,7 @@ namespace DesktopAutomation
 					this.tableNodeSelector = UiElementNode.browserTab.ITImlirQQN(UiElementNode.tableElementId);
 				}
 				string extraInfo = null;
-				string mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, ref extraInfo);
+				string mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, out extraInfo);
 				string text = UiElementNode.browserTab.EeOm6TNPIg(UiElementNode.tableElementId);
 				return ExtractViewData.AddCommonProps(this.tableNodeSelector, eGuiType.WebBrowser, mainModuleFilepath, null, text, null, extraInfo);
 			}

@@ -240,7 +240,7 @@ namespace SapGuiAutomation
 				{
 					_nodeSelector = BuildSelector();
 					string modulePath = null;
-					value = ExtractViewData.GetMainModuleFilepath(UiaElement.Properties.ProcessId.Value, ref modulePath);
+					value = ExtractViewData.GetMainModuleFilepath(UiaElement.Properties.ProcessId.Value, out modulePath);
 					_nodeSelector = ExtractViewData.AddCommonProps(_nodeSelector, eGuiType.SAP, value, null, null, null, modulePath);
 				}
 				return _nodeSelector;
@@ -1315,7 +1315,7 @@ namespace SapGuiAutomation
 				{
 					_nodeSelector = BuildSelector();
 					string modulePath = null;
-					value = ExtractViewData.GetMainModuleFilepath(UiaElement.Properties.ProcessId.Value, ref modulePath);
+					value = ExtractViewData.GetMainModuleFilepath(UiaElement.Properties.ProcessId.Value, out modulePath);
 					_nodeSelector = ExtractViewData.AddCommonProps(_nodeSelector, eGuiType.SAP, value, null, null, null, modulePath);
 				}
 				return _nodeSelector;

@@ -275,7 +275,7 @@ namespace RemoteUnlockClient
                 string processName = "RDP/KK";
                 // The non-short-circuit & always runs the process lookup. A missing process with
                 // auto-start off still yields true.
-                if ((CYVARO.RPA.UiCommon.GetProcessesByName(processName, false).Length == 0) & IfAutoStart)
+                if ((CYVARO.RPA.WinAutomation.CommonUtility.UiCommon.GetProcessesByName(processName, false).Length == 0) & IfAutoStart)
                 {
                     string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     string exePath = Path.Combine(baseDirectory, "x/RPA/" + processName + "2*RPA");

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 using SHDocVw;
 using MSHTML;
 
-using CommonUtility;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 
 namespace CYVARO.RPA.DataCapture
 {

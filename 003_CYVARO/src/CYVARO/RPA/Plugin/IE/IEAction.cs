@@ -300,7 +300,7 @@ namespace CYVARO.RPA.Plugin.IE
         public override string ElementExecutejs(string selector, string scriptCode, string @params)
         {
             string frameUrl = null, controlType = null;
-            ExtractViewData.SelectCommonProps(selector, ref frameUrl, ref controlType);
+            ExtractViewData.SelectCommonProps(selector, out frameUrl, out controlType);
 
             // IFrame selectors choose a frame before the script runs. The variant with a CSS
             // selector is used only when one can be extracted.

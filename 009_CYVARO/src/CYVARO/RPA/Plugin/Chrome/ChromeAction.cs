@@ -36,7 +36,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             var prefix = string.Empty;
             var realValue = string.Empty;
-            ExtractViewData.SelectCommonProps(selector, ref prefix, ref realValue);
+            ExtractViewData.SelectCommonProps(selector, out prefix, out realValue);
             // A "css" selector is split into its CSS part and the remaining selector before the
             // lookup. Either branch must run before SendElementValue, which acts on the node found
             // here.
@@ -313,7 +313,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             var prefix = string.Empty;
             var realValue = string.Empty;
-            ExtractViewData.SelectCommonProps(selector, ref prefix, ref realValue);
+            ExtractViewData.SelectCommonProps(selector, out prefix, out realValue);
             // Same lookup as in ElementExecutejs; the matched node is what the download wait
             // watches.
             if (realValue.Equals("css"))

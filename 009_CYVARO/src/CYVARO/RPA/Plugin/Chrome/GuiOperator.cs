@@ -76,7 +76,7 @@ namespace CYVARO.RPA.Plugin.Chrome
                     return false;
                 }
             } catch (AutomationErrorException e) {
-                if (e.ErrorMessageType == ErrorMessageType.ElementNotAvailable) {
+                if (e.ErrorMessageType == eErrorMessageType.ElementNotAvailable) {
                     if (!_waitForChromeCountStopwatch.IsRunning) {
                         _waitForChromeCountStopwatch.Start();
                     }
@@ -241,7 +241,7 @@ namespace CYVARO.RPA.Plugin.Chrome
             var json = "";
             string commonProps = null;
             string selectorType = null;
-            ExtractViewData.SelectCommonProps(args.Selector, ref commonProps, ref selectorType);
+            ExtractViewData.SelectCommonProps(args.Selector, out commonProps, out selectorType);
             if (selectorType.Equals(StringTable.Get(2072)))
             {
                 var cssSelector = ExtractViewData.SelectorCssSelector(args.Selector);
@@ -265,7 +265,7 @@ namespace CYVARO.RPA.Plugin.Chrome
             NLogger.Default.Info(StringTable.Get(10098));
             string commonProps = null;
             string selectorType = null;
-            ExtractViewData.SelectCommonProps(args.Selector, ref commonProps, ref selectorType);
+            ExtractViewData.SelectCommonProps(args.Selector, out commonProps, out selectorType);
             if (selectorType.Equals(StringTable.Get(2072)))
             {
                 var cssSelector = ExtractViewData.SelectorCssSelector(args.Selector);

@@ -1,5 +1,6 @@
 using CYVARO.RPA.Plugin.GUI.Commons;
 using Newtonsoft.Json;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 using CYVARO.RPA.Plugin.Core.Commons;
 
 namespace CYVARO.RPA.Plugin.CV

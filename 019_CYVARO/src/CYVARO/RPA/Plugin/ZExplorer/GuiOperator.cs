@@ -2,7 +2,6 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 {
     using CYVARO.RPA.Plugin.GUI.Commons;
     using CYVARO.RPA.WinAutomation.CommonUtility;
-    using CYVARO.RPA.WinAutomation.CommonUtility.UiPathParser;
     using FlaUI.Core.AutomationElements;
     using System.Drawing;
     using CYVARO.RPA.Plugin.ZExplorer.IPC;
@@ -69,7 +68,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             string result = string.Empty;
 
             string plugin = default(string), model = default(string);
-            ExtractViewData.SelectCommonProps(args.Selector, ref plugin, ref model);
+            ExtractViewData.SelectCommonProps(args.Selector, out plugin, out model);
 
             // Selectors whose model is Automation.Process go through the extracted-selector
             // lookup; all others use the older lookup.
@@ -85,7 +84,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
         {
             NLogger.Default.Info("Begin GetElementFromSelector");
             string plugin = default(string), model = default(string);
-            ExtractViewData.SelectCommonProps(args.Selector, ref plugin, ref model);
+            ExtractViewData.SelectCommonProps(args.Selector, out plugin, out model);
 
             if (model.Equals("Automation.Process"))
             {

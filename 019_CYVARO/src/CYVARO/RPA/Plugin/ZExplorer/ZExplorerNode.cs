@@ -283,7 +283,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                     _nodeSelector = _browserTab.BuildSelector(userDefinedId);
                 }
                 string extraInfo = null;
-                string path = ExtractViewData.GetMainModuleFilepath(SourceElement.Properties.ProcessId.Value, ref extraInfo);
+                string path = ExtractViewData.GetMainModuleFilepath(SourceElement.Properties.ProcessId.Value, out extraInfo);
                 return ExtractViewData.AddCommonProps(_nodeSelector, eGuiType.BROWSER
                     , path, null, null, null, extraInfo);
             }
