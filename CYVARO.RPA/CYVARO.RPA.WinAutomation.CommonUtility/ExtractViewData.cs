@@ -56,7 +56,7 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         /// CSS selector (callers pass it as clickRelativelyCoord) and the window props (the process
         /// name). Every caller passes null for the fourth and sixth arguments; nothing is kept for them.
         /// </summary>
-        public static string AddCommonProps(string selector, eGuiType guiType, string processPath, object reserved4 = null,
+        public static string AddCommonProps(this string selector, eGuiType guiType, string processPath, object reserved4 = null,
             string clickRelativelyCoord = null, object reserved6 = null, string windowProps = null)
         {
             return AddCommon(selector, guiType.ToString(), processPath, clickRelativelyCoord, windowProps);

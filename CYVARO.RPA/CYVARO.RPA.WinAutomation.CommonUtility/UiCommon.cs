@@ -27,21 +27,21 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         /// <summary>The UI Automation view a caller asks for (SAP sets ControlView).</summary>
         public static UIAModeType UIAMode { get; set; }
 
-        public static IntPtr GetForegroundWindow() => NativeMethods.GetForegroundWindow();
+        public static IntPtr GetForegroundWindow() => UtilityNativeMethods.GetForegroundWindow();
 
-        public static bool SetForegroundWindow(IntPtr hWnd) => NativeMethods.SetForegroundWindow(hWnd);
+        public static bool SetForegroundWindow(IntPtr hWnd) => UtilityNativeMethods.SetForegroundWindow(hWnd);
 
-        public static IntPtr WindowFromPoint(Point point) => NativeMethods.WindowFromPoint(new NativeMethods.POINT { X = point.X, Y = point.Y });
+        public static IntPtr WindowFromPoint(Point point) => UtilityNativeMethods.WindowFromPoint(new UtilityNativeMethods.POINT { X = point.X, Y = point.Y });
 
         /// <summary>The top-level window that holds the window under the point.</summary>
-        public static IntPtr GetRootWindow(Point point) => NativeMethods.GetAncestor(WindowFromPoint(point), NativeMethods.GA_ROOT);
+        public static IntPtr GetRootWindow(Point point) => UtilityNativeMethods.GetAncestor(WindowFromPoint(point), UtilityNativeMethods.GA_ROOT);
 
         /// <summary>Restores the window if it is minimized, shows it and brings it to the front.</summary>
         public static void ForceShow(IntPtr hWnd)
         {
-            NativeMethods.ShowWindow(hWnd, NativeMethods.IsIconic(hWnd) ? NativeMethods.SW_RESTORE : NativeMethods.SW_SHOW);
-            NativeMethods.BringWindowToTop(hWnd);
-            NativeMethods.SetForegroundWindow(hWnd);
+            UtilityNativeMethods.ShowWindow(hWnd, UtilityNativeMethods.IsIconic(hWnd) ? UtilityNativeMethods.SW_RESTORE : UtilityNativeMethods.SW_SHOW);
+            UtilityNativeMethods.BringWindowToTop(hWnd);
+            UtilityNativeMethods.SetForegroundWindow(hWnd);
         }
 
         public static string GetProcessName(int processId) => Process.GetProcessById(processId).ProcessName;
@@ -49,7 +49,7 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         /// <summary>The name of the process that owns the window.</summary>
         public static string GetProcessName(IntPtr hWnd)
         {
-            NativeMethods.GetWindowThreadProcessId(hWnd, out uint processId);
+            UtilityNativeMethods.GetWindowThreadProcessId(hWnd, out uint processId);
             return GetProcessName((int)processId);
         }
 
@@ -124,7 +124,7 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
             RunSta(() => Clipboard.SetText(text));
             if (!string.IsNullOrEmpty(windowTitle))
             {
-                ForceShow(NativeMethods.FindWindow(null, windowTitle));
+                ForceShow(UtilityNativeMethods.FindWindow(null, windowTitle));
             }
             if (isReplace == 0)
             {

@@ -16,15 +16,15 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         /// </summary>
         public static void CreateProcess(string commandLine)
         {
-            var startupInfo = new NativeMethods.STARTUPINFO();
+            var startupInfo = new UtilityNativeMethods.STARTUPINFO();
             startupInfo.cb = System.Runtime.InteropServices.Marshal.SizeOf(startupInfo);
-            if (!NativeMethods.CreateProcess(null, new StringBuilder(commandLine), IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, null,
-                ref startupInfo, out NativeMethods.PROCESS_INFORMATION processInfo))
+            if (!UtilityNativeMethods.CreateProcess(null, new StringBuilder(commandLine), IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, null,
+                ref startupInfo, out UtilityNativeMethods.PROCESS_INFORMATION processInfo))
             {
                 throw new Win32Exception();
             }
-            NativeMethods.CloseHandle(processInfo.hThread);
-            NativeMethods.CloseHandle(processInfo.hProcess);
+            UtilityNativeMethods.CloseHandle(processInfo.hThread);
+            UtilityNativeMethods.CloseHandle(processInfo.hProcess);
         }
     }
 
@@ -41,7 +41,7 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         public static List<WindowInfo> GetAllDesktopWindows()
         {
             var windows = new List<WindowInfo>();
-            NativeMethods.EnumWindows((hWnd, lParam) =>
+            UtilityNativeMethods.EnumWindows((hWnd, lParam) =>
             {
                 windows.Add(new WindowInfo { hWnd = hWnd, szWindowName = GetText(hWnd), szClassName = GetClass(hWnd) });
                 return true;
@@ -52,14 +52,14 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         internal static string GetText(IntPtr hWnd)
         {
             var text = new StringBuilder(256);
-            NativeMethods.GetWindowText(hWnd, text, text.Capacity);
+            UtilityNativeMethods.GetWindowText(hWnd, text, text.Capacity);
             return text.ToString();
         }
 
         internal static string GetClass(IntPtr hWnd)
         {
             var text = new StringBuilder(256);
-            NativeMethods.GetClassName(hWnd, text, text.Capacity);
+            UtilityNativeMethods.GetClassName(hWnd, text, text.Capacity);
             return text.ToString();
         }
     }
@@ -72,8 +72,8 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         {
             foreach (GetWindowHandle.WindowInfo window in GetWindowHandle.GetAllDesktopWindows())
             {
-                if (window.szClassName == className && NativeMethods.IsWindowVisible(window.hWnd)
-                    && NativeMethods.GetWindowRect(window.hWnd, out NativeMethods.RECT rect)
+                if (window.szClassName == className && UtilityNativeMethods.IsWindowVisible(window.hWnd)
+                    && UtilityNativeMethods.GetWindowRect(window.hWnd, out UtilityNativeMethods.RECT rect)
                     && Rectangle.FromLTRB(rect.Left, rect.Top, rect.Right, rect.Bottom).Contains(point))
                 {
                     yield return window.szWindowName;

@@ -5,7 +5,7 @@ using System.Text;
 namespace CYVARO.RPA.WinAutomation.CommonUtility
 {
     /// <summary>The user32 and kernel32 functions the helpers of this namespace call.</summary>
-    internal static class NativeMethods
+    internal static class UtilityNativeMethods
     {
         public const int SW_SHOW = 5;
         public const int SW_RESTORE = 9;
