@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using AI.ii.WinAutomation.CommonUtility;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 using System.Linq;
 
 namespace RobotLiteControls

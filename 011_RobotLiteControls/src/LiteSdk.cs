@@ -18,7 +18,7 @@ namespace RobotLiteControls
         {
             string result = string.Empty;
            
-            AI.ii.WinAutomation.CommonUtility.NLogger.Default.Trace(string.Format("入参1：{0},入参2：{1}", defaultParametersJson, folderPath));
+            CYVARO.RPA.WinAutomation.CommonUtility.NLogger.Default.Trace(string.Format("入参1：{0},入参2：{1}", defaultParametersJson, folderPath));
 
             // WPF windows need an STA thread, so the dialog runs on its own thread and the caller
             // blocks until it closes.
