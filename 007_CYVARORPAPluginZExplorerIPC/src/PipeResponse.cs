@@ -1,7 +1,10 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 
-namespace CYVARO.RPA.Plugin.ZExplorer.IPC
+// PipeResponse is the one reply class of every browser connection (Plugin.Core) and of the
+// ZExplorer IPC; its content is a JSON token, as the plugins read it (Value<T>, ["key"], First).
+namespace CYVARO.RPA.Plugin.Core
 {
     [Serializable]
     public class PipeResponse : MarshalByRefObject
@@ -33,9 +36,9 @@ namespace CYVARO.RPA.Plugin.ZExplorer.IPC
 
     public class PipeResult
     {
-        private object _content;
+        private JToken _content;
         [JsonProperty("content")]
-        public object Content
+        public JToken Content
         {
             get
             {
@@ -69,8 +72,10 @@ namespace CYVARO.RPA.Plugin.ZExplorer.IPC
         [JsonProperty("message")]
         public string Message { get; set; }
     }
+}
 
-
+namespace CYVARO.RPA.Plugin.ZExplorer.IPC
+{
     public class JSResponse
     {
         public int code { get; set; }

@@ -38,6 +38,7 @@ namespace CYVARO.RPA.WebBrowser.Common
         public abstract void GoBack();
         public abstract void GoForward();
         public abstract bool IsLoaded();
+        public abstract bool IsExistTab();
         public abstract void Maximized();
         public abstract void Minimized();
         public abstract string Navigate(string url, int timeout = 1000);

@@ -1,4 +1,4 @@
-using CYVARO.RPA.Plugin.Core.GuiBase;
+using CYVARO.RPA; // ObservableObject: CYVARO.RPA.ObservableObject (020), the one copy of Plugin.Core.GuiBase's
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -3,6 +3,7 @@ using FlaUI.Core.Conditions;
 using FlaUI.Core.Definitions;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
+using CYVARO.RPA;
 using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Plugin.Core.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons;

@@ -9,6 +9,7 @@ using System.Threading;
 using FlaUI.Core.AutomationElements;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
+using CYVARO.RPA;
 using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Plugin.Core.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons;

@@ -5,6 +5,8 @@ using CYVARO.RPA.UiCmd;
 using CYVARO.RPA.Windows;
 using CYVARO.RPA.Windows.UIANode;
 using CYVARO.RPA.WinAutomation.CommonUtility;
+using CYVARO.RPA.Plugin.GUI.Commons;
+using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using ElementErrors;
 using RpaSelectors;
 using FlaUI.Core.AutomationElements;

@@ -3,6 +3,8 @@ using FlaUI.Core.Conditions;
 using CYVARO.RPA;
 using CYVARO.RPA.SAP;
 using CYVARO.RPA.WinAutomation.CommonUtility;
+using CYVARO.RPA.Plugin.GUI.Commons;
+using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using CYVARO.RPA.Windows;
 using CYVARO.RPA.WindowsApi;
 using Newtonsoft.Json.Linq;

@@ -5,6 +5,7 @@ namespace CYVARO.RPA
     using System.Security.Principal;
     using System.Runtime.InteropServices;
     using System.Runtime.CompilerServices;
+    using CYVARO.RPA.Plugin.Core;
 
     /// <summary>
     /// Security descriptor for a kernel process object, limited to the access (DACL) section; audit

@@ -11,6 +11,7 @@ using CYVARO.RPA.CV;
 using CYVARO.RPA.IE;
 using CYVARO.RPA.Java;
 using CYVARO.RPA.NamedPipeWrapper;
+using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using CYVARO.RPA.Windows.UIANode;
 using InternetExplorerAutomation;

@@ -8,6 +8,7 @@ namespace CYVARO.RPA
     using System.Security.Principal;
 
     using Microsoft.Win32.SafeHandles;
+    using CYVARO.RPA.Plugin.Core;
 
     /// <summary>
     /// 安全的句柄操作类

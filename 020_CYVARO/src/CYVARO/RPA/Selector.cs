@@ -1,5 +1,6 @@
 namespace CYVARO.RPA
 {
+    using CYVARO.RPA.Plugin.GUI.Commons;
     using CYVARO.RPA.WinAutomation.CommonUtility;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
@@ -29,6 +30,14 @@ namespace CYVARO.RPA
                 item.Enabled = true;
                 this.Add(item);
             }
+        }
+
+        /// <summary>
+        /// The shape the plugin nodes call, base(json, null); nothing passes a second argument
+        /// other than null, so it is not read.
+        /// </summary>
+        public Selector(string json, object context) : this(json)
+        {
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 namespace CYVARO.RPA
 {
+    using CYVARO.RPA.Plugin.GUI.Commons;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;

@@ -77,6 +77,14 @@ namespace CYVARO.RPA
             this.CanDisable = true;
         }
 
+        /// <summary>
+        /// The plugins' CV, Windows and SAP properties build from (name, object); the value is kept
+        /// as its text.
+        /// </summary>
+        public SelectorItemProperty(string name, object value) : this(name, value?.ToString())
+        {
+        }
+
         public JProperty json
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -4,6 +4,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CYVARO.RPA.Windows;
 using CYVARO.RPA.WinAutomation.CommonUtility;
+using CYVARO.RPA.Plugin.GUI.Commons;
+using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using Accessibility.Bridge;
 using Microsoft.Win32;
 using System;

@@ -6,6 +6,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using CYVARO.RPA.WinAutomation.CommonUtility;
+using CYVARO.RPA.Plugin.GUI.Commons;
+using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using FlaUI.Core;
 using FlaUI.Core.AutomationElements;
 using FlaUI.Core.Input;

@@ -1,11 +1,13 @@
 namespace CYVARO.RPA.Plugin.ZExplorer
 {
     using CYVARO.RPA.Plugin.GUI.Commons;
+    using CYVARO.RPA.Plugin.GUI.Commons.Params;
     using CYVARO.RPA.WinAutomation.CommonUtility;
     using CYVARO.RPA.WinAutomation.CommonUtility.UiPathParser;
     using FlaUI.Core.AutomationElements;
     using System.Drawing;
     using CYVARO.RPA.Plugin.ZExplorer.IPC;
+    using CYVARO.RPA.Plugin.Core;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;

@@ -4,6 +4,7 @@ using System.Linq;
 using ErrorHandling;
 using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using CYVARO.RPA.Plugin.ZExplorer.IPC;
+using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

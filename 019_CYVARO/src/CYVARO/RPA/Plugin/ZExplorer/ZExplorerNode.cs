@@ -7,6 +7,7 @@ using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Plugin.Core.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons;
+using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using CYVARO.RPA.Plugin.ZExplorer.IPC;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json;

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using CYVARO.RPA.Plugin.ZExplorer.IPC;
+using CYVARO.RPA.Plugin.Core;
 using ErrorHandling;
 using Selectors;
 using Newtonsoft.Json;

@@ -5,6 +5,7 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
 using Newtonsoft.Json;
 using System.Diagnostics;
+using CYVARO.RPA.Plugin.Core;
 
 namespace CYVARO.RPA.Plugin.ZExplorer.IPC
 {

@@ -1,0 +1,10 @@
+namespace CYVARO.RPA.WebBrowser.Common
+{
+    /// <summary>
+    /// 网页按钮. BrowserAction imports its members with "using static"; no file of the first commit
+    /// uses one, so it holds none.
+    /// </summary>
+    public static class WebButton
+    {
+    }
+}
