@@ -13,7 +13,7 @@ namespace CYVARO.BrowserAutomation {
         public void Configuration(IAppBuilder app)
         {
              app.UseCors(Microsoft.Owin.Cors.CorsOptions.AllowAll);
-             app.MapSignalR<RelayConnection>("/server");
+             app.MapSignalR<RelayConnection>("/rpa");
         }
     }
 }
