@@ -13,6 +13,7 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         {
         }
 
+        /// <summary>An error told only by its text (Message and CustomMessage).</summary>
         public RPAException(string message)
             : base(message)
         {
@@ -20,33 +21,38 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         }
 
         public RPAException(eErrorMessageType errorMessageType, eComponentType componentType = default(eComponentType), Exception innerException = null)
-            : this(default(eGuiType), errorMessageType, componentType, innerException)
+            : this(default(eGuiType), errorMessageType, componentType, null, innerException)
         {
         }
 
         public RPAException(eErrorMessageType errorMessageType, string customMessage)
-            : this(errorMessageType, default(eComponentType), customMessage)
+            : this(default(eGuiType), errorMessageType, default(eComponentType), customMessage, null)
         {
         }
 
         public RPAException(eErrorMessageType errorMessageType, eComponentType componentType, string customMessage)
-            : this(errorMessageType, componentType, (Exception)null)
+            : this(default(eGuiType), errorMessageType, componentType, customMessage, null)
         {
-            CustomMessage = customMessage;
         }
 
         public RPAException(eGuiType guiType, eErrorMessageType errorMessageType, eComponentType componentType = default(eComponentType), Exception innerException = null)
-            : base(null, innerException)
+            : this(guiType, errorMessageType, componentType, null, innerException)
         {
-            GuiType = guiType;
-            ErrorMessageType = errorMessageType;
-            ComponentType = componentType;
         }
 
         /// <summary>For callers holding only a numeric error code.</summary>
         public RPAException(eGuiType guiType, int errorCode, eComponentType componentType, Exception innerException = null)
-            : this(guiType, (eErrorMessageType)errorCode, componentType, innerException)
+            : this(guiType, (eErrorMessageType)errorCode, componentType, null, innerException)
         {
+        }
+
+        private RPAException(eGuiType guiType, eErrorMessageType errorMessageType, eComponentType componentType, string customMessage, Exception innerException)
+            : base(Describe(componentType, errorMessageType, customMessage ?? innerException?.Message), innerException)
+        {
+            GuiType = guiType;
+            ErrorMessageType = errorMessageType;
+            ComponentType = componentType;
+            CustomMessage = customMessage;
         }
 
         public eGuiType GuiType { get; set; }
@@ -57,18 +63,14 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
 
         public string CustomMessage { get; set; }
 
-        /// <summary>The activity, the error kind and the caller's text (else the inner error's).</summary>
-        public string ErrorMessage
-        {
-            get
-            {
-                string detail = CustomMessage ?? InnerException?.Message;
-                string text = ComponentType + ": " + ErrorMessageType;
-                return string.IsNullOrEmpty(detail) ? text : text + ", " + detail;
-            }
-        }
+        /// <summary>The activity, the error kind and the caller's text (else the inner error's), as they are now.</summary>
+        public string ErrorMessage => Describe(ComponentType, ErrorMessageType, CustomMessage ?? InnerException?.Message);
 
-        public override string Message => ErrorMessage;
+        private static string Describe(eComponentType componentType, eErrorMessageType errorMessageType, string detail)
+        {
+            string text = componentType + ": " + errorMessageType;
+            return string.IsNullOrEmpty(detail) ? text : text + ", " + detail;
+        }
     }
 
     /// <summary>An RPAException raised by an automation library (IE, Java).</summary>
