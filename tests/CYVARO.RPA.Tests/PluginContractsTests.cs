@@ -1,4 +1,6 @@
 using CYVARO.RPA.Plugin.Core.CompareMode;
+using Newtonsoft.Json.Linq;
+using System.Linq;
 using Xunit;
 
 namespace CYVARO.RPA.Tests
@@ -6,6 +8,35 @@ namespace CYVARO.RPA.Tests
     /// <summary>The plugin contracts: pattern matching, the comparisons the drivers ask for by name.</summary>
     public class PluginContractsTests
     {
+        [Fact]
+        public void Selector_ReadsStepsAndPropertiesAndWritesThemBack()
+        {
+            string json = @"[
+  { ""type"": ""window"", ""title"": ""百度一下，你就知道"", ""process"": ""chrome.exe"" },
+  { ""type"": ""webctrl"", ""tag"": ""INPUT"", ""attrs"": { ""id"": ""kw"" } }
+]";
+            var selector = new Selector(json);
+
+            Assert.Equal(2, selector.Count);
+            Assert.Equal("window", selector[0].Selector);
+            Assert.Equal("百度一下，你就知道", selector[0].Properties.Single(p => p.Name == "title").Value);
+            // A nested object is kept as its JSON text.
+            Assert.Equal("kw", JObject.Parse(selector[1].Properties.Single(p => p.Name == "attrs").Value).Value<string>("id"));
+
+            var again = new Selector(selector.ToString());
+            Assert.Equal(selector.ToString(), again.ToString());
+            Assert.Equal(new[] { "type", "tag", "attrs" }, again[1].Properties.Select(p => p.Name));
+        }
+
+        [Fact]
+        public void Selector_LeavesOutADisabledProperty()
+        {
+            var selector = new Selector(@"[{ ""type"": ""window"", ""title"": ""记事本"" }]");
+            selector[0].Properties.Single(p => p.Name == "title").Enabled = false;
+
+            Assert.Equal(@"[{""type"":""window""}]", JArray.Parse(selector.ToString()).ToString(Newtonsoft.Json.Formatting.None));
+        }
+
         [Fact]
         public void PatternMatcher_MatchesRegexWildcardAndPlainText()
         {
