@@ -198,14 +198,14 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                             return new ZExplorerTab(intId, RemoteBrowser);
                         }
 
-                        if (Core.PatternMatcher.RegexMatch(tmp_url, url))
+                        if (PatternMatcher.RegexMatch(tmp_url, url))
                         {
                             return new ZExplorerTab(intId, RemoteBrowser);
                         }
 
                         return new ZExplorerTab(intId, RemoteBrowser);
                     }
-                    else if (Core.PatternMatcher.RegexMatch(tmp_title, title))
+                    else if (PatternMatcher.RegexMatch(tmp_title, title))
                     {
                         //regex match
                         if (tmp_url == url)
@@ -213,7 +213,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                             return new ZExplorerTab(intId, RemoteBrowser);
                         }
 
-                        if (Core.PatternMatcher.RegexMatch(tmp_url, url))
+                        if (PatternMatcher.RegexMatch(tmp_url, url))
                         {
                             //regex match
                             return new ZExplorerTab(intId, RemoteBrowser);
@@ -237,7 +237,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                         return new ZExplorerTab(intId, RemoteBrowser);
                     }
 
-                    if (Core.PatternMatcher.RegexMatch(tmp_url, url))
+                    if (PatternMatcher.RegexMatch(tmp_url, url))
                     {
                         //regex match
                         return new ZExplorerTab(intId, RemoteBrowser);

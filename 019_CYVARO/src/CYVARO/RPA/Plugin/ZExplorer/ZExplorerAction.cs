@@ -556,6 +556,12 @@ namespace CYVARO.RPA.Plugin.ZExplorer
         }
 
         [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public override bool IsExistTab()
+        {
+            return _browserTab != null;
+        }
+
+        [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override string StartCapture(string jsPath, string config = null, string url = null)
         {
             throw new PluginException(eErrorMessageType.NotSupport);

@@ -1119,6 +1119,11 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             return "";
         }
 
+        public string GetTableData(string input)
+        {
+            throw new PluginException(eErrorMessageType.BROWSER_FUNCTION_UNSUPPORTED);
+        }
+
         public string FindRelativeElementsInfo(string strRelativeSelector, ref JArray context)
         {
             return "";

@@ -22,7 +22,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer.IPC
                     Code = 200,
                     Result = new PipeResult()
                     {
-                        Content = jsresponse.result
+                        Content = jsresponse.result == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(jsresponse.result)
                     }
                 }.ToString();
             }

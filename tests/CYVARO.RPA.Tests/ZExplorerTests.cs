@@ -1,0 +1,177 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CYVARO.RPA.Plugin.ZExplorer.IPC;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CYVARO.RPA.Tests
+{
+    /// <summary>
+    /// ZExplorer.exe (026), started as a user starts it (xvfb-run -a mono ZExplorer.exe [url]), and
+    /// driven through its IBrowser remoting object from this process, as the plugin connects.
+    /// </summary>
+    public class ZExplorerProcess : IDisposable
+    {
+        public static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
+        private readonly Process _xvfb;
+
+        public int Pid { get; }
+        public IBrowser Browser { get; }
+
+        public ZExplorerProcess(string url = null)
+        {
+            // The shell prints its pid, then becomes the browser process: the IPC port is that pid.
+            var info = new ProcessStartInfo("xvfb-run", "-a sh -c 'echo $$; exec mono ZExplorer.exe \"$0\" \"$@\"' " + (url ?? ""))
+            {
+                WorkingDirectory = Dir,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            _xvfb = Process.Start(info);
+            _xvfb.ErrorDataReceived += (s, e) => { };
+            _xvfb.BeginErrorReadLine();
+            Pid = int.Parse(_xvfb.StandardOutput.ReadLine());
+            Browser = (IBrowser)Activator.GetObject(typeof(IBrowser), "ipc://" + Pid + "/browser");
+            Until(() => { try { return Browser.Ping().EndsWith("-Browser"); } catch { return false; } }, 30000);
+        }
+
+        public static void Until(Func<bool> condition, int timeout = 10000)
+        {
+            var sw = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (sw.ElapsedMilliseconds > timeout) throw new TimeoutException();
+                Thread.Sleep(100);
+            }
+        }
+
+        public JArray AllTabs() => JArray.Parse(JObject.Parse(Browser.GetAllTab())["result"].Value<string>("content"));
+
+        public JObject Tab(int id) => (JObject)AllTabs().First(t => t.Value<int>("id") == id);
+
+        public void Dispose()
+        {
+            try { Process.GetProcessById(Pid).Kill(); } catch (ArgumentException) { }
+            if (!_xvfb.WaitForExit(10000)) _xvfb.Kill();
+        }
+
+        public static string Page(string title, string body = "")
+        {
+            var file = Path.Combine(Path.GetTempPath(), "zexplorer-" + Guid.NewGuid().ToString("N") + ".html");
+            File.WriteAllText(file, "<html><head><title>" + title + "</title></head><body>" + body + "</body></html>");
+            return new Uri(file).AbsoluteUri;
+        }
+    }
+
+    public class ZExplorerTests : IClassFixture<ZExplorerTests.Browser>
+    {
+        public class Browser : ZExplorerProcess
+        {
+            public static readonly string FirstUrl = Page("first page");
+
+            public Browser() : base(FirstUrl) { }
+        }
+
+        private readonly Browser _zx;
+
+        public ZExplorerTests(Browser zx)
+        {
+            _zx = zx;
+        }
+
+        private static string Json(int tabId) => new JObject { { "tabId", tabId } }.ToString();
+
+        [Fact]
+        public void Start_WithUrl_OpensOneTabOnThatPage()
+        {
+            var first = _zx.AllTabs()[0];
+            int id = first.Value<int>("id");
+            ZExplorerProcess.Until(() => _zx.Tab(id).Value<string>("documentReadyState") == "complete");
+            Assert.Equal(Browser.FirstUrl, _zx.Tab(id).Value<string>("url"));
+            Assert.Equal("first page", _zx.Browser.GetTitle(id));
+        }
+
+        [Fact]
+        public void Start_WithoutUrl_OpensTheStartPage()
+        {
+            using (var zx = new ZExplorerProcess())
+            {
+                var tabs = zx.AllTabs();
+                Assert.Single(tabs);
+                Assert.Equal("elletor://rpa/", tabs[0].Value<string>("url"));
+                int id = tabs[0].Value<int>("id");
+                ZExplorerProcess.Until(() => zx.Tab(id).Value<string>("documentReadyState") == "complete");
+                Assert.Equal("章鱼浏览器", zx.Browser.GetTitle(id));
+            }
+        }
+
+        [Fact]
+        public void Tabs_OpenListActivateClose()
+        {
+            string url = ZExplorerProcess.Page("second page");
+            int id = _zx.Browser.NewTab("new", url);
+
+            Assert.Equal(id, _zx.Browser.GetActiveTab());
+            ZExplorerProcess.Until(() => _zx.Browser.GetTitle(id) == "second page");
+            Assert.Equal(url, _zx.Tab(id).Value<string>("url"));
+            Assert.Equal(id, _zx.Browser.GetActiveTabByTitleOrUrl(null, url));
+            Assert.Equal(id, _zx.Browser.GetActiveTabByTitleOrUrl("second page", null));
+            Assert.Equal(0, _zx.Browser.GetActiveTabByTitleOrUrl("no such title", url));
+
+            int first = _zx.AllTabs()[0].Value<int>("id");
+            Assert.Contains("\"True\"", _zx.Browser.Active(Json(first)));
+            Assert.Equal(first, _zx.Browser.GetActiveTab());
+
+            _zx.Browser.Close(Json(id));
+            Assert.DoesNotContain(id, JArray.Parse(_zx.Browser.GetActiveTabsId()).Values<int>());
+            Assert.Null(_zx.Browser.GetTitle(id));
+        }
+
+        [Fact]
+        public void Navigation_NavigateBackForwardReloadStop()
+        {
+            string one = ZExplorerProcess.Page("one"), two = ZExplorerProcess.Page("two");
+            int id = _zx.Browser.NewTab("nav", one);
+            ZExplorerProcess.Until(() => _zx.Browser.GetTitle(id) == "one");
+
+            _zx.Browser.Navigate(new JObject { { "tabId", id }, { "url", two } }.ToString());
+            ZExplorerProcess.Until(() => _zx.Browser.GetTitle(id) == "two" && _zx.Browser.GetUrl(id) == two);
+
+            _zx.Browser.GoBack(Json(id));
+            ZExplorerProcess.Until(() => _zx.Browser.GetTitle(id) == "one" && _zx.Browser.GetUrl(id) == one);
+
+            _zx.Browser.GoForward(Json(id));
+            ZExplorerProcess.Until(() => _zx.Browser.GetTitle(id) == "two");
+
+            File.WriteAllText(new Uri(two).LocalPath, "<html><head><title>two again</title></head></html>");
+            _zx.Browser.Reload(Json(id));
+            ZExplorerProcess.Until(() => _zx.Browser.GetTitle(id) == "two again");
+
+            Assert.Equal(200, JObject.Parse(_zx.Browser.Stop(Json(id))).Value<int>("code"));
+            ZExplorerProcess.Until(() => _zx.Tab(id).Value<string>("documentReadyState") == "complete");
+            _zx.Browser.Close(Json(id));
+        }
+
+        // Under Xvfb no window manager acts on the window state: the calls reach the form's WindowState.
+        [Fact]
+        public void Window_MaximizeAndMinimize()
+        {
+            _zx.Browser.Maximized();
+            _zx.Browser.Minimized();
+            Assert.True(JObject.Parse(_zx.Browser.GetDocumentPoint()).Value<int>("width") > 0);
+        }
+
+        [Fact]
+        public void UnknownTabId_GivesTheCodesError()
+        {
+            Assert.Null(_zx.Browser.GetTitle(9999));
+            Assert.ThrowsAny<Exception>(() => _zx.Browser.Navigate(new JObject { { "tabId", 9999 }, { "url", "about:blank" } }.ToString()));
+            Assert.ThrowsAny<Exception>(() => _zx.Browser.Close(Json(9999)));
+        }
+    }
+}
