@@ -31,8 +31,8 @@ namespace CYVARO.RPA.Database
             IDatabase dbbase = null;
             try
             {
-                // An EmDbType value that has no case here leaves dbbase null. The call below then
-                // throws a NullReferenceException rather than a clear error.
+                // Each EmDbType member has a case. An int outside the enum (DbSdk casts without a
+                // check) leaves dbbase null, and the call below then throws a NullReferenceException.
                 switch (dbtype)
                 {
                     case EmDbType.MYSQL:
@@ -52,6 +52,9 @@ namespace CYVARO.RPA.Database
                         break;
                     case EmDbType.DB2:
                         dbbase = new Db2();
+                        break;
+                    case EmDbType.ACCESS:
+                        dbbase = new DbAccess();
                         break;
                 }
                 // TestConnection opens a throwaway connection and closes it again. Nothing is
@@ -96,6 +99,9 @@ namespace CYVARO.RPA.Database
                         break;
                     case EmDbType.DB2:
                         dbbase = new Db2();
+                        break;
+                    case EmDbType.ACCESS:
+                        dbbase = new DbAccess();
                         break;
                 }
                 // The driver opens the connection before it creates the id. If opening fails, the
