@@ -14,7 +14,7 @@ using CYVARO.RPA.WinAutomation.CommonUtility.Extension;
 
 namespace CYVARO.RPA.Plugin.Excel
 {
-    public class NonVisualExcel : IExcel
+    public partial class NonVisualExcel : IExcel
     {
         /// <summary>
         /// Lazy singleton shared by all callers. The V2 and helper methods call back through

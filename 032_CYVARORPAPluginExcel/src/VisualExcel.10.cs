@@ -30,16 +30,16 @@ namespace CYVARO.RPA.Plugin.Excel
                     fileName = StringUtil.GetNextNoneExistFileNameEx(fileName);
                 }
             }
-            XnCk9F91jX[workbook].SaveAs(fileName, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
+            wbDic[workbook].SaveAs(fileName, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                 XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
             // SaveAs rebinds the Interop workbook to the new file, so it is loaded again under a
             // fresh key and the old key entry is dropped, leaving the dictionary keyed by the
             // current file.
             Instance.Load(out string key, fileName);
-            XnCk9F91jX.Remove(workbook);
+            wbDic.Remove(workbook);
             // The workbook is reached again through the key returned by Load, because the entry
             // under the old key was removed just above.
-            XnCk9F91jX[key].Save();
+            wbDic[key].Save();
             if (close.Equals("是"))
             {
                 Instance.Close(fileName, "否", "否");
@@ -49,10 +49,10 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.Close(string workbook, string save, string close)
         {
-            Workbook tmp = XnCk9F91jX[workbook];
+            Workbook tmp = wbDic[workbook];
             if (save.Equals("是"))
             {
-                XnCk9F91jX[workbook].Save();
+                wbDic[workbook].Save();
             }
             // Closing the last open workbook is treated like ending the application, so no empty
             // Excel instance stays running.
@@ -60,11 +60,11 @@ namespace CYVARO.RPA.Plugin.Excel
             {
                 // Every tracked workbook is unregistered before the processes are killed, because
                 // all of them belong to the instance that is about to end.
-                foreach (var item in XnCk9F91jX)
+                foreach (var item in wbDic)
                 {
                     ExcelPlugin.Instance.Remove(item.Key);
                 }
-                XnCk9F91jX.Clear();
+                wbDic.Clear();
                 // Killing every process named Excel or dllhost ends all such processes on the
                 // machine, not only the one that owns this workbook.
                 foreach (var item in Process.GetProcessesByName("Excel"))
@@ -79,7 +79,7 @@ namespace CYVARO.RPA.Plugin.Excel
             else
             {
                 ((_Workbook)tmp).Close();
-                XnCk9F91jX.Remove(workbook);
+                wbDic.Remove(workbook);
                 ExcelPlugin.Instance.Remove(workbook);
             }
         }
@@ -132,30 +132,30 @@ namespace CYVARO.RPA.Plugin.Excel
             {
                 // The hash of the password, not the typed text, becomes the open password, so the
                 // same salt must be used to open the file again.
-                XnCk9F91jX[workbook].Password = StringUtil.MD5(password1, "HASH_SALT_PLACEHOLDER");
+                wbDic[workbook].Password = StringUtil.MD5(password1, "HASH_SALT_PLACEHOLDER");
             }
             if (!string.IsNullOrEmpty(password2))
             {
                 // An empty password leaves the matching protection unchanged; it never clears an
                 // existing password.
-                XnCk9F91jX[workbook].WritePassword = StringUtil.MD5(password2, "HASH_SALT_PLACEHOLDER");
-                XnCk9F91jX[workbook].Protect(StringUtil.MD5(password2, "HASH_SALT_PLACEHOLDER"));
+                wbDic[workbook].WritePassword = StringUtil.MD5(password2, "HASH_SALT_PLACEHOLDER");
+                wbDic[workbook].Protect(StringUtil.MD5(password2, "HASH_SALT_PLACEHOLDER"));
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.GetPath(out string strPath, string workbook)
         {
-            strPath = System.IO.Path.Combine(XnCk9F91jX[workbook].Path, XnCk9F91jX[workbook].Name);
+            strPath = System.IO.Path.Combine(wbDic[workbook].Path, wbDic[workbook].Name);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.Insert(string workbook, string name, string position)
         {
-            Workbook excel = XnCk9F91jX[workbook];
+            Workbook excel = wbDic[workbook];
             // The check runs before adding a sheet so that a duplicate name does not leave an
             // unnamed sheet behind.
-            if (ExistWorkSheet(workbook, name))
+            if (IsWorksheetExists(workbook, name))
             {
                 throw new RPAException("新表名不可与现表名相同");
             }
@@ -175,7 +175,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.GetName(out string strName, string workbook, string range)
         {
-            Workbook excel = XnCk9F91jX[workbook];
+            Workbook excel = wbDic[workbook];
             if (range.Contains("所有"))
             {
                 string[] names = new string[excel.Worksheets.Count];
@@ -195,7 +195,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.Rename(string workbook, string sheet, string newSheet)
         {
-            Worksheet tmp = GetWorkSheet(workbook, sheet);
+            Worksheet tmp = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (string.IsNullOrEmpty(newSheet))
             {
                 throw new RPAException("新表名不可为空");
@@ -206,7 +206,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.Copy(string workbook, string sheet, string newSheet)
         {
-            Worksheet tmp = GetWorkSheet(workbook, sheet);
+            Worksheet tmp = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (string.IsNullOrWhiteSpace(newSheet))
             {
                 throw new RPAException("副本表名不可为空");
@@ -214,7 +214,7 @@ namespace CYVARO.RPA.Plugin.Excel
             // Passing the sheet itself as After puts the copy right behind it; the copy becomes
             // active, which the next line relies on.
             tmp.Copy(Type.Missing, tmp);
-            XnCk9F91jX[workbook].ActiveSheet.Name = newSheet;
+            wbDic[workbook].ActiveSheet.Name = newSheet;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -222,18 +222,18 @@ namespace CYVARO.RPA.Plugin.Excel
         {
             if (mode.Equals("工作表名"))
             {
-                GetWorkSheet(workbook, sheet).Activate();
+                CheckWorksheetMembershipInWorkbook(workbook, sheet).Activate();
             }
             else
             {
-                GetWorkSheet(workbook, index).Activate();
+                WorksheetSelection(workbook, index).Activate();
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.Delete(string workbook, string sheet)
         {
-            GetWorkSheet(workbook, sheet).Delete();
+            CheckWorksheetMembershipInWorkbook(workbook, sheet).Delete();
         }
     }
 }

@@ -11,7 +11,7 @@ namespace CYVARO.RPA.Plugin.Excel
     {
         static VisualExcel()
         {
-            fjWkZ0au8B = new Lazy<VisualExcel>(() => new VisualExcel());
+            lazy = new Lazy<VisualExcel>(() => new VisualExcel());
         }
 
         /// <summary>
@@ -19,8 +19,8 @@ namespace CYVARO.RPA.Plugin.Excel
         /// </summary>
         public VisualExcel() 
         {
-            XnCk9F91jX = new Dictionary<string, Workbook>();
-            x75kSItjGU = new Dictionary<string, string>();
+            wbDic = new Dictionary<string, Workbook>();
+            workbookNameDic = new Dictionary<string, string>();
         }
 
         /// <summary>
@@ -35,19 +35,19 @@ namespace CYVARO.RPA.Plugin.Excel
         /// <param name="position"></param>
         void IExcel.Move(string workbook, string sheet, string mode, int index, string name, string option, string position)
         {
-            Worksheet ws = ResolveWorksheet(workbook, sheet);
+            Worksheet ws = CheckWorksheetMembershipInWorkbook(workbook, sheet);
 
             if (mode.Equals("Position"))
             {
                 if (position == "First")
                 {
-                    ws.Move(Before: GetWorksheet(workbook, 1));
+                    ws.Move(Before: WorksheetSelection(workbook, 1));
                 }
                 else if (position == "Last")
                 {
                     // The sheet count is read from the registry, so the workbook key must already
                     // be registered.
-                    ws.Move(After: GetWorksheet(workbook, XnCk9F91jX[workbook].Worksheets.Count));
+                    ws.Move(After: WorksheetSelection(workbook, wbDic[workbook].Worksheets.Count));
                 }
                 else if (position == "Next")
                 {
@@ -73,7 +73,7 @@ namespace CYVARO.RPA.Plugin.Excel
 
             else if (mode.Equals("Relative"))
             {
-                Worksheet target = GetWorksheet(workbook, index);
+                Worksheet target = WorksheetSelection(workbook, index);
                 // Moving right goes after the target and moving left goes before it, so the sheet
                 // always ends up at the given index.
                 if (ws.Index < index)
@@ -91,7 +91,7 @@ namespace CYVARO.RPA.Plugin.Excel
 
             else
             {
-                Worksheet target = ResolveWorksheet(workbook, name);
+                Worksheet target = CheckWorksheetMembershipInWorkbook(workbook, name);
                 // Any option other than "Before" places the sheet after the named one.
                 if (option.Equals("Before"))
                 {

@@ -14,7 +14,7 @@ namespace CYVARO.RPA.Plugin.Excel
         
         void IExcel.DeleteColumn(string workbook, string sheet, string mode, string column, string startColumn, string lastColumn, string columns)
         {
-            Worksheet worksheet = GetWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
 
             if (mode == "单列")
                 worksheet.Range[column + ":" + column].Delete();
@@ -29,7 +29,7 @@ namespace CYVARO.RPA.Plugin.Excel
         {
             contents = contents.Replace("[[RN]]", "\r\n");
 
-            Worksheet REWORKSHEET = GetWorksheet(workbook, sheet);
+            Worksheet REWORKSHEET = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             // direction shifts the insert point, so the new rows start at index plus direction,
             // and the values are written there.
             int index_ = index + direction;
@@ -54,7 +54,7 @@ namespace CYVARO.RPA.Plugin.Excel
 
         void IExcel.InsertColumn(string workbook, string sheet, int index, int count, string contents, int direction)
         {
-            Worksheet rows = GetWorksheet(workbook, sheet);
+            Worksheet rows = CheckWorksheetMembershipInWorkbook(workbook, sheet);
 
             contents = contents.Replace("[[RN]]", "\r\n");
             int num = index + direction;
@@ -81,7 +81,7 @@ namespace CYVARO.RPA.Plugin.Excel
 
         void IExcel.Hide(string workbook, string sheet, string mode, string range, string rows, string columns)
         {
-            Worksheet wsheet = GetWorksheet(workbook, sheet);
+            Worksheet wsheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             // Any mode other than "Visible" makes flag false, and that false value is what gets
             // assigned to Hidden.
             bool flag = mode.Equals("Visible");
@@ -101,7 +101,7 @@ namespace CYVARO.RPA.Plugin.Excel
 
         void IExcel.InsertPicture(string workbook, string sheet, string path, int row, string column, float left, float top, int width, int height)
         {
-            Worksheet worksheet = GetWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             string absolutePath = Extensions.GetAbsolutePath(null, path);
             // The picture is positioned relative to this cell; left and top are offsets added to
             // its coordinates.
@@ -114,7 +114,7 @@ namespace CYVARO.RPA.Plugin.Excel
 
         void IExcel.DeletePicture(string workbook, string sheet, string name)
         {
-            Worksheet worksheet = GetWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             Microsoft.Office.Interop.Excel.Shape shape = null;
             // When several shapes share the name, the loop keeps the last match, so only that one
             // is deleted.

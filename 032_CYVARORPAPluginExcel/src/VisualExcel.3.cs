@@ -9,7 +9,7 @@ namespace CYVARO.RPA.Plugin.Excel
 {
 	public partial class VisualExcel : IExcel
 	{
-		public static IExcel Instance { get; } = new VisualExcel();
+		// Instance: the lazy one in VisualExcel.7.cs (which also has Context) is the one built.
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void IExcel.WriteRange(string workbook, string sheet, int row, string column, string contents)
@@ -21,7 +21,7 @@ namespace CYVARO.RPA.Plugin.Excel
 				',',
 				';'
 			}).To2DArray();
-			Microsoft.Office.Interop.Excel.Worksheet workSheet = this.GetWorkSheet(workbook, sheet);
+			Microsoft.Office.Interop.Excel.Worksheet workSheet = this.CheckWorksheetMembershipInWorkbook(workbook, sheet);
 			int colIndex = column.GetColIndex();
 			// The target block is sized from the split array. For example, 2 rows and 3 columns
 			// written at row 5, column 2 fill rows 5 to 6 and columns 2 to 4. GetUpperBound(1)
@@ -32,7 +32,7 @@ namespace CYVARO.RPA.Plugin.Excel
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void IExcel.SelectRange(string workbook, string sheet, int startRow, string startColumn, int lastRow, string lastColumn, int type, string range)
 		{
-			this.GetRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Select();
+			this.SelectVisualRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Select();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -47,7 +47,7 @@ namespace CYVARO.RPA.Plugin.Excel
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void IExcel.ClearRange(string workbook, string sheet, int startRow, string startColumn, int lastRow, string lastColumn, string mode, int type, string range)
 		{
-			Microsoft.Office.Interop.Excel.Range range2 = this.GetRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range);
+			Microsoft.Office.Interop.Excel.Range range2 = this.SelectVisualRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range);
 			// Contents are cleared first, so every mode empties the cells even when formats are
 			// kept.
 			range2.ClearContents();
@@ -69,7 +69,7 @@ namespace CYVARO.RPA.Plugin.Excel
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void IExcel.DeleteRange(string workbook, string sheet, int startRow, string startColumn, int lastRow, string lastColumn, string mode, int type, string range)
 		{
-			Microsoft.Office.Interop.Excel.Range range2 = this.GetRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range);
+			Microsoft.Office.Interop.Excel.Range range2 = this.SelectVisualRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range);
 			// Mode matching is exact and case-sensitive. An unrecognised mode deletes nothing and
 			// raises no error.
 			if (!(mode == "Theo cột"))
@@ -115,7 +115,7 @@ namespace CYVARO.RPA.Plugin.Excel
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void IExcel.SetRangeBackground(string workbook, string sheet, string startColumn, int startRow, string lastColumn, int lastRow, string color, int type, string range)
 		{
-			this.GetRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Interior.Color = color.GetRgbColor();
+			this.SelectVisualRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Interior.Color = color.GetRgbColor();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -130,7 +130,7 @@ namespace CYVARO.RPA.Plugin.Excel
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void IExcel.SetRangeFont(string workbook, string sheet, string startColumn, int startRow, string lastColumn, int lastRow, string color, int type, string range)
 		{
-			this.GetRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Font.Color = color.GetRgbColor();
+			this.SelectVisualRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Font.Color = color.GetRgbColor();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -31,7 +31,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.CopyRange(string workbook, string sheet, string mode, string column, int row, int startRow, int lastRow, string startColumn, string lastColumn, string startColumn2, int startRow2, string lastColumn2, int lastRow2, out string arrayRet)
         {
-            Worksheet worksheet = GetWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
 
             Range sheetDimension = worksheet.UsedRange;
 
@@ -66,7 +66,7 @@ namespace CYVARO.RPA.Plugin.Excel
             // Keeps the copied range for PastRange, which pastes from this field rather than from
             // the clipboard; the range stays bound to its sheet and is not a snapshot of the
             // values.
-            LJDkX88shV = range;
+            selectionRange = range;
 
             // A single empty cell, or a block with no values at all, comes back as null, so the
             // caller receives an empty string instead of serialized JSON.
@@ -97,22 +97,22 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.PastRange(string workbook, string sheet, string column, string row)
         {
-            Range range = GetWorksheet(workbook, sheet).get_Range(column + row);
+            Range range = CheckWorksheetMembershipInWorkbook(workbook, sheet).get_Range(column + row);
 
             // Fails before pasting if CopyRange has not run in this instance, because there is
             // nothing stored to paste.
-            if (LJDkX88shV == null)
+            if (selectionRange == null)
             {
                 throw new PluginException("Not range has been copied ");
             }
 
-            LJDkX88shV.Copy(range);
+            selectionRange.Copy(range);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.DeleteDuplicates(string workbook, string sheet, string columns, string header, out string numRet)
         {
-            Worksheet worksheet = GetWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
 
             // The deleted count is the used-range row count before the removal minus the count
             // after, so removing 3 of 10 rows returns "3".
@@ -142,11 +142,11 @@ namespace CYVARO.RPA.Plugin.Excel
             // the sheet.
             if (string.IsNullOrWhiteSpace(columns) || columns.Contains("null"))
             {
-                GetWorksheet(workbook, sheet).Columns.ColumnWidth = width;
+                CheckWorksheetMembershipInWorkbook(workbook, sheet).Columns.ColumnWidth = width;
             }
             else
             {
-                GetWorksheet(workbook, sheet).get_Range(Utils.ConvertToArray(columns), Type.Missing).ColumnWidth = width;
+                CheckWorksheetMembershipInWorkbook(workbook, sheet).get_Range(Utils.ConvertToArray(columns), Type.Missing).ColumnWidth = width;
                 
             }
         }
@@ -158,25 +158,25 @@ namespace CYVARO.RPA.Plugin.Excel
             // sheet.
             if (string.IsNullOrWhiteSpace(rows) || rows.Contains("null"))
             {
-                GetWorksheet(workbook, sheet).Rows.RowHeight = height;
+                CheckWorksheetMembershipInWorkbook(workbook, sheet).Rows.RowHeight = height;
             }
             else
             {
-                GetWorksheet(workbook, sheet).get_Range(Utils.ConvertRowsToArray(rows), Type.Missing).RowHeight = height;
+                CheckWorksheetMembershipInWorkbook(workbook, sheet).get_Range(Utils.ConvertRowsToArray(rows), Type.Missing).RowHeight = height;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.SetCellBackground(string workbook, string sheet, string column, int row, string color)
         {
-            Range range = GetWorksheet(workbook, sheet).get_Range($"{column}{row}");
+            Range range = CheckWorksheetMembershipInWorkbook(workbook, sheet).get_Range($"{column}{row}");
             range.Interior.Color = Utils.GetColor(color);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.SetCellFont(string workbook, string sheet, string column, int row, string color)
         {
-            Range range = GetWorksheet(workbook, sheet).get_Range($"{column}{row}");
+            Range range = CheckWorksheetMembershipInWorkbook(workbook, sheet).get_Range($"{column}{row}");
             range.Font.Color = Utils.GetColor(color);
         }
 

@@ -20,19 +20,19 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.InsertPivotTable(string workbook, string rule)
         {
-            var wkb = XnCk9F91jX[workbook];
+            var wkb = wbDic[workbook];
             Worksheet wks = null;
             InPivotParameter parameters = JsonConvert.DeserializeObject<InPivotParameter>(rule);
             // The target sheet is created when it does not exist, so the pivot table always has
             // somewhere to go.
-            if (!WorkSheetExist(workbook, parameters.WorkSheet))
+            if (!IsWorksheetExists(workbook, parameters.WorkSheet))
             {
                 wks = wkb.Worksheets.Add();
                 wks.Name = parameters.WorkSheet;
             }
             else
             {
-                wks = GetSheetByName(workbook, parameters.WorkSheet);
+                wks = CheckWorksheetMembershipInWorkbook(workbook, parameters.WorkSheet);
             }
             // The same Version is passed to both the cache and the table, so the layout features
             // used below follow that version.
@@ -83,9 +83,9 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.InsertPivotView(string workbook, string rule)
         {
-            var wkb = XnCk9F91jX[workbook];
+            var wkb = wbDic[workbook];
             InPivotParameter parameters = JsonConvert.DeserializeObject<InPivotParameter>(rule);
-            var wks = GetSheetByName(workbook, parameters.WorkSheet);
+            var wks = CheckWorksheetMembershipInWorkbook(workbook, parameters.WorkSheet);
             // This builds only a pivot cache from the source data. No table is created and the
             // sheet lookup result is not used.
             wkb.PivotCaches().Create((XlPivotTableSourceType)parameters.SourceType, parameters.SourceData, Missing.Value);
@@ -95,7 +95,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.Filter(string workbook, string sheet, string column, string condition, string criteria, string on_header, out List<int> lineNum, out List<JArray> arrayRet)
         {
-            var worksheet = GetSheetByName(workbook, sheet);
+            var worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             var usedRange = worksheet.UsedRange;
             List<int> index = new List<int>();
             List<JArray> ret = new List<JArray>();
@@ -136,7 +136,7 @@ namespace CYVARO.RPA.Plugin.Excel
         {
             try
             {
-                var ATT = XnCk9F91jX[workbook];
+                var ATT = wbDic[workbook];
                 var arg = GetParObject(args);
                 // Application.Run takes the macro name first and then the arguments, so the array
                 // has one extra slot at the front.
@@ -216,7 +216,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.AutoFill(string workbook, string sheet, string sourceRange, string destination)
         {
-            Worksheet worksheet = GetSheetByName(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
 
             JObject jsrcRange = JObject.Parse(sourceRange);
             JObject jdesRange = JObject.Parse(destination);
@@ -228,7 +228,7 @@ namespace CYVARO.RPA.Plugin.Excel
             // With RowOrCol 0 the source is one cell built from RowIndex and RowNum. Otherwise it
             // is a rectangle whose opposite corner comes from ColIndex and ColNum.
             string range = rowOrCol == 0 ? $"{jsrcRange.Value<string>(Config.RowIndex)}{jsrcRange.Value<int>(Config.RowNum)}" : $"{jsrcRange.Value<string>(Config.RowIndex)}{jsrcRange.Value<int>(Config.RowNum)}:{jsrcRange.Value<string>(Config.ColIndex)}{jsrcRange.Value<int>(Config.ColNum)}";
-            if (!SetSheetRange(worksheet, range, out var srcRange))
+            if (!TryGetRange(worksheet, range, out var srcRange))
             {
                 throw new CYVARO.RPA.Driver.Bot.Exceptions.RobotException($"该表单中不存在指定的源范围单元格:{range}");
             }
@@ -276,7 +276,7 @@ namespace CYVARO.RPA.Plugin.Excel
                 // rectangle explicitly, and no distance or direction is read.
                 dstRange = $"{jdesRange.Value<string>(Config.RowIndex)}{jdesRange.Value<int>(Config.RowNum)}:{jdesRange.Value<string>(Config.ColIndex)}{jdesRange.Value<int>(Config.ColNum)}";
             }
-            if (!SetSheetRange(worksheet, dstRange, out var desRange))
+            if (!TryGetRange(worksheet, dstRange, out var desRange))
             {
                 throw new CYVARO.RPA.Driver.Bot.Exceptions.RobotException("该表单中不存在指定的目的范围单元格");
             }

@@ -16,7 +16,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.ReadCell(out string strCell, string workbook, string sheet, string column, string row)
         {
-            object returnData = SearchWorksheet(workbook, sheet).Range[column + row].Value;
+            object returnData = CheckWorksheetMembershipInWorkbook(workbook, sheet).Range[column + row].Value;
             if (returnData == null)
             {
                 // An empty cell reads as an empty string, not null.
@@ -32,7 +32,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.ReadRange(out string arrayRet, string workbook, string sheet, int startRow, string startColumn, int lastRow, string lastColumn, int type, string range)
         {
-            object returnValue = SearchRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Value;
+            object returnValue = SelectVisualRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Value;
 
             if (returnValue == null)
             {
@@ -82,7 +82,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.ReadRow(out string arrayRet, string workbook, string sheet, int rowIndex)
         {
-            Worksheet worksheet = SearchWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             Range _range = worksheet.UsedRange;
             // The row spans from column A to the last used column, so leading empty columns are
             // included. UsedRange.Column plus Columns.Count minus 1 gives that column: a used
@@ -119,7 +119,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.ReadColumn(out string arrayRet, string workbook, string sheet, string columnName)
         {
-            Worksheet worksheet = SearchWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             Range _range = worksheet.UsedRange;
             // The column spans from row 1 to the last used row, so leading empty rows are
             // included. A used range starting at row 3 with 5 rows ends at row 7.

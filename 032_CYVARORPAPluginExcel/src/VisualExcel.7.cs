@@ -12,8 +12,8 @@ namespace CYVARO.RPA.Plugin.Excel
         /// <summary>
         /// 获取<see cref="IExcel"/>的视觉实现类
         /// </summary>
-        public static IExcel Instance => fjWkZ0au8B.Value;
-        public static VisualExcel Context => fjWkZ0au8B.Value;
+        public static IExcel Instance => lazy.Value;
+        public static VisualExcel Context => lazy.Value;
 
         #region 当前视觉实现独立API
 
@@ -22,13 +22,13 @@ namespace CYVARO.RPA.Plugin.Excel
         /// </summary>
         public Action<string> SelectRuleCallback
         {
-            get => NMCkQ08vfC;
+            get => logger;
             set
             {
-                NMCkQ08vfC = value;
+                logger = value;
                 // Clearing the callback also drops the pending selection rule, so a later
                 // selection change runs nothing.
-                if (value == null) uu7kfbkH4U = null;
+                if (value == null) captureCallback = null;
             }
         }
         #endregion
@@ -36,7 +36,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.ReadRowCount(out string numRet, string workbook, string sheet,
             string range, string column)
         {
-            Worksheet o = GetWorksheet(workbook, sheet);
+            Worksheet o = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (range.Equals("条件区域"))
             {
                 Instance.ReadColumn(out var columnName, workbook, sheet, column);
@@ -72,7 +72,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.ReadColumnCount(out string numRet, string workbook, string sheet,
             string range, int row)
         {
-            Worksheet o = GetWorksheet(workbook, sheet);
+            Worksheet o = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (range.Equals("条件区域"))
             {
                 Instance.ReadRow(out var rowName, workbook, sheet, row);
@@ -106,7 +106,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.GetEmptyCell(out string firstCell, string workbook, string sheet, 
             string range, string column, int row)
         {
-            GetWorksheet(workbook, sheet);
+            CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (range.Equals("条件区域"))
             {
                 Instance.ReadRow(out var rowName, workbook, sheet, row);
@@ -130,7 +130,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.GetLastEmptyCell(out string lastCell, string workbook, string sheet, 
             string range, string column, int row)
         {
-            GetWorksheet(workbook, sheet);
+            CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (range.Equals("条件区域"))
             {
                 Instance.ReadRow(out var rowName, workbook, sheet, row);
@@ -155,7 +155,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.GetEditRange(string workbook, string sheet, 
             out int startRowNum, out string startColumn, out int endRowNum, out string endColumn)
         {
-            var All = GetWorksheet(workbook, sheet).UsedRange;
+            var All = CheckWorksheetMembershipInWorkbook(workbook, sheet).UsedRange;
             startRowNum = All.Row;
             startColumn = All.Column.ToNumberLetter();
             // UsedRange need not start at A1, so the end is offset from its start. For B3:D7, Row
@@ -170,7 +170,7 @@ namespace CYVARO.RPA.Plugin.Excel
             string range, string input, string replace, bool wholeWord, string matchRange,
             int outType, out string output)
         {
-            Worksheet o = GetWorksheet(workbook, sheet);
+            Worksheet o = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             StringBuilder outputStr = new StringBuilder();
             Range cells;
             var usedCells = o.UsedRange;
@@ -178,7 +178,7 @@ namespace CYVARO.RPA.Plugin.Excel
             {
                 case "指定区域":
                     var refer = range.SplitCellIndex();
-                    cells = rx3kWBhjl5(workbook, sheet, refer.Item2, refer.Item3,
+                    cells = SelectVisualRange(workbook, sheet, refer.Item2, refer.Item3,
                         refer.Item4, refer.Item5, refer.Item1, refer.Item6);
                     break;
                 case "所有列":
@@ -276,12 +276,12 @@ namespace CYVARO.RPA.Plugin.Excel
         {
             // The rule fires once. Both the rule and the callback are cleared after the first
             // selection change, so further changes are ignored until they are set again.
-            if (this.uu7kfbkH4U != null)
+            if (this.captureCallback != null)
             {
-                var output = this.uu7kfbkH4U(o as Worksheet, target);
+                var output = this.captureCallback(o as Worksheet, target);
                 this.SelectRuleCallback?.Invoke(output);
                 this.SelectRuleCallback = null;
-                this.uu7kfbkH4U = null;
+                this.captureCallback = null;
             }
         }
         private T GetPivotFieldValue<T>(PivotField o, string s)

@@ -19,11 +19,11 @@ namespace CYVARO.RPA.Plugin.Excel
 
             // Sheet indexes in the Worksheets collection start at 1, so the loop runs 1 through
             // Count.
-            for (int i = 1; i <= xworkbooks[id].Worksheets.Count; i++)
+            for (int i = 1; i <= wbDic[id].Worksheets.Count; i++)
             {
-                if (xworkbooks[id].Worksheets[i].Name.ToLower() == s.ToLower())
+                if (wbDic[id].Worksheets[i].Name.ToLower() == s.ToLower())
                 {
-                    return xworkbooks[id].Worksheets[i] as Worksheet;
+                    return wbDic[id].Worksheets[i] as Worksheet;
                 }
             }
 
@@ -59,7 +59,7 @@ namespace CYVARO.RPA.Plugin.Excel
             try
             {
                 // Index is 1-based; an out-of-range index is turned into a plugin error.
-                return xworkbooks[id].Worksheets[s] as Worksheet;
+                return wbDic[id].Worksheets[s] as Worksheet;
             }
             catch (Exception)
             {
@@ -69,11 +69,11 @@ namespace CYVARO.RPA.Plugin.Excel
 
         private int GetSheetIndex(string id, string s)
         {
-            for (int i = 1; i <= xworkbooks[id].Worksheets.Count; i++)
+            for (int i = 1; i <= wbDic[id].Worksheets.Count; i++)
             {
                 // Exact, case-sensitive match, unlike the lookup and existence checks; a name that
                 // differs only in case throws here.
-                if (xworkbooks[id].Worksheets[i].Name == s)
+                if (wbDic[id].Worksheets[i].Name == s)
                 {
                     return i;
                 }
@@ -84,7 +84,7 @@ namespace CYVARO.RPA.Plugin.Excel
 
         private bool IsWorksheetExists(string id, string s)
         {
-            return xworkbooks[id].Worksheets.OfType<Worksheet>().Any(x => x.Name.ToLower() == s.ToLower());
+            return wbDic[id].Worksheets.OfType<Worksheet>().Any(x => x.Name.ToLower() == s.ToLower());
         }
         #endregion
     }

@@ -14,7 +14,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.Loop(out string dicContent, string workbook, string sheet, int startRow, int endRow, string startColumn, string endColumn, int regionType)
         {
-            var ExSheet = GetActiveSheet(workbook, sheet);
+            var ExSheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             dicContent = null;
 
             switch (regionType)
@@ -196,12 +196,12 @@ namespace CYVARO.RPA.Plugin.Excel
                 excelApp.WindowState = XlWindowState.xlMaximized;
             }
             Workbook wb = excelApp.Workbooks.Add(Type.Missing);
-            // Saving at once fixes the workbook's path, so the key in _wbs matches wb.Path plus
+            // Saving at once fixes the workbook's path, so the key in wbDic matches wb.Path plus
             // wb.Name, which Save relies on.
             wb.SaveAs(result, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-            // _wbs and _xlapps share the full path as key and must be updated together.
-            _wbs[result] = wb;
-            _xlapps[result] = software;
+            // wbDic and workbookNameDic share the full path as key and must be updated together.
+            wbDic[result] = wb;
+            workbookNameDic[result] = software;
             workbook = result;
         }
 
@@ -258,8 +258,8 @@ namespace CYVARO.RPA.Plugin.Excel
                 }
             }
             // Both branches reach here with wb set, either found open or newly opened.
-            _wbs[file] = wb;
-            _xlapps[file] = software;
+            wbDic[file] = wb;
+            workbookNameDic[file] = software;
 
             workbook = file;
         }
@@ -272,11 +272,11 @@ namespace CYVARO.RPA.Plugin.Excel
             if (IsExistsWorkbook(file, out wb))
             {
                 workbook = file;
-                _wbs[file] = wb;
+                wbDic[file] = wb;
                 // The application type is guessed from the window caption, with anything not
                 // containing "WPS" treated as Microsoft Excel.
                 var soft = wb.Application.Caption ?? "Microsoft Excel";
-                _xlapps[file] = soft.Contains("WPS") ? "WPS" : "Microsoft Excel";
+                workbookNameDic[file] = soft.Contains("WPS") ? "WPS" : "Microsoft Excel";
             }
             else
             {
@@ -288,9 +288,9 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.Save(string workbook, string close)
         {
             // A path that was never opened, created or loaded is ignored without error.
-            if (_wbs.ContainsKey(workbook))
+            if (wbDic.ContainsKey(workbook))
             {
-                var wb = _wbs[workbook];
+                var wb = wbDic[workbook];
                 var file = Path.Combine(wb.Path, wb.Name);
                 // When the requested path equals the workbook's current location it is saved in
                 // place; otherwise it is written to that path.

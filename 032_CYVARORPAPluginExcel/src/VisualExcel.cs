@@ -91,7 +91,7 @@ namespace CYVARO.RPA.Plugin.Excel
                         Name = pivotField.Name,
                         Orientation = (int)pivotField.Orientation,
                         ShowAllItems = pivotField.ShowAllItems,
-                        Formula = this.GetValueSafe<string>(pivotField, "Formula"),
+                        Formula = this.GetPivotFieldValue<string>(pivotField, "Formula"),
                         Caption = pivotField.Caption
                     };
                     try
@@ -106,10 +106,10 @@ namespace CYVARO.RPA.Plugin.Excel
                     {
                         pivotFieldInfo.ObjDataJsons = new bool[] { };
                     }
-                    pivotFieldInfo.EnableMultiplePageItems = this.GetValueSafe<bool>(pivotField, "EnableMultiplePageItems");
-                    pivotFieldInfo.Calculation = this.GetValueSafe<int>(pivotField, "Calculation");
-                    pivotFieldInfo.Function = this.GetValueSafe<int?>(pivotField, "Function");
-                    pivotFieldInfo.NumberFromat = this.GetValueSafe<string>(pivotField, "NumberFormat");
+                    pivotFieldInfo.EnableMultiplePageItems = this.GetPivotFieldValue<bool>(pivotField, "EnableMultiplePageItems");
+                    pivotFieldInfo.Calculation = this.GetPivotFieldValue<int>(pivotField, "Calculation");
+                    pivotFieldInfo.Function = this.GetPivotFieldValue<int?>(pivotField, "Function");
+                    pivotFieldInfo.NumberFromat = this.GetPivotFieldValue<string>(pivotField, "NumberFormat");
 
                     info.RowFields.Add(pivotFieldInfo);
 
@@ -131,14 +131,14 @@ namespace CYVARO.RPA.Plugin.Excel
         {
             // The address is column letters followed by the row number, e.g. "B" and 7 give "B7".
             // Content is written as a string.
-            GetSheetCach(workbook, sheet).get_Range(column + row, Type.Missing).Cells.Value = content;
+            CheckWorksheetMembershipInWorkbook(workbook, sheet).get_Range(column + row, Type.Missing).Cells.Value = content;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void IExcel.WriteRow(string workbook, string sheet, string column, int row, string contents)
         {
             object[] items = contents.JsonConvertToArray("<item>", "</item>").ToObjectArray();
-            Microsoft.Office.Interop.Excel.Worksheet sheetCach = GetSheetCach(workbook, sheet);
+            Microsoft.Office.Interop.Excel.Worksheet sheetCach = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             // The end column is the start column's index plus the item count minus one, e.g.
             // column "C" (3) with 4 items ends at column 6. The array length must match the range
             // width, or cells are left blank or values are dropped.
@@ -149,7 +149,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void IExcel.DeleteRow(string workbook, string sheet, string mode, int row, int startRow, int lastRow, string rows)
         {
-            Microsoft.Office.Interop.Excel.Worksheet sheetCach = GetSheetCach(workbook, sheet);
+            Microsoft.Office.Interop.Excel.Worksheet sheetCach = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             // An unrecognized mode matches no case, so nothing is deleted.
             switch (mode)
             {
@@ -171,7 +171,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.WriteColumn(string workbook, string sheet, string column, int row, string contents)
         {
             object[] items = contents.JsonConvertToArray("<item>", "</item>").ToObjectArray();
-            Microsoft.Office.Interop.Excel.Worksheet sheetCach = GetSheetCach(workbook, sheet);
+            Microsoft.Office.Interop.Excel.Worksheet sheetCach = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             // Transpose turns the one-dimensional array, which Excel treats as a single row, into
             // a vertical block. The target range spans items.Length rows from row down, e.g. row 4
             // with 3 items fills rows 4 to 6.
