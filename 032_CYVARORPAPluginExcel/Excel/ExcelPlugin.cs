@@ -27,8 +27,14 @@ namespace CYVARO.RPA.Plugin.Excel
         /// <summary>Forgets a closed workbook.</summary>
         public void Remove(string key) => Workbooks.Remove(key);
 
-        /// <summary>The implementation holding the workbook; an unknown one goes to NonVisualExcel, whose own error answers.</summary>
-        private static IExcel Of(string workbook) => workbook != null && Workbooks.TryGetValue(workbook, out IExcel excel) ? excel : NonVisualExcel.Instance;
+        /// <summary>
+        /// The implementation holding the workbook (VisualExcel also under the new path a SaveAs gave
+        /// it); an unknown workbook goes to NonVisualExcel, whose own error answers.
+        /// </summary>
+        private static IExcel Of(string workbook) =>
+            workbook == null ? NonVisualExcel.Instance
+            : Workbooks.TryGetValue(workbook, out IExcel excel) ? excel
+            : VisualExcel.Context.Holds(workbook) ? VisualExcel.Instance : NonVisualExcel.Instance;
 
         public string GetExcelRule(string componentId) => VisualExcel.Instance.GetExcelRule(componentId);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
 using Microsoft.Office.Interop.Excel;
 
@@ -15,10 +16,16 @@ namespace CYVARO.RPA.Plugin.Excel
         /// </summary>
         private Application GetXlApp(string software) => software == "WPS" ? GetApp_WPS() : new Application();
 
-        /// <summary>在运行对象表中查找已打开的工作簿（按完整路径）。</summary>
+        /// <summary>
+        /// 按完整路径查找已打开的工作簿：先在本插件打开的工作簿中找，再到运行对象表中找。
+        /// </summary>
         private bool IsExistsWorkbook(string file, out Workbook wb)
         {
-            wb = null;
+            wb = wbDic.Values.FirstOrDefault(book => string.Equals(book.FullName, file, StringComparison.OrdinalIgnoreCase));
+            if (wb != null)
+            {
+                return true;
+            }
             if (GetRunningObjectTable(0, out IRunningObjectTable rot) != 0 || rot == null)
             {
                 return false;
@@ -36,6 +43,9 @@ namespace CYVARO.RPA.Plugin.Excel
             }
             return false;
         }
+
+        /// <summary>是否由本实现打开着该工作簿（另存为后工作簿换用新路径）。</summary>
+        internal bool Holds(string workbook) => wbDic.ContainsKey(workbook);
 
         /// <summary>在第 index 行插入 count 个整行。</summary>
         private void InsertRows(Worksheet sheet, int index, int count) =>

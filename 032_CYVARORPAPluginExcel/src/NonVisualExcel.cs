@@ -437,9 +437,8 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.Hide(string workbook, string sheet, string mode, string range, string rows, string columns)
         {
             Worksheet sheets = FindWorksheet(workbook, sheet);
-            // The visible flag comes only from comparing mode with "显示". Every other mode gives
-            // true.
-            bool visible = mode.Equals("显示") ? false : true;
+            // The visible flag comes only from comparing mode with "显示". Every other mode hides.
+            bool visible = mode.Equals("显示");
             // range "行" takes 1-based row numbers from rows. Anything else takes column letters
             // from columns.
             if (range.Equals("行"))
@@ -703,9 +702,10 @@ namespace CYVARO.RPA.Plugin.Excel
 
             if (list.Count > 0)
             {
-                // All marked indices are deleted in one call. The list is turned into a multi-row
-                // address first.
-                worksheet.Range[JsonConvert.SerializeObject(list).FromJsonArray()].Delete();//删除重复行删除行
+                // All marked indices are deleted in one call. The indices count from the first
+                // compared row, so each becomes its 1-based sheet row (index + start + 1) in the
+                // multi-row address.
+                worksheet.Range[JsonConvert.SerializeObject(list.Select(o => o + start + 1)).FromJsonArray()].Delete();//删除重复行删除行
             }
 
             // This is the number of rows deleted, as text. It is "0" when nothing matched.
@@ -1016,13 +1016,14 @@ namespace CYVARO.RPA.Plugin.Excel
                     used = this.InferRange(workbook, sheet, param.Item2, param.Item3, param.Item4, param.Item5, param.Item1, param.Item6);
                     break;
                 case "行":
-                    // Option "行" builds its address from column A to the last used column.
-                    used = worksheet["A:" + (cellArea.RightColumnIndex + 1).NumberToColumn() + ":"];
+                    // Option "行" treats range as a row number and scans that row from column A to
+                    // the last used column.
+                    used = worksheet[$"A{range}:{(cellArea.RightColumnIndex + 1).NumberToColumn()}{range}"];
                     break;
                 case "所有行数据":
-                    // Option "所有行数据" treats range as a column letter and scans it down to the last
-                    // used row.
-                    used = worksheet[$"{range}:{range}{cellArea.BottomRowIndex + 1}"];
+                    // Option "所有行数据" treats range as a column letter and scans it from row 1 down to
+                    // the last used row.
+                    used = worksheet[$"{range}1:{range}{cellArea.BottomRowIndex + 1}"];
                     break;
                 case "使用区域":
                     used = cellArea;
@@ -1032,7 +1033,7 @@ namespace CYVARO.RPA.Plugin.Excel
                     break;
             }
 
-            stringBuilder.Append("{");
+            stringBuilder.Append("[");
             List<string> pList = new List<string>();
             // Cells are visited in the range's enumeration order, so "第一个" stops at the first
             // match in that order.
@@ -1043,8 +1044,8 @@ namespace CYVARO.RPA.Plugin.Excel
                 if ((wholeWord && value.Equals(input)) || (!wholeWord && value.Contains(input)))
                 {
                     // With outType 0 each match is a quoted A1 address. Otherwise it is
-                    // [letter,row] with the letter unquoted. Both are wrapped in braces.
-                    pList.Add(outType == 0 ? $"\"{(cell.ColumnIndex + 1).NumberToColumn()}{cell.RowIndex + 1}\"" : $"[{(cell.ColumnIndex + 1).NumberToColumn()},{cell.RowIndex + 1}]");
+                    // ["letter",row]. The matches form a JSON array.
+                    pList.Add(outType == 0 ? $"\"{(cell.ColumnIndex + 1).NumberToColumn()}{cell.RowIndex + 1}\"" : $"[\"{(cell.ColumnIndex + 1).NumberToColumn()}\",{cell.RowIndex + 1}]");
                     if (mode == "替换")
                     {
                         ((CellRange)cell).SetValueFromText(value.Replace(input, replace));
@@ -1057,7 +1058,7 @@ namespace CYVARO.RPA.Plugin.Excel
                 }
             }
 
-            stringBuilder.Append(string.Join(",", pList) + "}");
+            stringBuilder.Append(string.Join(",", pList) + "]");
             output = stringBuilder.ToString();
         }
 

@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using WinRPA;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 using DevExpress.XtraPrinting;
 
 namespace CYVARO.RPA.Plugin.Excel

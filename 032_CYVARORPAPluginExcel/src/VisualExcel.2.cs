@@ -82,9 +82,9 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.Hide(string workbook, string sheet, string mode, string range, string rows, string columns)
         {
             Worksheet wsheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
-            // Any mode other than "Visible" makes flag false, and that false value is what gets
-            // assigned to Hidden.
-            bool flag = mode.Equals("Visible");
+            // Any mode other than "Visible" makes flag true, and that value is what gets assigned
+            // to Hidden, so "Visible" shows the rows or columns and every other mode hides them.
+            bool flag = !mode.Equals("Visible");
             if (range.Equals("行"))
             {
                 object[] array = rows.SplitWithStr();

@@ -122,7 +122,8 @@ namespace CYVARO.RPA.Plugin.Excel
                 if (ConditionJudgment(value, condition, list))
                 {
                     index.Add(row);
-                    ret.Add(new JArray(worksheet.Range[$"{colName}{row}:{colName}{row}", Missing.Value].Value[Missing.Value]));
+                    // The matching row from column A to the last used column.
+                    ret.Add(new JArray(worksheet.Range[$"A{row}:{colName}{row}", Missing.Value].Value[Missing.Value]));
                 }
                 row++;
             }

@@ -1,7 +1,8 @@
 using System;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using CYVARO.RPA.Plugin.Core;
-using CYVARO.RPA.WinAutomation;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 using Microsoft.Office.Interop.Excel;
 using Range = Microsoft.Office.Interop.Excel.Range;
 using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
@@ -100,7 +101,9 @@ namespace CYVARO.RPA.Plugin.Excel
             }
             else
             {
-                arrayRet = JsonHelper.SerializeObject(returnValue);
+                // The one-row or one-column block is written as a flat list, as NonVisualExcel
+                // does, so the counting and empty-cell commands can read it back.
+                arrayRet = JsonHelper.SerializeObject(((Array)returnValue).Cast<object>());
                 // Unquotes nested array text and then drops every backslash, which also removes
                 // backslashes that are part of cell values.
                 arrayRet = arrayRet.Replace("\"[", "[");
@@ -134,7 +137,7 @@ namespace CYVARO.RPA.Plugin.Excel
             }
             else
             {
-                arrayRet = JsonHelper.SerializeObject(returnValue);
+                arrayRet = JsonHelper.SerializeObject(((Array)returnValue).Cast<object>());
                 arrayRet = arrayRet.Replace("\"[", "[");
                 arrayRet = arrayRet.Replace("]\"", "]");
                 arrayRet = arrayRet.Replace("\\", "");

@@ -124,7 +124,7 @@ namespace CYVARO.RPA.Plugin.Excel
             // Adding 1 makes the index 1-based, and 0 means every entry is filled. In that case
             // the row after the last entry is used: 4 filled entries give row 5.
             var firstEmptyRowIndex = columnNameArr.FindIndex(s => string.IsNullOrEmpty(s)) + 1;
-            firstCell = "C" + (firstEmptyRowIndex == 0 ? columnNameArr.Count + 1 : firstEmptyRowIndex);
+            firstCell = column + (firstEmptyRowIndex == 0 ? columnNameArr.Count + 1 : firstEmptyRowIndex);
         }
 
         void IExcel.GetLastEmptyCell(out string lastCell, string workbook, string sheet, 
@@ -149,7 +149,7 @@ namespace CYVARO.RPA.Plugin.Excel
             // 0 means no empty entry and falls back to row 1. Otherwise the result is one past the
             // last empty entry.
             var lastEmptyRowIndex = columnNameArr.FindLastIndex(s => string.IsNullOrEmpty(s)) + 1;
-            lastCell = "C" + (lastEmptyRowIndex == 0 ? 1 : lastEmptyRowIndex + 1);
+            lastCell = column + (lastEmptyRowIndex == 0 ? 1 : lastEmptyRowIndex + 1);
         }
 
         void IExcel.GetEditRange(string workbook, string sheet, 
@@ -182,10 +182,12 @@ namespace CYVARO.RPA.Plugin.Excel
                         refer.Item4, refer.Item5, refer.Item1, refer.Item6);
                     break;
                 case "所有列":
-                    cells = o.Range["A:" + (usedCells.Columns.Count + usedCells.Column - 1).ToNumberLetter() + ":A"];
+                    // range is a row number: that row from column A to the last used column.
+                    cells = o.Range[$"A{range}:{(usedCells.Columns.Count + usedCells.Column - 1).ToNumberLetter()}{range}"];
                     break;
                 case "所有行":
-                    cells = o.Range[$"{range}{range}:{range}{usedCells.Rows.Count}"];
+                    // range is a column letter: that column from row 1 down.
+                    cells = o.Range[$"{range}1:{range}{usedCells.Rows.Count}"];
                     break;
                 default:
                     cells = usedCells;
@@ -202,8 +204,9 @@ namespace CYVARO.RPA.Plugin.Excel
                 // is enough.
                 if((wholeWord && cellValue.Equals(input)) || (!wholeWord && cellValue.Contains(input)))
                 {
-                    // outType 0 yields an address such as "B3". Any other value yields "[B,3]".
-                    result.Add(outType == 0 ? $"{cell.Column.ToNumberLetter()}{cell.Row}" : $"[{cell.Column.ToNumberLetter()},{cell.Row}]");
+                    // outType 0 yields an address such as "B3". Any other value yields ["B",3]. The
+                    // matches form a JSON array.
+                    result.Add(outType == 0 ? $"\"{cell.Column.ToNumberLetter()}{cell.Row}\"" : $"[\"{cell.Column.ToNumberLetter()}\",{cell.Row}]");
                     if(mode == "替换")
                     {
                         // Every occurrence of input in the cell is replaced, not only the first.

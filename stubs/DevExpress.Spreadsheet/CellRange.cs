@@ -36,7 +36,10 @@ namespace DevExpress.Spreadsheet
             _ = Areas;
         }
 
-        internal List<IXLRange> Areas => Sheet.Xl.Ranges(reference).ToList();
+        /// <summary>Each area with its corners in order ("F5:A1" is A1:F5, as in Excel).</summary>
+        internal List<IXLRange> Areas => reference.Split(',').Select(part => Sheet.Xl.Range(part).RangeAddress).Select(a => Sheet.Xl.Range(
+            Math.Min(a.FirstAddress.RowNumber, a.LastAddress.RowNumber), Math.Min(a.FirstAddress.ColumnNumber, a.LastAddress.ColumnNumber),
+            Math.Max(a.FirstAddress.RowNumber, a.LastAddress.RowNumber), Math.Max(a.FirstAddress.ColumnNumber, a.LastAddress.ColumnNumber))).ToList();
 
         private IXLRangeAddress First => Areas[0].RangeAddress;
 

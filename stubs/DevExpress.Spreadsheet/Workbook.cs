@@ -194,7 +194,8 @@ namespace DevExpress.Spreadsheet
 
         public void Remove(Worksheet sheet) => sheet.Xl.Delete();
 
-        public IEnumerator<Worksheet> GetEnumerator() => book.Xl.Worksheets.Select(w => new Worksheet(book, w)).ToList().GetEnumerator();
+        /// <summary>In tab order.</summary>
+        public IEnumerator<Worksheet> GetEnumerator() => book.Xl.Worksheets.OrderBy(w => w.Position).Select(w => new Worksheet(book, w)).ToList().GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
