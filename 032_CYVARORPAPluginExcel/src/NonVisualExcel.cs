@@ -193,7 +193,9 @@ namespace CYVARO.RPA.Plugin.Excel
                 case 2:
                     {
                         Dictionary<string, object[]> dic = new Dictionary<string, object[]>();
-                        CellRange cellRange = sourceWorksheet[startColumn + ":" + endColumn + (sourceUsedRange.RowCount)];
+                        // Case 2 takes the columns startColumn to endColumn from row 1 down to the
+                        // used row count.
+                        CellRange cellRange = sourceWorksheet[startColumn + "1:" + endColumn + (sourceUsedRange.RowCount)];
                         for (int i = 0; i < cellRange.ColumnCount; i++)
                         {
                             object[] objArray = new object[cellRange.RowCount];
