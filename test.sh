@@ -7,7 +7,7 @@ dotnet build CYVARO.RPA.sln -nologo -v q -clp:NoSummary
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 cd tests/CYVARO.RPA.Tests/bin/Debug/net48
 rc=0
-mono "$runner" CYVARO.RPA.Tests.dll -parallel none -noshadow -xml results.xml "$@" || rc=$?
+xvfb-run -a mono "$runner" CYVARO.RPA.Tests.dll -parallel none -noshadow -xml results.xml "$@" || rc=$?
 python3 - <<'PY'
 import xml.etree.ElementTree as ET
 a = ET.parse("results.xml").getroot().find("assembly")

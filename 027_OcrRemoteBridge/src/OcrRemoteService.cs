@@ -11,6 +11,7 @@ namespace OcrRemoteBridge
     using CYVARO.RPA.Plugin.OcrOffline.Utils;
     using CYVARO.RPA.WinAutomation.CommonUtility;
     using Validation;
+    using JMessage = CYVARO.RPA.JMessage;
 
     #pragma warning disable 1591
 

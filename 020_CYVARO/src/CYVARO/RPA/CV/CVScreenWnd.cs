@@ -144,8 +144,9 @@ namespace CYVARO.RPA.CV
             }
             else
             {
-                // Without a path, a unique file name is built in the working directory.
-                path = $@"CYNEVIO_Monitor_{Guid.NewGuid().ToString()}.png";
+                // Without a path, a unique file name is built in the working directory and kept in
+                // FilePath, which the capture flows read after the dialog closes.
+                path = FilePath = $@"CYNEVIO_Monitor_{Guid.NewGuid().ToString()}.png";
             }
             // A drag with zero width or height saves the whole screenshot instead of a region.
             if (cutX == CmoveX || cutY == CmoveY)
