@@ -1,31 +1,48 @@
-using System.Windows;
-using System.Windows.Controls;
+using System;
+using System.Drawing;
+using System.Windows.Forms;
 
 namespace CYVARO.RPA.WinAutomation.CommonUtility
 {
     /// <summary>
     /// The modal "please wait" window the CV calls show while a worker thread waits for the vision
-    /// service; the worker closes it through its Dispatcher. A WPF window: under Mono, which has no
-    /// PresentationFramework, the paths that show it are followed through the code.
+    /// service; the worker closes it through its Dispatcher. A WinForms window (the classes holding
+    /// it must load where WPF is absent, as under Mono), whose Dispatcher runs an action on the
+    /// window's own thread as a WPF window's does.
     /// </summary>
-    public class WaitingWnd : Window
+    public class WaitingWnd : Form
     {
         public WaitingWnd()
         {
-            Title = "WaitingWnd";
-            Width = 240;
-            Height = 80;
-            WindowStyle = WindowStyle.None;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            Topmost = true;
+            Text = "WaitingWnd";
+            FormBorderStyle = FormBorderStyle.None;
+            StartPosition = FormStartPosition.CenterScreen;
+            ClientSize = new Size(240, 80);
+            TopMost = true;
             ShowInTaskbar = false;
-            Content = new TextBlock
+            Controls.Add(new Label { Text = "正在识别，请稍候...", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter });
+            // The handle exists from the start, so a worker may hand over its action even before
+            // ShowDialog; the action runs once the dialog's message loop does.
+            CreateHandle();
+            Dispatcher = new WindowDispatcher(this);
+        }
+
+        public WindowDispatcher Dispatcher { get; }
+
+        public sealed class WindowDispatcher
+        {
+            private readonly Control window;
+
+            internal WindowDispatcher(Control window)
             {
-                Text = "正在识别，请稍候...",
-                HorizontalAlignment = HorizontalAlignment.Center,
-                VerticalAlignment = VerticalAlignment.Center
-            };
+                this.window = window;
+            }
+
+            /// <summary>Runs the action on the window's thread and waits for it.</summary>
+            public void Invoke(Action action)
+            {
+                window.Invoke(action);
+            }
         }
     }
 }
