@@ -9,6 +9,7 @@ namespace MSHTML
     /// </summary>
     [ComImport()]
     [Guid("305104BA-98B5-11CF-BB82-00AA00BDCE0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IDOMEvent
     {
         [MethodImpl(MethodImplOptions.InternalCall)]

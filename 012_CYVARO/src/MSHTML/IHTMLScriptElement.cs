@@ -6,6 +6,7 @@ namespace MSHTML
 {
     [ComImport]
     [Guid("3050F28B-98B5-11CF-BB82-00AA00BDCE0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLScriptElement
     {
         /// <summary>
