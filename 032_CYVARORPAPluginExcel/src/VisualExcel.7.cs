@@ -12,8 +12,8 @@ namespace CYVARO.RPA.Plugin.Excel
         /// <summary>
         /// 获取<see cref="IExcel"/>的视觉实现类
         /// </summary>
-        public static IExcel Instance => fjWkZ0au8B.Value;
-        public static VisualExcel Context => fjWkZ0au8B.Value;
+        public static IExcel Instance => lazy.Value;
+        public static VisualExcel Context => lazy.Value;
 
         #region 当前视觉实现独立API
 
@@ -22,13 +22,13 @@ namespace CYVARO.RPA.Plugin.Excel
         /// </summary>
         public Action<string> SelectRuleCallback
         {
-            get => NMCkQ08vfC;
+            get => logger;
             set
             {
-                NMCkQ08vfC = value;
+                logger = value;
                 // Clearing the callback also drops the pending selection rule, so a later
                 // selection change runs nothing.
-                if (value == null) uu7kfbkH4U = null;
+                if (value == null) captureCallback = null;
             }
         }
         #endregion
@@ -36,7 +36,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.ReadRowCount(out string numRet, string workbook, string sheet,
             string range, string column)
         {
-            Worksheet o = GetWorksheet(workbook, sheet);
+            Worksheet o = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (range.Equals("条件区域"))
             {
                 Instance.ReadColumn(out var columnName, workbook, sheet, column);
@@ -72,7 +72,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.ReadColumnCount(out string numRet, string workbook, string sheet,
             string range, int row)
         {
-            Worksheet o = GetWorksheet(workbook, sheet);
+            Worksheet o = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (range.Equals("条件区域"))
             {
                 Instance.ReadRow(out var rowName, workbook, sheet, row);
@@ -106,7 +106,7 @@ namespace CYVARO.RPA.Plugin.Excel
         void IExcel.GetEmptyCell(out string firstCell, string workbook, string sheet, 
             string range, string column, int row)
         {
-            GetWorksheet(workbook, sheet);
+            CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (range.Equals("条件区域"))
             {
                 Instance.ReadRow(out var rowName, workbook, sheet, row);
@@ -124,13 +124,13 @@ namespace CYVARO.RPA.Plugin.Excel
             // Adding 1 makes the index 1-based, and 0 means every entry is filled. In that case
             // the row after the last entry is used: 4 filled entries give row 5.
             var firstEmptyRowIndex = columnNameArr.FindIndex(s => string.IsNullOrEmpty(s)) + 1;
-            firstCell = "C" + (firstEmptyRowIndex == 0 ? columnNameArr.Count + 1 : firstEmptyRowIndex);
+            firstCell = column + (firstEmptyRowIndex == 0 ? columnNameArr.Count + 1 : firstEmptyRowIndex);
         }
 
         void IExcel.GetLastEmptyCell(out string lastCell, string workbook, string sheet, 
             string range, string column, int row)
         {
-            GetWorksheet(workbook, sheet);
+            CheckWorksheetMembershipInWorkbook(workbook, sheet);
             if (range.Equals("条件区域"))
             {
                 Instance.ReadRow(out var rowName, workbook, sheet, row);
@@ -149,13 +149,13 @@ namespace CYVARO.RPA.Plugin.Excel
             // 0 means no empty entry and falls back to row 1. Otherwise the result is one past the
             // last empty entry.
             var lastEmptyRowIndex = columnNameArr.FindLastIndex(s => string.IsNullOrEmpty(s)) + 1;
-            lastCell = "C" + (lastEmptyRowIndex == 0 ? 1 : lastEmptyRowIndex + 1);
+            lastCell = column + (lastEmptyRowIndex == 0 ? 1 : lastEmptyRowIndex + 1);
         }
 
         void IExcel.GetEditRange(string workbook, string sheet, 
             out int startRowNum, out string startColumn, out int endRowNum, out string endColumn)
         {
-            var All = GetWorksheet(workbook, sheet).UsedRange;
+            var All = CheckWorksheetMembershipInWorkbook(workbook, sheet).UsedRange;
             startRowNum = All.Row;
             startColumn = All.Column.ToNumberLetter();
             // UsedRange need not start at A1, so the end is offset from its start. For B3:D7, Row
@@ -170,7 +170,7 @@ namespace CYVARO.RPA.Plugin.Excel
             string range, string input, string replace, bool wholeWord, string matchRange,
             int outType, out string output)
         {
-            Worksheet o = GetWorksheet(workbook, sheet);
+            Worksheet o = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             StringBuilder outputStr = new StringBuilder();
             Range cells;
             var usedCells = o.UsedRange;
@@ -178,14 +178,16 @@ namespace CYVARO.RPA.Plugin.Excel
             {
                 case "指定区域":
                     var refer = range.SplitCellIndex();
-                    cells = rx3kWBhjl5(workbook, sheet, refer.Item2, refer.Item3,
+                    cells = SelectVisualRange(workbook, sheet, refer.Item2, refer.Item3,
                         refer.Item4, refer.Item5, refer.Item1, refer.Item6);
                     break;
                 case "所有列":
-                    cells = o.Range["A:" + (usedCells.Columns.Count + usedCells.Column - 1).ToNumberLetter() + ":A"];
+                    // range is a row number: that row from column A to the last used column.
+                    cells = o.Range[$"A{range}:{(usedCells.Columns.Count + usedCells.Column - 1).ToNumberLetter()}{range}"];
                     break;
                 case "所有行":
-                    cells = o.Range[$"{range}{range}:{range}{usedCells.Rows.Count}"];
+                    // range is a column letter: that column from row 1 down.
+                    cells = o.Range[$"{range}1:{range}{usedCells.Rows.Count}"];
                     break;
                 default:
                     cells = usedCells;
@@ -202,8 +204,9 @@ namespace CYVARO.RPA.Plugin.Excel
                 // is enough.
                 if((wholeWord && cellValue.Equals(input)) || (!wholeWord && cellValue.Contains(input)))
                 {
-                    // outType 0 yields an address such as "B3". Any other value yields "[B,3]".
-                    result.Add(outType == 0 ? $"{cell.Column.ToNumberLetter()}{cell.Row}" : $"[{cell.Column.ToNumberLetter()},{cell.Row}]");
+                    // outType 0 yields an address such as "B3". Any other value yields ["B",3]. The
+                    // matches form a JSON array.
+                    result.Add(outType == 0 ? $"\"{cell.Column.ToNumberLetter()}{cell.Row}\"" : $"[\"{cell.Column.ToNumberLetter()}\",{cell.Row}]");
                     if(mode == "替换")
                     {
                         // Every occurrence of input in the cell is replaced, not only the first.
@@ -276,12 +279,12 @@ namespace CYVARO.RPA.Plugin.Excel
         {
             // The rule fires once. Both the rule and the callback are cleared after the first
             // selection change, so further changes are ignored until they are set again.
-            if (this.uu7kfbkH4U != null)
+            if (this.captureCallback != null)
             {
-                var output = this.uu7kfbkH4U(o as Worksheet, target);
+                var output = this.captureCallback(o as Worksheet, target);
                 this.SelectRuleCallback?.Invoke(output);
                 this.SelectRuleCallback = null;
-                this.uu7kfbkH4U = null;
+                this.captureCallback = null;
             }
         }
         private T GetPivotFieldValue<T>(PivotField o, string s)
