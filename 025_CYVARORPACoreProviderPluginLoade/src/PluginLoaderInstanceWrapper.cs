@@ -2,7 +2,6 @@ using System;
 
 using System.Collections.Concurrent;
 using CYVARO.RPA.Core.Log;
-using CYVARO.RPA.PluginLoader;
 using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Core.Provider.PluginLoaderProvider.Command;
 using Newtonsoft.Json;
@@ -18,6 +17,9 @@ using System.Windows.Interop;
 
 namespace CYVARO.RPA.Core.Provider.PluginLoaderProvider
 {
+    // Inside the namespace, so PluginLoader names the class before the namespace CYVARO.RPA.PluginLoader.
+    using CYVARO.RPA.PluginLoader;
+
     /// <summary>
     /// Wraps one shared PluginLoader for a package path; derives from MarshalByRefObject so it can
     /// be used across an application domain boundary.
