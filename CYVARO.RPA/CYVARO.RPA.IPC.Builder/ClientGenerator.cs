@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
@@ -131,9 +132,11 @@ namespace CYVARO.RPA.IPC.Builder
                 if (Environment.OSVersion.Platform != PlatformID.Unix)
                     return true;
                 var pipeName = factory.Endpoint.Address.Uri.LocalPath.Substring(1).Replace('/', '\\');
-                var path = Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName);
+                var fileName = "CoreFxPipe_" + pipeName;
                 var deadline = DateTime.UtcNow.AddMilliseconds(PipeWaitMilliseconds);
-                while (!File.Exists(path))
+                // Listed, not tested with File.Exists: MONO_IOMAP would read the backslash in the
+                // name as a folder separator.
+                while (!Directory.EnumerateFileSystemEntries(Path.GetTempPath(), "CoreFxPipe_*").Any(e => e.EndsWith("/" + fileName)))
                 {
                     if (DateTime.UtcNow > deadline)
                         return false;
