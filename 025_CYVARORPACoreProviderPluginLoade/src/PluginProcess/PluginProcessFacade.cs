@@ -17,7 +17,7 @@ namespace CYVARO.RPA.Core.Provider.PluginLoaderProvider.PluginProcess
     /// (the pipe root plus its process id). The monitor starts it again when it is gone; a
     /// restart stops the current process and leaves the new start to the monitor.
     /// </summary>
-    public class PluginProcessFacade
+    public class PluginProcessFacade : IDisposable
     {
         private const string StatusKey = "PluginServicesStatus";
         private readonly ILogger m_Logger;
@@ -94,6 +94,15 @@ namespace CYVARO.RPA.Core.Provider.PluginLoaderProvider.PluginProcess
 
         public void TimeOutRestart()
         {
+            StopProcess();
+        }
+
+        /// <summary>
+        /// Stops watching the plugin process and ends it (the core server shuts down).
+        /// </summary>
+        public void Dispose()
+        {
+            m_Monitor.StopLiveMonitor();
             StopProcess();
         }
 
