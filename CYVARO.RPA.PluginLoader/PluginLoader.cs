@@ -91,9 +91,7 @@ namespace CYVARO.RPA.PluginLoader
                     .FirstOrDefault();
                 if (method == null)
                     return Error($"插件[{pluginName}]动作[{action}]的参数不匹配：{jsonParam}");
-                var values = method.GetParameters()
-                    .Select(p => Find(args, p.Name)?.ToObject(p.ParameterType) ?? p.DefaultValue)
-                    .ToArray();
+                var values = method.GetParameters().Select(p => Bind(Find(args, p.Name), p)).ToArray();
                 if (!method.IsStatic && package.Instance == null)
                     package.Instance = Activator.CreateInstance(type);
                 var result = method.Invoke(method.IsStatic ? null : package.Instance, values);
@@ -143,6 +141,19 @@ namespace CYVARO.RPA.PluginLoader
         private static JToken Find(JObject args, string name)
         {
             return args.GetValue(name, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The JSON value as the parameter's type; an object or array given for a string
+        /// parameter is passed as its JSON text. A missing value gives the parameter's default.
+        /// </summary>
+        private static object Bind(JToken value, ParameterInfo parameter)
+        {
+            if (value == null)
+                return parameter.DefaultValue;
+            if (parameter.ParameterType == typeof(string) && (value.Type == JTokenType.Object || value.Type == JTokenType.Array))
+                return value.ToString(Formatting.None);
+            return value.ToObject(parameter.ParameterType);
         }
 
         private static string Error(string message)

@@ -3,6 +3,7 @@ using CYVARO.RPA.WinAutomation.CommonUtility;
 using CYVARO.RPA.Plugin.GUI.Commons;
 using System.Runtime.CompilerServices;
 using CYVARO.RPA.Plugin.Core.Commons;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 namespace CYVARO.RPA.Plugin.Windows
 {
     public partial class WinSelectorItemProperty : SelectorItemProperty

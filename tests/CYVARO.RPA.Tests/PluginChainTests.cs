@@ -141,11 +141,21 @@ namespace CYVARO.RPA.Tests
         [InlineData("instance")]
         [InlineData("appdomain")]
         [InlineData("process")]
-        public void RunPlugin_RunsAnActionOfThePackageThroughEachProvider(string kind)
+        public void RunPlugin_RunsTheDatabasePackagesConnectionTestOnAnSQLiteFileThroughEachProvider(string kind)
         {
-            var run = Start(Path.Combine(Bin, "RunPlugin.exe"), $"{kind} \"{Packages}\" TestPlugin Echo \"{{\\\"text\\\":\\\"你好 {kind}\\\"}}\"");
-            Assert.Equal(0, run.code);
-            Assert.Equal($"你好 {kind}", LastLine(run.output));
+            var file = Path.Combine(Path.GetTempPath(), $"h5-{kind}-{Guid.NewGuid():N}.db");
+            var json = "{\\\"dbtype\\\":4,\\\"connectStr\\\":{\\\"Filepath\\\":\\\"" + file + "\\\"}}";
+            try
+            {
+                var run = Start(Path.Combine(Bin, "RunPlugin.exe"), $"{kind} \"{Path.Combine(Root, "out/packages")}\" Database TestDbConnection \"{json}\"");
+                Assert.Equal(0, run.code);
+                Assert.Equal(1, JObject.Parse(LastLine(run.output))["status"].Value<int>());
+                Assert.True(File.Exists(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using CYVARO.RPA.Plugin.GUI.Commons;
 using Newtonsoft.Json;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using CYVARO.RPA.Plugin.Core.Commons;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 
 namespace CYVARO.RPA.Plugin.CV
 {
