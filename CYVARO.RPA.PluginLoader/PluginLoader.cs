@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using CYVARO.RPA.Plugin.Core;
+using CYVARO.RPA.Plugin.WebBrowser;
+using CYVARO.RPA.WebBrowser.Common;
 using CYVARO.RPA.PluginLoader.MessageService;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json;
@@ -16,7 +18,9 @@ namespace CYVARO.RPA.PluginLoader
     /// Version, Assembly, EntryType) and runs their actions: Run(pluginName, action, json) calls
     /// the public method action of the plugin's EntryType instance, binding the JSON object's
     /// properties to its parameters by name. A failure is answered, not thrown, as a JMessage with
-    /// Code 1. A MarshalByRefObject, so it can be called from another AppDomain.
+    /// Code 1. Each package's assembly also goes to InstanceManager, and its browser drivers to
+    /// WebBrowserManager.Info.ActionBase. A MarshalByRefObject, so it can be called from another
+    /// AppDomain.
     /// </summary>
     public class PluginLoader : MarshalByRefObject
     {
@@ -60,6 +64,7 @@ namespace CYVARO.RPA.PluginLoader
                             package.EntryAssembly = LoadAssembly(package);
                             m_Plugins[package.Name] = package;
                             InstanceManager.AddPlugin(package.Name, package.EntryAssembly);
+                            AddBrowserActions(package.EntryAssembly);
                             NLogger.Default.Info($"插件[{package.Name} {package.Version}]已加载");
                         }
                         catch (Exception ex)
@@ -159,6 +164,23 @@ namespace CYVARO.RPA.PluginLoader
         private static string Error(string message)
         {
             return JsonConvert.SerializeObject(new Core.JMessage { Code = 1, Message = message, Info = "" });
+        }
+
+        /// <summary>
+        /// One instance of each browser driver (IActionBase) of the assembly for BrowserAction.
+        /// </summary>
+        private static void AddBrowserActions(Assembly assembly)
+        {
+            var drivers = WebBrowserManager.Info.ActionBase;
+            foreach (var type in assembly.GetExportedTypes().Where(t => typeof(IActionBase).IsAssignableFrom(t)
+                         && t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+            {
+                lock (drivers)
+                {
+                    if (drivers.All(d => d.GetType() != type))
+                        drivers.Add((IActionBase)Activator.CreateInstance(type));
+                }
+            }
         }
 
         /// <summary>

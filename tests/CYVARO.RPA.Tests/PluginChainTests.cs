@@ -163,6 +163,7 @@ namespace CYVARO.RPA.Tests
         {
             var loader = new PluginLoader.PluginLoader();
             Assert.Equal(true, loader.Init(Packages, ""));
+            Assert.Equal("TestSdk", CYVARO.RPA.Plugin.Core.InstanceManager.GetAbility<object>("TestPlugin.TestSdk").GetType().Name);
 
             var noPlugin = JObject.Parse(loader.Run("Nope", "Echo", "{}"));
             Assert.Equal(1, noPlugin["Code"].Value<int>());
