@@ -21,20 +21,21 @@ namespace CYVARO.RPA.Tests
     public sealed class XServer : IDisposable
     {
         private readonly Process process;
+        private readonly string display = Environment.GetEnvironmentVariable("DISPLAY");
 
         public XServer()
         {
-            var display = Enumerable.Range(150, 100).First(n => !File.Exists($"/tmp/.X{n}-lock") && !File.Exists($"/tmp/.X11-unix/X{n}"));
-            process = Process.Start(new ProcessStartInfo("Xvfb", $":{display} -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false });
-            SpinWait.SpinUntil(() => File.Exists($"/tmp/.X11-unix/X{display}"), 10000);
-            Environment.SetEnvironmentVariable("DISPLAY", $":{display}");
-            Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
+            var free = Enumerable.Range(150, 100).First(n => !File.Exists($"/tmp/.X{n}-lock") && !File.Exists($"/tmp/.X11-unix/X{n}"));
+            process = Process.Start(new ProcessStartInfo("Xvfb", $":{free} -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false });
+            SpinWait.SpinUntil(() => File.Exists($"/tmp/.X11-unix/X{free}"), 10000);
+            Environment.SetEnvironmentVariable("DISPLAY", $":{free}");
         }
 
         public void Dispose()
         {
             if (!process.HasExited) process.Kill();
             process.WaitForExit(5000);
+            Environment.SetEnvironmentVariable("DISPLAY", display);
         }
     }
 
