@@ -28,6 +28,7 @@ namespace CYVARO.RPA.PluginLoader
         private readonly List<string> m_ProbeDirectories = new List<string>();
         private SendMessageDelegate m_SendMessage;
         private PostMessageDelegate m_PostMessage;
+        private bool m_IsReStart;
 
         public PluginLoader()
         {
@@ -37,11 +38,9 @@ namespace CYVARO.RPA.PluginLoader
 
         public bool IsInitialized { get; private set; }
 
-        public bool IsReStart { get; private set; }
-
         public void SetIsReStart(bool isReStart)
         {
-            IsReStart = isReStart;
+            m_IsReStart = isReStart;
         }
 
         /// <summary>
@@ -49,7 +48,7 @@ namespace CYVARO.RPA.PluginLoader
         /// </summary>
         public object Init(string packagePath, string installDirPath)
         {
-            NLogger.Default.Info($"PluginLoader Init: {packagePath}");
+            NLogger.Default.Info($"PluginLoader Init: {packagePath}, IsReStart={m_IsReStart}");
             if (Directory.Exists(packagePath))
             {
                 foreach (var dir in new DirectoryInfo(packagePath).GetDirectories())

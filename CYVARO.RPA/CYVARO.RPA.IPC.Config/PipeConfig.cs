@@ -31,7 +31,7 @@ namespace CYVARO.RPA.IPC.Config
     /// </summary>
     public class PipeConfig : IServiceConfig
     {
-        public const string BaseAddress = "net.pipe://localhost/SZ_RPAService/";
+        private const string BaseAddress = "net.pipe://localhost/SZ_RPAService/";
 
         /// <summary>
         /// Settings of the browser plugins' service calls.

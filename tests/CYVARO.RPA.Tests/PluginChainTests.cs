@@ -180,7 +180,8 @@ namespace CYVARO.RPA.Tests
         public async Task SetParam_SavesTheTokenInTokenJson_AndANewLoaderGetsItBack()
         {
             var cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "h5-token-" + Guid.NewGuid().ToString("N"))).FullName;
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "h5-token-" + Guid.NewGuid().ToString("N"))).FullName;
+            Environment.CurrentDirectory = folder;
             try
             {
                 var logger = new ListLogger();
@@ -198,6 +199,7 @@ namespace CYVARO.RPA.Tests
             finally
             {
                 Environment.CurrentDirectory = cwd;
+                Directory.Delete(folder, true);
             }
         }
 
@@ -205,7 +207,8 @@ namespace CYVARO.RPA.Tests
         public async Task ProcessProvider_ATimeoutRestartsThePluginProcess_WhichGetsTheTokenBack()
         {
             var cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "h5-timeout-" + Guid.NewGuid().ToString("N"))).FullName;
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "h5-timeout-" + Guid.NewGuid().ToString("N"))).FullName;
+            Environment.CurrentDirectory = folder;
             var logger = new ListLogger();
             var broker = new MessageBroker();
             var server = new IPCServer(new IPCService(logger, broker));
@@ -229,6 +232,7 @@ namespace CYVARO.RPA.Tests
                 facade.Dispose();
                 server.Close();
                 Environment.CurrentDirectory = cwd;
+                Directory.Delete(folder, true);
             }
         }
 
