@@ -144,9 +144,6 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         /// <summary>The text converted to T, e.g. "true".As&lt;bool&gt;().</summary>
         public static T As<T>(this string value) => (T)Convert.ChangeType(value, typeof(T));
 
-        /// <summary>Rounded to the nearest int.</summary>
-        public static int ToInt(this double value) => Convert.ToInt32(value);
-
         /// <summary>A random point inside the rectangle.</summary>
         public static Point GetRandomPoint(this Rectangle rect)
         {

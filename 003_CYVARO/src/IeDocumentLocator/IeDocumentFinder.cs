@@ -15,6 +15,7 @@ using CYVARO.RPA.Plugin.Core;
 using System.Linq;
 using CYVARO.RPA.Plugin.IE.Core;
 using CYVARO.RPA.Plugin.Core.CompareMode;
+using CYVARO.RPA;
 #endregion Using namespace
 using CYVARO.RPA.WinAutomation.CommonUtility;
 

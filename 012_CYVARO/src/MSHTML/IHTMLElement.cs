@@ -19,6 +19,7 @@ namespace MSHTML
         [DispId(-2147417086)] string innerHTML { [return: MarshalAs(UnmanagedType.BStr)] get; }
         [DispId(-2147417078)] bool isTextEdit { get; }
         [DispId(-2147417075)] dynamic children { get; }
+        [DispId(-2147417093)] void scrollIntoView([In, Optional, MarshalAs(UnmanagedType.Struct)] object varargStart);
 
         /// <summary>
         /// These DispIds are the fixed dispatch ids for the id and innerText properties.

@@ -29,6 +29,9 @@ namespace CYVARO.RPA.IE
             void QueryService([In] ref Guid guidService, [In] ref Guid riid, [Out][MarshalAs(UnmanagedType.Interface)] out object ppvObject);
         }
 
+        [Guid("00000114-0000-0000-C000-000000000046")]
+        [ComImport]
+        [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
         public interface IOleWindow
         {
             void GetWindow([Out] out IntPtr phwnd);
@@ -59,7 +62,7 @@ namespace CYVARO.RPA.IE
 
         private string _title;
 
-        private WebBrowser _wBrowser;
+        private SHDocVw.WebBrowser _wBrowser;
 
         private HTMLDocument _document;
 
@@ -187,7 +190,7 @@ namespace CYVARO.RPA.IE
             }
         }
 
-        public WebBrowser wBrowser
+        public SHDocVw.WebBrowser wBrowser
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
@@ -387,7 +390,7 @@ namespace CYVARO.RPA.IE
                         string text2 = item.LocationURL.Replace('\\', ' ').Replace('/', ' ').Replace(wpc2K5BlyDiQWt5disG.pxU5MIBfVylGG5pNjwM.twngEIxItv(8126), "");
                         if (text == text2)
                         {
-                            iEBrowser.wBrowser = (object)item as WebBrowser;
+                            iEBrowser.wBrowser = (object)item as SHDocVw.WebBrowser;
                             break;
                         }
                     }
@@ -420,7 +423,7 @@ namespace CYVARO.RPA.IE
                         {
                             Thread.Sleep(100);
                         }
-                        iEBrowser.wBrowser = internetExplorer as WebBrowser;
+                        iEBrowser.wBrowser = internetExplorer as SHDocVw.WebBrowser;
                     }
                     catch (Exception)
                     {
@@ -731,7 +734,7 @@ namespace CYVARO.RPA.IE
                                 // work from Document alone.
                                 serviceProvider.QueryService(ref SID_SWebBrowserApp, ref IID_IWebBrowser2, out var ppvObject2);
                                 wBrowser2 = (ppvObject2 as IWebBrowser2);
-                                wBrowser = (wBrowser2 as WebBrowser);
+                                wBrowser = (wBrowser2 as SHDocVw.WebBrowser);
                                 int hWND = wBrowser2.HWND;
                                 Document = (wBrowser.Document as HTMLDocument);
                                 DocumentORG = Document;

@@ -19,13 +19,12 @@ using MSHTML;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Pairs;
-using Scripting;
 using SHDocVw;
 using Wrappers;
 
 namespace CYVARO.RPA.Plugin.IE
 {
-    public class IEAction : AbActionBase
+    public partial class IEAction : AbActionBase
     {
         private List<IWebBrowser2> ieInstances;
         private IWebBrowser2 m_wb;

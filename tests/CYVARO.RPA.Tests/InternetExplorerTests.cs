@@ -1,0 +1,82 @@
+using System.IO;
+using System.Reflection;
+using System.Text;
+using CYVARO.RPA.IE;
+using CYVARO.RPA.Plugin.IE.Core;
+using HtmlAgilityPack;
+using Xunit;
+
+namespace CYVARO.RPA.Tests
+{
+    /// <summary>
+    /// The IE jobs that need no IE: title and pattern normalising (008 RegMatchTextChange), URL matching
+    /// (020 SwitchIEWebbrowser.DoCheckURL), the selector-to-CSS step of the selector engine (003
+    /// Utils.ConvertCssSelector) and the HtmlAgilityPack node path (020 NodePathBuilder).
+    /// </summary>
+    public class InternetExplorerTests
+    {
+        [Fact]
+        public void IeTitlesLoseTheBrowserSuffixOnceAndPatternsKeepOnlyDotStar()
+        {
+            // The IEFrame caption of IE 9-11 and of IE 7-8, as SwitchIEWebbrowser reads it.
+            string title = "百度一下，你就知道 - Internet Explorer";
+            RegMatchTextChange.DoChangeTitleIE(ref title);
+            Assert.Equal("百度一下，你就知道", title);
+            RegMatchTextChange.DoChangeTitleIE(ref title);
+            Assert.Equal("百度一下，你就知道", title);
+
+            StringBuilder caption = new StringBuilder("About - Windows Internet Explorer");
+            RegMatchTextChange.DoChangeBuildStringTitleIE(ref caption);
+            Assert.Equal("About", caption.ToString());
+
+            string pattern = "a(b)+c*d.*e.";
+            RegMatchTextChange.ChangeText(ref pattern);
+            Assert.Equal("a b  c d.*e ", pattern);
+            StringBuilder builder = new StringBuilder("a(b)+c*d.*e.");
+            RegMatchTextChange.ChangeStringBuildText(ref builder);
+            Assert.Equal(pattern, builder.ToString());
+        }
+
+        [Fact]
+        public void UrlsMatchWithoutSchemeAndTrailingSlashOrAsPattern()
+        {
+            SwitchIEWebbrowser switcher = new SwitchIEWebbrowser();
+            Assert.True(switcher.DoCheckURL("https://www.baidu.com", "http://WWW.baidu.com/"));
+            Assert.True(switcher.DoCheckURL("www.baidu.com", "https://www.baidu.com/index.html"));
+            Assert.False(switcher.DoCheckURL("https://www.baidu.com/s", "https://www.bing.com/"));
+        }
+
+        [Fact]
+        public void SelectorBecomesCssWithInnerTextApart()
+        {
+            string selector = @"[
+              {""Type"":""normal"",""Name"":""div"",""Props"":[{""Name"":""id"",""Value"":""main"",""Pattern"":""="",""Accurate"":""true""},
+                                                        {""Name"":""class"",""Value"":""box"",""Pattern"":""="",""Accurate"":""false""}]},
+              {""Type"":""normal"",""Name"":""a"",""Props"":[{""Name"":""index"",""Value"":""2"",""Pattern"":""="",""Accurate"":""true""},
+                                                      {""Name"":""class"",""Value"":""x  y"",""Pattern"":""="",""Accurate"":""true""},
+                                                      {""Name"":""innerText"",""Value"":""下载"",""Pattern"":""="",""Accurate"":""true""},
+                                                      {""Name"":""href"",""Value"":""/d"",""Pattern"":""="",""Accurate"":""true""}]}]";
+            string innerText;
+            string css = Utils.ConvertCssSelector(selector, out innerText);
+            Assert.Equal("div#main a:nth-of-type(2)[class=\"x y\"][href=\"/d\"]", css);
+            Assert.Equal("下载", innerText);
+        }
+
+        [Fact]
+        public void NodePathOfAnHtmlFileCountsSameNamedSiblings()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cyvaro_nodepath.html");
+            File.WriteAllText(file, "<html><body><div id=\"main\"><ul><li>a</li><li>b</li></ul></div></body></html>");
+            HtmlDocument document = new HtmlDocument();
+            document.Load(file);
+            HtmlNode second = document.DocumentNode.SelectSingleNode("//li[2]");
+
+            MethodInfo getNodePath = typeof(SwitchIEWebbrowser).Assembly.GetType("NodePaths.NodePathBuilder")
+                .GetMethod("GetNodePath", BindingFlags.Public | BindingFlags.Static);
+            // The separator and the index and id formats come from the hidden string table, whose
+            // stand-in gives back their numbers: separator 6418, index suffix 22722, id segment 22710.
+            Assert.Equal("#document6418html6418body6418div6418ul6418li22722", getNodePath.Invoke(null, new object[] { second, false }));
+            Assert.Equal("#document6418html6418body6418227106418ul6418li22722", getNodePath.Invoke(null, new object[] { second, true }));
+        }
+    }
+}
