@@ -332,9 +332,10 @@ namespace CYVARO.RPA
 
             try
             {  
-                // The match is exact and case-sensitive. Only "ie" goes through AutomationGuiNode,
-                // and on that path the URL and list description are ignored.
-                if (browserType == "ie")
+                // The match is exact and case-sensitive. Only "ie" goes to the IE capture form
+                // (CaptureInterface); every other browser goes through AutomationGuiNode, and on that
+                // path the URL and list description are ignored.
+                if (browserType != "ie")
                 { 
                     return AutomationGuiNode.GetCaptureJSON(strJSFile);
                 }
@@ -360,8 +361,9 @@ namespace CYVARO.RPA
 
             try
             {  
-                // Same routing as StartConfig. On the "ie" path strJSFile and strUrl are not used.
-                if (browserType == "ie")
+                // Same routing as StartConfig. On the AutomationGuiNode path strJSFile and strUrl are
+                // not used.
+                if (browserType != "ie")
                 { 
                     return AutomationGuiNode.QuerySelectorValue(strRule);
                 }
