@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -60,6 +61,24 @@ namespace CYVARO.RPA.Tests
             string css = Utils.ConvertCssSelector(selector, out innerText);
             Assert.Equal("div#main a:nth-of-type(2)[class=\"x y\"][href=\"/d\"]", css);
             Assert.Equal("下载", innerText);
+        }
+
+        [Fact]
+        public void LoaderRunsTheIePackageOnIEAction()
+        {
+            // The build's IE package (out/packages/IE: plugin.json naming IEAction in CYVARO.RPA.dll),
+            // alone in a package root, loaded as the core server's provider loads it.
+            string build = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../out/packages/IE/plugin.json"));
+            string root = Path.Combine(Path.GetTempPath(), "cyvaro_ie_packages");
+            Directory.CreateDirectory(Path.Combine(root, "IE"));
+            File.Copy(build, Path.Combine(root, "IE", "plugin.json"), true);
+
+            var loader = new CYVARO.RPA.PluginLoader.PluginLoader();
+            loader.Init(root, AppDomain.CurrentDomain.BaseDirectory);
+            // BrowserAction picks a driver by its GuiType's name: eGuiType.IE (11) for "IE".
+            Assert.Equal("{\"GuiType\":11}", loader.Run("IE", "GetActionBase", "{\"args\":{\"browserType\":\"IE\"}}"));
+            // No IE window here: the acquired tab does not exist.
+            Assert.Equal("false", loader.Run("IE", "IsExistTab", "{}"));
         }
 
         [Fact]
