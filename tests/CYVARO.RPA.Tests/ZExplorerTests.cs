@@ -175,3 +175,96 @@ namespace CYVARO.RPA.Tests
         }
     }
 }
+
+namespace CYVARO.RPA.Tests
+{
+    using System.Threading.Tasks;
+    using CYVARO.RPA.Core.Provider.PluginLoaderProvider;
+    using CYVARO.RPA.Core.Provider.PluginLoaderProvider.Command;
+
+    /// <summary>
+    /// The ZExplorer plugin (019) on its package out/packages/ZExplorer, run as the core server runs it.
+    /// The plugin starts ZExplorer.exe from its own program folder: RunPlugin's folder (where the plugin
+    /// process runs) and the tests' folder (the in-process provider) both hold it.
+    /// </summary>
+    public class ZExplorerPluginTests : IClassFixture<XServer>
+    {
+        private static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+        private static readonly string Packages = Path.Combine(Root, "out/packages");
+
+        [Fact]
+        public void RunPlugin_Create_StartsTheBrowserOnTheUrlThroughThePluginProcess()
+        {
+            string url = ZExplorerProcess.Page("created page");
+            string output = Path.GetTempFileName();
+            // The browser the plugin starts keeps the inherited output open, so the output goes to a file.
+            var info = new ProcessStartInfo("sh", $"-c 'exec mono \"$0\" process \"$1\" ZExplorer Create \"$2\" > \"$3\"' \"{Path.Combine(Root, "examples/RunPlugin/bin/Debug/net48/RunPlugin.exe")}\" \"{Packages}\" '{{\"url\":\"{url}\"}}' \"{output}\"")
+            {
+                UseShellExecute = false, WorkingDirectory = Path.GetTempPath()
+            };
+            try
+            {
+                using (var run = Process.Start(info))
+                    Assert.True(run.WaitForExit(60000));
+                var text = File.ReadAllText(output);
+                var created = JObject.Parse(text.Substring(text.LastIndexOf('{')));
+                Assert.Equal(url, created.Value<string>("url"));
+                Assert.Equal("created page", created.Value<string>("title"));
+                // The browser stays open after the plugin process has ended, as a user's browser does.
+                Assert.Single(Browsers(url));
+            }
+            finally
+            {
+                foreach (var pid in Browsers(url)) Process.GetProcessById(pid).Kill();
+                File.Delete(output);
+            }
+        }
+
+        [Fact]
+        public async Task Driver_CreateAcquireNavigateReadWaitIsLoadedClose()
+        {
+            string first = ZExplorerProcess.Page("first page"), second = ZExplorerProcess.Page("second page");
+            var provider = new InstanceProvider(new ListLogger(), new CommandConsumer(new ListLogger()));
+            Func<string, object, Task<string>> run = async (action, args) =>
+                (string)await provider.PluginLoaderRun(Packages, "ZExplorer", action, JObject.FromObject(args).ToString(), default, 60000);
+            try
+            {
+                Assert.Contains("GetTitleErrorMessage", await run("GetTitle", new { }));
+
+                var created = JObject.Parse(await run("Create", new { url = first }));
+                Assert.Equal(first, created.Value<string>("url"));
+                Assert.Equal("first page", created.Value<string>("title"));
+
+                var acquired = JObject.Parse(await run("Acquire", new { value = "first page", mode = "title" }));
+                Assert.Equal(created.Value<int>("id"), acquired.Value<int>("id"));
+
+                Assert.Equal("", await run("Navigate", new { url = second }));
+                Assert.Equal("true", await run("Wait", new { timeout = 10000 }));
+                Assert.Equal("second page", await run("GetTitle", new { }));
+                Assert.Equal(second, await run("GetUrl", new { }));
+                Assert.Equal(second, await run("GetTabDetail", new { value = "url" }));
+                Assert.Equal("true", await run("IsLoaded", new { }));
+                // A tab that is not found leaves the driver without a tab until the next Acquire finds one.
+                Assert.Contains("AcquireErrorMessage", await run("Acquire", new { value = "no such page", mode = "title" }));
+                Assert.Contains("GetUrlErrorMessage", await run("GetUrl", new { }));
+                Assert.Equal(created.Value<int>("id"), JObject.Parse(await run("Acquire", new { value = second, mode = "url" })).Value<int>("id"));
+                Assert.Contains("<title>second page</title>", await run("GetDocument", new { }));
+
+                Assert.Equal("", await run("Close", new { }));
+                // Its last tab closed, the browser window closes and the program ends.
+                Assert.True(SpinWait.SpinUntil(() => Browsers(first).Length == 0, 10000));
+            }
+            finally
+            {
+                foreach (var pid in Browsers(first)) Process.GetProcessById(pid).Kill();
+                await provider.PluginLoaderDispose(Packages);
+            }
+        }
+
+        /// <summary>The ZExplorer.exe processes started on this url (by their command line).</summary>
+        private static int[] Browsers(string url) =>
+            Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d)).Where(n => n.All(char.IsDigit))
+                .Where(n => { try { var c = File.ReadAllText("/proc/" + n + "/cmdline"); return c.Contains("ZExplorer.exe") && c.Contains(url); } catch (IOException) { return false; } })
+                .Select(int.Parse).ToArray();
+    }
+}
