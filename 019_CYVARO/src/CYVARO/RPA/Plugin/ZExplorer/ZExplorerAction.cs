@@ -543,7 +543,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
         [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override string Download(string selector, string saveFile = "", string fileName = "", int timeout = 10000)
         {
-            // The element is looked up as in ElementExecutejs, then clicked and its download saved.
+            // The element is looked up by its selector (older form), then clicked and its download saved.
             Active();
             ZExplorerNode.GetElementFromSelectorOld(selector, new Dictionary<string, object> { { "processId", _zexplorer.ProcessId } });
             return ZExplorerNode.ElementDownload(saveFile, fileName, timeout);
