@@ -1,14 +1,11 @@
 using FlaUI.Core.AutomationElements;
 using FlaUI.Core.Definitions;
 using FlaUI.Core.WindowsAPI;
-using CYVARO.RPA.Driver;
 using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Plugin.Core.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons;
-using CYVARO.RPA.Plugin.GUI.Commons.Browser;
 using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using CYVARO.RPA.WebBrowser.Common;
-using CYVARO.RPA.WebBrowser.SelectorParser;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -154,7 +151,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                                 }
                                 else
                                 {
-                                    isDialogOpen = guiwindowClzz.InspectNodeFromElement(screenPoint, item, ref inspectNode);
+                                    isDialogOpen = guiwindowClzz.InspectNodeFromElement(screenPoint, item, out inspectNode);
                                 }
                                 break;
                             }
@@ -198,7 +195,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                                 }
                                 else
                                 {
-                                    isDialogOpen = guiwindowClzz.InspectNodeFromElement(screenPoint, item, ref inspectNode);
+                                    isDialogOpen = guiwindowClzz.InspectNodeFromElement(screenPoint, item, out inspectNode);
                                 }
 
                                 break;

@@ -1,5 +1,4 @@
 using CYVARO.RPA.WebBrowser.Common;
-using CYVARO.RPA.WebBrowser.SelectorParser;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -337,7 +337,7 @@ namespace CYVARO.RPA.Plugin.Sogou
 
             return response.Result.Content.ToString();
         }
-        public string QueryCssSelector(string selector,int index,string parent)
+        public string QueryCssSelector(string selector,int index = 0,string parent = null)
         {
             JToken j = JsonHelper.JsonDesByNewtonJson(selector);
             string csspath = string.Empty;

@@ -186,12 +186,15 @@ namespace SogouExplorer
                 case "elements.getSelectOptions":
                 case "elements.getSelectOption":
                     var options = node.SelectNodes(".//option")?.ToList() ?? new List<HtmlNode>();
-                    if (command == "elements.getSelectOption") options = options.Where(o => o.Attributes["selected"] != null).Take(1).ToList();
-                    return new JArray(options.Select(o => (string)a["optionType"] == "value" ? o.GetAttributeValue("value", Read(o, "text")) : Read(o, "text")));
+                    Func<HtmlNode, string> option = o => (string)a["optionType"] == "value" ? o.GetAttributeValue("value", Read(o, "text")) : Read(o, "text");
+                    if (command == "elements.getSelectOptions") return new JArray(options.Select(option));
+                    var selected = options.FirstOrDefault(o => o.Attributes["selected"] != null) ?? options.FirstOrDefault();
+                    return selected == null ? "" : option(selected);
                 case "elements.setSelectOptions":
-                    var wanted = ((JArray)a["options"]).Select(o => (string)o).ToList();
-                    foreach (var option in node.SelectNodes(".//option") ?? Enumerable.Empty<HtmlNode>())
-                        if (wanted.Contains(Read(option, "text")) || wanted.Contains(option.GetAttributeValue("value", null))) option.SetAttributeValue("selected", "selected"); else option.Attributes.Remove("selected");
+                    var indexes = ((JArray)a["options"]).Select(i => (int)i).ToList(); // the options to select, by index
+                    options = node.SelectNodes(".//option")?.ToList() ?? new List<HtmlNode>();
+                    for (int i = 0; i < options.Count; i++)
+                        if (indexes.Contains(i)) options[i].SetAttributeValue("selected", "selected"); else options[i].Attributes.Remove("selected");
                     return true;
                 case "elements.getChildren":
                     return string.Join("|", node.ChildNodes.Where(n => n.NodeType == HtmlNodeType.Element).Select(Id));
@@ -298,30 +301,40 @@ namespace SogouExplorer
             return node != null && node.Name.ToUpperInvariant() == parts.Last() ? node : throw new ArgumentException("no element " + id);
         }
 
-        /// <summary>The selector of an element: the tab's title and url, then one level per element
-        /// from html down, with its tag, id, class and place among its siblings.</summary>
+        /// <summary>The selector of an element: the tab step with its title and url, then one step per
+        /// element from html down, named by its tag, with its id, class and place among its siblings.</summary>
         private static JArray BuildSelector(Tab tab, HtmlNode node)
         {
             JObject Prop(string name, string value) => new JObject { ["name"] = name, ["value"] = value, ["pattern"] = "equal", ["accurate"] = "true" };
-            var levels = new JArray(new JObject { ["props"] = new JArray(Prop("title", tab.Title), Prop("url", tab.Url)) });
+            var levels = new JArray(new JObject { ["type"] = "normal", ["name"] = "tab", ["props"] = new JArray(Prop("title", tab.Title), Prop("url", tab.Url)) });
             foreach (var n in node.AncestorsAndSelf().Where(n => n.NodeType == HtmlNodeType.Element).Reverse())
             {
-                var props = new JArray(Prop("tagName", n.Name));
+                var props = new JArray();
                 if (n.Attributes["id"] != null) props.Add(Prop("id", n.Attributes["id"].Value));
                 if (n.Attributes["class"] != null) props.Add(Prop("class", n.Attributes["class"].Value));
                 props.Add(Prop("nth-child", (Position(n) + 1).ToString()));
-                levels.Add(new JObject { ["props"] = props });
+                levels.Add(new JObject { ["type"] = "normal", ["name"] = n.Name, ["props"] = props });
             }
             return levels;
         }
 
-        /// <summary>The elements a query finds: by its cssSelector when it has one, else by the element
-        /// levels of its selector (those with a tagName), each level a child of the one before.</summary>
+        /// <summary>The elements a query finds: by its cssSelector (or the cssSelector a step of its
+        /// selector carries) when it has one, else by the element steps of its selector (named by a tag,
+        /// not the "tab", "document" or "common" step), each step a child of the one before.</summary>
         private static List<HtmlNode> Query(Tab tab, JObject a)
         {
             HtmlNode root = string.IsNullOrEmpty((string)a["parent"]) ? tab.Page.DocumentNode : Element(tab, (string)a["parent"]);
-            var steps = new List<KeyValuePair<bool, List<Prop>>>(); // (child of the previous step?, props)
+            var steps = new List<KeyValuePair<bool, List<Prop>>>(); // (child of the step before?, props)
+            var selector = (a["selector"] as JArray ?? new JArray()).OfType<JObject>().Select(level => new
+            {
+                Name = (string)level.GetValue("name", StringComparison.OrdinalIgnoreCase),
+                Type = (string)level.GetValue("type", StringComparison.OrdinalIgnoreCase),
+                Props = (level.GetValue("props", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray()).OfType<JObject>().Select(p => new Prop(
+                    (string)p.GetValue("name", StringComparison.OrdinalIgnoreCase), (string)p.GetValue("value", StringComparison.OrdinalIgnoreCase),
+                    (string)p.GetValue("pattern", StringComparison.OrdinalIgnoreCase), (string)p.GetValue("accurate", StringComparison.OrdinalIgnoreCase))).ToList(),
+            }).ToList();
             string css = (string)a["cssSelector"];
+            if (string.IsNullOrEmpty(css)) css = selector.SelectMany(l => l.Props).FirstOrDefault(p => p.Name == "cssSelector")?.Value;
             if (!string.IsNullOrEmpty(css))
             {
                 foreach (Match m in Regex.Matches(css.Trim(), @"(\s*>\s*|\s+)?([^\s>]+)"))
@@ -329,12 +342,11 @@ namespace SogouExplorer
             }
             else
             {
-                foreach (var level in (a["selector"] as JArray ?? new JArray()).OfType<JObject>())
+                foreach (var level in selector.Where(l => l.Type != "common" && l.Name != "tab" && l.Name != "document" && (!string.IsNullOrEmpty(l.Name) || l.Props.Any(p => p.Name == "tagName"))))
                 {
-                    var props = (level.GetValue("props", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray()).OfType<JObject>().Select(p => new Prop(
-                        (string)p.GetValue("name", StringComparison.OrdinalIgnoreCase), (string)p.GetValue("value", StringComparison.OrdinalIgnoreCase),
-                        (string)p.GetValue("pattern", StringComparison.OrdinalIgnoreCase), (string)p.GetValue("accurate", StringComparison.OrdinalIgnoreCase))).ToList();
-                    if (props.Any(p => p.Name == "tagName")) steps.Add(new KeyValuePair<bool, List<Prop>>(steps.Count > 0, props.Where(p => p.Accurate != "false").ToList()));
+                    var props = level.Props.Where(p => p.Accurate != "false").ToList();
+                    if (!props.Any(p => p.Name == "tagName")) props.Add(new Prop("tagName", level.Name));
+                    steps.Add(new KeyValuePair<bool, List<Prop>>(steps.Count > 0, props));
                 }
             }
             IEnumerable<HtmlNode> found = new[] { root };
