@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using CYVARO.RPA.Plugin.Core;
+using CYVARO.RPA.Plugin.WebBrowser;
+using CYVARO.RPA.WebBrowser.Common;
 using CYVARO.RPA.PluginLoader.MessageService;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json;
@@ -16,7 +18,9 @@ namespace CYVARO.RPA.PluginLoader
     /// Version, Assembly, EntryType) and runs their actions: Run(pluginName, action, json) calls
     /// the public method action of the plugin's EntryType instance, binding the JSON object's
     /// properties to its parameters by name. A failure is answered, not thrown, as a JMessage with
-    /// Code 1. A MarshalByRefObject, so it can be called from another AppDomain.
+    /// Code 1. Each package's assembly also goes to InstanceManager, and its browser drivers to
+    /// WebBrowserManager.Info.ActionBase. A MarshalByRefObject, so it can be called from another
+    /// AppDomain.
     /// </summary>
     public class PluginLoader : MarshalByRefObject
     {
@@ -24,6 +28,7 @@ namespace CYVARO.RPA.PluginLoader
         private readonly List<string> m_ProbeDirectories = new List<string>();
         private SendMessageDelegate m_SendMessage;
         private PostMessageDelegate m_PostMessage;
+        private bool m_IsReStart;
 
         public PluginLoader()
         {
@@ -33,11 +38,9 @@ namespace CYVARO.RPA.PluginLoader
 
         public bool IsInitialized { get; private set; }
 
-        public bool IsReStart { get; private set; }
-
         public void SetIsReStart(bool isReStart)
         {
-            IsReStart = isReStart;
+            m_IsReStart = isReStart;
         }
 
         /// <summary>
@@ -45,7 +48,7 @@ namespace CYVARO.RPA.PluginLoader
         /// </summary>
         public object Init(string packagePath, string installDirPath)
         {
-            NLogger.Default.Info($"PluginLoader Init: {packagePath}");
+            NLogger.Default.Info($"PluginLoader Init: {packagePath}, IsReStart={m_IsReStart}");
             if (Directory.Exists(packagePath))
             {
                 foreach (var dir in new DirectoryInfo(packagePath).GetDirectories())
@@ -60,6 +63,7 @@ namespace CYVARO.RPA.PluginLoader
                             package.EntryAssembly = LoadAssembly(package);
                             m_Plugins[package.Name] = package;
                             InstanceManager.AddPlugin(package.Name, package.EntryAssembly);
+                            AddBrowserActions(package.EntryAssembly);
                             NLogger.Default.Info($"插件[{package.Name} {package.Version}]已加载");
                         }
                         catch (Exception ex)
@@ -91,9 +95,7 @@ namespace CYVARO.RPA.PluginLoader
                     .FirstOrDefault();
                 if (method == null)
                     return Error($"插件[{pluginName}]动作[{action}]的参数不匹配：{jsonParam}");
-                var values = method.GetParameters()
-                    .Select(p => Find(args, p.Name)?.ToObject(p.ParameterType) ?? p.DefaultValue)
-                    .ToArray();
+                var values = method.GetParameters().Select(p => Bind(Find(args, p.Name), p)).ToArray();
                 if (!method.IsStatic && package.Instance == null)
                     package.Instance = Activator.CreateInstance(type);
                 var result = method.Invoke(method.IsStatic ? null : package.Instance, values);
@@ -145,9 +147,39 @@ namespace CYVARO.RPA.PluginLoader
             return args.GetValue(name, StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>
+        /// The JSON value as the parameter's type; an object or array given for a string
+        /// parameter is passed as its JSON text. A missing value gives the parameter's default.
+        /// </summary>
+        private static object Bind(JToken value, ParameterInfo parameter)
+        {
+            if (value == null)
+                return parameter.DefaultValue;
+            if (parameter.ParameterType == typeof(string) && (value.Type == JTokenType.Object || value.Type == JTokenType.Array))
+                return value.ToString(Formatting.None);
+            return value.ToObject(parameter.ParameterType);
+        }
+
         private static string Error(string message)
         {
             return JsonConvert.SerializeObject(new Core.JMessage { Code = 1, Message = message, Info = "" });
+        }
+
+        /// <summary>
+        /// One instance of each browser driver (IActionBase) of the assembly for BrowserAction.
+        /// </summary>
+        private static void AddBrowserActions(Assembly assembly)
+        {
+            var drivers = WebBrowserManager.Info.ActionBase;
+            foreach (var type in assembly.GetExportedTypes().Where(t => typeof(IActionBase).IsAssignableFrom(t)
+                         && t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+            {
+                lock (drivers)
+                {
+                    if (drivers.All(d => d.GetType() != type))
+                        drivers.Add((IActionBase)Activator.CreateInstance(type));
+                }
+            }
         }
 
         /// <summary>
