@@ -26,33 +26,29 @@ namespace SogouExplorer
             var connection = new Connection(RelayUrl, "type=browser");
             connection.Received += message =>
             {
+                var command = JObject.Parse(message);
+                if (command["command"] == null) return; // another party's reply, not a command
                 JObject reply;
-                lock (browser) reply = browser.Answer(JObject.Parse(message));
+                lock (browser) reply = browser.Answer(command);
                 connection.Send(reply.ToString(Newtonsoft.Json.Formatting.None));
             };
-            // The extension keeps trying until the relay is up, and again after the relay went away.
-            connection.Closed += () => ThreadPool.QueueUserWorkItem(_ => { if (!closed.WaitOne(1000)) Connect(connection, closed); });
-            Connect(connection, closed);
-            Console.WriteLine("SogouExplorer: " + browser.Describe());
+            // The extension joins the relay as soon as it is up, and again whenever the relay went away.
+            var joined = new ManualResetEvent(false);
+            new Thread(() =>
+            {
+                while (!closed.WaitOne(0))
+                {
+                    if (connection.State == ConnectionState.Disconnected)
+                    {
+                        try { connection.Start().Wait(); joined.Set(); } catch (Exception) { }
+                    }
+                    closed.WaitOne(1000);
+                }
+            }) { IsBackground = true }.Start();
+            if (WaitHandle.WaitAny(new WaitHandle[] { joined, closed }) == 0) Console.WriteLine("SogouExplorer: " + browser.Describe());
             closed.WaitOne();
             connection.Stop();
             return 0;
-        }
-
-        private static void Connect(Connection connection, ManualResetEvent closed)
-        {
-            while (!closed.WaitOne(0))
-            {
-                try
-                {
-                    connection.Start().Wait();
-                    return;
-                }
-                catch (Exception)
-                {
-                    closed.WaitOne(1000);
-                }
-            }
         }
     }
 }

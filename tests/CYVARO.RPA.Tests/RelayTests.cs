@@ -12,7 +12,9 @@ using Xunit;
 
 namespace CYVARO.RPA.Tests
 {
-    /// <summary>The relay, started as the README starts it: mono CYVARO.RPA.BrowserAutomationServer.exe.</summary>
+    /// <summary>The relay, started as the README starts it: through the runtime named as the program beside
+    /// the exe (./CYVARO.RPA.BrowserAutomationServer CYVARO.RPA.BrowserAutomationServer.exe), so that the
+    /// Sogou plugin finds its process by name.</summary>
     public sealed class RelayProcess : IDisposable
     {
         public const string Url = "http://127.0.0.1:52050/rpa";
@@ -22,7 +24,8 @@ namespace CYVARO.RPA.Tests
 
         public RelayProcess()
         {
-            var info = new ProcessStartInfo("mono", "CYVARO.RPA.BrowserAutomationServer.exe")
+            WaitUntilNoRelay();
+            var info = new ProcessStartInfo(Path.Combine(Folder, "CYVARO.RPA.BrowserAutomationServer"), "CYVARO.RPA.BrowserAutomationServer.exe")
             {
                 WorkingDirectory = Folder,
                 UseShellExecute = false,
@@ -31,17 +34,27 @@ namespace CYVARO.RPA.Tests
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             process = Process.Start(info);
             var watch = Stopwatch.StartNew();
-            while (true)
+            while (!Answers() && watch.Elapsed < TimeSpan.FromSeconds(30) && !process.HasExited) Thread.Sleep(200);
+            Assert.True(Answers(), "the relay did not start");
+        }
+
+        /// <summary>Another run of these tests on this machine may hold the relay's port for a while.</summary>
+        public static void WaitUntilNoRelay()
+        {
+            var busy = Stopwatch.StartNew();
+            while (Answers() && busy.Elapsed < TimeSpan.FromMinutes(3)) Thread.Sleep(500);
+        }
+
+        private static bool Answers()
+        {
+            try
             {
-                try
-                {
-                    new WebClient().DownloadString(Url + "/negotiate?clientProtocol=2.1");
-                    return;
-                }
-                catch (WebException) when (watch.Elapsed < TimeSpan.FromSeconds(30) && !process.HasExited)
-                {
-                    Thread.Sleep(200);
-                }
+                new WebClient().DownloadString(Url + "/negotiate?clientProtocol=2.1");
+                return true;
+            }
+            catch (WebException)
+            {
+                return false;
             }
         }
 
