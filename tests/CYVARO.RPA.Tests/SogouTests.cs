@@ -98,6 +98,17 @@ namespace CYVARO.RPA.Tests
         }
 
         [Fact]
+        public void BrowserAction_PicksTheSogouDriverByBrowserType_AndTheNextActivityWorksOnTheTabAcquireActivated()
+        {
+            // Each activity gets its driver from BrowserAction, which activates the browser's current tab first.
+            Func<Plugin.WebBrowser.BrowserAction> driver = () => Plugin.WebBrowser.BrowserAction.GetActionBase(new WebBrowser.Common.BrowserParams { browserType = "uielesogoubrowser" });
+            Assert.Equal("搜狗 Shop", JObject.Parse(driver().Acquire("搜狗 Shop", "title", 1, "UIEleSogouBrowser"))["title"].ToString());
+            Assert.Equal("搜狗 Shop", driver().GetTitle());
+            driver().Acquire("Start page", "title", 1, "UIEleSogouBrowser");
+            Assert.EndsWith("/start.html", driver().GetUrl());
+        }
+
+        [Fact]
         public void Driver_SetsReadsAndRemovesCookies_ScrollsAndRunsScriptThatStateAnswers()
         {
             sogou.Run("Acquire", new { value = "Start page", mode = "title" });
