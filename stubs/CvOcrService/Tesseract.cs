@@ -63,6 +63,8 @@ namespace CvOcrService
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            // One thread: tesseract's OpenMP threads spin, and on a busy machine take many times longer.
+            info.EnvironmentVariables["OMP_THREAD_LIMIT"] = "1";
             using (Process process = Process.Start(info))
             {
                 string errors = null;

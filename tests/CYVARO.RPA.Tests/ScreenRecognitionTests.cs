@@ -7,7 +7,10 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Security.Cryptography;
+using System.Text;
 using CYVARO.RPA.CV;
+using CYVARO.RPA.Plugin.OcrOffline.Utils;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -47,7 +50,7 @@ namespace CYVARO.RPA.Tests
 
         public string NextRequest()
         {
-            Assert.True(Requests.TryTake(out string line, TimeSpan.FromSeconds(30)), "no request logged");
+            Assert.True(Requests.TryTake(out string line, TimeSpan.FromSeconds(60)), "no request logged");
             return line;
         }
 
@@ -151,6 +154,148 @@ namespace CYVARO.RPA.Tests
                 }
                 File.Delete(wnd.FilePath);
             }
+        }
+        [Fact]
+        public void ImageRecognizer_ServiceItemsOfAPicture_ShownAsNumberedBoxesSavedAsInspectPng()
+        {
+            // The picture a capture saved under its generated name in the working directory.
+            string name = "CYNEVIO_Monitor_" + Guid.NewGuid().ToString("N");
+            using (Bitmap picture = KnownText())
+            {
+                picture.Save(name + ".png");
+            }
+            Type type = typeof(CVObjs).Assembly.GetType("ScreenRecognition.ImageRecognizer");
+            object recognizer = Activator.CreateInstance(type, true);
+            // CaptureScreenText's worker after the capture (which takes the Windows desktop through UI
+            // Automation): the picture recognised by the service at the code's own address, the reply
+            // kept as <name>.json.
+            string reply = (string)type.GetMethod("ReadImage", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(recognizer, new object[] { name + ".png" });
+            File.WriteAllText(name + ".json", reply);
+            Assert.Contains("POST /picture/info clientUser=" + GlobleConfigurations.ClientUser, service.NextRequest());
+
+            var closer = new Thread(() =>
+            {
+                for (int i = 0; i < 300; i++, Thread.Sleep(100))
+                {
+                    Form shown = Application.OpenForms.OfType<CVElementWnd>().FirstOrDefault();
+                    if (shown != null && shown.Visible)
+                    {
+                        shown.BeginInvoke((Action)shown.Close);
+                        return;
+                    }
+                }
+            });
+            closer.Start();
+            type.GetMethod("ShowElements").Invoke(recognizer, new object[] { name + ".png" });
+            closer.Join();
+
+            using (var inspect = new Bitmap(name + "_inspect.png"))
+            {
+                var items = JArray.Parse(reply).Select(t => t.ToObject<CVItem>()).ToList();
+                Assert.Equal(new[] { "Invoice Number 4711", "Total Amount 99.50", "Submit" }, items.Select(i => i.result_value.text_contents));
+                foreach (CVItem item in items)
+                {
+                    // The outline runs along the item's top edge, red; the picture there was white.
+                    int y = (int)item.left_top[1];
+                    Color edge = inspect.GetPixel((int)((item.left_top[0] + item.right_top[0]) / 2), y);
+                    Assert.True(edge.R > 200 && edge.G < 80 && edge.B < 80, $"no red outline at {item.result_value.text_contents}: {edge}");
+                }
+                // The item's number is drawn in blue at its right-bottom corner.
+                CVItem submit = items[2];
+                bool blue = Enumerable.Range(0, 12).SelectMany(dx => Enumerable.Range(0, 12).Select(dy => inspect.GetPixel((int)submit.right_bottom[0] + dx, (int)submit.right_bottom[1] + dy)))
+                    .Any(c => c.B > 150 && c.R < 100 && c.G < 100);
+                Assert.True(blue, "no number beside the last item");
+            }
+            foreach (string file in Directory.GetFiles(".", name + "*")) File.Delete(file);
+        }
+
+        // 027's OcrRemoteService is internal: its static methods are called by name.
+        private static object Ocr(string method, params object[] args) => Ocr(method, args, out _);
+
+        private static object Ocr(string method, object[] args, out object[] after)
+        {
+            MethodInfo m = typeof(JMessage).Assembly.GetType("OcrRemoteBridge.OcrRemoteService").GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic);
+            try
+            {
+                return m.Invoke(null, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+            finally
+            {
+                after = args;
+            }
+        }
+
+        private static string Md5(string text)
+        {
+            using (var md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+
+        [Fact]
+        public void Ocr_PostBitmapForText_ReturnsTheServiceTextLines_SignedWithTheCodesTokenAndTimestamp()
+        {
+            GlobleConfigurations.UserToken = CvOcrServiceProcess.UserToken;
+            GlobleConfigurations.EngineCode = "engine-7";
+            long before = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            string html;
+            using (Bitmap picture = KnownText())
+            {
+                html = (string)Ocr("PostBitmapForText", picture, CvOcrServiceProcess.Address + "/ocr/text");
+            }
+
+            var lines = JArray.Parse(html).Cast<JObject>().Select(o => o.Properties().Single()).ToList();
+            Assert.Equal(new[] { "Invoice Number 4711", "Total Amount 99.50", "Submit" }, lines.Select(p => p.Name));
+            Assert.InRange((int)lines[2].Value["tl"][0], 395, 405);
+            // picBase64 and timestamp are signed: two copies of MD5(salt + user token), behind the path.
+            string hash = Md5("YOUR_SIGNING_SALT" + CvOcrServiceProcess.UserToken);
+            string request = service.NextRequest();
+            Assert.StartsWith($"POST /ocr/text?token={Md5("/?/ocr/text&" + hash + hash)}&timestamp=", request);
+            long timestamp = long.Parse(request.Split('=')[2].Split(' ')[0]);
+            Assert.InRange(timestamp, before, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            Assert.EndsWith($"clientUser={GlobleConfigurations.ClientUser} clientMac={GlobleConfigurations.ClientMac} engineCode=engine-7 -> 200", request);
+        }
+
+        [Fact]
+        public void Ocr_RecognizeTable_ReadsTheRowsOfThePositionedRegion()
+        {
+            GlobleConfigurations.UserToken = CvOcrServiceProcess.UserToken;
+            string html;
+            using (Bitmap picture = KnownText())
+            {
+                var image = new ImageData { Base64 = ImageHelper.Bitmap2Base64(picture), StartPoint = new Point(0, 60), EndPoint = new Point(640, 200) };
+                html = (string)Ocr("RecognizeTable", image, CvOcrServiceProcess.Address + "/ocr/table");
+            }
+
+            var rows = JArray.Parse(html).Select(row => row.Cast<JObject>().Select(cell => cell.Properties().Single().Name)).ToList();
+            Assert.Equal(new[] { "Total", "Amount", "99.50" }, rows[0]);
+            Assert.Equal(new[] { "Submit" }, rows[1]);
+            Assert.Equal(2, rows.Count);
+            Assert.Contains("/ocr/table?token=", service.NextRequest());
+        }
+
+        [Fact]
+        public void Ocr_SignatureTheServiceRefuses_IsTheCodesOwnErrorOnEveryCall()
+        {
+            GlobleConfigurations.UserToken = "someone-else";
+            using (Bitmap picture = KnownText())
+            {
+                var error = Assert.Throws<RPAException>(() => Ocr("PostBitmapForText", picture, CvOcrServiceProcess.Address + "/ocr/text"));
+                Assert.Equal(eErrorMessageType.甲骨文OCR文字识别错误, error.ErrorMessageType);
+                Assert.Equal(eErrorMessageType.甲骨文OCR调用区域识别执行错误, ((RPAException)error.InnerException).ErrorMessageType);
+
+                var image = new ImageData { Base64 = ImageHelper.Bitmap2Base64(picture), StartPoint = new Point(0, 0), EndPoint = new Point(640, 200) };
+                object ok = Ocr("TryRecognizeTable", new object[] { image, CvOcrServiceProcess.Address + "/ocr/table", null, null }, out object[] after);
+                Assert.False((bool)ok);
+                Assert.Null(after[2]);
+                Assert.Equal(0, ((JMessage)after[3]).status);
+                Assert.Contains(eErrorMessageType.OCR表格识别HTTP连接错误.ToString(), ((JMessage)after[3]).message);
+            }
+            Assert.EndsWith("-> 401", service.NextRequest());
+            Assert.EndsWith("-> 401", service.NextRequest());
         }
     }
 }

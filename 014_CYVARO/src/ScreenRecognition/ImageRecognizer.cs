@@ -1,6 +1,6 @@
 using FlaUI.Core.AutomationElements;
 using CYVARO.RPA.Plugin.GUI.Commons;
-using CYVARO.RPA.Plugin.CV;
+using CYVARO.RPA.CV;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json.Linq;
 using System;
