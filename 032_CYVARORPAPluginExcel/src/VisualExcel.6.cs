@@ -1,7 +1,8 @@
 using System;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using CYVARO.RPA.Plugin.Core;
-using CYVARO.RPA.WinAutomation;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 using Microsoft.Office.Interop.Excel;
 using Range = Microsoft.Office.Interop.Excel.Range;
 using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
@@ -16,7 +17,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.ReadCell(out string strCell, string workbook, string sheet, string column, string row)
         {
-            object returnData = SearchWorksheet(workbook, sheet).Range[column + row].Value;
+            object returnData = CheckWorksheetMembershipInWorkbook(workbook, sheet).Range[column + row].Value;
             if (returnData == null)
             {
                 // An empty cell reads as an empty string, not null.
@@ -32,7 +33,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.ReadRange(out string arrayRet, string workbook, string sheet, int startRow, string startColumn, int lastRow, string lastColumn, int type, string range)
         {
-            object returnValue = SearchRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Value;
+            object returnValue = SelectVisualRange(workbook, sheet, startRow, startColumn, lastRow, lastColumn, type, range).Value;
 
             if (returnValue == null)
             {
@@ -82,7 +83,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.ReadRow(out string arrayRet, string workbook, string sheet, int rowIndex)
         {
-            Worksheet worksheet = SearchWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             Range _range = worksheet.UsedRange;
             // The row spans from column A to the last used column, so leading empty columns are
             // included. UsedRange.Column plus Columns.Count minus 1 gives that column: a used
@@ -100,7 +101,9 @@ namespace CYVARO.RPA.Plugin.Excel
             }
             else
             {
-                arrayRet = JsonHelper.SerializeObject(returnValue);
+                // The one-row or one-column block is written as a flat list, as NonVisualExcel
+                // does, so the counting and empty-cell commands can read it back.
+                arrayRet = JsonHelper.SerializeObject(((Array)returnValue).Cast<object>());
                 // Unquotes nested array text and then drops every backslash, which also removes
                 // backslashes that are part of cell values.
                 arrayRet = arrayRet.Replace("\"[", "[");
@@ -119,7 +122,7 @@ namespace CYVARO.RPA.Plugin.Excel
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IExcel.ReadColumn(out string arrayRet, string workbook, string sheet, string columnName)
         {
-            Worksheet worksheet = SearchWorksheet(workbook, sheet);
+            Worksheet worksheet = CheckWorksheetMembershipInWorkbook(workbook, sheet);
             Range _range = worksheet.UsedRange;
             // The column spans from row 1 to the last used row, so leading empty rows are
             // included. A used range starting at row 3 with 5 rows ends at row 7.
@@ -134,7 +137,7 @@ namespace CYVARO.RPA.Plugin.Excel
             }
             else
             {
-                arrayRet = JsonHelper.SerializeObject(returnValue);
+                arrayRet = JsonHelper.SerializeObject(((Array)returnValue).Cast<object>());
                 arrayRet = arrayRet.Replace("\"[", "[");
                 arrayRet = arrayRet.Replace("]\"", "]");
                 arrayRet = arrayRet.Replace("\\", "");
