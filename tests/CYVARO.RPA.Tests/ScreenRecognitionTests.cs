@@ -23,18 +23,31 @@ namespace CYVARO.RPA.Tests
         public const string Address = "http://127.0.0.1:8001";
         public const string UserToken = "user-token-for-tests";
         private static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/CvOcrService/bin/Debug/net48"));
-        private readonly Process process;
+        private Process process;
 
         /// <summary>The request lines the service logged.</summary>
         public readonly BlockingCollection<string> Requests = new BlockingCollection<string>();
 
         public CvOcrServiceProcess()
         {
+            // The address is the code's own (014's fixed one): while another run on this machine holds
+            // it, the service exits at once, and is started again until the address is free.
+            var watch = Stopwatch.StartNew();
+            while (!Start())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromMinutes(3), "the service did not start");
+                Thread.Sleep(2000);
+            }
+        }
+
+        private bool Start()
+        {
             var info = new ProcessStartInfo("mono", $"CvOcrService.exe --prefix {Address}/ --user-token {UserToken}")
             {
                 WorkingDirectory = Folder,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
             };
             process = Process.Start(info);
             var listening = new ManualResetEventSlim();
@@ -45,7 +58,14 @@ namespace CYVARO.RPA.Tests
                 else Requests.Add(e.Data);
             };
             process.BeginOutputReadLine();
-            Assert.True(listening.Wait(TimeSpan.FromSeconds(30)), "the service did not start");
+            process.BeginErrorReadLine();
+            var watch = Stopwatch.StartNew();
+            while (!listening.Wait(200))
+            {
+                if (process.HasExited) return false;
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "the service did not start");
+            }
+            return true;
         }
 
         public string NextRequest()
