@@ -12,7 +12,6 @@ using System.Linq;
 using CYVARO.RPA.Plugin.Core;
 using System.Diagnostics;
 using CYVARO.RPA.WebBrowser.Common;
-using CYVARO.RPA.WebBrowser.Common.Params;
 
 namespace CYVARO.RPA.Plugin.Web360se
 {

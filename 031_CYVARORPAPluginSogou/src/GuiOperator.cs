@@ -5,7 +5,6 @@ using CYVARO.RPA.Driver;
 using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Plugin.Core.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons;
-using CYVARO.RPA.Plugin.GUI.Commons.Browser;
 using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using CYVARO.RPA.WebBrowser.Common;
 using CYVARO.RPA.WebBrowser.SelectorParser;
@@ -154,7 +153,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                                 }
                                 else
                                 {
-                                    isDialogOpen = guiwindowClzz.InspectNodeFromElement(screenPoint, item, ref inspectNode);
+                                    isDialogOpen = guiwindowClzz.InspectNodeFromElement(screenPoint, item, out inspectNode);
                                 }
                                 break;
                             }
@@ -198,7 +197,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                                 }
                                 else
                                 {
-                                    isDialogOpen = guiwindowClzz.InspectNodeFromElement(screenPoint, item, ref inspectNode);
+                                    isDialogOpen = guiwindowClzz.InspectNodeFromElement(screenPoint, item, out inspectNode);
                                 }
 
                                 break;

@@ -7,7 +7,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using CYVARO.RPA.Plugin.Core.NAction;
 namespace CYVARO.RPA.Plugin.Sogou
 {
     /// <summary>

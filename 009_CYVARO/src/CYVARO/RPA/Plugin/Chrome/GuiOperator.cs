@@ -169,7 +169,7 @@ namespace CYVARO.RPA.Plugin.Chrome
                                         selector, out inspectNode);
                                 }
 
-                                return winOperator.InspectNodeFromElement(screenPoint, child, ref inspectNode);
+                                return winOperator.InspectNodeFromElement(screenPoint, child, out inspectNode);
                             }
                         }
 
@@ -213,7 +213,7 @@ namespace CYVARO.RPA.Plugin.Chrome
                                     selector, out inspectNode);
                             }
 
-                            return winOperator.InspectNodeFromElement(screenPoint, child, ref inspectNode);
+                            return winOperator.InspectNodeFromElement(screenPoint, child, out inspectNode);
                         }
                     }
                 }
