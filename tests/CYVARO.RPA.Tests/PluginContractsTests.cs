@@ -1,6 +1,13 @@
 using CYVARO.RPA.Plugin.Core.CompareMode;
+using CYVARO.RPA.Plugin.WebBrowser;
+using CYVARO.RPA.WebBrowser.Common;
+using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using Xunit;
 
 namespace CYVARO.RPA.Tests
@@ -79,6 +86,65 @@ namespace CYVARO.RPA.Tests
             Assert.Null(CormpareFactory.GenerateStringMode(""));
             // ZExplorer's default pattern "equla" compares as equal.
             Assert.False(CormpareFactory.GenerateStringMode("equla").Compare("ab", "a"));
+        }
+    
+        [Fact]
+        public void BrowserAction_PicksTheDriverByGuiTypeIgnoringCaseAndForwardsToIt()
+        {
+            var edge = new RecordingDriver(eGuiType.Edge);
+            var sogou = new RecordingDriver(eGuiType.Sogou);
+            var drivers = WebBrowserManager.Info.ActionBase;
+            drivers.Add(edge.Driver);
+            drivers.Add(sogou.Driver);
+            try
+            {
+                BrowserAction action = BrowserAction.GetActionBase(new BrowserParams { browserType = "SOGOU" });
+                Assert.Equal("GetActionBase(SOGOU)", sogou.Calls.Single());
+
+                Assert.Equal("Navigate", action.Navigate("https://www.sogou.com/", 3000));
+                action.GetCookies("https://www.sogou.com/", "SUID");
+                // Each call brings the driver's tab to the front first; GetCookies asks for all cookies.
+                Assert.Equal(new[] { "Active()", "Navigate(https://www.sogou.com/,3000)", "Active()", "GetCookies(https://www.sogou.com/,)" },
+                    sogou.Calls.Skip(1));
+                Assert.Empty(edge.Calls);
+                Assert.Null(BrowserAction.GetActionBase(new BrowserParams { browserType = "Opera" }));
+            }
+            finally
+            {
+                drivers.Remove(edge.Driver);
+                drivers.Remove(sogou.Driver);
+            }
+        }
+
+        /// <summary>A browser driver that answers its GuiType and writes down every other call.</summary>
+        private class RecordingDriver : RealProxy
+        {
+            private readonly eGuiType guiType;
+            public readonly List<string> Calls = new List<string>();
+            public readonly IActionBase Driver;
+
+            public RecordingDriver(eGuiType guiType) : base(typeof(IActionBase))
+            {
+                this.guiType = guiType;
+                Driver = (IActionBase)GetTransparentProxy();
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                object result = null;
+                if (call.MethodName == "get_GuiType")
+                    result = guiType;
+                else
+                {
+                    Calls.Add(call.MethodName + "(" + string.Join(",", call.InArgs.Select(a => a is BrowserParams p ? p.browserType : a)) + ")");
+                    var returnType = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                    result = call.MethodName == "GetActionBase" ? Driver
+                        : returnType == typeof(string) ? call.MethodName
+                        : returnType.IsValueType && returnType != typeof(void) ? Activator.CreateInstance(returnType) : null;
+                }
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
         }
     }
 }
