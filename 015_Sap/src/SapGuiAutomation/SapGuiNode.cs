@@ -22,6 +22,9 @@ using Newtonsoft.Json.Linq;
 using ParamTables;
 using Sap.Handlers.Button;
 using sapfewse;
+using wQQNukFM9K5YXjRvSaB;
+using ydBHoslQBlFoYTjSWH;
+using SAPSelectorItem = CYVARO.RPA.SAP.SAPSelectorItem;
 
 namespace SapGuiAutomation
 {
@@ -181,7 +184,7 @@ namespace SapGuiAutomation
 		{
 			get
 			{
-				return new SapGuiNode(_component.Parent);
+				return new SapGuiNode((GuiComponent)_component.Parent, UiaElement);
 			}
 		}
 
@@ -331,7 +334,7 @@ namespace SapGuiAutomation
 				if (collection.Count > 0)
 				{
 					// Only the first component id found at the position is used.
-					text = collection.ElementAt(0);
+					text = (string)collection.ElementAt(0);
 				}
 				GuiComponent guiComponent = SharedSession.FindById(text);
 				Rectangle rectangle = SapNodeResolver.s5dnXLxuV(guiComponent);
@@ -703,17 +706,17 @@ namespace SapGuiAutomation
 						buttonHandler.Invoke(context);
 						return;
 					}
-					if (guiComponent is ISapLabelTarget iSapLabelTarget)
+					if (guiComponent is GuiLabel iSapLabelTarget)
 					{
 						iSapLabelTarget.SetFocus();
 						return;
 					}
-					if (guiComponent is ISapCTextField iSapCTextField)
+					if (guiComponent is GuiCTextField iSapCTextField)
 					{
 						iSapCTextField.SetFocus();
 						return;
 					}
-					if (guiComponent is ISapTextFieldTarget iSapTextFieldTarget)
+					if (guiComponent is GuiTextField iSapTextFieldTarget)
 					{
 						iSapTextFieldTarget.SetFocus();
 						return;

@@ -9,7 +9,7 @@ namespace qvLPqj9hCUftwHKMKj
     /// </summary>
     class CustomControlHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
     {
-        public Rectangle GetBounds(GuiComponent o)
+        public override Rectangle GetBounds(GuiComponent o)
         {
             var r = new Rectangle();
 

@@ -9,7 +9,7 @@ namespace HrcyFMWq0QrNvZpkV4B
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // Stays all zeros unless comp is a GuiGOSShell.
             var result = new System.Drawing.Rectangle();
@@ -35,13 +35,13 @@ namespace HrcyFMWq0QrNvZpkV4B
         ///     获取目标值
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetText(CYVARO.RPA.SAP.ApplicationContext context)
+        public override string GetText(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 // A path naming a different element type fails on the cast and surfaces as the
                 // wrapped exception.
-                return ((sapfewse.GuiGOSShell) ((sapfewse.ISapSessionTarget) context.session).FindById(context.path)).Text;
+                return ((sapfewse.GuiGOSShell) ((sapfewse.GuiSession) context.session).FindById(context.path)).Text;
             }
             catch (System.Exception e)
             {
@@ -55,11 +55,11 @@ namespace HrcyFMWq0QrNvZpkV4B
         /// <param name="context">组件实体</param>
         /// <param name="txt">输入值</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
+        public override void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
         {
             try
             {
-                ((sapfewse.GuiGOSShell) ((sapfewse.ISapSessionTarget) context.session).FindById(context.path)).Text = txt;
+                ((sapfewse.GuiGOSShell) ((sapfewse.GuiSession) context.session).FindById(context.path)).Text = txt;
             }
             catch (System.Exception e)
             {

@@ -9,6 +9,7 @@ using CYVARO.RPA.Windows;
 using CYVARO.RPA.WindowsApi;
 using Newtonsoft.Json.Linq;
 using PipeExceptions;
+using qsqe3rnVGO9DLXDnBf;
 using SapButtonHandlers;
 using SapCheckBoxHandlers;
 using SapGui.RadioButtons;
@@ -116,7 +117,7 @@ namespace SapAutomation
                 // empty string.
                 if (collections.Count > 0)
                 {
-                    userId = collections.ElementAt(0);
+                    userId = (string)collections.ElementAt(0);
                 }
                 // Uses the static session, so GetComponents (or another call that runs
                 // GetApplication) must have run first.
@@ -243,8 +244,8 @@ namespace SapAutomation
         {
             get
             {              
-                // Builds the node through a (Type, component) constructor.
-                return new SapGuiNode(typeof(SapGuiNode), curNode.Parent); 
+                // The parent component, in the same window.
+                return new SapGuiNode((GuiComponent)curNode.Parent, nodeAE); 
             }
         }
 
@@ -349,11 +350,11 @@ namespace SapAutomation
             AutomationElement ae = null;
             try
             {
-                // Takes the first selector item. It throws if that item has no "Id" or no
-                // "ClassName" property.
-                string selectId = this.First().Properties.Where(x => x.Name == "Id").First().Value;
+                // Takes the first selector item (the window's, as SAPSelectorItem writes it). It
+                // throws if that item has no "name" or no "classname" property.
+                string selectId = this.First().Properties.Where(x => x.Name == "name").First().Value;
                 string id = selectId;
-                string selectClassName = this.First().Properties.Where(x => x.Name == "ClassName").First().Value;
+                string selectClassName = this.First().Properties.Where(x => x.Name == "classname").First().Value;
                 string classname = selectClassName;
 
                 FlaUI.Core.AutomationBase automation = UIANode.UIAAutomation;
@@ -362,8 +363,8 @@ namespace SapAutomation
                 ll.Add(new PropertyCondition(automation.PropertyLibrary.Element.ClassName, classname));
 
                 AndCondition condition = new AndCondition(ll);
-                // Takes the first top-level desktop child whose Name contains the "Id" value and
-                // whose ClassName contains the "ClassName" value. Both are substring matches, so
+                // Takes the first top-level desktop child whose Name contains the "name" value and
+                // whose ClassName contains the "classname" value. Both are substring matches, so
                 // more than one window can qualify and the first one found wins. The condition
                 // built above is not passed to this search.
                 ae = UIANode.UIAAutomation.GetDesktop().FindAllChildren().Where(p => p.Name.Contains(id) && p.ClassName.Contains(classname)).FirstOrDefault();
@@ -395,7 +396,7 @@ namespace SapAutomation
                     var nodeae = FindWinAutomationNode();
 
                     //sap
-                    string selectIndex = this.Where(x => x.Enabled && x.Selector == null).ToList().First().Properties.Where(x => x.Name == "Index").First().Value;
+                    string selectIndex = this.Where(x => x.Enabled && x.Selector == null && x.Properties.Any(p => p.Name == "id")).ToList().First().Properties.Where(x => x.Name == "id").First().Value;
                     string index = selectIndex;
 
                     var element = session.FindById(index);

@@ -6,6 +6,7 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
+using qsqe3rnVGO9DLXDnBf;
 
 namespace SapBoxHandlers
 {
@@ -15,11 +16,11 @@ namespace SapBoxHandlers
     internal class BoxHandler : ControlAdapterBase 
     {
 
-        public void Perform(ApplicationContext context)
+        public override void Perform(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 // A control of another type makes the cast throw, and the error is rethrown
                 // wrapped below.
                 var element =  (GuiBox)session.FindById(context.path);
@@ -36,7 +37,7 @@ namespace SapBoxHandlers
         /// <summary>
         /// Returns an all-zero rectangle when the component is not a box.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent element)
+        public override Rectangle GetBounds(GuiComponent element)
         {
             var result = new Rectangle();
 

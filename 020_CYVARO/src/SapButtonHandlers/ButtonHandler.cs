@@ -6,6 +6,7 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
+using qsqe3rnVGO9DLXDnBf;
 
 namespace SapButtonHandlers
 {
@@ -15,11 +16,11 @@ namespace SapButtonHandlers
     internal class ButtonHandler : ControlAdapterBase
     {
 
-        public void Perform(ApplicationContext context)
+        public override void Perform(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiButton element = (GuiButton)session.FindById(context.path);
                 // A null result from FindById is skipped silently rather than raising an error.
                 element?.Press();
@@ -33,7 +34,7 @@ namespace SapButtonHandlers
         /// <summary>
         /// A component of another type gives an all-zero rectangle rather than an error.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent element)
+        public override Rectangle GetBounds(GuiComponent element)
         {
             var result = new Rectangle();
 
@@ -57,11 +58,11 @@ namespace SapButtonHandlers
             return result;
         }
 
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiButton element = (GuiButton)session.FindById(context.path);
                 // Without the null check used in Perform, a null lookup ends in a wrapped null
                 // reference error.

@@ -6,6 +6,7 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
+using qsqe3rnVGO9DLXDnBf;
 
 namespace SapCheckBoxHandlers
 {
@@ -19,11 +20,11 @@ namespace SapCheckBoxHandlers
         /// <summary>
         /// Always ticks the box; calling it twice leaves it ticked rather than toggling it.
         /// </summary>
-        public void Perform(ApplicationContext context)
+        public override void Perform(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiCheckBox element =  (GuiCheckBox)session.FindById(context.path);
                 // A control that is not a check box fails the cast above and is rethrown wrapped.
                 element.Selected=true;
@@ -37,7 +38,7 @@ namespace SapCheckBoxHandlers
         /// <summary>
         /// A component of another type gives an all-zero rectangle.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent element)
+        public override Rectangle GetBounds(GuiComponent element)
         {
             var result = new Rectangle();
 
@@ -60,11 +61,11 @@ namespace SapCheckBoxHandlers
             return result;
         }
 
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiCheckBox element = (GuiCheckBox)session.FindById(context.path);
                 return element.Text;
             }
@@ -82,7 +83,7 @@ namespace SapCheckBoxHandlers
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiCheckBox element = (GuiCheckBox)session.FindById(context.path);
                 return element.Selected;
             }
@@ -101,7 +102,7 @@ namespace SapCheckBoxHandlers
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiCheckBox element = (GuiCheckBox)session.FindById(context.path);
                 // Setting the value the box already has leaves it as it is.
                 element.Selected = toggle;

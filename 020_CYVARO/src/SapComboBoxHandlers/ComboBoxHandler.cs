@@ -6,6 +6,7 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
+using qsqe3rnVGO9DLXDnBf;
 
 namespace SapComboBoxHandlers
 {
@@ -18,11 +19,11 @@ namespace SapComboBoxHandlers
         /// <summary>
         /// Picks the entry whose value equals context.text.
         /// </summary>
-        public void Perform(ApplicationContext context)
+        public override void Perform(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiComboBox component = (GuiComboBox)session.FindById(context.path);
                 // The value set here is the entry's value, which is read back separately from Text
                 // in GetText.
@@ -38,7 +39,7 @@ namespace SapComboBoxHandlers
         /// <summary>
         /// A component of another type gives an all-zero rectangle.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent element)
+        public override Rectangle GetBounds(GuiComponent element)
         {
             var result = new Rectangle();
 
@@ -61,11 +62,11 @@ namespace SapComboBoxHandlers
             return result;
         }
 
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiComboBox element = (GuiComboBox)session.FindById(context.path);
                 // Returns the displayed text, not the selected value.
                 return element.Text;

@@ -6,6 +6,8 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
+using qsqe3rnVGO9DLXDnBf;
+using eMgLfhc6NM4u1TTFBu;
 
 namespace SapContainerShellHandlers
 {
@@ -18,7 +20,7 @@ namespace SapContainerShellHandlers
         /// <summary>
         /// A component of another type gives an all-zero rectangle.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent element)
+        public override Rectangle GetBounds(GuiComponent element)
         {
             var result = new Rectangle();
 
@@ -45,11 +47,11 @@ namespace SapContainerShellHandlers
         /// Looks the path up as a dialog shell, so the path has to point at a dialog shell or the
         /// cast throws.
         /// </summary>
-        public void Close7(ApplicationContext context)
+        public override void Close(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiDialogShell element = (GuiDialogShell)session.FindById(context.path);
                 // Closing removes the window, so later lookups by the same path fail.
                 element.Close();

@@ -6,6 +6,8 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
+using qsqe3rnVGO9DLXDnBf;
+using eMgLfhc6NM4u1TTFBu;
 
 namespace SapDialogShellHandlers
 {
@@ -18,7 +20,7 @@ namespace SapDialogShellHandlers
         /// <summary>
         /// A component of another type gives an all-zero rectangle.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent element)
+        public override Rectangle GetBounds(GuiComponent element)
         {
             var result = new Rectangle();
 
@@ -45,11 +47,11 @@ namespace SapDialogShellHandlers
         /// Returns the dialog's Text; a path that is not a dialog shell fails the cast and is
         /// rethrown wrapped.
         /// </summary>
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiDialogShell element = (GuiDialogShell)session.FindById(context.path);
                 return element.Text;
             }
@@ -62,11 +64,11 @@ namespace SapDialogShellHandlers
         /// <summary>
         /// Writes the dialog's Text.
         /// </summary>
-        public void SetText(ApplicationContext context, string txt)
+        public override void SetText(ApplicationContext context, string txt)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiDialogShell element = (GuiDialogShell)session.FindById(context.path);
                 element.Text=txt;
             }
@@ -81,11 +83,11 @@ namespace SapDialogShellHandlers
         /// <summary>
         /// Closes the dialog at context.path; later lookups of that path fail once it is gone.
         /// </summary>
-        public void Close6(ApplicationContext context)
+        public override void Close(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiDialogShell element = (GuiDialogShell)session.FindById(context.path);
                 element.Close();
             }

@@ -6,6 +6,8 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
+using qsqe3rnVGO9DLXDnBf;
+using eMgLfhc6NM4u1TTFBu;
 
 namespace SapShellHandlers
 {
@@ -18,7 +20,7 @@ namespace SapShellHandlers
         /// <summary>
         /// Bounds accept any GuiShell; other components give an all-zero rectangle.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent element)
+        public override Rectangle GetBounds(GuiComponent element)
         {
             var result = new Rectangle();
 
@@ -45,11 +47,11 @@ namespace SapShellHandlers
         /// Unlike GetBounds, the lookup is cast to a dialog shell, so shells of another kind fail
         /// here.
         /// </summary>
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiDialogShell element = (GuiDialogShell)session.FindById(context.path);
                 return element.Text;
             }
@@ -62,11 +64,11 @@ namespace SapShellHandlers
         /// <summary>
         /// Writes Text on the dialog shell at context.path; other shell kinds fail the cast.
         /// </summary>
-        public void SetText(ApplicationContext context, string txt)
+        public override void SetText(ApplicationContext context, string txt)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiDialogShell element = (GuiDialogShell)session.FindById(context.path);
                 element.Text=txt;
             }
@@ -79,11 +81,11 @@ namespace SapShellHandlers
         /// <summary>
         /// Closes the dialog shell at context.path; later lookups of that path fail.
         /// </summary>
-        public void Close5(ApplicationContext context)
+        public override void Close(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiDialogShell element = (GuiDialogShell)session.FindById(context.path);
                 element.Close();
             }

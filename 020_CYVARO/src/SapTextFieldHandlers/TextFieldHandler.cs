@@ -6,6 +6,7 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
+using qsqe3rnVGO9DLXDnBf;
 
 namespace SapTextFieldHandlers
 {
@@ -18,11 +19,11 @@ namespace SapTextFieldHandlers
         /// <summary>
         /// Writes context.text into the field, replacing its content.
         /// </summary>
-        public void Perform(ApplicationContext context)
+        public override void Perform(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 // Plain text fields of another scripting type fail this cast and are rethrown
                 // wrapped.
                 GuiCTextField element = (GuiCTextField)session.FindById(context.path);
@@ -37,7 +38,7 @@ namespace SapTextFieldHandlers
         /// <summary>
         /// A component of another type gives an all-zero rectangle.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent element)
+        public override Rectangle GetBounds(GuiComponent element)
         {
             var result = new Rectangle();
 
@@ -63,11 +64,11 @@ namespace SapTextFieldHandlers
         /// <summary>
         /// A null result from FindById ends in a wrapped null reference error.
         /// </summary>
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiCTextField element = (GuiCTextField)session.FindById(context.path);
                 return element.Text;
             }
@@ -80,11 +81,11 @@ namespace SapTextFieldHandlers
         /// <summary>
         /// Same write as Perform, but with the text passed in rather than taken from the context.
         /// </summary>
-        public void SetText(ApplicationContext context, string txt)
+        public override void SetText(ApplicationContext context, string txt)
         {
             try
             {
-                var session = (sapfewse.ISapSessionTarget)context.session;
+                var session = (sapfewse.GuiSession)context.session;
                 GuiCTextField element = (GuiCTextField)session.FindById(context.path);
                 // The whole field content is replaced, not appended to.
                 element.Text=txt;

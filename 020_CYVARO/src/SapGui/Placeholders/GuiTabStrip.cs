@@ -27,7 +27,7 @@ namespace SapGui.TabStrips
     internal class TabStripAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a tab strip.
             Rectangle result = new Rectangle();

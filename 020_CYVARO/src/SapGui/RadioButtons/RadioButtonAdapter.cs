@@ -14,11 +14,11 @@ namespace SapGui.RadioButtons
     internal class RadioButtonAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Activate(ApplicationContext context)
+        public override void Perform(ApplicationContext context)
         {
             try
             {
-                ((GuiRadioButton)((ISapSessionTarget)context.session)
+                ((GuiRadioButton)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Selected = true;
             }
             catch (System.Exception ex)
@@ -30,7 +30,7 @@ namespace SapGui.RadioButtons
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // A component of another type leaves this all-zero rectangle, so callers get an empty
             // rectangle rather than an exception.
@@ -55,11 +55,11 @@ namespace SapGui.RadioButtons
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
-                return ((GuiRadioButton)((ISapSessionTarget)context.session)
+                return ((GuiRadioButton)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text;
             }
             catch (System.Exception ex)
@@ -73,7 +73,7 @@ namespace SapGui.RadioButtons
         {
             try
             {
-                return ((GuiRadioButton)((ISapSessionTarget)context.session)
+                return ((GuiRadioButton)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Selected;
             }
             catch (System.Exception ex)
@@ -91,7 +91,7 @@ namespace SapGui.RadioButtons
         {
             try
             {
-                ((GuiRadioButton)((ISapSessionTarget)context.session)
+                ((GuiRadioButton)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Selected = selected;
                 return true;
             }

@@ -13,7 +13,7 @@ namespace SapGui.ScrollContainers
     internal class ScrollContainerAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // A component that is not a scroll container yields an all-zero rectangle instead of
             // an error.
@@ -37,13 +37,13 @@ namespace SapGui.ScrollContainers
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
                 // The direct cast throws if the id resolves to another control type; that lands in
                 // the catch below.
-                return ((GuiScrollContainer)((ISapSessionTarget)context.session)
+                return ((GuiScrollContainer)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text;
             }
             catch (System.Exception ex)
@@ -53,11 +53,11 @@ namespace SapGui.ScrollContainers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetText(ApplicationContext context, string txt)
+        public override void SetText(ApplicationContext context, string txt)
         {
             try
             {
-                ((GuiScrollContainer)((ISapSessionTarget)context.session)
+                ((GuiScrollContainer)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text = txt;
             }
             catch (System.Exception ex)

@@ -11,7 +11,7 @@ namespace SapGui.Shells
     internal class ShellAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a shell.
             Rectangle result = new Rectangle();

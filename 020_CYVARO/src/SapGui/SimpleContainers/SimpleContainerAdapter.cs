@@ -11,7 +11,7 @@ namespace SapGui.SimpleContainers
     internal class SimpleContainerAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a simple container.
             Rectangle result = new Rectangle();

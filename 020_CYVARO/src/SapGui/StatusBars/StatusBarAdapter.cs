@@ -12,7 +12,7 @@ namespace SapGui.StatusBars
     internal class StatusBarAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a status bar.
             Rectangle result = new Rectangle();
@@ -35,13 +35,13 @@ namespace SapGui.StatusBars
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
                 // The text is read from the session at call time, so it reflects the message shown
                 // at that moment.
-                return ((GuiStatusbar)((ISapSessionTarget)context.session)
+                return ((GuiStatusbar)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text;
             }
             catch (System.Exception ex)

@@ -11,7 +11,7 @@ namespace SapGui.TableControls
     internal class TableControlAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a table control.
             Rectangle result = new Rectangle();

@@ -12,7 +12,7 @@ namespace SapGui.Tabs
     internal class TabAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a tab.
             Rectangle result = new Rectangle();
@@ -35,11 +35,11 @@ namespace SapGui.Tabs
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
-                return ((GuiTab)((ISapSessionTarget)context.session)
+                return ((GuiTab)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text;
             }
             catch (System.Exception ex)
@@ -53,11 +53,11 @@ namespace SapGui.Tabs
         /// as GetText uses.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetText(ApplicationContext context, string txt)
+        public override void SetText(ApplicationContext context, string txt)
         {
             try
             {
-                ((GuiTab)((ISapSessionTarget)context.session)
+                ((GuiTab)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text = txt;
             }
             catch (System.Exception ex)

@@ -12,15 +12,15 @@ namespace SapGui.TextFields
     internal class TextFieldAdapter : ControlAdapterBase
     {
         /// <summary>
-        /// Activation here means writing context.text into the field, unlike the radio button
+        /// Perform here means writing context.text into the field, unlike the radio button
         /// adapter, which selects it.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Activate(ApplicationContext context)
+        public override void Perform(ApplicationContext context)
         {
             try
             {
-                ((GuiTextField)((ISapSessionTarget)context.session)
+                ((GuiTextField)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text = context.text;
             }
             catch (System.Exception ex)
@@ -30,7 +30,7 @@ namespace SapGui.TextFields
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a text field.
             Rectangle result = new Rectangle();
@@ -53,13 +53,13 @@ namespace SapGui.TextFields
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
                 // The direct cast throws if the id resolves to another control type, and the catch
                 // wraps that too.
-                return ((GuiTextField)((ISapSessionTarget)context.session)
+                return ((GuiTextField)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text;
             }
             catch (System.Exception ex)
@@ -69,14 +69,14 @@ namespace SapGui.TextFields
         }
 
         /// <summary>
-        /// Unlike Activate, the text comes from the argument and not from the context.
+        /// Unlike Perform, the text comes from the argument and not from the context.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetText(ApplicationContext context, string txt)
+        public override void SetText(ApplicationContext context, string txt)
         {
             try
             {
-                ((GuiTextField)((ISapSessionTarget)context.session)
+                ((GuiTextField)((GuiSession)context.session)
                     .FindById(context.path, System.Type.Missing)).Text = txt;
             }
             catch (System.Exception ex)

@@ -11,7 +11,7 @@ namespace SapGui.TitleBars
     internal class TitleBarAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a title bar.
             Rectangle result = new Rectangle();

@@ -11,7 +11,7 @@ namespace SapGui.Toolbars
     internal class ToolbarAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a toolbar.
             Rectangle result = new Rectangle();

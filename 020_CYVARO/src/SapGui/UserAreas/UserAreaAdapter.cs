@@ -11,7 +11,7 @@ namespace SapGui.UserAreas
     internal class UserAreaAdapter : ControlAdapterBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rectangle GetScreenBounds(GuiComponent component)
+        public override Rectangle GetBounds(GuiComponent component)
         {
             // Stays all zero if the component is not a user area.
             Rectangle result = new Rectangle();

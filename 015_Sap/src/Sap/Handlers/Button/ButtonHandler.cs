@@ -17,11 +17,11 @@ namespace Sap.Handlers.Button
         /// Presses the button at o.path in the session; if the id resolves to something other than
         /// a button, the cast throws and is wrapped.
         /// </summary>
-        public void Invoke(ApplicationContext o)
+        public override void Invoke(ApplicationContext o)
         {
             try
             {
-                var guiButton = (GuiButton) ((ISapSessionTarget) o.session).FindById(o.path);
+                var guiButton = (GuiButton) ((GuiSession) o.session).FindById(o.path);
                 // A null lookup result is skipped silently, so a missing button presses nothing
                 // and reports no error.
                 guiButton?.Press();
@@ -35,7 +35,7 @@ namespace Sap.Handlers.Button
         /// <summary>
         /// Returns an empty rectangle (all zero) when o is not a GuiButton, rather than throwing.
         /// </summary>
-        public Rectangle GetBounds(GuiComponent o)
+        public override Rectangle GetBounds(GuiComponent o)
         {
             var rectangle = new Rectangle();
             try
@@ -56,13 +56,13 @@ namespace Sap.Handlers.Button
             return rectangle;
         }
 
-        public string GetText(ApplicationContext o)
+        public override string GetText(ApplicationContext o)
         {
             try
             {
                 // The as-cast gives null for a non-button, so reading Text then throws and lands
                 // in the wrapped exception.
-                return (((ISapSessionTarget) o.session).FindById(o.path) as GuiButton).Text;
+                return (((GuiSession) o.session).FindById(o.path) as GuiButton).Text;
             }
             catch (Exception ex)
             {

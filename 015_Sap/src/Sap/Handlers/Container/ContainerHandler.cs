@@ -9,7 +9,7 @@ namespace Sap.Handlers.Container
     /// </summary>
     class ContainerHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase, EMMIpTkCvLkxGwhbnA.IControlAccessor
     {
-        public Rectangle GetBounds(GuiComponent o)
+        public override Rectangle GetBounds(GuiComponent o)
         {
             var r = new Rectangle();
             try
@@ -36,11 +36,11 @@ namespace Sap.Handlers.Container
         /// The path must name a dialog shell; any other control makes c null and Close fails inside
         /// the try.
         /// </summary>
-        public void Close2(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
+        public override void Close(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
         {
             try
             {
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiDialogShell;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiDialogShell;
                 c.Close();
             }
             catch (Exception ex)

@@ -9,7 +9,7 @@ namespace Sap.Handlers.ContextMenu
     /// </summary>
     class ContextMenuHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
     {
-        public Rectangle GetBounds(GuiComponent o)
+        public override Rectangle GetBounds(GuiComponent o)
         {
             var r = new Rectangle();
             try

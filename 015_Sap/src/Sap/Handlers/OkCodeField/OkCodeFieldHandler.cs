@@ -12,11 +12,11 @@ namespace Sap.Handlers.OkCodeField
         /// <summary>
         /// Sets the field's open state from o.opened rather than running a command.
         /// </summary>
-        public void Invoke(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
+        public override void Invoke(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
         {
             try
             {
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiOkCodeField;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiOkCodeField;
                 // Throws inside the try if the path is not a command field, because the as-cast
                 // gives null.
                 c.Opened = o.opened;
@@ -28,7 +28,7 @@ namespace Sap.Handlers.OkCodeField
             }
         }
 
-        public Rectangle GetBounds(GuiComponent o)
+        public override Rectangle GetBounds(GuiComponent o)
         {
             var r = new Rectangle();
 
@@ -56,11 +56,11 @@ namespace Sap.Handlers.OkCodeField
         /// Failures here and in GetOpened share one catalog message, so the message alone does not
         /// say which call failed.
         /// </summary>
-        public string GetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
+        public override string GetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
         {
             try
             {
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiOkCodeField;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiOkCodeField;
                 return c.Text;
             }
             catch (Exception ex)
@@ -75,7 +75,7 @@ namespace Sap.Handlers.OkCodeField
             try
             {
                 // Same lookup as GetText; only the property read differs.
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiOkCodeField;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiOkCodeField;
                 return c.Opened;
             }
             catch (Exception ex)
@@ -85,11 +85,11 @@ namespace Sap.Handlers.OkCodeField
             }
         }
 
-        public void SetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o, string s)
+        public override void SetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o, string s)
         {
             try
             {
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiOkCodeField;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiOkCodeField;
                 // Replaces the field's whole text with s.
                 c.Text = s;
             }

@@ -9,7 +9,7 @@ namespace Sap.Handlers.Shell
     /// </summary>
     class ShellHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase, EMMIpTkCvLkxGwhbnA.IControlAccessor
     {
-        public Rectangle GetBounds(GuiComponent o)
+        public override Rectangle GetBounds(GuiComponent o)
         {
             var r = new Rectangle();
             try
@@ -32,13 +32,13 @@ namespace Sap.Handlers.Shell
             return r;
         }
 
-        public string GetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
+        public override string GetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
         {
             try
             {
                 // A non-dialog target gives null, and reading Text throws into the wrapped
                 // exception.
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiDialogShell;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiDialogShell;
                 return c.Text;
             }
             catch (Exception ex)
@@ -48,11 +48,11 @@ namespace Sap.Handlers.Shell
             }
         }
 
-        public void SetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o, string s)
+        public override void SetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o, string s)
         {
             try
             {
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiDialogShell;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiDialogShell;
                 // Writes the dialog's caption; the same null rule applies as for reading.
                 c.Text = s;
             }
@@ -64,13 +64,13 @@ namespace Sap.Handlers.Shell
         }
 
         /// <summary>
-        /// Same steps as ContainerHandler.Close2, with a different catalog message on failure.
+        /// Same steps as ContainerHandler.Close, with a different catalog message on failure.
         /// </summary>
-        public void Close3(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
+        public override void Close(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
         {
             try
             {
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiDialogShell;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiDialogShell;
                 c.Close();
             }
             catch (Exception ex)

@@ -9,7 +9,7 @@ namespace Sap.Handlers.Tab
     /// </summary>
     class TabHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
     {
-        public Rectangle GetBounds(GuiComponent o)
+        public override Rectangle GetBounds(GuiComponent o)
         {
             var r = new Rectangle();
             try
@@ -32,13 +32,13 @@ namespace Sap.Handlers.Tab
             return r;
         }
 
-        public string GetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
+        public override string GetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o)
         {
             try
             {
                 // If the path does not name a tab, c is null and the Text read throws inside the
                 // try.
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiTab;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiTab;
                 return c.Text;
             }
             catch (Exception ex)
@@ -52,11 +52,11 @@ namespace Sap.Handlers.Tab
         /// Uses the same failure message as GetText, so a read failure and a write failure look
         /// alike.
         /// </summary>
-        public void SetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o, string s)
+        public override void SetText(CYVARO.RPA.Plugin.SAP.ApplicationContext o, string s)
         {
             try
             {
-                var c = ((ISapSessionTarget)o.session).FindById(o.path) as GuiTab;
+                var c = ((GuiSession)o.session).FindById(o.path) as GuiTab;
                 // Assigns s to the tab's Text; a non-tab path fails the same way as GetText.
                 c.Text = s;
             }

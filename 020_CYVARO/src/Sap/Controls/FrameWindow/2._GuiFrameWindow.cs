@@ -13,7 +13,7 @@ namespace Sap.Controls.FrameWindow
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // An empty rectangle (all zeros) is returned when comp is not a GuiFrameWindow, so
             // callers cannot tell a wrong element type from a zero-size window.
@@ -43,13 +43,13 @@ namespace Sap.Controls.FrameWindow
         ///     获取目标值
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetText(ApplicationContext context)
+        public override string GetText(ApplicationContext context)
         {
             try
             {
                 // The cast throws if the path resolves to another element type; that error is
                 // wrapped below like any other.
-                return ((GuiFrameWindow) ((ISapSessionTarget) context.session).FindById(context.path)).Text;
+                return ((GuiFrameWindow) ((GuiSession) context.session).FindById(context.path)).Text;
             }
             catch (System.Exception e)
             {
@@ -61,11 +61,11 @@ namespace Sap.Controls.FrameWindow
         ///     关闭
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Close3(ApplicationContext context)
+        public override void Close(ApplicationContext context)
         {
             try
             {
-                ((GuiFrameWindow) ((ISapSessionTarget) context.session)
+                ((GuiFrameWindow) ((GuiSession) context.session)
                     .FindById(context.path)).Close();
             }
             catch (System.Exception e)
@@ -80,11 +80,11 @@ namespace Sap.Controls.FrameWindow
         /// <param name="context">组件实体</param>
         /// <param name="txt">输入值</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void SetText(ApplicationContext context, string txt)
+        public override void SetText(ApplicationContext context, string txt)
         {
             try
             {
-                ((GuiFrameWindow) ((ISapSessionTarget) context.session).FindById(context.path)).Text = txt;
+                ((GuiFrameWindow) ((GuiSession) context.session).FindById(context.path)).Text = txt;
             }
             catch (System.Exception e)
             {

@@ -13,15 +13,15 @@ namespace Sap.Controls.Label
         /// call, so focus is simply not set.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Apply(CYVARO.RPA.SAP.ApplicationContext context)
+        public override void Perform(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
-                ((sapfewse.GuiLabel) ((sapfewse.ISapSessionTarget) context.session).FindById(context.path))?.SetFocus();
+                ((sapfewse.GuiLabel) ((sapfewse.GuiSession) context.session).FindById(context.path))?.SetFocus();
             }
             catch (System.Exception e)
             {
-                // Shares its message code with OkCodeFieldAdapter.Apply.
+                // Shares its message code with OkCodeFieldAdapter.Perform.
                 throw new System.Exception(Resources2.StringTable.twngEIxItv(16498), e);
             }
         }
@@ -30,7 +30,7 @@ namespace Sap.Controls.Label
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // Stays all zeros when comp is not a GuiLabel.
             var result = new System.Drawing.Rectangle();
@@ -55,12 +55,12 @@ namespace Sap.Controls.Label
         ///     获取目标值
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetText(CYVARO.RPA.SAP.ApplicationContext context)
+        public override string GetText(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 // No null check here: a missing element raises an exception that is wrapped below.
-                return ((GuiLabel) ((ISapSessionTarget) context.session).FindById(context.path)).Text;
+                return ((GuiLabel) ((GuiSession) context.session).FindById(context.path)).Text;
             }
             catch (System.Exception e)
             {

@@ -14,7 +14,7 @@ namespace Sap.Controls.MainWindow
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // Returned unchanged, all zeros, when comp is not a GuiMainWindow.
             var result = new System.Drawing.Rectangle();
@@ -38,13 +38,13 @@ namespace Sap.Controls.MainWindow
         /// <summary>
         /// 获取目标值
         /// </summary>
-        public string GetText(CYVARO.RPA.SAP.ApplicationContext context)
+        public override string GetText(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 // The cast fails if the path resolves to a non-main window; that error is wrapped
                 // below.
-                return ((GuiMainWindow) ((ISapSessionTarget) context.session).FindById(context.path)).Text;
+                return ((GuiMainWindow) ((GuiSession) context.session).FindById(context.path)).Text;
             }
             catch (System.Exception e)
             {
@@ -55,11 +55,11 @@ namespace Sap.Controls.MainWindow
         /// <summary>
         ///     关闭
         /// </summary>
-        public void Close4(ApplicationContext context)
+        public override void Close(ApplicationContext context)
         {
             try
             {
-                ((GuiMainWindow) ((ISapSessionTarget) context.session)
+                ((GuiMainWindow) ((GuiSession) context.session)
                     .FindById(context.path)).Close();
             }
             catch (System.Exception e)
@@ -76,7 +76,7 @@ namespace Sap.Controls.MainWindow
         {
             try
             {
-                var mainW = (GuiMainWindow) ((ISapSessionTarget) context.session)
+                var mainW = (GuiMainWindow) ((GuiSession) context.session)
                     .FindById(context.path);
                 // true shows the status bar, false hides it; the other bars stay as they are.
                 mainW.StatusbarVisible = visible;
@@ -96,7 +96,7 @@ namespace Sap.Controls.MainWindow
         {
             try
             {
-                var mainW = (GuiMainWindow) ((ISapSessionTarget) context.session)
+                var mainW = (GuiMainWindow) ((GuiSession) context.session)
                     .FindById(context.path);
                 mainW.ButtonbarVisible = visible;
             }
@@ -113,7 +113,7 @@ namespace Sap.Controls.MainWindow
         {
             try
             {
-                var mainW = (GuiMainWindow) ((ISapSessionTarget) context.session)
+                var mainW = (GuiMainWindow) ((GuiSession) context.session)
                     .FindById(context.path);
                 mainW.TitlebarVisible = visible;
             }
@@ -129,11 +129,11 @@ namespace Sap.Controls.MainWindow
         /// <param name="context">组件实体</param>
         /// <param name="txt">输入值</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
+        public override void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
         {
             try
             {
-                ((GuiMainWindow) ((ISapSessionTarget) context.session)
+                ((GuiMainWindow) ((GuiSession) context.session)
                     .FindById(context.path)).Text = txt;
             }
             catch (System.Exception e)

@@ -11,7 +11,7 @@ namespace Sap.Controls.Menu
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // Stays all zeros when comp is not a GuiMenu.
             var result = new System.Drawing.Rectangle();
@@ -36,12 +36,12 @@ namespace Sap.Controls.Menu
         ///     获取目标值
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetText(CYVARO.RPA.SAP.ApplicationContext context)
+        public override string GetText(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 // A path to a different element type fails on the cast and is wrapped below.
-                return ((sapfewse.GuiMenu) ((sapfewse.ISapSessionTarget) context.session).FindById(context.path)).Text;
+                return ((sapfewse.GuiMenu) ((sapfewse.GuiSession) context.session).FindById(context.path)).Text;
             }
             catch (System.Exception e)
             {
@@ -55,11 +55,11 @@ namespace Sap.Controls.Menu
         /// <param name="context">组件实体</param>
         /// <param name="txt">输入值</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
+        public override void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
         {
             try
             {
-                ((sapfewse.GuiMenu) ((sapfewse.ISapSessionTarget) context.session).FindById(context.path)).Text = txt;
+                ((sapfewse.GuiMenu) ((sapfewse.GuiSession) context.session).FindById(context.path)).Text = txt;
             }
             catch (System.Exception e)
             {

@@ -11,7 +11,7 @@ namespace Sap.Controls.Menubar
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // Returns an empty rectangle unless comp is a GuiMenubar.
             var result = new System.Drawing.Rectangle();

@@ -12,7 +12,7 @@ namespace Sap.Controls.ModalWindow
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // Stays all zeros unless comp is a GuiModalWindow.
             var result = new System.Drawing.Rectangle();
@@ -37,13 +37,13 @@ namespace Sap.Controls.ModalWindow
         ///     获取目标值
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetText(CYVARO.RPA.SAP.ApplicationContext context)
+        public override string GetText(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 // The element is looked up again on every call, so a closed modal window makes
                 // this throw instead of returning stale text.
-                return ((GuiModalWindow) ((ISapSessionTarget) context.session).FindById(context.path))
+                return ((GuiModalWindow) ((GuiSession) context.session).FindById(context.path))
                     .Text;
             }
             catch (System.Exception e)
@@ -58,11 +58,11 @@ namespace Sap.Controls.ModalWindow
         /// <param name="context">组件实体</param>
         /// <param name="txt">输入值</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
+        public override void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
         {
             try
             {
-                ((GuiModalWindow) ((ISapSessionTarget) context.session).FindById(context.path))
+                ((GuiModalWindow) ((GuiSession) context.session).FindById(context.path))
                     .Text = txt;
             }
             catch (System.Exception e)
@@ -74,13 +74,13 @@ namespace Sap.Controls.ModalWindow
         /// <summary>
         ///     关闭
         /// </summary>
-        public void Close2(ApplicationContext context)
+        public override void Close(ApplicationContext context)
         {
             // After Close the same path may no longer resolve, so later calls with this context
             // can fail.
             try
             {
-                ((GuiModalWindow) ((ISapSessionTarget) context.session)
+                ((GuiModalWindow) ((GuiSession) context.session)
                     .FindById(context.path)).Close();
             }
             catch (System.Exception e)

@@ -9,21 +9,21 @@ namespace Sap.Controls.OkCodeField
     class OkCodeFieldAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
     {
         /// <summary>
-        /// Apply uses context.opened, not a text value, so it only changes whether the field is
+        /// Perform uses context.opened, not a text value, so it only changes whether the field is
         /// opened.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Apply(CYVARO.RPA.SAP.ApplicationContext context)
+        public override void Perform(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 var textField =
-                    ((GuiOkCodeField) ((ISapSessionTarget) context.session).FindById(context.path));
+                    ((GuiOkCodeField) ((GuiSession) context.session).FindById(context.path));
                 textField.Opened = context.opened;
             }
             catch (System.Exception e)
             {
-                // This reuses the message code of LabelAdapter.Apply, so the message alone does
+                // This reuses the message code of LabelAdapter.Perform, so the message alone does
                 // not say which adapter failed.
                 throw new System.Exception(Resources2.StringTable.twngEIxItv(16498), e);
             }
@@ -33,7 +33,7 @@ namespace Sap.Controls.OkCodeField
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // Stays all zeros when comp is not a GuiOkCodeField.
             var result = new System.Drawing.Rectangle();
@@ -58,12 +58,12 @@ namespace Sap.Controls.OkCodeField
         ///     获取目标值
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetText(CYVARO.RPA.SAP.ApplicationContext context)
+        public override string GetText(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 var textField =
-                    (GuiOkCodeField) ((ISapSessionTarget) context.session).FindById(context.path);
+                    (GuiOkCodeField) ((GuiSession) context.session).FindById(context.path);
                 return textField.Text;
             }
             catch (System.Exception e)
@@ -81,7 +81,7 @@ namespace Sap.Controls.OkCodeField
             try
             {
                 var MyField =
-                    (GuiOkCodeField) ((ISapSessionTarget) context.session).FindById(context.path);
+                    (GuiOkCodeField) ((GuiSession) context.session).FindById(context.path);
                 return MyField.Opened;
             }
             catch (System.Exception e)
@@ -98,12 +98,12 @@ namespace Sap.Controls.OkCodeField
         /// <param name="context">组件实体</param>
         /// <param name="txt">输入值</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
+        public override void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
         {
             try
             {
                 var textField =
-                    ((GuiOkCodeField) ((ISapSessionTarget) context.session).FindById(context.path));
+                    ((GuiOkCodeField) ((GuiSession) context.session).FindById(context.path));
                 textField.Text = txt;
             }
             catch (System.Exception e)

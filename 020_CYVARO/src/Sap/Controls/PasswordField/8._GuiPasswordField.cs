@@ -3,22 +3,22 @@ using sapfewse;
 namespace Sap.Controls.PasswordField
 {
     /// <summary>
-    /// Adapter for password fields; Apply writes context.text, while SetText writes its argument.
+    /// Adapter for password fields; Perform writes context.text, while SetText writes its argument.
     /// </summary>
     class PasswordFieldAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
     {
         /// <summary>
         /// The element is cast to GuiTextField here, while the other methods cast to
-        /// GuiPasswordField; the element at the path must support this cast or Apply throws.
+        /// GuiPasswordField; the element at the path must support this cast or Perform throws.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Apply(CYVARO.RPA.SAP.ApplicationContext context)
+        public override void Perform(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 var passwordField =
                     ((GuiTextField)
-                        ((ISapSessionTarget) context.session).FindById(context.path));
+                        ((GuiSession) context.session).FindById(context.path));
                 passwordField.Text = context.text;
             }
             catch (System.Exception e)
@@ -33,7 +33,7 @@ namespace Sap.Controls.PasswordField
         ///     根据获取的组件创建
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
+        public override System.Drawing.Rectangle GetBounds(sapfewse.GuiComponent comp)
         {
             // Stays all zeros when comp is not a GuiPasswordField.
             var result = new System.Drawing.Rectangle();
@@ -58,12 +58,12 @@ namespace Sap.Controls.PasswordField
         ///     获取目标值
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetText(CYVARO.RPA.SAP.ApplicationContext context)
+        public override string GetText(CYVARO.RPA.SAP.ApplicationContext context)
         {
             try
             {
                 var passwordField =
-                    ((GuiPasswordField) ((ISapSessionTarget) context.session).FindById(context.path));
+                    ((GuiPasswordField) ((GuiSession) context.session).FindById(context.path));
                 return passwordField.Text;
             }
             catch (System.Exception e)
@@ -78,13 +78,13 @@ namespace Sap.Controls.PasswordField
         /// <param name="context">组件实体</param>
         /// <param name="txt">输入值</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
+        public override void SetText(CYVARO.RPA.SAP.ApplicationContext context, string txt)
         {
             try
             {
                 var passwordField =
                     ((GuiPasswordField)
-                        ((ISapSessionTarget) context.session).FindById(context.path));
+                        ((GuiSession) context.session).FindById(context.path));
                 // The value passed in is assigned as given; null and empty strings are handed
                 // straight to the field.
                 passwordField.Text = txt;

@@ -1,0 +1,25 @@
+using System.Drawing;
+using sapfewse;
+using ydBHoslQBlFoYTjSWH;
+
+namespace CYVARO.RPA.Plugin.SAP
+{
+    /// <summary>015's check box handler: reads (MOtQwZPhr) and sets (cwhNqY8GF) the box's Selected state.</summary>
+    internal class SapCheckable : ControlHandlerBase
+    {
+        public bool MOtQwZPhr(ApplicationContext o)
+        {
+            return ((GuiCheckBox)((GuiSession)o.session).FindById(o.path)).Selected;
+        }
+
+        public void cwhNqY8GF(ApplicationContext o, bool selected)
+        {
+            ((GuiCheckBox)((GuiSession)o.session).FindById(o.path)).Selected = selected;
+        }
+
+        public override Rectangle GetBounds(GuiComponent o)
+        {
+            return o is GuiCheckBox box ? new Rectangle(box.ScreenLeft, box.ScreenTop, box.Width, box.Height) : Rectangle.Empty;
+        }
+    }
+}

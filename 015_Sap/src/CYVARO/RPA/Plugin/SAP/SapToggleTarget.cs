@@ -1,0 +1,25 @@
+using System.Drawing;
+using sapfewse;
+using ydBHoslQBlFoYTjSWH;
+
+namespace CYVARO.RPA.Plugin.SAP
+{
+    /// <summary>015's radio button handler: reads (ScouYl1bj) and sets (EUI3q6Jc0) the button's Selected state.</summary>
+    internal class SapToggleTarget : ControlHandlerBase
+    {
+        public bool ScouYl1bj(ApplicationContext o)
+        {
+            return ((GuiRadioButton)((GuiSession)o.session).FindById(o.path)).Selected;
+        }
+
+        public void EUI3q6Jc0(ApplicationContext o, bool selected)
+        {
+            ((GuiRadioButton)((GuiSession)o.session).FindById(o.path)).Selected = selected;
+        }
+
+        public override Rectangle GetBounds(GuiComponent o)
+        {
+            return o is GuiRadioButton radio ? new Rectangle(radio.ScreenLeft, radio.ScreenTop, radio.Width, radio.Height) : Rectangle.Empty;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace eMgLfhc6NM4u1TTFBu
+{
+    /// <summary>
+    /// Marks 020's adapters of the windows and shells that close (the container, dialog and general
+    /// shells, the main and modal windows: Close). No caller asks for an adapter by this type, so it
+    /// declares nothing.
+    /// </summary>
+    public interface IBoundsProvider
+    {
+    }
+}
