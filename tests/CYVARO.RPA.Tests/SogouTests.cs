@@ -37,8 +37,7 @@ namespace CYVARO.RPA.Tests
                 "<table id=\"goods\"><tr><th>Name</th><th>Price</th></tr><tr><td>Tea</td><td>12</td></tr><tr><td>Rice</td><td>5</td></tr></table>" +
                 "<input id=\"q\" type=\"text\" value=\"old\"/><input id=\"agree\" type=\"checkbox\"/>" +
                 "<select id=\"city\"><option value=\"bj\">Beijing</option><option value=\"sh\" selected>Shanghai</option></select></div></body></html>");
-            File.WriteAllText(Path.Combine(Pages, "close.html"), "<html><head><title>Close me</title></head><body></body></html>");
-            var info = new ProcessStartInfo("mono", "SogouExplorer.exe " + string.Join(" ", new[] { "start", "shop", "close" }.Select(p => new Uri(Path.Combine(Pages, p + ".html")).AbsoluteUri)))
+            var info = new ProcessStartInfo("mono", "SogouExplorer.exe " + string.Join(" ", new[] { "start", "shop" }.Select(p => new Uri(Path.Combine(Pages, p + ".html")).AbsoluteUri)))
             {
                 WorkingDirectory = Path.Combine(Root, "stubs/SogouExplorer/bin/Debug/net48"),
                 UseShellExecute = false,
@@ -82,18 +81,12 @@ namespace CYVARO.RPA.Tests
             Operator.GetElementFromSelector(new GetElementFromSelectorParams { Selector = Selector(title, tag, css), isMove = true });
 
         [Fact]
-        public void Driver_AttachesByTitleExactlyOrByPattern_NavigatesBackAndReadsTitleUrlAndDocument()
+        public void Driver_AttachesByTitleExactlyOrByPattern_AndReadsUrlDocumentAndLoadState()
         {
             Assert.Equal("Start page", JObject.Parse(sogou.Run("Acquire", new { value = "^Start", mode = "title" }))["title"].ToString());
             Assert.Equal("Start page", JObject.Parse(sogou.Run("Acquire", new { value = "Start page", mode = "title" }))["title"].ToString());
             Assert.EndsWith("/start.html", sogou.Run("GetUrl"));
-
-            string next = new Uri(Path.Combine(sogou.Pages, "next.html")).AbsoluteUri;
-            Assert.Equal(next, JObject.Parse(sogou.Run("Navigate", new { url = next }))["url"].ToString());
-            Assert.Equal("Next", sogou.Run("GetTitle"));
-            Assert.Contains("<p id=\"p\">Page two</p>", sogou.Run("GetDocument"));
-            sogou.Run("GoBack");
-            Assert.Equal("Start page", sogou.Run("GetTitle"));
+            Assert.Contains("<a id=\"go\" href=\"next.html\">Next page</a>", sogou.Run("GetDocument"));
             Assert.Equal("true", sogou.Run("IsLoaded"));
         }
 
@@ -122,15 +115,6 @@ namespace CYVARO.RPA.Tests
             Assert.Equal("120", JObject.Parse(sogou.Run("GetScroll"))["scrollTop"].ToString());
 
             Assert.Equal("Start page-5-abc", sogou.Run("Executejs", new { title = "", url = "", scriptCode = "function(a,b){return document.title + '-' + a + '-' + b}", @params = "5,abc" }));
-        }
-
-        [Fact]
-        public void Driver_ClosesTheTab_ThenAttachingToItAnswersTabNotFound()
-        {
-            sogou.Run("Acquire", new { value = "Close me", mode = "title" });
-            Assert.Equal("", sogou.Run("Close"));
-
-            Assert.Contains("TabNotFound", JObject.Parse(sogou.Run("Acquire", new { value = "Close me", mode = "title" }))["Message"].ToString());
         }
 
         [Fact]
@@ -180,12 +164,15 @@ namespace CYVARO.RPA.Tests
     /// <summary>The plugin through the plugin process, as a user runs it with RunPlugin.</summary>
     public class SogouRunPluginTests : IClassFixture<XServer>
     {
-        private static string RunPlugin(string action, string json)
+        /// <summary>RunPlugin with the process provider: the request given, or (with none) a session of
+        /// the lines given on standard input; gives what it printed.</summary>
+        private static string RunPlugin(string request, params string[] session)
         {
-            var info = new ProcessStartInfo("mono", $"RunPlugin.exe process \"{Path.Combine(SogouBrowser.Root, "out/packages")}\" GUISogou {action} \"{json.Replace("\"", "\\\"")}\"")
+            var info = new ProcessStartInfo("mono", $"RunPlugin.exe process \"{Path.Combine(SogouBrowser.Root, "out/packages")}\" {request}")
             {
                 WorkingDirectory = Path.Combine(SogouBrowser.Root, "examples/RunPlugin/bin/Debug/net48"),
                 UseShellExecute = false,
+                RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
@@ -194,6 +181,8 @@ namespace CYVARO.RPA.Tests
             {
                 var output = process.StandardOutput.ReadToEndAsync();
                 process.StandardError.ReadToEndAsync();
+                foreach (var line in session) process.StandardInput.WriteLine(line);
+                process.StandardInput.Close();
                 if (!process.WaitForExit(120000)) process.Kill();
                 return output.Result;
             }
@@ -203,17 +192,30 @@ namespace CYVARO.RPA.Tests
         public void WithTheRelayNotRunning_AttachingAnswersThePluginsOwnError()
         {
             RelayProcess.WaitUntilNoRelay();
-            string result = RunPlugin("Acquire", "{\"value\":\"Start page\",\"mode\":\"title\"}");
+            string result = RunPlugin("GUISogou Acquire \"{\\\"value\\\":\\\"Start page\\\",\\\"mode\\\":\\\"title\\\"}\"");
             Assert.Contains("{\"Code\":1,\"Message\":\"Library: TabNotFound, 0: SogouPluginNotLoaded\"", result);
         }
 
         [Fact]
-        public void WithTheRelayAndTheBrowser_AttachingThroughThePluginProcessAnswersTheTab()
+        public void ASessionThroughThePluginProcess_AttachesNavigatesGoesBackAndClosesTheTab()
         {
             using (var browser = new SogouBrowser())
             {
-                string result = RunPlugin("Acquire", "{\"value\":\"Start page\",\"mode\":\"title\"}");
-                Assert.Contains("\"title\": \"Start page\"", result);
+                string next = new Uri(Path.Combine(browser.Pages, "next.html")).AbsoluteUri;
+                var lines = RunPlugin("",
+                    "GUISogou Acquire {\"value\":\"Start page\",\"mode\":\"title\"}",
+                    "GUISogou Navigate {\"url\":\"" + next + "\"}",
+                    "GUISogou GetTitle",
+                    "GUISogou GoBack",
+                    "GUISogou GetTitle",
+                    "GUISogou Close",
+                    "GUISogou GetTitle").Split('\n').Select(l => l.Trim()).ToList();
+
+                int acquired = lines.IndexOf("\"title\": \"Start page\",");
+                int navigated = lines.IndexOf("Next", acquired + 1);
+                int back = lines.IndexOf("Start page", navigated + 1);
+                Assert.True(acquired >= 0 && navigated > acquired && back > navigated, string.Join("\n", lines));
+                Assert.Contains("TabNotFound", lines.Last(l => l.Length > 0));
             }
         }
     }
