@@ -215,7 +215,7 @@ namespace CYVARO.RPA.Tests
                 int navigated = lines.IndexOf("Next", acquired + 1);
                 int back = lines.IndexOf("Start page", navigated + 1);
                 Assert.True(acquired >= 0 && navigated > acquired && back > navigated, string.Join("\n", lines));
-                Assert.Contains("TabNotFound", lines.Last(l => l.Length > 0));
+                Assert.Contains(lines.Skip(back + 1), l => l.StartsWith("{\"Code\":1,") && l.Contains("TabNotFound"));
             }
         }
     }
