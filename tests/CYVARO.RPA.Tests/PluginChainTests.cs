@@ -86,7 +86,8 @@ namespace CYVARO.RPA.Tests
             }
         }
 
-        private static string LastLine(string text) => text.Split('\n').Select(l => l.Trim()).Last(l => l.Length > 0);
+        // Mono's net.pipe listener writes its own trace lines to standard output too: the answer is the last JSON line.
+        private static string LastLine(string text) => text.Split('\n').Select(l => l.Trim()).Last(l => l.StartsWith("{"));
 
         [Fact]
         public void Host_ReportsStartedToItsParent_ServesItsPipe_AndExits500WhenTheParentExits()
