@@ -60,10 +60,19 @@ namespace CYVARO.RPA.Tests
             if (!_xvfb.WaitForExit(10000)) _xvfb.Kill();
         }
 
-        public static string Page(string title, string body = "")
+        // The pages of a run, in one folder that the next run empties first.
+        private static readonly string Pages = Path.Combine(Path.GetTempPath(), "zexplorer-tests");
+
+        static ZExplorerProcess()
         {
-            var file = Path.Combine(Path.GetTempPath(), "zexplorer-" + Guid.NewGuid().ToString("N") + ".html");
-            File.WriteAllText(file, "<html><head><title>" + title + "</title></head><body>" + body + "</body></html>");
+            if (Directory.Exists(Pages)) Directory.Delete(Pages, true);
+            Directory.CreateDirectory(Pages);
+        }
+
+        public static string Page(string title)
+        {
+            var file = Path.Combine(Pages, Guid.NewGuid().ToString("N") + ".html");
+            File.WriteAllText(file, "<html><head><title>" + title + "</title></head><body></body></html>");
             return new Uri(file).AbsoluteUri;
         }
     }
