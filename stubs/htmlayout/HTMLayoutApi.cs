@@ -19,7 +19,7 @@ namespace HTMLayout
 
     public static class HTMLayoutApi
     {
-        public const int HLDOM_OK_NOT_HANDLED = -1, HLDOM_OK = 0, HLDOM_INVALID_HWND = 1, HLDOM_INVALID_HANDLE = 2,
+        public const int HLDOM_OK = 0, HLDOM_INVALID_HWND = 1, HLDOM_INVALID_HANDLE = 2,
             HLDOM_INVALID_PARAMETER = 4, HLDOM_OPERATION_FAILED = 5;
         public const uint STATE_CHECKED = 0x40, STATE_DISABLED = 0x80, STATE_READONLY = 0x100, STATE_POPUP = 0x8000000;
 
