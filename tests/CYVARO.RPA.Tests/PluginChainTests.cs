@@ -25,15 +25,15 @@ namespace CYVARO.RPA.Tests
 
         public XServer()
         {
-            var free = Enumerable.Range(150, 100).First(n => !File.Exists($"/tmp/.X{n}-lock") && !File.Exists($"/tmp/.X11-unix/X{n}"));
-            process = Process.Start(new ProcessStartInfo("Xvfb", $":{free} -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false });
-            SpinWait.SpinUntil(() => File.Exists($"/tmp/.X11-unix/X{free}"), 10000);
+            // Xvfb picks a free display itself and writes its number on -displayfd's descriptor.
+            process = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
+            var free = process.StandardOutput.ReadLine().Trim();
             Environment.SetEnvironmentVariable("DISPLAY", $":{free}");
         }
 
         public void Dispose()
         {
-            if (!process.HasExited) process.Kill();
+            if (!process.HasExited) Process.Start("kill", process.Id.ToString()).WaitForExit();
             process.WaitForExit(5000);
             Environment.SetEnvironmentVariable("DISPLAY", display);
         }
