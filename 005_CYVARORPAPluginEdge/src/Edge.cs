@@ -1,8 +1,6 @@
 using CYVARO.RPA.IPC;
 using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Plugin.Core.CompareMode;
-using CYVARO.RPA.Plugin.Core.Enums;
-using CYVARO.RPA.Plugin.Core.Service;
 using CYVARO.RPA.Plugin.GUI.Commons;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Microsoft.Win32;

@@ -17,9 +17,10 @@ namespace CYVARO.RPA.Plugin.Edge
 {
     /// <summary>
     /// Wraps one element inside one browser tab; every call sends the tab id and element id to the
-    /// extension and waits up to 5000 ms for the reply.
+    /// extension and waits up to 5000 ms for the reply. Public: 024's FireFoxElement, which the
+    /// public FireFoxNode takes, is this class on FireFox's tab.
     /// </summary>
-    internal class EdgeElement
+    public class EdgeElement
     {
         /// <summary>
         /// 标签页id

@@ -291,7 +291,7 @@ namespace CYVARO.RPA.Plugin.Edge
         /// Splits each selector node into CSS/outer text and the remaining properties, then appends
         /// a synthetic "document" node that carries the CSS selector and outer text.
         /// </summary>
-        public string QueryCssSelector(string selector, int index, string parent)
+        public string QueryCssSelector(string selector, int index = 0, string parent = null)
         {
             JToken selectorJson = (JToken)JsonHelper.JsonDesByNewtonJson(selector);
             string cssSelector = string.Empty;

@@ -602,7 +602,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                             if (item.Patterns.LegacyIAccessible.Pattern.Role.IsSupported && item.Patterns.LegacyIAccessible.Pattern.State.IsSupported &&
                                (FlaUI.Core.WindowsAPI.AccessibilityRole)item.Patterns.LegacyIAccessible.Pattern.Role ==
                                FlaUI.Core.WindowsAPI.AccessibilityRole.ROLE_SYSTEM_PROPERTYPAGE || (FlaUI.Core.WindowsAPI.AccessibilityRole)item.Patterns.LegacyIAccessible.Pattern.Role ==
-                               FlaUI.Core.WindowsAPI.AccessibilityRole.ROLE_SYSTEM_GROUPING && item.Patterns.LegacyIAccessible.Pattern.State.ValueOrDefault == FlaUI.Core.WindowsAPI.AccessibilityState.STATE_SYSTEM_NORMAL)
+                               FlaUI.Core.WindowsAPI.AccessibilityRole.ROLE_SYSTEM_GROUPING && item.Patterns.LegacyIAccessible.Pattern.State.ValueOrDefault == (FlaUI.Core.WindowsAPI.AccessibilityState)0 /* STATE_SYSTEM_NORMAL, which FlaUI 5 does not name */)
                             {
 
                                 //check whether the item have child
@@ -696,7 +696,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                         if (item.Patterns.LegacyIAccessible.Pattern.Role.IsSupported && item.Patterns.LegacyIAccessible.Pattern.State.IsSupported &&
                            (FlaUI.Core.WindowsAPI.AccessibilityRole)item.Patterns.LegacyIAccessible.Pattern.Role ==
                            FlaUI.Core.WindowsAPI.AccessibilityRole.ROLE_SYSTEM_PROPERTYPAGE || (FlaUI.Core.WindowsAPI.AccessibilityRole)item.Patterns.LegacyIAccessible.Pattern.Role ==
-                           FlaUI.Core.WindowsAPI.AccessibilityRole.ROLE_SYSTEM_GROUPING && item.Patterns.LegacyIAccessible.Pattern.State.ValueOrDefault == FlaUI.Core.WindowsAPI.AccessibilityState.STATE_SYSTEM_NORMAL)
+                           FlaUI.Core.WindowsAPI.AccessibilityRole.ROLE_SYSTEM_GROUPING && item.Patterns.LegacyIAccessible.Pattern.State.ValueOrDefault == (FlaUI.Core.WindowsAPI.AccessibilityState)0 /* STATE_SYSTEM_NORMAL, which FlaUI 5 does not name */)
                         {
 
                             //check whether the item have child

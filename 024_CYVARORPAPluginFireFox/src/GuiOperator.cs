@@ -5,6 +5,7 @@ using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.Plugin.Core.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons.Params;
+using static CYVARO.RPA.WinAutomation.CommonUtility.UiCommon;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Newtonsoft.Json;
 using System;
@@ -53,7 +54,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                             && child.Patterns.LegacyIAccessible.Pattern.State.IsSupported
                             && (((AccessibilityRole)child.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_PROPERTYPAGE)
                                 || ((AccessibilityRole)child.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_GROUPING
-                                    && child.Patterns.LegacyIAccessible.Pattern.State.ValueOrDefault == AccessibilityState.STATE_SYSTEM_NORMAL))))
+                                    && child.Patterns.LegacyIAccessible.Pattern.State.ValueOrDefault == (AccessibilityState)0 /* STATE_SYSTEM_NORMAL, which FlaUI 5 does not name */))))
                     {
                         // Probes the browser connection. If it fails with RPAException, the catch
                         // below decides whether to report the failure or to keep answering false.
@@ -120,7 +121,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                             && child.Patterns.LegacyIAccessible.Pattern.State.IsSupported
                             && (((AccessibilityRole)child.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_PROPERTYPAGE)
                                 || ((AccessibilityRole)child.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_GROUPING
-                                    && child.Patterns.LegacyIAccessible.Pattern.State.ValueOrDefault == AccessibilityState.STATE_SYSTEM_NORMAL))))
+                                    && child.Patterns.LegacyIAccessible.Pattern.State.ValueOrDefault == (AccessibilityState)0 /* STATE_SYSTEM_NORMAL, which FlaUI 5 does not name */))))
             {
                 // Page content under the point: inspect through the browser. On failure the
                 // connection is released, so the next attempt starts fresh.

@@ -6,12 +6,14 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
+using CYVARO.RPA.IPC.Builder;
 using CYVARO.RPA.IPC.Config;
 
-namespace CYVARO.RPA.IPC.Builder
+namespace CYVARO.RPA.IPC
 {
     /// <summary>
-    /// Builds a WCF channel to an address with the given binding settings.
+    /// Builds a WCF channel to an address with the given binding settings. In CYVARO.RPA.IPC, where
+    /// the browser plugins' service connections (005, 009, 021, 024) find it.
     /// </summary>
     public class ClientGenerator
     {

@@ -1,0 +1,1 @@
+/* commonscript.js: the extension's script is not in the repository. The plugins push this text at connect time (init, initContentScript); the browser stand-in (stubs/BrowserExtensionHost) keeps it as the script it was given and runs nothing. */
