@@ -441,9 +441,10 @@ namespace CYVARO.RPA.Plugin.Edge
             if (edge != null && edgeTab != null)
             {
                 edgeTab.Navigate(url);
-                // Waits on the tabId stored by Acquire or Create rather than edgeTab.TabId. Its
-                // result is ignored, so the detail is returned even when loading timed out.
-                edge.IsLoaded(tabId, timeout);
+                // Waits on the tab it navigated (a driver that only went through Active has no
+                // stored tabId). Its result is ignored, so the detail is returned even when loading
+                // timed out.
+                edge.IsLoaded(edgeTab.TabId, timeout);
                 return edge.GetTabDetail(edgeTab.TabId).ToString();
             }
             else

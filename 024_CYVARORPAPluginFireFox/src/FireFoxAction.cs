@@ -428,9 +428,10 @@ namespace CYVARO.RPA.Plugin.FireFox
             if (chrome != null && chromeTab != null)
             {
                 chromeTab.Navigate(url);
-                // The result of the load wait is ignored, so a page that has not loaded after the
-                // timeout still returns its tab detail.
-                chrome.IsLoaded(tabId, timeout);
+                // Waits on the tab it navigated (a driver that only went through Active has no
+                // stored tabId). The result of the load wait is ignored, so a page that has not
+                // loaded after the timeout still returns its tab detail.
+                chrome.IsLoaded(chromeTab.TabId, timeout);
                 return (chrome.GetTabDetail(chromeTab.TabId)).ToString();
             }
             else
