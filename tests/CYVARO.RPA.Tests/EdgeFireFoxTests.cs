@@ -253,18 +253,22 @@ namespace CYVARO.RPA.Tests
         public void RunPlugin_RunsTheDriverInThePluginProcess(string browser)
         {
             string runPlugin = Path.Combine(BrowserHosts.Root, "examples/RunPlugin/bin/Debug/net48/RunPlugin.exe");
-            var info = new ProcessStartInfo("mono", $"\"{runPlugin}\" process \"{Path.Combine(BrowserHosts.Root, "out/packages")}\" {BrowserHosts.Browsers[browser][0]} "
-                + "Acquire \"{\\\"value\\\":\\\"Page A\\\",\\\"mode\\\":\\\"title\\\"}\" GetTitle")
+            // A session: one request a line on standard input, all on the same plugin process.
+            var info = new ProcessStartInfo("mono", $"\"{runPlugin}\" process \"{Path.Combine(BrowserHosts.Root, "out/packages")}\"")
             {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Path.GetTempPath(),
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Path.GetTempPath(),
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (var run = Process.Start(info))
             {
+                string plugin = BrowserHosts.Browsers[browser][0];
+                run.StandardInput.WriteLine(plugin + " Acquire {\"value\":\"Page A\",\"mode\":\"title\"}");
+                run.StandardInput.WriteLine(plugin + " GetTitle");
+                run.StandardInput.Close();
                 var error = run.StandardError.ReadToEndAsync();
                 string output = run.StandardOutput.ReadToEnd();
                 Assert.True(run.WaitForExit(60000));
-                Assert.Equal("Page A", output.Split('\n').Select(l => l.Trim()).Last(l => l.Length > 0));
+                Assert.Contains("Page A", output.Split('\n').Select(l => l.Trim()));
             }
         }
     }
