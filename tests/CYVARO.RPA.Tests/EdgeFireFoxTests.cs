@@ -280,6 +280,33 @@ namespace CYVARO.RPA.Tests
     public class EdgeFireFoxErrorTests
     {
         [Theory]
+        [InlineData("Edge", "msedge.exe", "CYVARO.RPA.Plugin.Edge.Edge", "FindEdgePathInRegistry")]
+        [InlineData("FireFox", "firefox.exe", "CYVARO.RPA.Plugin.FireFox.FireFox", "FindChromePathInRegistry")]
+        public void Create_StartsTheBrowserPathThatAppPathsNames(string browser, string exe, string type, string find)
+        {
+            // Create hands this path to kernel32's CreateProcess, which Mono does not have: the start
+            // itself is followed through the code.
+            using (var b = new BrowserHosts(false))
+            {
+                string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + exe;
+                string host = Path.Combine(BrowserHosts.HostBin, BrowserHosts.Browsers[browser][1] + ".exe");
+                try
+                {
+                    using (var appPath = Registry.LocalMachine.CreateSubKey(key))
+                        appPath.SetValue("", host);
+                    Assert.Equal(host, Find(type, find));
+                }
+                finally
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(key, false);
+                }
+            }
+        }
+
+        private static string Find(string type, string method) => (string)InstanceManager.GetAssembly(type.Substring(0, type.LastIndexOf('.')))
+            .GetType(type, true).GetMethod(method).Invoke(null, null);
+
+        [Theory]
         [InlineData("Edge", "UIAEdgeWebdriverNotExist", "UIAEdgeWebdriverNotRunning", "get_tab_was_null")]
         [InlineData("FireFox", "FireFoxExtensionNotInstalled", "LaunchFireFoxFailed", "Exit_Error")]
         public void MissingExtensionHostOrTab_AndClosedTabs_AnswerThePluginsErrors(string browser, string notInstalled, string notRunning, string noTab)
