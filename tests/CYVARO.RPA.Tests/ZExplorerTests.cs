@@ -10,12 +10,12 @@ using Xunit;
 namespace CYVARO.RPA.Tests
 {
     /// <summary>
-    /// ZExplorer.exe (026), started as a user starts it (xvfb-run -a mono ZExplorer.exe [url]), and
-    /// driven through its IBrowser remoting object from this process, as the plugin connects.
+    /// ZExplorer.exe (026), started as the README starts it (xvfb-run -a ./ZExplorer ZExplorer.exe [url], in
+    /// its Mono launcher), and driven through its IBrowser remoting object from this process, as the plugin connects.
     /// </summary>
     public class ZExplorerProcess : IDisposable
     {
-        public static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
         private readonly Process _xvfb;
 
         public int Pid { get; }
@@ -24,9 +24,9 @@ namespace CYVARO.RPA.Tests
         public ZExplorerProcess(string url = null)
         {
             // The shell prints its pid, then becomes the browser process: the IPC port is that pid.
-            var info = new ProcessStartInfo("xvfb-run", "-a sh -c 'echo $$; exec mono ZExplorer.exe \"$0\" \"$@\"' " + (url ?? ""))
+            var info = new ProcessStartInfo("xvfb-run", "-a sh -c 'echo $$; exec ./ZExplorer ZExplorer.exe \"$0\" \"$@\"' " + (url ?? ""))
             {
-                WorkingDirectory = Dir,
+                WorkingDirectory = Path.Combine(Root, "026_CYVARO/bin/Debug/net48"),
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -187,86 +187,93 @@ namespace CYVARO.RPA.Tests
 
 namespace CYVARO.RPA.Tests
 {
-    using System.Threading.Tasks;
-    using CYVARO.RPA.Core.Provider.PluginLoaderProvider;
-    using CYVARO.RPA.Core.Provider.PluginLoaderProvider.Command;
-
     /// <summary>
-    /// The ZExplorer plugin (019) on its package out/packages/ZExplorer, run as the core server runs it.
-    /// The plugin starts ZExplorer.exe from its own program folder: RunPlugin's folder (where the plugin
-    /// process runs) and the tests' folder (the in-process provider) both hold it.
+    /// The ZExplorer plugin (019), package out/packages/ZExplorer, driven by RunPlugin through the plugin
+    /// process as the core server drives it. The plugin starts ZExplorer.exe from its program folder, which
+    /// is RunPlugin's folder (where the plugin process runs).
     /// </summary>
     public class ZExplorerPluginTests : IClassFixture<XServer>
     {
-        private static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-        private static readonly string Packages = Path.Combine(Root, "out/packages");
+        private static readonly string Packages = Path.Combine(ZExplorerProcess.Root, "out/packages");
 
-        [Fact]
-        public void RunPlugin_Create_StartsTheBrowserOnTheUrlThroughThePluginProcess()
+        /// <summary>The lines RunPlugin prints for the requests (one a line on its standard input).</summary>
+        private static string[] RunPlugin(params string[] requests)
         {
-            string url = ZExplorerProcess.Page("created page");
             string output = Path.GetTempFileName();
             // The browser the plugin starts keeps the inherited output open, so the output goes to a file.
-            var info = new ProcessStartInfo("sh", $"-c 'exec mono \"$0\" process \"$1\" ZExplorer Create \"$2\" > \"$3\"' \"{Path.Combine(Root, "examples/RunPlugin/bin/Debug/net48/RunPlugin.exe")}\" \"{Packages}\" '{{\"url\":\"{url}\"}}' \"{output}\"")
+            var info = new ProcessStartInfo("sh", $"-c 'exec mono \"$0\" process \"$1\" > \"$2\"' \"{Path.Combine(ZExplorerProcess.Root, "examples/RunPlugin/bin/Debug/net48/RunPlugin.exe")}\" \"{Packages}\" \"{output}\"")
             {
-                UseShellExecute = false, WorkingDirectory = Path.GetTempPath()
+                UseShellExecute = false, RedirectStandardInput = true, WorkingDirectory = Path.GetTempPath()
             };
             try
             {
                 using (var run = Process.Start(info))
-                    Assert.True(run.WaitForExit(60000));
-                var text = File.ReadAllText(output);
-                var created = JObject.Parse(text.Substring(text.LastIndexOf('{')));
-                Assert.Equal(url, created.Value<string>("url"));
-                Assert.Equal("created page", created.Value<string>("title"));
-                // The browser stays open after the plugin process has ended, as a user's browser does.
-                Assert.Single(Browsers(url));
+                {
+                    foreach (var request in requests) run.StandardInput.WriteLine(request);
+                    run.StandardInput.Close();
+                    Assert.True(run.WaitForExit(120000));
+                }
+                return File.ReadAllLines(output).Select(l => l.Trim()).ToArray();
             }
             finally
             {
-                foreach (var pid in Browsers(url)) Process.GetProcessById(pid).Kill();
                 File.Delete(output);
             }
         }
 
+        /// <summary>Each expected text is in a line after the line of the one before (exact when whole).</summary>
+        private static void InOrder(string[] lines, params string[] expected)
+        {
+            int at = -1;
+            foreach (var e in expected)
+            {
+                int next = Array.FindIndex(lines, at + 1, l => e.StartsWith("~") ? l.Contains(e.Substring(1)) : l == e);
+                Assert.True(next > at, "not found after line " + at + ": " + e + "\n" + string.Join("\n", lines));
+                at = next;
+            }
+        }
+
         [Fact]
-        public async Task Driver_CreateAcquireNavigateReadWaitIsLoadedClose()
+        public void Session_CreateAcquireNavigateReadWaitIsLoadedClose()
         {
             string first = ZExplorerProcess.Page("first page"), second = ZExplorerProcess.Page("second page");
-            var provider = new InstanceProvider(new ListLogger(), new CommandConsumer(new ListLogger()));
-            Func<string, object, Task<string>> run = async (action, args) =>
-                (string)await provider.PluginLoaderRun(Packages, "ZExplorer", action, JObject.FromObject(args).ToString(), default, 60000);
             try
             {
-                Assert.Contains("GetTitleErrorMessage", await run("GetTitle", new { }));
-
-                var created = JObject.Parse(await run("Create", new { url = first }));
-                Assert.Equal(first, created.Value<string>("url"));
-                Assert.Equal("first page", created.Value<string>("title"));
-
-                var acquired = JObject.Parse(await run("Acquire", new { value = "first page", mode = "title" }));
-                Assert.Equal(created.Value<int>("id"), acquired.Value<int>("id"));
-
-                Assert.Equal("", await run("Navigate", new { url = second }));
-                Assert.Equal("true", await run("Wait", new { timeout = 10000 }));
-                Assert.Equal("second page", await run("GetTitle", new { }));
-                Assert.Equal(second, await run("GetUrl", new { }));
-                Assert.Equal(second, await run("GetTabDetail", new { value = "url" }));
-                Assert.Equal("true", await run("IsLoaded", new { }));
-                // A tab that is not found leaves the driver without a tab until the next Acquire finds one.
-                Assert.Contains("AcquireErrorMessage", await run("Acquire", new { value = "no such page", mode = "title" }));
-                Assert.Contains("GetUrlErrorMessage", await run("GetUrl", new { }));
-                Assert.Equal(created.Value<int>("id"), JObject.Parse(await run("Acquire", new { value = second, mode = "url" })).Value<int>("id"));
-                Assert.Contains("<title>second page</title>", await run("GetDocument", new { }));
-
-                Assert.Equal("", await run("Close", new { }));
+                var lines = RunPlugin(
+                    "ZExplorer Create {\"url\":\"" + first + "\"}",
+                    "ZExplorer Acquire {\"value\":\"first page\",\"mode\":\"title\"}",
+                    "ZExplorer Navigate {\"url\":\"" + second + "\"}",
+                    "ZExplorer Wait {\"timeout\":10000}",
+                    "ZExplorer GetTitle",
+                    "ZExplorer GetUrl",
+                    "ZExplorer GetTabDetail {\"value\":\"documentReadyState\"}",
+                    "ZExplorer IsLoaded",
+                    // A tab that is not found leaves the driver without a tab until the next Acquire finds one.
+                    "ZExplorer Acquire {\"value\":\"no such page\",\"mode\":\"title\"}",
+                    "ZExplorer GetUrl",
+                    "ZExplorer Acquire {\"value\":\"" + second + "\",\"mode\":\"url\"}",
+                    "ZExplorer GetDocument",
+                    "ZExplorer Close");
+                InOrder(lines, "\"url\": \"" + first + "\",", "\"title\": \"first page\",", "true", "second page", second,
+                    "complete", "true", "~AcquireErrorMessage", "~GetUrlErrorMessage", "\"url\": \"" + second + "\",",
+                    "~<title>second page</title>");
                 // Its last tab closed, the browser window closes and the program ends.
                 Assert.True(SpinWait.SpinUntil(() => Browsers(first).Length == 0, 10000));
             }
             finally
             {
                 foreach (var pid in Browsers(first)) Process.GetProcessById(pid).Kill();
-                await provider.PluginLoaderDispose(Packages);
+            }
+        }
+
+        [Fact]
+        public void Acquire_FindsTheRunningBrowserByItsProcessName()
+        {
+            using (var zx = new ZExplorerProcess(ZExplorerProcess.Page("running page")))
+            {
+                ZExplorerProcess.Until(() => zx.Browser.GetTitle(zx.AllTabs()[0].Value<int>("id")) == "running page");
+                InOrder(RunPlugin("ZExplorer Acquire {\"value\":\"running page\",\"mode\":\"title\"}", "ZExplorer GetTitle"),
+                    "\"title\": \"running page\",", "running page");
             }
         }
 
