@@ -25,15 +25,15 @@ namespace CYVARO.RPA.Tests
 
         public XServer()
         {
-            var free = Enumerable.Range(150, 100).First(n => !File.Exists($"/tmp/.X{n}-lock") && !File.Exists($"/tmp/.X11-unix/X{n}"));
-            process = Process.Start(new ProcessStartInfo("Xvfb", $":{free} -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false });
-            SpinWait.SpinUntil(() => File.Exists($"/tmp/.X11-unix/X{free}"), 10000);
+            // Xvfb picks a free display itself and writes its number on -displayfd's descriptor.
+            process = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
+            var free = process.StandardOutput.ReadLine().Trim();
             Environment.SetEnvironmentVariable("DISPLAY", $":{free}");
         }
 
         public void Dispose()
         {
-            if (!process.HasExited) process.Kill();
+            if (!process.HasExited) Process.Start("kill", process.Id.ToString()).WaitForExit();
             process.WaitForExit(5000);
             Environment.SetEnvironmentVariable("DISPLAY", display);
         }
@@ -86,7 +86,8 @@ namespace CYVARO.RPA.Tests
             }
         }
 
-        private static string LastLine(string text) => text.Split('\n').Select(l => l.Trim()).Last(l => l.Length > 0);
+        // Mono's net.pipe listener writes its own trace lines to standard output too: the answer is the last JSON line.
+        private static string LastLine(string text) => text.Split('\n').Select(l => l.Trim()).Last(l => l.StartsWith("{"));
 
         [Fact]
         public void Host_ReportsStartedToItsParent_ServesItsPipe_AndExits500WhenTheParentExits()
