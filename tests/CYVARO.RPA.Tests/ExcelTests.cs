@@ -410,18 +410,21 @@ namespace CYVARO.RPA.Tests
         [Fact]
         public void RunPlugin_ThroughThePluginProcess_MakesAWorkbook_AndAnswersAnUnknownOneWithTheCodesError()
         {
-            string New(string visible) => RunPlugin("New", new { path = dir, name = visible + ".xlsx", software = "Microsoft Excel", visible, maximize = "false" });
-            Assert.Equal(Path.Combine(dir, "false.xlsx"), New("false"));
-            Assert.Equal(Path.Combine(dir, "true.xlsx"), New("true"));
+            string[] New(string visible) => RunPlugin("New", new { path = dir, name = visible + ".xlsx", software = "Microsoft Excel", visible, maximize = "false" });
+            Assert.Contains(Path.Combine(dir, "false.xlsx"), New("false"));
+            Assert.Contains(Path.Combine(dir, "true.xlsx"), New("true"));
             using (var file = new XLWorkbook(Path.Combine(dir, "true.xlsx"))) Assert.Equal("Sheet1", file.Worksheet(1).Name);
 
-            var answer = JObject.Parse(RunPlugin("ReadRow", new { workbook = Path.Combine(dir, "false.xlsx"), sheet = "Sheet1", rowIndex = 1 }));
+            var answer = JObject.Parse(RunPlugin("ReadRow", new { workbook = Path.Combine(dir, "false.xlsx"), sheet = "Sheet1", rowIndex = 1 }).Last(l => l.StartsWith("{\"Code\"")));
             Assert.Equal(1, answer["Code"].Value<int>());
             Assert.Contains("false.xlsx", answer["Message"].Value<string>());
         }
 
-        /// <summary>RunPlugin.exe process out/packages Excel action json: a fresh plugin process for the one action.</summary>
-        private static string RunPlugin(string action, object args)
+        /// <summary>
+        /// RunPlugin.exe process out/packages Excel action json: a fresh plugin process for the one
+        /// action. Its output lines (the answer among the log lines the pipe listener prints).
+        /// </summary>
+        private static string[] RunPlugin(string action, object args)
         {
             string exe = Path.Combine(ExcelPluginHost.Root, "examples/RunPlugin/bin/Debug/net48/RunPlugin.exe");
             string json = JsonConvert.SerializeObject(args).Replace("\"", "\\\"");
@@ -433,7 +436,7 @@ namespace CYVARO.RPA.Tests
             {
                 string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(60000));
-                return output.Split('\n').Select(l => l.Trim()).Last(l => l.Length > 0);
+                return output.Split('\n').Select(l => l.Trim()).ToArray();
             }
         }
     }
