@@ -28,6 +28,9 @@ namespace CYVARO.RPA.Plugin.Core
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
 
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern IntPtr FindWindowEx(int hwndParent, int hwndChildAfter, string lpszClass, string lpszWindow);
+
         [DllImport("user32.dll")]
         public static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
@@ -54,6 +57,20 @@ namespace CYVARO.RPA.Plugin.Core
 
         [DllImport("gdi32.dll")]
         private static extern int GetDeviceCaps(IntPtr hdc, int nIndex);
+
+        /// <summary>屏幕横向 DPI (LOGPIXELSX): 96 at 100%.</summary>
+        public static float GetHorizontalScale()
+        {
+            IntPtr hdc = GetDC(IntPtr.Zero);
+            try
+            {
+                return GetDeviceCaps(hdc, 88);
+            }
+            finally
+            {
+                ReleaseDC(IntPtr.Zero, hdc);
+            }
+        }
 
         /// <summary>屏幕横向缩放: physical desktop width (DESKTOPHORZRES) over logical width (HORZRES).</summary>
         public static float ScaleX => Scale(118, 8);

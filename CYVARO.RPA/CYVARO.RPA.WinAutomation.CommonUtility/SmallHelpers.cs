@@ -55,6 +55,9 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
 
         /// <summary>Process name by window handle, filled by the browser plugins as they inspect.</summary>
         public static Dictionary<IntPtr, string> ElementAPPDic { get; } = new Dictionary<IntPtr, string>();
+
+        /// <summary>The pipe to the Chrome extension that 020's BrowserAutomationClient opens and shares.</summary>
+        public static CYVARO.RPA.Plugin.Core.IBrowserConnection ChromeConnection { get; set; }
     }
 
     /// <summary>Which UI Automation the Windows nodes use. The unnamed zero is UIA3, the default.</summary>

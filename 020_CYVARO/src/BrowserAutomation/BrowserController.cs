@@ -63,8 +63,8 @@ namespace BrowserAutomation
                 {
                     browser.IsVisible();
                 }
-                autoAcquire = browser.GetBrowserPid();
-                return urlActions.GetTabInfo(browser.GetBrowserPid()).ToString();
+                autoAcquire = browser.SessionId;
+                return urlActions.GetTabInfo(browser.SessionId).ToString();
             }
             catch (Exception ex)
             {
@@ -180,12 +180,12 @@ namespace BrowserAutomation
                     {
                         urlActions = new BrowserAutomationClient(1000);
                         browser = BrowserAutomationClient.currentElement;
-                        if (browser != null && urlActions.IsReady(browser.GetBrowserPid(), 10000))
+                        if (browser != null && urlActions.WaitForTabComplete(browser.SessionId, 10000))
                         {
                             sw.Stop();
                             Maximized();
-                            autoAcquire = browser.GetBrowserPid();
-                            return urlActions.GetTabInfo(browser.GetBrowserPid()).ToString();
+                            autoAcquire = browser.SessionId;
+                            return urlActions.GetTabInfo(browser.SessionId).ToString();
                         }
                     }
                     catch (Exception)
@@ -358,7 +358,7 @@ namespace BrowserAutomation
         {
             if (urlActions != null && browser != null)
             {
-                return urlActions.GetTabUrl(browser.GetBrowserPid());
+                return urlActions.GetTabUrl(browser.SessionId);
             }
             throw new CommandException(eErrorMessageType.BrowserNotAcquired);
         }
@@ -371,7 +371,7 @@ namespace BrowserAutomation
         {
             if (urlActions != null && browser != null)
             {
-                return urlActions.GetTabTitle(browser.GetBrowserPid());
+                return urlActions.GetTabTitle(browser.SessionId);
             }
             throw new CommandException(eErrorMessageType.BrowserNotAcquired);
         }
@@ -453,8 +453,8 @@ namespace BrowserAutomation
         {
             if (urlActions != null && browser != null)
             {
-                browser.Navigate(sUrl);
-                urlActions.IsReady(autoAcquire, timeOut);
+                browser.Open(sUrl);
+                urlActions.WaitForTabComplete(autoAcquire, timeOut);
                 return null;
             }
             throw new CommandException(eErrorMessageType.BrowserNotAcquired);
@@ -467,7 +467,7 @@ namespace BrowserAutomation
         {
             if (browser != null)
             {
-                browser.Reload();
+                browser.Refresh();
                 return;
             }
             throw new CommandException(eErrorMessageType.BrowserNotAcquired);

@@ -11,7 +11,6 @@ using CYVARO.RPA.WinAutomation.CommonUtility;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Errors;
-using tN3HitCnfelSbh0T0wn;
 using BrowserPlugin;
 using ResourceLoading;
 using UiAutomation.Nodes;

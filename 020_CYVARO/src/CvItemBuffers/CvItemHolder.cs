@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CYVARO.RPA.CV;
 using CYVARO.RPA.WinAutomation.CommonUtility;
-using CYVARO.RPA.Windows.UIANode;
+using static CYVARO.RPA.Windows.UIANode;
 
 namespace CvItemBuffers
 {

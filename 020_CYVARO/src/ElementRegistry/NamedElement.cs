@@ -1,8 +1,6 @@
 using FlaUI.Core;
 using FlaUI.Core.AutomationElements;
 using FlaUI.UIA3;
-using CYVARO.RPA.NativeMethods;
-using CYVARO.RPA.UIA;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -36,7 +36,7 @@ namespace Elements
         {
             _session = session;
             // The context id is captured at construction and sent with every command that follows.
-            _contextId = session.GetContextId();
+            _contextId = session.SessionId;
             _path = path;
         }
         /// <summary>
@@ -45,7 +45,7 @@ namespace Elements
         /// </summary>
         public string FetchSessionState()
         {
-            return _session.Connection().Send("getTitle", new JObject
+            return _session.Connection.Send("getTitle", new JObject
             {
                 {
                     "context",
@@ -60,7 +60,7 @@ namespace Elements
 
         public string SubmitValuePair(string name, string attributeType)
         {
-            return _session.Connection().Send("getAttribute", new JObject
+            return _session.Connection.Send("getAttribute", new JObject
             {
                 {
                     "context",
@@ -87,7 +87,7 @@ namespace Elements
         /// </summary>
         public bool CheckFlag(string checker)
         {
-            return System.Convert.ToBoolean(_session.Connection().Send("check", new JObject
+            return System.Convert.ToBoolean(_session.Connection.Send("check", new JObject
             {
                 {
                     "context",
@@ -106,7 +106,7 @@ namespace Elements
 
         public string ReadQuotedValue(string attributeName)
         {
-            var text = _session.Connection().Send("getText", new JObject
+            var text = _session.Connection.Send("getText", new JObject
             {
                 {
                     "context",
@@ -138,7 +138,7 @@ namespace Elements
         /// </summary>
         public bool IsActive()
         {
-            return System.Convert.ToBoolean(_session.Connection().Send("checkPath", new JObject
+            return System.Convert.ToBoolean(_session.Connection.Send("checkPath", new JObject
             {
                 {
                     "context",
@@ -153,7 +153,7 @@ namespace Elements
 
         public string ReadValue(string script)
         {
-            return _session.Connection().Send("scriptEngine", new JObject
+            return _session.Connection.Send("scriptEngine", new JObject
             {
                 {
                     "context",
@@ -175,7 +175,7 @@ namespace Elements
             // The plans are serialized and then deserialized again, so the request carries its own
             // JArray rather than the caller's instance.
             var json = JsonHelper.JsonByNewtonJson(plans);
-            var pipeResponse = _session.Connection().Send("dragEvent", new JObject
+            var pipeResponse = _session.Connection.Send("dragEvent", new JObject
             {
                 {
                     "context",
@@ -212,7 +212,7 @@ namespace Elements
         /// </summary>
         public JToken ReadContentToken(string classificationType = "text")
         {
-            var pipeResponse = _session.Connection().Send("getClassification", new JObject
+            var pipeResponse = _session.Connection.Send("getClassification", new JObject
             {
                 {
                     "context",
@@ -247,7 +247,7 @@ namespace Elements
         /// </summary>
         public JToken FetchContentToken(string classificationType = "text")
         {
-            var pipeResponse = _session.Connection().Send("getClassificationEx", new JObject
+            var pipeResponse = _session.Connection.Send("getClassificationEx", new JObject
             {
                 {
                     "context",
@@ -278,7 +278,7 @@ namespace Elements
 
         public string RunOperation()
         {
-            var pipeResponse = _session.Connection().Send("hierarchyTags", new JObject
+            var pipeResponse = _session.Connection.Send("hierarchyTags", new JObject
             {
                 {
                     "context",
@@ -310,7 +310,7 @@ namespace Elements
         /// </summary>
         public string ApplyFlag(bool stopAtFirstNonDrivable)
         {
-            var pipeResponse = _session.Connection().Send("getParent", new JObject
+            var pipeResponse = _session.Connection.Send("getParent", new JObject
             {
                 {
                     "context",
@@ -345,7 +345,7 @@ namespace Elements
         /// </summary>
         public void ResetState()
         {
-            _session.Connection().Send("stopDesiredTransparency", new JObject
+            _session.Connection.Send("stopDesiredTransparency", new JObject
             {
                 {
                     "context",
@@ -364,7 +364,7 @@ namespace Elements
         /// </summary>
         public void PushValue(string flag, bool removeIfExist = true)
         {
-            _session.Connection().Send("setDesiredTransparency", new JObject
+            _session.Connection.Send("setDesiredTransparency", new JObject
             {
                 {
                     "context",
@@ -390,7 +390,7 @@ namespace Elements
         /// </summary>
         public bool IsReady()
         {
-            return System.Convert.ToBoolean(_session.Connection().Send("setVisibleCursor", new JObject
+            return System.Convert.ToBoolean(_session.Connection.Send("setVisibleCursor", new JObject
             {
                 {
                     "context",
@@ -409,7 +409,7 @@ namespace Elements
         /// </summary>
         public string ReadDecodedText()
         {
-            return FilterJsonConversion.FilterConverter.SerializeRows(_session.Connection().Send("viewTester", new JObject
+            return FilterJsonConversion.FilterConverter.SerializeRows(_session.Connection.Send("viewTester", new JObject
             {
                 {
                     "context",
@@ -427,7 +427,7 @@ namespace Elements
         /// </summary>
         public void Disconnect()
         {
-            _session.Connection().Send("elementScreenshot", new JObject
+            _session.Connection.Send("elementScreenshot", new JObject
             {
                 {
                     "context",
@@ -453,7 +453,7 @@ namespace Elements
         /// </summary>
         public void Terminate()
         {
-            _session.Connection().Send("click", new JObject
+            _session.Connection.Send("click", new JObject
             {
                 {
                     "context",
@@ -471,7 +471,7 @@ namespace Elements
         /// </summary>
         public void Stop()
         {
-            _session.Connection().Send("focus", new JObject
+            _session.Connection.Send("focus", new JObject
             {
                 {
                     "context",
@@ -486,7 +486,7 @@ namespace Elements
 
         public void Activate()
         {
-            _session.Connection().Send("focus", new JObject
+            _session.Connection.Send("focus", new JObject
             {
                 {
                     "context",
@@ -504,7 +504,7 @@ namespace Elements
         /// </summary>
         public string GetText()
         {
-            return _session.Connection().Send("getAllText", new JObject
+            return _session.Connection.Send("getAllText", new JObject
             {
                 {
                     "context",

@@ -621,17 +621,17 @@ namespace Fiwp83CAmLNoKGKvxxQ
 
 		public static void UpdateWindowRect(System.Drawing.Point e)
 		{
-			IntPtr num = CYVARO.RPA.NativeMethods.WindowFromPoint(e);
+			IntPtr num = CYVARO.RPA.Plugin.Core.NativeMethods.WindowFromPoint(e);
 			if (num != IntPtr.Zero)
 			{
 				// The buffer capacity is twice the reported title length. The rectangle is read
 				// only when the text call returns nonzero, so an untitled window leaves the
 				// previous rectangle in place.
-				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(CYVARO.RPA.NativeMethods.GetWindowTextLength(num) * 2);
-				if (CYVARO.RPA.NativeMethods.Ja0CaDQBll(num, stringBuilder, stringBuilder.Capacity) != 0)
+				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(CYVARO.RPA.Plugin.Core.NativeMethods.GetWindowTextLength(num) * 2);
+				if (CYVARO.RPA.Plugin.Core.NativeMethods.GetWindowText(num, stringBuilder, stringBuilder.Capacity) != 0)
 				{
-					CYVARO.RPA.NativeMethods.RECT lpRect = default(CYVARO.RPA.NativeMethods.RECT);
-					CYVARO.RPA.NativeMethods.GetWindowRect(num, out lpRect);
+					CYVARO.RPA.Plugin.Core.NativeMethods.RECT lpRect = default(CYVARO.RPA.Plugin.Core.NativeMethods.RECT);
+					CYVARO.RPA.Plugin.Core.NativeMethods.GetWindowRect(num, ref lpRect);
 					windowRect.X = lpRect.Left;
 					windowRect.Y = lpRect.Top;
 					// Width and Height are set to the right and bottom edges, not to sizes. For
@@ -654,13 +654,13 @@ namespace Fiwp83CAmLNoKGKvxxQ
 			}
 			// A null or empty name is only logged, and the search still runs with the suffix
 			// appended.
-			IntPtr parentHandle = CYVARO.RPA.NativeMethods.peCC4o6bH0(IntPtr.Zero, IntPtr.Zero, null, e + Resources2.StringTable.twngEIxItv(26498));
+			IntPtr parentHandle = CYVARO.RPA.Plugin.Core.NativeMethods.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, e + Resources2.StringTable.twngEIxItv(26498));
 			IntPtr hwndChildAfter = IntPtr.Zero;
-			IntPtr num = CYVARO.RPA.NativeMethods.peCC4o6bH0(parentHandle, hwndChildAfter, null, null);
+			IntPtr num = CYVARO.RPA.Plugin.Core.NativeMethods.FindWindowEx(parentHandle, hwndChildAfter, null, null);
 			if (num != IntPtr.Zero)
 			{
-				CYVARO.RPA.NativeMethods.RECT lpRect = default(CYVARO.RPA.NativeMethods.RECT);
-				CYVARO.RPA.NativeMethods.GetWindowRect(num, out lpRect);
+				CYVARO.RPA.Plugin.Core.NativeMethods.RECT lpRect = default(CYVARO.RPA.Plugin.Core.NativeMethods.RECT);
+				CYVARO.RPA.Plugin.Core.NativeMethods.GetWindowRect(num, ref lpRect);
 				windowRect.X = lpRect.Left;
 				windowRect.Y = lpRect.Top;
 				windowRect.Width = lpRect.Right;

@@ -98,8 +98,9 @@ namespace RemoteUnlockClient
             {
                 num++;
                 CYVARO.RPA.WinAutomation.CommonUtility.NLogger.Default.Info((object) string.Format("*QJ2V=C2=C2FnFF67~6=C}}FcJA5e94mmHFA=", (object) num));
-                // The helper must listen on this fixed endpoint, port 6447.
-                this.session.Connect(new IPEndPoint(IPAddress.Parse("(V4/m._U71.4._._"), 6447));
+                // The helper must listen on this fixed endpoint, port 6447. The address literal cannot
+                // be parsed; the setting RdpUnlockAddress (appSettings) gives the helper's address.
+                this.session.Connect(new IPEndPoint(IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["RdpUnlockAddress"] ?? "(V4/m._U71.4._._"), 6447));
                 // Only OnConnected signals this, and it sets isConnected first.
                 if (this.connectEvent.WaitOne(10000))
                 {

@@ -1,9 +1,9 @@
 using CYVARO.RPA;
 using CYVARO.RPA.CV;
-using CYVARO.RPA.GuiElement;
+using static CYVARO.RPA.GuiElement;
 using CYVARO.RPA.UiCmd;
 using CYVARO.RPA.Windows;
-using CYVARO.RPA.Windows.UIANode;
+using static CYVARO.RPA.Windows.UIANode;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using CYVARO.RPA.Plugin.GUI.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons.Params;
@@ -496,7 +496,7 @@ namespace RpaGuiAutomation
                 var data = JsonHelper.JsonDesByNewtonJson<CVMessage>(httpResult);
                 if (data.status == "success")
                 {
-                    result = JsonHelper.JsonDesByNewtonJson<List<int[]>>(data.result);
+                    result = JsonHelper.JsonDesByNewtonJson<List<int[]>>(data.result.ToString());
                 }
                 return result;
             }

@@ -12,7 +12,7 @@ using System.Threading;
 using CYVARO.RPA;
 using CYVARO.RPA.CV;
 using CYVARO.RPA.WinAutomation.CommonUtility;
-using CYVARO.RPA.Windows.UIANode;
+using static CYVARO.RPA.Windows.UIANode;
 using Resources2;
 
 namespace ScreenCapture

@@ -5,6 +5,7 @@ using Gma.UserActivityMonitor;
 
 using System.Runtime.CompilerServices;
 using CYVARO.RPA.WinAutomation.CommonUtility;
+using CYVARO.RPA.Plugin.Core;
 
 
 namespace CYVARO.RPA

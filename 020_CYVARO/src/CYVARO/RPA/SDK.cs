@@ -12,8 +12,10 @@ using CYVARO.RPA.IE;
 using CYVARO.RPA.Java;
 using CYVARO.RPA.NamedPipeWrapper;
 using CYVARO.RPA.Plugin.GUI.Commons.Params;
+using CYVARO.RPA.Plugin.Core.Entities;
+using RemoteUnlockClient;
 using CYVARO.RPA.WinAutomation.CommonUtility;
-using CYVARO.RPA.Windows.UIANode;
+using static CYVARO.RPA.Windows.UIANode;
 using InternetExplorerAutomation;
 using Newtonsoft.Json.Linq;
 using ScreenCapture;
@@ -371,7 +373,7 @@ namespace CYVARO.RPA
                 }
                 // The form gets the reference rectangle, so the point it reports is relative to
                 // the same origin that MouseMove adds back for the same position type.
-                cursorPositionForm.Init(type, rrr);
+                cursorPositionForm.StartTracking(type, rrr);
                 // Status 1 with the point on OK, -1 when the user closes the form in any other
                 // way.
                 if (cursorPositionForm.ShowDialog() == DialogResult.OK)
@@ -1508,7 +1510,7 @@ namespace CYVARO.RPA
                 {
                     throw new RPAException(eErrorMessageType.SavePathIsEmpty);
                 }
-                browserController.TakeScreenshot(savePath);
+                browserController.Screenshot(savePath);
 
                 j.status = 1;
             }
@@ -1754,7 +1756,7 @@ namespace CYVARO.RPA
                 {
                     string url = browserController.GetUrl();
 
-                    j.info = browserController.GetCookie(url, name);
+                    j.info = browserController.GetCookies(url, name);
                     j.status = 1;
                 }
                 else
@@ -3716,7 +3718,7 @@ namespace CYVARO.RPA
                 {
                     // The connection goes to the local machine on port 3389, and only when the
                     // service reports itself connected.
-                    if (!RdpService.GetInstance().IsConnected(true))
+                    if (!RdpService.GetInstance().EnsureConnected(true))
                     {
                         RPAException rpaEx = new RPAException(eErrorMessageType.RDPURLIsNull, eComponentType.RDPLogin);
                         j.status = 0;

@@ -18,7 +18,7 @@ using System.Drawing;
 using System.Diagnostics;
 using FlaUI.UIA2;
 using App.Input;
-using ElementCaching;
+using ElementCache;
 using ElementRegistry;
 using PipeExceptions;
 using UiaControlType = FlaUI.Core.Definitions.ControlType;
@@ -1413,7 +1413,7 @@ namespace CYVARO.RPA.Windows
             UIANode rootNode = new UIANode(selector);
             rootNode.FindOnce = findOnce;
             var isBrowerNode = rootNode[0].Properties.Any(m => m.Name == "title" && m.Value == "Google Chrome");
-            CachedElement.CacheEnabled(isBrowerNode);
+            CachedElement.CacheEnabled = isBrowerNode;
             if (isBrowerNode)
             {
                 return rootNode.FindAllInProcesses().FirstOrDefault() as UIANode;
@@ -1458,9 +1458,9 @@ namespace CYVARO.RPA.Windows
                 foreach (var window in desktop.FindAll(FlaUI.Core.Definitions.TreeScope.Children, condition))
                 {
                     // Skips the process already recorded, because FindAll has just failed for it.
-                    if (window.Properties.ProcessId.IsSupported && (int)window.Properties.ProcessId != CachedElement.Generation())
+                    if (window.Properties.ProcessId.IsSupported && (int)window.Properties.ProcessId != CachedElement.Generation)
                     {
-                        CachedElement.Generation(Convert.ToInt32(window.Properties.ProcessId.ToString()));
+                        CachedElement.Generation = Convert.ToInt32(window.Properties.ProcessId.ToString());
                         nodes = FindAll(fromElement, maxResult, milliseconds);
                         if (nodes.Count() > 0)
                         {
@@ -1491,9 +1491,9 @@ namespace CYVARO.RPA.Windows
                     {
                         SetForeground(ancestors[ancestors.Count - 2]);
                         int processId = Convert.ToInt32(((UIANode)nodes[0]).Element.Properties.ProcessId.ToString());
-                        if (CachedElement.Generation() != processId)
+                        if (CachedElement.Generation != processId)
                         {
-                            CachedElement.Generation(processId);
+                            CachedElement.Generation = processId;
                         }
                     }
                 }
@@ -1556,7 +1556,7 @@ namespace CYVARO.RPA.Windows
                             }
                         }
                         //解决节点发生变化的问题：失败广度优先算法
-                        if (nodeList.Count == 0 && Configurations.Configs.ErrorScan && !CachedElement.CacheEnabled())
+                        if (nodeList.Count == 0 && Configurations.Configs.ErrorScan && !CachedElement.CacheEnabled)
                         {
                             var rText = ScanMatchesElement(distinctList.FirstOrDefault()?.Parent, null, totalList, i).Result;
                             sw.Stop();
@@ -1589,7 +1589,7 @@ namespace CYVARO.RPA.Windows
                     Thread.Sleep(500);
                 }
 
-            } while (nodeList.Count == 0 && sw.Elapsed < timeout && !CachedElement.CacheEnabled());
+            } while (nodeList.Count == 0 && sw.Elapsed < timeout && !CachedElement.CacheEnabled);
             if (nodeList.Count>0)
             {
                 var res = new List<IGuiNode>();
@@ -1644,7 +1644,7 @@ namespace CYVARO.RPA.Windows
                         {
                             this._semaphoreSlim.WaitOne();
                             var childTag = o as dynamic;
-                            var resAtuomations = DoFindElement(childTag.itemCondition, childTag.selectIndex, childTag.m_child);
+                            List<AutomationElement> resAtuomations = DoFindElement(childTag.itemCondition, childTag.selectIndex, childTag.m_child);
                             this._semaphoreSlim.Release();
                             return resAtuomations;
                         }, currentChlid, cancellationTokenSource.Token));

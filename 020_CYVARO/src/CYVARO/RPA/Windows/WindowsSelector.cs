@@ -10,9 +10,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using CYVARO.RPA.Database;
-using CYVARO.RPA.Annotation;
 using System.IO.Compression;
-using CYVARO.RPA.Web.System;
 
 
 namespace CYVARO.RPA.Windows
