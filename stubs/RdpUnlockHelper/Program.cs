@@ -9,6 +9,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -16,6 +17,7 @@ namespace RdpUnlockHelper
 {
     public static class Program
     {
+        private static readonly object sync = new object();
         private static bool locked = true;
 
         public static int Main(string[] args)
@@ -39,10 +41,14 @@ namespace RdpUnlockHelper
             Console.WriteLine($"RDP unlock helper on {address}:{port}, {accounts.Count} account(s), console locked");
             while (true)
             {
-                using (TcpClient client = listener.AcceptTcpClient())
+                TcpClient client = listener.AcceptTcpClient();
+                new Thread(() =>
                 {
-                    Serve(client.GetStream(), accounts);
-                }
+                    using (client)
+                    {
+                        Serve(client.GetStream(), accounts);
+                    }
+                }) { IsBackground = true }.Start();
             }
         }
 
@@ -93,8 +99,12 @@ namespace RdpUnlockHelper
             {
                 return Reply(0, "用户名或密码错误");
             }
-            bool wasLocked = locked;
-            locked = false;
+            bool wasLocked;
+            lock (sync)
+            {
+                wasLocked = locked;
+                locked = false;
+            }
             return Reply(1, wasLocked ? "解锁成功" : "已解锁", user);
         }
 

@@ -130,8 +130,7 @@ namespace CYVARO.RPA
                     consoleOutput = CMDShelling(topCommand);
                     if (consoleOutput.ToLower().Contains("numspec"))
                     {
-                        // Same success text as Open is reported here.
-                        jMessage.info = "端口开启成功";
+                        jMessage.info = "端口关闭成功";
                     }
                     else
                     {

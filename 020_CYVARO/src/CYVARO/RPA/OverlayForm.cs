@@ -53,10 +53,6 @@ namespace CYVARO.RPA
         public void Highlight(Rectangle rect)
         {
             Bounds = rect;
-            if (Visible)
-            {
-                Refresh();
-            }
         }
 
         public void StartInspect(string filepath, bool isCV, string server, int inspectStatus)
@@ -114,12 +110,16 @@ namespace CYVARO.RPA
             }
         }
 
-        protected override void OnVisibleChanged(EventArgs e)
+        /// <summary>
+        /// A highlight is shown while its caller waits (SDK.Highlighting sleeps between flashes),
+        /// so the box paints itself as it appears instead of waiting for a message loop.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
         {
-            base.OnVisibleChanged(e);
-            if (Visible)
+            base.SetVisibleCore(value);
+            if (value && !Modal)
             {
-                Refresh();
+                Application.DoEvents();
             }
         }
 
