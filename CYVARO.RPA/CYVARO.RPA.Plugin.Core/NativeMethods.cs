@@ -35,6 +35,9 @@ namespace CYVARO.RPA.Plugin.Core
         public static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
         [DllImport("user32.dll")]
+        public static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
         public static extern IntPtr WindowFromPoint(Point point);
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
@@ -58,17 +61,12 @@ namespace CYVARO.RPA.Plugin.Core
         [DllImport("gdi32.dll")]
         private static extern int GetDeviceCaps(IntPtr hdc, int nIndex);
 
-        /// <summary>屏幕横向 DPI (LOGPIXELSX): 96 at 100%.</summary>
+        /// <summary>屏幕横向 DPI: 96 at 100%.</summary>
         public static float GetHorizontalScale()
         {
-            IntPtr hdc = GetDC(IntPtr.Zero);
-            try
+            using (Graphics screen = Graphics.FromHwnd(IntPtr.Zero))
             {
-                return GetDeviceCaps(hdc, 88);
-            }
-            finally
-            {
-                ReleaseDC(IntPtr.Zero, hdc);
+                return screen.DpiX;
             }
         }
 

@@ -4,6 +4,7 @@ using FlaUI.Core.Conditions;
 using FlaUI.Core.Definitions;
 using FlaUI.Core.Tools;
 using CYVARO.RPA.WinAutomation.CommonUtility;
+using CYVARO.RPA.Plugin.Core;
 using MSHTML;
 using Newtonsoft.Json.Linq;
 using SHDocVw;
