@@ -161,6 +161,7 @@ namespace CYVARO.RPA
                     UIANode.InspectNode(point, window, out node);
                     current = node;
                 }
+                inspectorStatus?.MoveFromLocation(point);
                 inspectorStatus?.WindowType(isCVCapture ? "image" : "uia");
                 Highlight(current == null ? Rectangle.Empty : current.GetRegion(3));
             }
@@ -214,6 +215,7 @@ namespace CYVARO.RPA
         {
             timer.Stop();
             HookManager.MouseUp -= OnMouseUp;
+            inspectorStatus?.UnhookKeyboard();
             inspecting = false;
             Highlight(Rectangle.Empty);
             if (Modal)
