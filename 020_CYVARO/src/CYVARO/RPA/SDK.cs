@@ -125,6 +125,12 @@ namespace CYVARO.RPA
             LoadConfigurations();
             //对线程池线程数进行最小设置
             ThreadPool.SetMinThreads(10, 10);
+            // 连接Java进程的命名管道 (as 029's PipeServiceWraper): connects in the background, again after a loss.
+            pipeclient = new NamedPipeClient<JavaMessage>("CYVARO.RPA.Java", ".");
+            pipeclient.Connected += Pipeclient_Connected;
+            pipeclient.ServerMessage += OnMessage;
+            pipeclient.AutoReconnect = true;
+            pipeclient.Start();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -154,7 +160,6 @@ namespace CYVARO.RPA
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Release()
         {
-            // Expects pipeclient to be assigned already; this class never assigns it.
             this.pipeclient.Stop();
             JavaNode.Dispose();
             NLogger.Default.Info($"Release All");

@@ -22,7 +22,7 @@ using WindowsAccessBridgeInterop;
 
 namespace CYVARO.RPA.Java
 {
-    public class JavaNode: Selector, IGuiNode
+    public partial class JavaNode: Selector, IGuiNode
     {
         public static AccessBridge accessBridge;
 

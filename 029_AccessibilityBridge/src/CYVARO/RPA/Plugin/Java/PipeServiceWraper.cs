@@ -21,6 +21,7 @@ namespace CYVARO.RPA.Plugin.Java
         private NamedPipeClient<JavaMessage> _currentJavaMessageClient;
         private ManualResetEvent _manualEvent;
         private string _receiveJMessage;
+        private Task _connectTask;
 
         public PipeServiceWraper(string address)
         {
@@ -28,7 +29,7 @@ namespace CYVARO.RPA.Plugin.Java
             _manualEvent = new ManualResetEvent(false);
             // Connecting runs on a background task, so the constructor returns before the pipe is
             // up; IsConnected reports false until then.
-            Task.Factory.StartNew(() =>
+            _connectTask = Task.Factory.StartNew(() =>
             {
                 if (_currentJavaMessageClient == null)
                 {
@@ -61,6 +62,8 @@ namespace CYVARO.RPA.Plugin.Java
             // Cleared before pushing so a reply left over from an earlier request cannot satisfy
             // this wait.
             _manualEvent.Reset();
+            // The client is made by the connect task: wait for it (at most its five seconds).
+            _connectTask.Wait();
             _currentJavaMessageClient.PushMessage(javaMessage);
             // Throws if no reply arrives within ten seconds.
             if (_manualEvent.WaitOne(10000))
