@@ -131,6 +131,8 @@ namespace CYVARO.RPA
             pipeclient.ServerMessage += OnMessage;
             pipeclient.AutoReconnect = true;
             pipeclient.Start();
+            // A java call pushes at once and a message pushed before the connection is lost: wait for it a little.
+            semaConnect.WaitOne(1000);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
