@@ -44,6 +44,7 @@ namespace CYVARO.RPA.Tests
 
         internal BrowserHosts(bool start)
         {
+            ownsLock = Lock();
             Directory.CreateDirectory(Pages);
             File.WriteAllText(Path.Combine(Pages, "a.html"), "<html><head><title>Page A</title></head><body><div id=\"main\" class=\"box\"><h1>Hello A</h1>"
                 + "<a id=\"link\" href=\"b.html\">to B</a><input id=\"name\" type=\"text\" value=\"x\"><ul class=\"list\"><li>one</li><li>two</li><li>three</li></ul></div></body></html>");
@@ -68,6 +69,47 @@ namespace CYVARO.RPA.Tests
                 }
             }
             Loader.Init(packages, AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        /// <summary>
+        /// The plugins find a host by its process name and read the current user's registry, both shared
+        /// by every test run on the machine: one run at a time holds this lock file (its pid inside) while
+        /// it has hosts and keys; a lock whose process has ended is taken over.
+        /// </summary>
+        private static readonly string LockFile = Path.Combine(Path.GetTempPath(), "cyvaro_browser_hosts.lock");
+        private readonly bool ownsLock;
+
+        private static bool Lock()
+        {
+            var waited = Stopwatch.StartNew();
+            while (true)
+            {
+                try
+                {
+                    using (var file = new FileStream(LockFile, FileMode.CreateNew))
+                    using (var writer = new StreamWriter(file))
+                        writer.Write(Process.GetCurrentProcess().Id);
+                    return true;
+                }
+                catch (IOException)
+                {
+                }
+                int.TryParse(File.Exists(LockFile) ? File.ReadAllText(LockFile) : "", out int owner);
+                if (owner == Process.GetCurrentProcess().Id)
+                    return false;
+                try
+                {
+                    if (owner != 0) Process.GetProcessById(owner).Dispose();
+                }
+                catch (ArgumentException)
+                {
+                    File.Delete(LockFile);
+                    continue;
+                }
+                if (waited.Elapsed > TimeSpan.FromMinutes(10))
+                    throw new TimeoutException("another test run holds " + LockFile);
+                Thread.Sleep(500);
+            }
         }
 
         public string Url(string page) => new Uri(Path.Combine(Pages, page)).AbsoluteUri;
@@ -112,7 +154,7 @@ namespace CYVARO.RPA.Tests
             foreach (var browser in Browsers.Keys)
             {
                 try { Run(browser, "CloseAll"); } catch (Exception) { }
-                Install(browser, false);
+                try { Install(browser, false); } catch (IOException) { }
             }
             foreach (var host in hosts)
             {
@@ -120,6 +162,8 @@ namespace CYVARO.RPA.Tests
                 host.Dispose();
             }
             Directory.Delete(Pages, true);
+            if (ownsLock)
+                File.Delete(LockFile);
         }
     }
 
