@@ -24,7 +24,7 @@ namespace CYVARO.RPA.Plugin.Edge
         /// Edge.edgeTab, so later tab calls fail with get_tab_was_null.
         /// </summary>
         bool isClose = false;
-        public override eGuiType GuiType { get => eGuiType.EDGE; }
+        public override eGuiType GuiType { get => EdgeNode.DriverGuiType; }
         #endregion
 
 

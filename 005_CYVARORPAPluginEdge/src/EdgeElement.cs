@@ -78,7 +78,7 @@ namespace CYVARO.RPA.Plugin.Edge
                         {"tabId", tabId },
                         {"elementId", childIds[i] }
                     }, 5000).Result.Content.ToString();
-                    string json = ExtractViewData.AddCommonProps(childSelector, eGuiType.Edge.ToString());
+                    string json = ExtractViewData.AddCommonProps(childSelector, EdgeNode.BrowserGuiType.ToString());
                     jArray.Add(json);
                 }
                 else

@@ -33,7 +33,7 @@ namespace CYVARO.RPA.Plugin.Edge
     /// Element identity, tab, browser and bounds live in static fields. Every EdgeNode therefore
     /// works on the element most recently inspected or queried, not on a value of its own.
     /// </summary>
-    internal class EdgeNode : Selector, IGuiNode_6_1_0
+    internal partial class EdgeNode : Selector, IGuiNode_6_1_0
     {
         /// <summary>
         /// Set once ConfirmDowload has clicked the Open button, so the download wait stops pressing
@@ -49,7 +49,7 @@ namespace CYVARO.RPA.Plugin.Edge
         internal AutomationElement automationElement;
         static System.Drawing.Rectangle rectangle;
         static string userDefinedID;
-        public eGuiType GuiType => eGuiType.Edge;
+        public eGuiType GuiType => BrowserGuiType;
 
         /// <summary>
         /// A selector kept from InspectNode for one NodeSelector read, which then clears it.
@@ -78,31 +78,6 @@ namespace CYVARO.RPA.Plugin.Edge
             EdgeNode.edge = edge;
         }
         #region 获取节点
-
-        /// <summary>
-        /// 判断Edge是否可以运行
-        /// </summary>
-        public static void IsExecution()
-        {
-            // Edge records installed extensions as subkeys of this registry path. A missing key
-            // gives an empty list, which means the extension is not installed.
-            var subkey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Edge\\Extensions")?.GetSubKeyNames() ?? new string[0];
-
-            if (subkey.Contains("badpelibibaolgkipoeccipldjmmbocd"))
-            {
-                // The extension needs its native messaging host process. Without it, commands
-                // cannot reach the browser.
-                var processes = Process.GetProcessesByName("CYVARO.RPA.NativeMessagingHostEdge");
-                if (processes.Length == 0)
-                {
-                    throw new EdgeException(eErrorMessageType.UIAEdgeWebdriverNotRunning);
-                }
-            }
-            else
-            {
-                throw new EdgeException(eErrorMessageType.UIAEdgeWebdriverNotExist);
-            }
-        }
 
         /// <summary>
         /// 获取多个元素的坐标
@@ -141,7 +116,7 @@ namespace CYVARO.RPA.Plugin.Edge
                 // The first, window-level entry of each built selector is replaced with the
                 // caller's, so every result targets the same window.
                 builtSelector[0] = originalSelector[0];
-                string result = ExtractViewData.AddCommonProps(builtSelector.ToString(), eGuiType.Edge.ToString());
+                string result = ExtractViewData.AddCommonProps(builtSelector.ToString(), BrowserGuiType.ToString());
                 selectors.Add(result);
             }
             return selectors.ToString();
@@ -960,7 +935,7 @@ namespace CYVARO.RPA.Plugin.Edge
             // The window is found by the active tab's title plus the Edge title suffix. The suffix
             // contains a zero-width space (U+200B), so it must match exactly.
             getTitle = edge.Title(edge.ActiveTabID());
-            UiCommon.ForceShow(NativeMethods.FindWindow(null, getTitle + " - Microsoft\u200B Edge"));
+            UiCommon.ForceShow(NativeMethods.FindWindow(null, getTitle + WindowTitleSuffix));
         }
         /// <summary>
         /// edge设置内容
@@ -1316,7 +1291,7 @@ namespace CYVARO.RPA.Plugin.Edge
                 var mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(pid, out string windowsProps);
                 //获取cssSelector
                 var cssSelector = edgeTab.BuildCssSelector(userDefinedID);
-                return ExtractViewData.AddCommonProps(nodeSelector, eGuiType.Edge, mainModuleFilepath, clickRelativelyCoord: cssSelector, windowProps: windowsProps);
+                return ExtractViewData.AddCommonProps(nodeSelector, BrowserGuiType, mainModuleFilepath, clickRelativelyCoord: cssSelector, windowProps: windowsProps);
             }
         }
 
@@ -1394,7 +1369,7 @@ namespace CYVARO.RPA.Plugin.Edge
         public static void ConfirmDowload()
         {
             // The first msedge process whose main window title contains the suffix is used.
-            IntPtr intPtrMian = FindWindowHandle(" - Microsoft\u200B Edge");
+            IntPtr intPtrMian = FindWindowHandle(WindowTitleSuffix);
             var Elements = UiCommon.UIAAutomation.FromHandle(intPtrMian);
             var findElement = Elements.FindAllChildren();
             foreach (var item in findElement)
@@ -1428,7 +1403,7 @@ namespace CYVARO.RPA.Plugin.Edge
         public static IntPtr FindWindowHandle(string title)
         {
             {
-                foreach (Process p in Process.GetProcessesByName("msedge"))
+                foreach (Process p in Process.GetProcessesByName(BrowserProcessName))
                 {
                     if (p.MainWindowTitle.IndexOf(title) != -1)
                     {
@@ -1602,7 +1577,7 @@ namespace CYVARO.RPA.Plugin.Edge
                 var mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out string windowsProps);
                 //获取cssSelector
                 var cssSelector = edgeTab.BuildCssSelector(table_userDefinedID);
-                return ExtractViewData.AddCommonProps(tableNodeSelector, eGuiType.Edge, mainModuleFilepath, clickRelativelyCoord: cssSelector, windowProps: windowsProps);
+                return ExtractViewData.AddCommonProps(tableNodeSelector, BrowserGuiType, mainModuleFilepath, clickRelativelyCoord: cssSelector, windowProps: windowsProps);
             }
         }
 
@@ -2166,7 +2141,7 @@ namespace CYVARO.RPA.Plugin.Edge
                         {
                             edgeTab.IsActive();
                             getTitle = edge.Title(edge.ActiveTabID());
-                            UiCommon.ForceShow(NativeMethods.FindWindow(null,getTitle + " - Microsoft\u200B Edge"));
+                            UiCommon.ForceShow(NativeMethods.FindWindow(null,getTitle + WindowTitleSuffix));
                         }
                         // The located element is kept in the static userDefinedID and edgeTab. The
                         // returned node reads that shared state, so a later lookup changes what
@@ -2227,7 +2202,7 @@ namespace CYVARO.RPA.Plugin.Edge
                             getTitle = edge.Title(edge.ActiveTabID());
                             // The window is found by the Edge title suffix, not by the active tab
                             // title, so the first matching msedge window is brought forward.
-                            UiCommon.ForceShow(FindWindowHandle(" - Microsoft\u200B Edge"));
+                            UiCommon.ForceShow(FindWindowHandle(WindowTitleSuffix));
                         }
                         return new EdgeNode(edge, null, null);
                     }

@@ -594,7 +594,7 @@ namespace CYVARO.RPA.Plugin.Edge
         /// </summary>
         public static IntPtr FindWindowHandle(string title)
         {
-            Process[] ps = Process.GetProcessesByName("msedge");
+            Process[] ps = Process.GetProcessesByName(EdgeNode.BrowserProcessName);
             foreach (Process p in ps)
             {
                 if (p.MainWindowTitle.IndexOf(title) != -1)
@@ -614,7 +614,7 @@ namespace CYVARO.RPA.Plugin.Edge
             {
                 NLogger.Default.Info("from title is null");
             }
-            IntPtr hwnd1=FindWindowHandle(" - Microsoft\u200B Edge");
+            IntPtr hwnd1=FindWindowHandle(EdgeNode.WindowTitleSuffix);
             // Looks for the render child window of that Edge window. Its rectangle becomes the
             // shared location.
             IntPtr hwnd = NativeMethods.FindWindowEx(hwnd1, IntPtr.Zero, "Chrome_RenderWidgetHostHWND", null);

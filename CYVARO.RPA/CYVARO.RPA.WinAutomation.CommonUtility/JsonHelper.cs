@@ -15,7 +15,7 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
         public static T JsonDesByNewtonJson<T>(string json) => JsonConvert.DeserializeObject<T>(json);
 
         /// <summary>Serializes with indentation.</summary>
-        public static string ToJson(object obj) => JsonConvert.SerializeObject(obj, Formatting.Indented);
+        public static string ToJson(this object obj) => JsonConvert.SerializeObject(obj, Formatting.Indented);
 
         public static string ToJsonNoneFormating(object obj) => JsonConvert.SerializeObject(obj, Formatting.None);
 
