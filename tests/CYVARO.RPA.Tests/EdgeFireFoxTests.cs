@@ -85,9 +85,11 @@ namespace CYVARO.RPA.Tests
         }
 
         /// <summary>The stand-in as the plugin finds it: a process of the host's name (its Mono launcher), once it serves its pipes.</summary>
-        public static Process StartHost(string browser, params string[] urls)
+        public static Process StartHost(string browser, params string[] urls) => StartHostNamed(Browsers[browser][1], urls);
+
+        /// <summary>The stand-in under the host name given (e.g. 360se's, which Chrome360Tests start).</summary>
+        public static Process StartHostNamed(string name, params string[] urls)
         {
-            string name = Browsers[browser][1];
             var info = new ProcessStartInfo(Path.Combine(HostBin, name), name + ".exe " + string.Join(" ", urls.Select(u => "\"" + u + "\"")))
             {
                 WorkingDirectory = HostBin, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
