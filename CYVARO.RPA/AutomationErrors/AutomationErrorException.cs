@@ -12,5 +12,10 @@ namespace AutomationErrors
             : base(errorMessageType, innerException)
         {
         }
+
+        public AutomationErrorException(eErrorMessageType errorMessageType, eComponentType componentType, Exception innerException = null)
+            : base(errorMessageType, componentType, innerException)
+        {
+        }
     }
 }

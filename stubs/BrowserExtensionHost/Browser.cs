@@ -1,7 +1,8 @@
 // Stand-in for the browser side of the product's extension (see Program.cs): the state (windows, tabs
 // with their history, pages and scroll offsets, cookies, downloads, the extension scripts it was given)
 // and the answer to each getCodeId, init, initContentScript, ping, tabs.*, windows.*, cookies.*,
-// downloads.* and elements.* command. An element id is the path of child indexes from the document to
+// downloads.*, elements.* and (Chrome's) debugger.* command; the debugger answers the CDP Page commands
+// a page capture sends, with pictures it draws of its layout (Cdp, Picture). An element id is the path of child indexes from the document to
 // the element, then its tag, e.g. "0/1/3/INPUT" (the plugins read the control type from its last part).
 // Pages get a plain block layout (Layout): each element a box below the one before, 20 px a line of its
 // own text, indented 10 px a level, so bounds and the element at a point agree. Scripts are answered
@@ -27,6 +28,8 @@ namespace BrowserExtensionHost
             public int At = -1;
             public HtmlDocument Page;
             public int ScrollTop, ScrollLeft;
+            public bool Debugged;        // Chrome's debugger attached (CDP)
+            public double? DeviceScale;  // the device metrics a CDP override set
             public string Url => History[At];
             public string Title
             {
@@ -160,6 +163,19 @@ namespace BrowserExtensionHost
                     var at = new Point((int)a["x"] + tab.ScrollLeft, (int)a["y"] + tab.ScrollTop);
                     var hit = Layout(tab).Where(b => b.Value.Contains(at)).OrderByDescending(b => b.Key.Ancestors().Count()).Select(b => b.Key).FirstOrDefault();
                     return hit == null ? "" : Id(hit);
+                case "tabs.captureVisibleTab":
+                    tab = TabOf(a);
+                    return "data:image/png;base64," + Picture(tab, new Rectangle(tab.ScrollLeft, tab.ScrollTop, ViewWidth, ViewHeight), 1);
+                case "debugger.attach":
+                case "debugger.detach":
+                case "debugger.sendCommand":
+                    tab = TabOf(a);
+                    if (tab.Debugged == (method == "debugger.attach"))
+                        throw new InvalidOperationException((tab.Debugged ? "Another debugger is already attached" : "Debugger is not attached") + " to the tab with id: " + tab.Id + ".");
+                    if (method == "debugger.sendCommand") return Cdp(tab, (string)a["method"], a["commandParams"] as JObject ?? new JObject());
+                    tab.Debugged = method == "debugger.attach";
+                    if (!tab.Debugged) tab.DeviceScale = null;
+                    return true;
                 case "tabs.queryCollectionData":
                     return CollectData(TabOf(a), (JArray)a["selectorDataList"]);
                 case "windows.maximize":
@@ -400,6 +416,54 @@ namespace BrowserExtensionHost
 
         private static int PageHeight(Tab tab) => Layout(tab).Values.Select(b => b.Bottom).DefaultIfEmpty(0).Max();
 
+        /// <summary>The CDP commands a capture sends: the page's layout size, device metrics and a PNG of
+        /// a clip of the page (Picture), scaled by the device scale and the clip's scale.</summary>
+        private static JToken Cdp(Tab tab, string method, JObject p)
+        {
+            switch (method)
+            {
+                case "Page.enable":
+                case "Page.stopLoading":
+                    return new JObject();
+                case "Page.getLayoutMetrics":
+                    return new JObject
+                    {
+                        ["layoutViewport"] = new JObject { ["pageX"] = tab.ScrollLeft, ["pageY"] = tab.ScrollTop, ["clientWidth"] = ViewWidth, ["clientHeight"] = ViewHeight },
+                        ["contentSize"] = new JObject { ["x"] = 0, ["y"] = 0, ["width"] = ViewWidth, ["height"] = PageHeight(tab) },
+                    };
+                case "Page.setDeviceMetricsOverride":
+                    tab.DeviceScale = p["width"] == null ? (double?)null : (double?)p["deviceScaleFactor"] ?? 1;
+                    return new JObject();
+                case "Page.captureScreenshot":
+                    var clip = p["clip"] as JObject ?? new JObject { ["x"] = tab.ScrollLeft, ["y"] = tab.ScrollTop, ["width"] = ViewWidth, ["height"] = ViewHeight, ["scale"] = 1 };
+                    return new JObject { ["data"] = Picture(tab, new Rectangle((int)clip["x"], (int)clip["y"], (int)clip["width"], (int)clip["height"]), ((double?)clip["scale"] ?? 1) * (tab.DeviceScale ?? 1)) };
+            }
+            throw new NotSupportedException("not supported by the stand-in");
+        }
+
+        /// <summary>A clip of the page as a base64 PNG: white, each element's box outlined and its own
+        /// text written in it, as the block layout places them.</summary>
+        private static string Picture(Tab tab, Rectangle clip, double scale)
+        {
+            using (var image = new Bitmap(Math.Max(1, (int)Math.Ceiling(clip.Width * scale)), Math.Max(1, (int)Math.Ceiling(clip.Height * scale))))
+            using (var g = Graphics.FromImage(image))
+            using (var font = new Font(FontFamily.GenericSansSerif, 10))
+            using (var stream = new MemoryStream())
+            {
+                g.Clear(Color.White);
+                g.ScaleTransform((float)scale, (float)scale);
+                g.TranslateTransform(-clip.X, -clip.Y);
+                foreach (var box in Layout(tab).Where(b => b.Value.Height > 0 && b.Value.IntersectsWith(clip)))
+                {
+                    g.DrawRectangle(Pens.LightGray, box.Value);
+                    string text = string.Concat(box.Key.ChildNodes.Where(c => c.NodeType == HtmlNodeType.Text).Select(c => HtmlEntity.DeEntitize(c.InnerText))).Trim();
+                    if (text != "") g.DrawString(text, font, Brushes.Black, box.Value.X + 2, box.Value.Y + 3);
+                }
+                image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                return Convert.ToBase64String(stream.ToArray());
+            }
+        }
+
         /// <summary>The selector of an element: the tab step with its title and url, then one step per
         /// element from html down, named by its tag, with its id, class and place among its siblings.</summary>
         private static JArray BuildSelector(Tab tab, HtmlNode node)
@@ -508,7 +572,7 @@ namespace BrowserExtensionHost
             }
         }
 
-        /// <summary>Scripts: an assignment `name=function(a,b){return x}` is kept; a call `name(1,'y')` of
+        /// <summary>Scripts: an assignment `name=function(a,b){return x}` (or `window.name=...`) is kept; a call `name(1,'y')` of
         /// a kept function, or a bare expression, is answered when each `+` operand is a literal, a
         /// parameter, one of document.title, document.URL, location.href, document.readyState,
         /// document.cookie or, on an element, a property of `element` (its attributes, innerText,
@@ -516,7 +580,7 @@ namespace BrowserExtensionHost
         private JToken Script(Tab tab, HtmlNode element, string code)
         {
             code = code.Trim().TrimEnd(';');
-            var assignment = Regex.Match(code, @"^([A-Za-z_$][\w$]*)\s*=\s*(function[\s\S]*)$");
+            var assignment = Regex.Match(code, @"^(?:window\.)?([A-Za-z_$][\w$]*)\s*=\s*(function[\s\S]*)$");
             if (assignment.Success)
             {
                 scripts[assignment.Groups[1].Value] = assignment.Groups[2].Value;
@@ -547,6 +611,7 @@ namespace BrowserExtensionHost
                 case "document.title": return tab.Title;
                 case "document.URL": case "location.href": case "window.location.href": return tab.Url;
                 case "document.readyState": return "complete";
+                case "window.devicePixelRatio": return (tab.DeviceScale ?? 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 case "document.cookie":
                     string host = Uri.TryCreate(tab.Url, UriKind.Absolute, out Uri uri) ? uri.Host : "";
                     return string.Join("; ", cookies.Where(c => (string)c["domain"] == host).Select(c => c["name"] + "=" + c["value"]));

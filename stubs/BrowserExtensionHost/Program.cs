@@ -1,5 +1,5 @@
-// Stand-in for a browser (Edge, FireFox, 360se) with the product's extension and its native-messaging
-// host, the host the browser plugins (005, 024, 021) look for by process name. One program under each
+// Stand-in for a browser (Edge, FireFox, 360se, Chrome) with the product's extension and its native-messaging
+// host, the host the browser plugins (005, 024, 021, 009) look for by process name. One program under each
 // host's name: `CYVARO.RPA.NativeMessagingHostEdge.exe [url ...] [--window]` opens one window with a tab
 // per url (a local HTML file, read with HtmlAgilityPack) and serves, as the host does, the plugin service
 // net.pipe://localhost/SZ_RPAService/<id>_<its pid> (IMessageExchange) and the raw pipe <id>_<its pid>
@@ -37,6 +37,7 @@ namespace BrowserExtensionHost
             ["CYVARO.RPA.NativeMessagingHostEdge"] = new[] { "8440b9eb7d03917b2509b5baeab2a299ce257eb0", "msedge.exe", @"SOFTWARE\Microsoft\Edge\Extensions\badpelibibaolgkipoeccipldjmmbocd" },
             ["CYVARO.RPA.NativeMessagingHostFireFox"] = new[] { "66819f50ea4d7ec659d7013416a623f1fd8ca6da", "firefox.exe", @"Software\Mozilla\NativeMessagingHosts\ii.rpa.chromenativemsg" },
             ["CYVARO.RPA.NativeMessagingHost360"] = new[] { "a1773d62a609dd09e98ea1aebeddbd949b78bf83", "360se6.exe", null },
+            ["CYVARO.RPA.NativeMessagingHostChrome"] = new[] { "CYVARO.RPA.NativeMessagingHostChrome", "chrome.exe", null },
         };
 
         private const string AppPaths = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\";

@@ -9,15 +9,12 @@ using CYVARO.RPA.Plugin.Core.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons;
 using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using CYVARO.RPA.WinAutomation.CommonUtility;
-using IKV0tTUYY8MxwFDSY6;
+using CYVARO.RPA.Plugin.Edge;
 using ClientShutdown;
 using Microsoft.Win32;
-using MSL6UTYId2RjZ2J1VR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using AutomationErrors;
-using StP7Ii08gK9GJlgeRv;
-using btURT5cwpnx5x6XYS9;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -71,9 +68,9 @@ namespace DesktopAutomation
 
 		public static void VerifyEnvironment()
 		{
-			// Reads the current user's hive. If the key is missing, OpenSubKey returns null and
-			// the call throws. The check passes when either service name is listed.
-			string[] array = Registry.CurrentUser.OpenSubKey("SYSTEM\\CurrentControlSet\\Services").GetSubKeyNames();
+			// Reads the services key of the machine's hive. If the key is missing, OpenSubKey
+			// returns null and the call throws. The check passes when either service name is listed.
+			string[] array = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services").GetSubKeyNames();
 			bool flag = !array.Contains("AppXSvc") && !array.Contains("uCPDSvc");
 			if (flag)
 			{
@@ -109,15 +106,15 @@ namespace DesktopAutomation
 				UiElementNode.LastWindowTitle = UiElementNode.GetWindowTitles(point);
 				NLogger.Default.Trace("class:" + UiElementNode.LastWindowTitle);
 				UiElementNode.browserHost = new BrowserHost(10);
-				UiElementNode.elementId = UiElementNode.browserHost.V3nvnT8DB(point);
+				UiElementNode.elementId = UiElementNode.browserHost.ElementFormPoint(point);
 				// An empty id means nothing was found under the point. The node is still created
 				// with a null tab argument, because all state is kept in the static fields.
 				bool flag2 = !string.IsNullOrEmpty(UiElementNode.elementId);
 				if (flag2)
 				{
-					UiElementNode.elementRegion = UiElementNode.browserHost.BHRdti6UI(point, UiElementNode.elementId);
-					UiElementNode.browserTab = BrowserHost.aVDtrAiob;
-					UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.kam77WiYuT());
+					UiElementNode.elementRegion = UiElementNode.browserHost.GetElementBounding(point, UiElementNode.elementId);
+					UiElementNode.browserTab = BrowserHost.ActiveTab;
+					UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.TabId);
 					node = new UiElementNode(element, UiElementNode.browserHost, null, null);
 					result = true;
 				}
@@ -152,26 +149,26 @@ namespace DesktopAutomation
 					{
 						// A filtered search waits 10 s for the tab, and other searches wait 1 s.
 						int msToWait = string.IsNullOrEmpty(extraFilter) ? 1000 : 10000;
-						UiElementNode.browserHost.rsRsqZ6wd(UiElementNode.browserTab.kam77WiYuT(), msToWait);
-						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.kam77WiYuT());
+						UiElementNode.browserHost.WaitTabCreated(UiElementNode.browserTab.TabId, msToWait);
+						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.TabId);
 						string text = string.Empty;
 						// extraSelector takes precedence, and extraFilter is used only when
 						// extraSelector is empty.
 						bool flag2 = !string.IsNullOrEmpty(extraSelector);
 						if (flag2)
 						{
-							text = UiElementNode.browserTab.DKnmGlrpYC(selector, extraSelector, -1, null, null);
+							text = UiElementNode.browserTab.QuerySelectorAll(selector, extraSelector, -1, null, null);
 						}
 						else
 						{
 							bool flag3 = !string.IsNullOrEmpty(extraFilter);
 							if (flag3)
 							{
-								text = UiElementNode.browserTab.kO3mwu3dy6(selector, extraFilter);
+								text = UiElementNode.browserTab.QuerySelectorAllAttr(selector, extraFilter);
 							}
 							else
 							{
-								text = UiElementNode.browserTab.JnImzVD2Zu(selector, -1, null);
+								text = UiElementNode.browserTab.QuerySelectorAll(selector, -1, null);
 							}
 						}
 						JArray jarray = JArray.Parse(text);
@@ -211,9 +208,9 @@ namespace DesktopAutomation
 					if (UiElementNode.browserTab != null)
 					{
 						int msToWait = 10000;
-						UiElementNode.browserHost.rsRsqZ6wd(UiElementNode.browserTab.kam77WiYuT(), msToWait);
-						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.kam77WiYuT());
-						result = JsonHelper.ToObject<List<List<string>>>(UiElementNode.browserTab.Sga7mWqo6g(JsonHelper.ToJsonNoneFormating(selector), JsonHelper.ToJsonNoneFormating(selectorData)));
+						UiElementNode.browserHost.WaitTabCreated(UiElementNode.browserTab.TabId, msToWait);
+						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.TabId);
+						result = JsonHelper.ToObject<List<List<string>>>(UiElementNode.browserTab.QueryCollectionData(JsonHelper.ToJsonNoneFormating(selector), JsonHelper.ToJsonNoneFormating(selectorData)));
 						return result;
 					}
 					Thread.Sleep(100);
@@ -230,17 +227,17 @@ namespace DesktopAutomation
 		private static BrowserTab FindBrowserTab(List<SelectorProps> selector)
 		{
 			BrowserTab tab = null;
-			// The first selector level's Name and IdName props, with their patterns, narrow the
+			// The first selector level's title and url props, with their patterns, narrow the
 			// tab search. If that finds nothing, any tab is accepted.
 			if (selector.Count > 0 && selector[0].Props != null && selector[0].Props.Count > 0)
 			{
-				Props nameProp = selector[0]?.Props.Find((Props m) => m.Name == "Name");
-				Props idProp = selector[0]?.Props.Find((Props m) => m.Name == "IdName");
-				tab = UiElementNode.browserHost.zbOrFqiQP(nameProp?.Value, nameProp?.Pattern, idProp?.Value, idProp?.Pattern, false);
+				Props nameProp = selector[0]?.Props.Find((Props m) => m.Name == "title");
+				Props idProp = selector[0]?.Props.Find((Props m) => m.Name == "url");
+				tab = UiElementNode.browserHost.Acquire(nameProp?.Value, nameProp?.Pattern, idProp?.Value, idProp?.Pattern, false);
 			}
 			if (tab == null)
 			{
-				tab = UiElementNode.browserHost.zbOrFqiQP("", "", "", "", false);
+				tab = UiElementNode.browserHost.Acquire("", "", "", "", false);
 			}
 			return tab;
 		}
@@ -253,8 +250,8 @@ namespace DesktopAutomation
 			foreach (JToken jtoken in JArray.Parse(elementIds))
 			{
 				UiElementNode.elementId = jtoken.ToString();
-				BrowserTab.ahGmQdHdxC(UiElementNode.ForegroundWindowTitle);
-				Rectangle region = UiElementNode.browserTab.nMTmL8ayrb(UiElementNode.elementId);
+				BrowserTab.GetMousePosition(UiElementNode.ForegroundWindowTitle);
+				Rectangle region = UiElementNode.browserTab.BuildElementBounding(UiElementNode.elementId);
 				// Each rectangle is added as a serialized JSON string, so the result is an array
 				// of strings, not objects.
 				jarray.Add(JsonConvert.SerializeObject(region));
@@ -269,7 +266,7 @@ namespace DesktopAutomation
 			JArray jarray3 = JArray.Parse(baseSelector);
 			foreach (JToken jtoken in jarray2)
 			{
-				JArray jarray4 = JArray.Parse(UiElementNode.browserTab.ITImlirQQN(jtoken.ToString()));
+				JArray jarray4 = JArray.Parse(UiElementNode.browserTab.BuildSelector(jtoken.ToString()));
 				// The first level of each element's selector is replaced with the first level of
 				// baseSelector.
 				jarray4[0] = jarray3[0];
@@ -294,33 +291,33 @@ namespace DesktopAutomation
 					// break.
 					foreach (JToken jtoken2 in jtoken)
 					{
-						text = jtoken2.Value<string>("locateType");
-						bool flag = jtoken2.Value<string>("Name") != null && jtoken2.Value<string>("IdName") != null;
+						text = jtoken2.Value<string>("cssSelector");
+						bool flag = jtoken2.Value<string>("title") != null && jtoken2.Value<string>("url") != null;
 						if (flag)
 						{
-							bool flag2 = string.IsNullOrEmpty(jtoken2.Value<string>("Name").ToString()) || string.IsNullOrEmpty(jtoken2.Value<string>("IdName").ToString());
+							bool flag2 = string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString()) || string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString());
 							if (flag2)
 							{
 								break;
 							}
-							UiElementNode.browserTab = UiElementNode.browserHost.IvQYmjBjW(jtoken2.Value<string>("Name").ToString(), jtoken2.Value<string>("IdName").ToString());
+							UiElementNode.browserTab = UiElementNode.browserHost.Acquire(jtoken2.Value<string>("title").ToString(), jtoken2.Value<string>("url").ToString());
 							break;
 						}
 						else
 						{
-							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("Name").ToString());
+							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString());
 							if (flag3)
 							{
-								UiElementNode.browserTab = UiElementNode.browserHost.IvQYmjBjW(jtoken2.Value<string>("Name").ToString(), null);
+								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(jtoken2.Value<string>("title").ToString(), null);
 								break;
 							}
-							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("IdName").ToString());
+							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString());
 							if (flag4)
 							{
-								UiElementNode.browserTab = UiElementNode.browserHost.IvQYmjBjW(null, jtoken2.Value<string>("IdName").ToString());
+								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(null, jtoken2.Value<string>("url").ToString());
 								break;
 							}
-							UiElementNode.browserTab = UiElementNode.browserHost.IvQYmjBjW(null, null);
+							UiElementNode.browserTab = UiElementNode.browserHost.Acquire(null, null);
 							break;
 						}
 					}
@@ -328,25 +325,25 @@ namespace DesktopAutomation
 					if (flag5)
 					{
 						JArray jarray = new JArray();
-						UiElementNode.browserHost.rsRsqZ6wd(UiElementNode.browserTab.kam77WiYuT(), 1000);
-						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.kam77WiYuT());
+						UiElementNode.browserHost.WaitTabCreated(UiElementNode.browserTab.TabId, 1000);
+						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.TabId);
 						JArray jarray2 = new JArray();
-						// A locateType asks for a single element, trying z7T7EjdGyx first and then
-						// cl3m3lMkVA. Without one, all matches are returned.
+						// A cssSelector asks for a single element, trying QuerySelectorOld first and then
+						// QueryCssSelector. Without one, all matches are returned.
 						bool flag6 = !string.IsNullOrEmpty(text);
 						if (flag6)
 						{
-							UiElementNode.elementId = UiElementNode.browserTab.z7T7EjdGyx(locator, 0, null);
+							UiElementNode.elementId = UiElementNode.browserTab.QuerySelectorOld(locator, 0, null);
 							bool flag7 = string.IsNullOrEmpty(UiElementNode.elementId);
 							if (flag7)
 							{
-								UiElementNode.elementId = UiElementNode.browserTab.cl3m3lMkVA(locator, 0, null);
+								UiElementNode.elementId = UiElementNode.browserTab.QueryCssSelector(locator, 0, null);
 							}
 							jarray2.Add(UiElementNode.elementId);
 						}
 						else
 						{
-							jarray2 = JArray.Parse(UiElementNode.browserTab.tDu7Dmh2h3(locator, -1, null));
+							jarray2 = JArray.Parse(UiElementNode.browserTab.QuerySelectorAllOld(locator, -1, null));
 						}
 						bool flag8 = jarray2.Count == 0;
 						if (flag8)
@@ -355,7 +352,7 @@ namespace DesktopAutomation
 						}
 						foreach (JToken jtoken3 in jarray2)
 						{
-							jarray.Add(UiElementNode.browserTab.ITImlirQQN(jtoken3.ToString()));
+							jarray.Add(UiElementNode.browserTab.BuildSelector(jtoken3.ToString()));
 						}
 						return jarray.ToString();
 					}
@@ -388,16 +385,16 @@ namespace DesktopAutomation
 					bool flag = UiElementNode.browserTab != null;
 					if (flag)
 					{
-						UiElementNode.browserHost.rsRsqZ6wd(UiElementNode.browserTab.kam77WiYuT(), 1000);
-						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.kam77WiYuT());
+						UiElementNode.browserHost.WaitTabCreated(UiElementNode.browserTab.TabId, 1000);
+						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.TabId);
 						bool flag2 = !string.IsNullOrEmpty(anchor);
 						if (flag2)
 						{
-							UiElementNode.elementId = UiElementNode.browserTab.q4kmNVoc59(selector, anchor, 0, null);
+							UiElementNode.elementId = UiElementNode.browserTab.QuerySelector(selector, anchor, 0, null);
 						}
 						else
 						{
-							UiElementNode.elementId = UiElementNode.browserTab.dUdmu6TPVc(selector, 0, null);
+							UiElementNode.elementId = UiElementNode.browserTab.QuerySelector(selector, 0, null);
 						}
 						NLogger.Default.Trace("自动修复元素结果：" + UiElementNode.elementId);
 						bool flag3 = string.IsNullOrEmpty(UiElementNode.elementId);
@@ -410,11 +407,11 @@ namespace DesktopAutomation
 						{
 							// Scrolling happens before activation, so the window is brought
 							// forward with the element already in view.
-							UiElementNode.elementOperations.d0oEtngBfv();
+							UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 						}
 						if (activate)
 						{
-							UiElementNode.browserTab.bqimVk1qS7();
+							UiElementNode.browserTab.IsActive();
 							// The frame window is looked up by the tab title plus this fixed
 							// suffix. A title change between the two calls makes FindWindow miss.
 							UiCommon.ForceShow(NativeMethods.FindWindow(null, UiElementNode.ForegroundWindowTitle + "_ahk_class_FrameWindow"));
@@ -449,60 +446,60 @@ namespace DesktopAutomation
 				{
 					foreach (JToken jtoken2 in jtoken)
 					{
-						text = jtoken2.Value<string>("locateType");
-						bool flag = jtoken2.Value<string>("Name") != null && jtoken2.Value<string>("IdName") != null;
+						text = jtoken2.Value<string>("cssSelector");
+						bool flag = jtoken2.Value<string>("title") != null && jtoken2.Value<string>("url") != null;
 						if (flag)
 						{
-							bool flag2 = string.IsNullOrEmpty(jtoken2.Value<string>("Name").ToString()) || string.IsNullOrEmpty(jtoken2.Value<string>("IdName").ToString());
+							bool flag2 = string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString()) || string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString());
 							if (flag2)
 							{
 								break;
 							}
-							UiElementNode.browserTab = UiElementNode.browserHost.IvQYmjBjW(jtoken2.Value<string>("Name").ToString(), jtoken2.Value<string>("IdName").ToString());
+							UiElementNode.browserTab = UiElementNode.browserHost.Acquire(jtoken2.Value<string>("title").ToString(), jtoken2.Value<string>("url").ToString());
 							break;
 						}
 						else
 						{
-							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("Name").ToString());
+							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString());
 							if (flag3)
 							{
-								UiElementNode.browserTab = UiElementNode.browserHost.IvQYmjBjW(jtoken2.Value<string>("Name").ToString(), null);
+								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(jtoken2.Value<string>("title").ToString(), null);
 								break;
 							}
-							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("IdName").ToString());
+							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString());
 							if (flag4)
 							{
-								UiElementNode.browserTab = UiElementNode.browserHost.IvQYmjBjW(null, jtoken2.Value<string>("IdName").ToString());
+								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(null, jtoken2.Value<string>("url").ToString());
 								break;
 							}
-							UiElementNode.browserTab = UiElementNode.browserHost.IvQYmjBjW(null, null);
+							UiElementNode.browserTab = UiElementNode.browserHost.Acquire(null, null);
 							break;
 						}
 					}
 					bool flag5 = UiElementNode.browserTab != null;
 					if (flag5)
 					{
-						UiElementNode.browserHost.rsRsqZ6wd(UiElementNode.browserTab.kam77WiYuT(), 1000);
-						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.kam77WiYuT());
-						// The order of the two lookups depends on locateType: an empty value tries
-						// z7T7EjdGyx first, and any other value tries cl3m3lMkVA first.
+						UiElementNode.browserHost.WaitTabCreated(UiElementNode.browserTab.TabId, 1000);
+						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.TabId);
+						// The order of the two lookups depends on cssSelector: an empty value tries
+						// QuerySelectorOld first, and any other value tries QueryCssSelector first.
 						bool flag6 = string.IsNullOrEmpty(text);
 						if (flag6)
 						{
-							UiElementNode.elementId = UiElementNode.browserTab.z7T7EjdGyx(locator, 0, null);
+							UiElementNode.elementId = UiElementNode.browserTab.QuerySelectorOld(locator, 0, null);
 							bool flag7 = string.IsNullOrEmpty(UiElementNode.elementId);
 							if (flag7)
 							{
-								UiElementNode.elementId = UiElementNode.browserTab.cl3m3lMkVA(locator, 0, null);
+								UiElementNode.elementId = UiElementNode.browserTab.QueryCssSelector(locator, 0, null);
 							}
 						}
 						else
 						{
-							UiElementNode.elementId = UiElementNode.browserTab.cl3m3lMkVA(locator, 0, null);
+							UiElementNode.elementId = UiElementNode.browserTab.QueryCssSelector(locator, 0, null);
 							bool flag8 = string.IsNullOrEmpty(UiElementNode.elementId);
 							if (flag8)
 							{
-								UiElementNode.elementId = UiElementNode.browserTab.z7T7EjdGyx(locator, 0, null);
+								UiElementNode.elementId = UiElementNode.browserTab.QuerySelectorOld(locator, 0, null);
 							}
 						}
 						bool flag9 = string.IsNullOrEmpty(UiElementNode.elementId);
@@ -513,14 +510,14 @@ namespace DesktopAutomation
 						UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 						if (scrollIntoView)
 						{
-							UiElementNode.elementOperations.d0oEtngBfv();
+							UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 						}
 						if (activate)
 						{
-							UiElementNode.browserTab.bqimVk1qS7();
+							UiElementNode.browserTab.IsActive();
 							// The title is read again from the host after activation, so the
 							// window searched for is the one now in front.
-							UiElementNode.ForegroundWindowTitle = UiElementNode.browserHost.THTSGGn2n(UiElementNode.browserHost.SeG9LPEfO());
+							UiElementNode.ForegroundWindowTitle = UiElementNode.browserHost.GetTitle(UiElementNode.browserHost.ActiveTabID());
 							UiCommon.ForceShow(NativeMethods.FindWindow(null, UiElementNode.ForegroundWindowTitle + "_ahk_class_FrameWindow"));
 						}
 						return new UiElementNode(UiElementNode.browserHost, null, null);
@@ -615,7 +612,7 @@ namespace DesktopAutomation
 					throw new AutomationErrorException((eErrorMessageType)29);
 				}
 				UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-				return UiElementNode.elementOperations.W0vEpsjTVn("");
+				return UiElementNode.elementOperations.GetAttribute("");
 			}
 		}
 
@@ -690,11 +687,11 @@ namespace DesktopAutomation
 					bool flag2 = string.IsNullOrEmpty(UiElementNode.SelectorOverride);
 					if (flag2)
 					{
-						this.nodeSelector = UiElementNode.browserTab.ITImlirQQN(UiElementNode.elementId);
+						this.nodeSelector = UiElementNode.browserTab.BuildSelector(UiElementNode.elementId);
 					}
 					else
 					{
-						this.nodeSelector = UiElementNode.browserTab.ITImlirQQN(UiElementNode.elementId);
+						this.nodeSelector = UiElementNode.browserTab.BuildSelector(UiElementNode.elementId);
 						try
 						{
 							bool flag3 = string.IsNullOrEmpty(UiElementNode.SelectorOverride);
@@ -705,7 +702,7 @@ namespace DesktopAutomation
 							// A consumed override is cleared after use. On failure, the override
 							// itself becomes this node's selector and is cleared before the error
 							// is rethrown, so it never leaks into the next pick.
-							this.nodeSelector = UiElementNode.browserTab.kAimoOTqss(UiElementNode.SelectorOverride, this.nodeSelector, UiElementNode.elementId);
+							this.nodeSelector = UiElementNode.browserTab.BuildSimilarSelector(UiElementNode.SelectorOverride, this.nodeSelector, UiElementNode.elementId);
 						}
 						catch (AutomationErrorException ex)
 						{
@@ -720,7 +717,7 @@ namespace DesktopAutomation
 				// Reads the process id from automationElement, so only nodes built with an element
 				// can supply it.
 				string mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, out extraInfo);
-				string text = UiElementNode.browserTab.EeOm6TNPIg(UiElementNode.elementId);
+				string text = UiElementNode.browserTab.BuildCssSelector(UiElementNode.elementId);
 				return ExtractViewData.AddCommonProps(this.nodeSelector, eGuiType.WebBrowser, mainModuleFilepath, null, text, null, extraInfo);
 			}
 		}
@@ -778,17 +775,17 @@ namespace DesktopAutomation
 			UiElementNode.VerifyEnvironment();
 			// This host is created with 10000, where the finder methods use 10.
 			UiElementNode.browserHost = new BrowserHost(10000);
-			UiElementNode.browserTab = BrowserHost.aVDtrAiob;
-			UiElementNode.browserTab.bqimVk1qS7();
-			bool flag = !UiElementNode.browserTab.WORmxecc40();
+			UiElementNode.browserTab = BrowserHost.ActiveTab;
+			UiElementNode.browserTab.IsActive();
+			bool flag = !UiElementNode.browserTab.IsExecutorJavaScript();
 			if (flag)
 			{
-				SelectorBuilder selectorBuilder = new SelectorBuilder(selectorText);
-				string builtSelector = selectorBuilder.mugEVu0Tsa();
-				UiElementNode.browserTab.CmRmINPskX(builtSelector);
+				EdgeExtensionProvider selectorBuilder = new EdgeExtensionProvider(selectorText);
+				string builtSelector = selectorBuilder.LoadInjectCode();
+				UiElementNode.browserTab.InJectScript(builtSelector);
 			}
-			string result = UiElementNode.browserTab.sw1mU5LRRu(request);
-			BrowserHost.Iq7F6YVAc();
+			string result = UiElementNode.browserTab.StartConfig(request);
+			BrowserHost.CloseInstance();
 			return result;
 		}
 
@@ -796,9 +793,9 @@ namespace DesktopAutomation
 		{
 			UiElementNode.VerifyEnvironment();
 			UiElementNode.browserHost = new BrowserHost(10000);
-			UiElementNode.browserTab = BrowserHost.aVDtrAiob;
-			string result = UiElementNode.browserTab.HRPmHeNVrx(key);
-			BrowserHost.Iq7F6YVAc();
+			UiElementNode.browserTab = BrowserHost.ActiveTab;
+			string result = UiElementNode.browserTab.StartCapture(key);
+			BrowserHost.CloseInstance();
 			return result;
 		}
 
@@ -819,7 +816,7 @@ namespace DesktopAutomation
 				TimeSpan timeSpan = DateTime.Now - new DateTime(1970, 1, 1);
 				long num = Convert.ToInt64(timeSpan.TotalMilliseconds);
 				string assignScript = string.Format("window._rpa_callback_function_{0}={1};", num, script);
-				child.VI1EYdg94C(assignScript);
+				child.Executejs(assignScript);
 				// The pause gives the assignment time to take effect in the page before the call
 				// that uses it.
 				Thread.Sleep(100);
@@ -828,7 +825,7 @@ namespace DesktopAutomation
 				{
 					// The format string is applied twice. This is harmless because the inner
 					// result holds no braces.
-					return child.VI1EYdg94C(string.Format(string.Format("_rpa_callback_function_{0}();", num)));
+					return child.Executejs(string.Format(string.Format("_rpa_callback_function_{0}();", num)));
 				}
 				JArray jarray = null;
 				try
@@ -878,14 +875,14 @@ namespace DesktopAutomation
 				}
 				StringBuilder stringBuilder = new StringBuilder(256);
 				stringBuilder.Append(string.Format("_rpa_callback_function_{0}({1});", num, text));
-				return child.VI1EYdg94C(stringBuilder.ToString());
+				return child.Executejs(stringBuilder.ToString());
 			}
 			throw new AutomationErrorException((eErrorMessageType)8);
 		}
 
 		public static void CaptureToFile(string title, string path = "")
 		{
-			UiElementNode.SaveScreenshot(BrowserTab.ahGmQdHdxC(title), path);
+			UiElementNode.SaveScreenshot(BrowserTab.GetMousePosition(title), path);
 		}
 
 		public void MouseConterClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
@@ -967,7 +964,7 @@ namespace DesktopAutomation
 			{
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
-			return UiElementNode.elementOperations.BqJEsD3aj3();
+			return UiElementNode.elementOperations.GetChild();
 		}
 
 		public static void ActivateNode()
@@ -978,7 +975,7 @@ namespace DesktopAutomation
 			{
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
-			UiElementNode.elementOperations.d0oEtngBfv();
+			UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 		}
 
 		public static void SaveScreenshot(Rectangle region, string path)
@@ -1127,16 +1124,16 @@ namespace DesktopAutomation
 		{
 			// The tab must already be set by an earlier find, because it is used before the
 			// element id is checked.
-			UiElementNode.browserTab.bqimVk1qS7();
+			UiElementNode.browserTab.IsActive();
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.d0oEtngBfv();
-			BrowserTab.ahGmQdHdxC(UiElementNode.ForegroundWindowTitle);
-			Rectangle rectangle = UiElementNode.browserTab.nMTmL8ayrb(UiElementNode.elementId);
+			UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
+			BrowserTab.GetMousePosition(UiElementNode.ForegroundWindowTitle);
+			Rectangle rectangle = UiElementNode.browserTab.BuildElementBounding(UiElementNode.elementId);
 			Mouse.LeftClick(new Point(rectangle.X + rectangle.Width / 2, rectangle.Y + rectangle.Height / 2));
 			JToken jtoken = null;
 			JArray jarray = null;
@@ -1157,7 +1154,7 @@ namespace DesktopAutomation
 				{
 					// Parse failures during the download are only logged, and the loop keeps
 					// polling until a non-empty array arrives.
-					jtoken = UiElementNode.browserTab.s00m4jeYoM();
+					jtoken = UiElementNode.browserTab.Downloading();
 					jarray = JArray.Parse(jtoken.ToString());
 				}
 				catch (Exception ex)
@@ -1173,7 +1170,7 @@ namespace DesktopAutomation
 			bool flag3 = string.IsNullOrEmpty(fileName);
 			if (flag3)
 			{
-				result = Path.Combine(folder, Path.GetFileName(jtoken[0].Value<string>("filePath")));
+				result = Path.Combine(folder, Path.GetFileName(jtoken[0].Value<string>("filename")));
 			}
 			else
 			{
@@ -1218,21 +1215,21 @@ namespace DesktopAutomation
 						int num = 0;
 						// A non-numeric id leaves num at 0.
 						int.TryParse(jtoken[0].Value<string>("id"), out num);
-						foreach (JToken jtoken2 in UiElementNode.browserTab.lvymniRCfb(num))
+						foreach (JToken jtoken2 in UiElementNode.browserTab.DownLoadSearch(num))
 						{
 							bool flag8 = jtoken[0].Value<string>("id") == jtoken2.Value<string>("id").ToString() && result != null;
 							if (flag8)
 							{
 								UiElementNode.ClickFrameWindow();
-								bool flag9 = File.Exists(jtoken2.Value<string>("filePath").ToString());
+								bool flag9 = File.Exists(jtoken2.Value<string>("filename").ToString());
 								if (flag9)
 								{
 									// No copy is made when the browser already saved to the target
 									// path.
-									bool flag10 = result != jtoken2.Value<string>("filePath").ToString();
+									bool flag10 = result != jtoken2.Value<string>("filename").ToString();
 									if (flag10)
 									{
-										File.Copy(jtoken2.Value<string>("filePath").ToString(), result, true);
+										File.Copy(jtoken2.Value<string>("filename").ToString(), result, true);
 									}
 									stopwatch2.Stop();
 									return result.Replace("\\\\", "\\");
@@ -1256,8 +1253,8 @@ namespace DesktopAutomation
 		{
 			UiElementNode.VerifyEnvironment();
 			UiElementNode.browserHost = new BrowserHost(10);
-			UiElementNode.browserTab = BrowserHost.aVDtrAiob;
-			string downloadId = UiElementNode.browserTab.elImsdVOXy(url);
+			UiElementNode.browserTab = BrowserHost.ActiveTab;
+			string downloadId = UiElementNode.browserTab.DownLoadUrl(url);
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();
 			try
@@ -1266,19 +1263,19 @@ namespace DesktopAutomation
 				{
 					int num = 0;
 					int.TryParse(downloadId, out num);
-					foreach (JToken jtoken in UiElementNode.browserTab.lvymniRCfb(num))
+					foreach (JToken jtoken in UiElementNode.browserTab.DownLoadSearch(num))
 					{
 						// Only records whose id matches the download started here and that carry a
-						// filePath are considered.
-						bool flag = downloadId == jtoken.Value<string>("id").ToString() && jtoken.Value<string>("filePath") != null;
+						// filename are considered.
+						bool flag = downloadId == jtoken.Value<string>("id").ToString() && jtoken.Value<string>("filename") != null;
 						if (flag)
 						{
-							bool flag2 = File.Exists(jtoken.Value<string>("filePath").ToString());
+							bool flag2 = File.Exists(jtoken.Value<string>("filename").ToString());
 							if (flag2)
 							{
 								// The copy overwrites targetPath. The download id is returned, not
 								// the path.
-								File.Copy(jtoken.Value<string>("filePath").ToString(), targetPath, true);
+								File.Copy(jtoken.Value<string>("filename").ToString(), targetPath, true);
 								stopwatch.Stop();
 								return jtoken.Value<string>("id");
 							}
@@ -1304,7 +1301,7 @@ namespace DesktopAutomation
 			string result;
 			if (flag)
 			{
-				result = UiElementNode.browserHost.U4YkeMIcT(id);
+				result = UiElementNode.browserHost.GetUrl(id);
 			}
 			else
 			{
@@ -1326,7 +1323,7 @@ namespace DesktopAutomation
 			string result;
 			if (flag2)
 			{
-				result = UiElementNode.browserHost.THTSGGn2n(tabId);
+				result = UiElementNode.browserHost.GetTitle(tabId);
 			}
 			else
 			{
@@ -1393,7 +1390,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.MuqEdobqvs();
+			UiElementNode.elementOperations.Focus();
 		}
 
 		public IGuiNode GetChildByIdx(int index)
@@ -1421,7 +1418,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			return UiElementNode.elementOperations.k1nEvsPbFk();
+			return UiElementNode.elementOperations.GetCheckStatus();
 		}
 
 		public string GetElementSelect(int mode = 2)
@@ -1432,9 +1429,9 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			// mode 1 uses "4", and every other mode uses "98".
-			string b = (mode == 1) ? "4" : "98";
-			JArray jarray = UiElementNode.elementOperations.a57EylKDVU(b);
+			// mode 1 reads "text", and every other mode reads "value".
+			string b = (mode == 1) ? "text" : "value";
+			var jarray = UiElementNode.elementOperations.GetSelectOption(b);
 			return jarray.ToString();
 		}
 
@@ -1446,7 +1443,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			JArray jarray = UiElementNode.elementOperations.l0lEq7tbM9(filter);
+			var jarray = UiElementNode.elementOperations.GetSelectOptionEx(filter);
 			return jarray.ToString();
 		}
 
@@ -1462,7 +1459,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			// Runs before the kind checks, so it also runs for kinds that throw.
-			BrowserTab.ahGmQdHdxC(UiElementNode.ForegroundWindowTitle);
+			BrowserTab.GetMousePosition(UiElementNode.ForegroundWindowTitle);
 			bool flag2 = kind == 1;
 			if (flag2)
 			{
@@ -1471,14 +1468,14 @@ namespace DesktopAutomation
 			bool flag3 = kind == 2;
 			if (flag3)
 			{
-				UiElementNode.elementRegion = UiElementNode.browserTab.ncemiQbUlJ(UiElementNode.elementId);
+				UiElementNode.elementRegion = UiElementNode.browserTab.BuildRelativeElementBounding(UiElementNode.elementId);
 			}
 			else
 			{
 				bool flag4 = kind == 3;
 				if (flag4)
 				{
-					UiElementNode.elementRegion = UiElementNode.browserTab.nMTmL8ayrb(UiElementNode.elementId);
+					UiElementNode.elementRegion = UiElementNode.browserTab.BuildElementBounding(UiElementNode.elementId);
 				}
 			}
 			return UiElementNode.elementRegion;
@@ -1492,7 +1489,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			return UiElementNode.elementOperations.BA7EL3YKLM();
+			return UiElementNode.elementOperations.GetText();
 		}
 
 		public void MouseClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
@@ -1509,11 +1506,11 @@ namespace DesktopAutomation
 			if (flag2)
 			{
 				UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-				UiElementNode.elementOperations.Su4EQmcEPr();
+				UiElementNode.elementOperations.Click();
 			}
 			else
 			{
-				UiElementNode.browserTab.bqimVk1qS7();
+				UiElementNode.browserTab.IsActive();
 				this.SetForeground();
 				// The 500 ms pause lets the window come to the front before the cursor is moved.
 				Thread.Sleep(500);
@@ -1535,13 +1532,13 @@ namespace DesktopAutomation
 			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0;
 			if (flag2)
 			{
-				UiElementNode.elementOperations.HfGEijifY2();
+				UiElementNode.elementOperations.DoubleClick();
 			}
 			else
 			{
-				UiElementNode.browserTab.bqimVk1qS7();
+				UiElementNode.browserTab.IsActive();
 				this.SetForeground();
-				UiElementNode.elementOperations.d0oEtngBfv();
+				UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 				Thread.Sleep(500);
 				this.MoveCursorToAnchor(clickParams.cursorPos, offsetX, offsetY);
 				Mouse.DoubleClick(MouseButton.Left);
@@ -1571,13 +1568,13 @@ namespace DesktopAutomation
 			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0;
 			if (flag2)
 			{
-				UiElementNode.elementOperations.luWEWWfZ21();
+				UiElementNode.elementOperations.RightClick();
 			}
 			else
 			{
-				UiElementNode.browserTab.bqimVk1qS7();
+				UiElementNode.browserTab.IsActive();
 				this.SetForeground();
-				UiElementNode.elementOperations.d0oEtngBfv();
+				UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 				Thread.Sleep(500);
 				this.MoveCursorToAnchor(clickParams.cursorPos, offsetX, offsetY);
 				Mouse.RightClick();
@@ -1591,7 +1588,7 @@ namespace DesktopAutomation
 			{
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
-			UiElementNode.browserTab.bqimVk1qS7();
+			UiElementNode.browserTab.IsActive();
 			this.SetForeground();
 			Thread.Sleep(500);
 		}
@@ -1604,16 +1601,16 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.MuqEdobqvs();
+			UiElementNode.elementOperations.Focus();
 			// state 0 unchecks, and any other value checks.
 			bool flag2 = state == 0;
 			if (flag2)
 			{
-				UiElementNode.elementOperations.TndE0HRy3S(false);
+				UiElementNode.elementOperations.SetCheckStatus(false);
 			}
 			else
 			{
-				UiElementNode.elementOperations.TndE0HRy3S(true);
+				UiElementNode.elementOperations.SetCheckStatus(true);
 			}
 		}
 
@@ -1625,9 +1622,9 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.MuqEdobqvs();
-			string b = (mode == 1) ? "4" : "98";
-			JArray jarray = JArray.Parse(UiElementNode.elementOperations.ny9EcpfWhX(b).ToString());
+			UiElementNode.elementOperations.Focus();
+			string b = (mode == 1) ? "text" : "value";
+			JArray jarray = JArray.Parse(UiElementNode.elementOperations.GetSelectOptions(b).ToString());
 			JArray jarray3;
 			try
 			{
@@ -1658,7 +1655,7 @@ namespace DesktopAutomation
 					}
 					jarray2.Add(num2);
 				}
-				UiElementNode.elementOperations.DFJE9KLDp9(jarray2);
+				UiElementNode.elementOperations.SetSelectOptions(jarray2);
 			}
 			else
 			{
@@ -1697,7 +1694,7 @@ namespace DesktopAutomation
 				}
 				// jarray4, not the distinct set, is passed on, so an option matched by two values
 				// appears twice.
-				UiElementNode.elementOperations.DFJE9KLDp9(jarray4);
+				UiElementNode.elementOperations.SetSelectOptions(jarray4);
 			}
 		}
 
@@ -1709,9 +1706,9 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.MuqEdobqvs();
-			string b = (mode == 1) ? "4" : "98";
-			JArray jarray = JArray.Parse(UiElementNode.elementOperations.ny9EcpfWhX(b).ToString());
+			UiElementNode.elementOperations.Focus();
+			string b = (mode == 1) ? "text" : "value";
+			JArray jarray = JArray.Parse(UiElementNode.elementOperations.GetSelectOptions(b).ToString());
 			bool flag6 = mode == 0;
 			if (flag6)
 			{
@@ -1735,7 +1732,7 @@ namespace DesktopAutomation
 					jarray2.Add(num2);
 					break;
 				}
-				UiElementNode.elementOperations.DFJE9KLDp9(jarray2);
+				UiElementNode.elementOperations.SetSelectOptions(jarray2);
 			}
 			else
 			{
@@ -1748,7 +1745,7 @@ namespace DesktopAutomation
 					if (flag10)
 					{
 						jarray3.Add(j);
-						UiElementNode.elementOperations.DFJE9KLDp9(jarray3);
+						UiElementNode.elementOperations.SetSelectOptions(jarray3);
 						return;
 					}
 				}
@@ -1762,7 +1759,7 @@ namespace DesktopAutomation
 
 		public void SetForeground()
 		{
-			UiElementNode.ForegroundWindowTitle = UiElementNode.browserHost.THTSGGn2n(UiElementNode.browserHost.SeG9LPEfO());
+			UiElementNode.ForegroundWindowTitle = UiElementNode.browserHost.GetTitle(UiElementNode.browserHost.ActiveTabID());
 			UiCommon.ForceShow(NativeMethods.FindWindow(null, UiElementNode.ForegroundWindowTitle + "_ahk_class_FrameWindow"));
 		}
 
@@ -1774,19 +1771,19 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.MuqEdobqvs();
-			bool flag2 = UiElementNode.elementOperations.WFsEOVahhJ();
+			UiElementNode.elementOperations.Focus();
+			bool flag2 = UiElementNode.elementOperations.IsEditable();
 			if (flag2)
 			{
 				if (simulate)
 				{
-					UiElementNode.browserTab.bqimVk1qS7();
+					UiElementNode.browserTab.IsActive();
 					this.SetForeground();
-					UiElementNode.elementOperations.d0oEtngBfv();
+					UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 					// mode 0 replaces the text and any other mode appends. Typing always starts
 					// from an empty field because any existing text is deleted first.
 					bool overwrite = mode == 0;
-					string currentText = UiElementNode.elementOperations.BA7EL3YKLM();
+					string currentText = UiElementNode.elementOperations.GetText();
 					bool flag5 = !string.IsNullOrEmpty(currentText);
 					if (flag5)
 					{
@@ -1813,7 +1810,7 @@ namespace DesktopAutomation
 				}
 				else
 				{
-					UiElementNode.elementOperations.mmoE2LKKqb(text, mode == 0);
+					UiElementNode.elementOperations.Input(text, mode == 0);
 				}
 			}
 			else
@@ -1830,7 +1827,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			bool flag2 = UiElementNode.elementOperations.yqjEKnodLd("disabled");
+			bool flag2 = UiElementNode.elementOperations.GetProperty("disabled");
 			// Returns the text "True" or "False", the opposite of the disabled check.
 			return (!flag2).ToString();
 		}
@@ -1844,7 +1841,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.VLgEglL3DN(name, value);
+			UiElementNode.elementOperations.SetAttribute(name, value);
 		}
 
 		public string GetElementAttribute(string name)
@@ -1856,7 +1853,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			return UiElementNode.elementOperations.W0vEpsjTVn(name);
+			return UiElementNode.elementOperations.GetAttribute(name);
 		}
 
 		public string FindElementWithPicPath(string path)
@@ -1881,7 +1878,7 @@ namespace DesktopAutomation
 
 		public string GetTableData(string options)
 		{
-			return UiElementNode.elementOperations.PyrEeoCR9j();
+			return UiElementNode.elementOperations.GetTableData();
 		}
 
 		public string ClickTableCell(string cell)
@@ -1898,7 +1895,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.d0oEtngBfv();
+			UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 		}
 
 		public string GetHtml()
@@ -1910,7 +1907,7 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			return UiElementNode.elementOperations.ufqEnIsWhS();
+			return UiElementNode.elementOperations.GetHtml();
 		}
 
 		public void MouseRightThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
@@ -1924,14 +1921,14 @@ namespace DesktopAutomation
 			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0;
 			if (flag2)
 			{
-				UiElementNode.elementOperations.GsKEbLmje1();
-				UiElementNode.elementOperations.luWEWWfZ21();
+				UiElementNode.elementOperations.RightDoubleClick();
+				UiElementNode.elementOperations.RightClick();
 			}
 			else
 			{
-				UiElementNode.browserTab.bqimVk1qS7();
+				UiElementNode.browserTab.IsActive();
 				this.SetForeground();
-				UiElementNode.elementOperations.d0oEtngBfv();
+				UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 				Thread.Sleep(500);
 				this.MoveCursorToAnchor(clickParams.cursorPos, offsetX, offsetY);
 				Mouse.RightDoubleClick();
@@ -1959,12 +1956,12 @@ namespace DesktopAutomation
 			if (flag2)
 			{
 				UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-				UiElementNode.elementOperations.HfGEijifY2();
-				UiElementNode.elementOperations.Su4EQmcEPr();
+				UiElementNode.elementOperations.DoubleClick();
+				UiElementNode.elementOperations.Click();
 			}
 			else
 			{
-				UiElementNode.browserTab.bqimVk1qS7();
+				UiElementNode.browserTab.IsActive();
 				this.SetForeground();
 				Thread.Sleep(500);
 				this.MoveCursorToAnchor(clickParams.cursorPos, offsetX, offsetY);
@@ -1982,8 +1979,8 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			UiElementNode.elementOperations.MuqEdobqvs();
-			bool flag2 = UiElementNode.elementOperations.WFsEOVahhJ();
+			UiElementNode.elementOperations.Focus();
+			bool flag2 = UiElementNode.elementOperations.IsEditable();
 			if (flag2)
 			{
 				// inputType 1 sends keystrokes, 0 sets the value directly, and 2 pastes through
@@ -1991,9 +1988,9 @@ namespace DesktopAutomation
 				bool flag3 = inputType == 1;
 				if (flag3)
 				{
-					UiElementNode.browserTab.bqimVk1qS7();
+					UiElementNode.browserTab.IsActive();
 					this.SetForeground();
-					UiElementNode.elementOperations.d0oEtngBfv();
+					UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 					bool flag4 = mode == 0;
 					if (flag4)
 					{
@@ -2042,11 +2039,11 @@ namespace DesktopAutomation
 						bool flag9 = mode == 0;
 						if (flag9)
 						{
-							UiElementNode.elementOperations.mmoE2LKKqb(text, true);
+							UiElementNode.elementOperations.Input(text, true);
 						}
 						else
 						{
-							UiElementNode.elementOperations.mmoE2LKKqb(text, false);
+							UiElementNode.elementOperations.Input(text, false);
 						}
 					}
 					else
@@ -2084,7 +2081,7 @@ namespace DesktopAutomation
 			{
 				// Also stores tableElementId, which TableNodeSelector needs. IsTable has to be
 				// read before TableNodeSelector.
-				UiElementNode.isTable = UiElementNode.browserHost.XJL0d753Q(UiElementNode.elementId, out UiElementNode.tableElementId);
+				UiElementNode.isTable = UiElementNode.browserHost.GetIsTableName(UiElementNode.elementId, out UiElementNode.tableElementId);
 				return UiElementNode.isTable;
 			}
 		}
@@ -2096,11 +2093,11 @@ namespace DesktopAutomation
 				bool flag = string.IsNullOrEmpty(this.tableNodeSelector);
 				if (flag)
 				{
-					this.tableNodeSelector = UiElementNode.browserTab.ITImlirQQN(UiElementNode.tableElementId);
+					this.tableNodeSelector = UiElementNode.browserTab.BuildSelector(UiElementNode.tableElementId);
 				}
 				string extraInfo = null;
 				string mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, out extraInfo);
-				string text = UiElementNode.browserTab.EeOm6TNPIg(UiElementNode.tableElementId);
+				string text = UiElementNode.browserTab.BuildCssSelector(UiElementNode.tableElementId);
 				return ExtractViewData.AddCommonProps(this.tableNodeSelector, eGuiType.WebBrowser, mainModuleFilepath, null, text, null, extraInfo);
 			}
 		}
@@ -2131,7 +2128,7 @@ namespace DesktopAutomation
 					bool flag2 = jtoken.ToString() == this.UserDefinedID;
 					if (!flag2)
 					{
-						JArray jarray2 = JArray.Parse(UiElementNode.browserTab.ITImlirQQN(jtoken.ToString()));
+						JArray jarray2 = JArray.Parse(UiElementNode.browserTab.BuildSelector(jtoken.ToString()));
 						// The first level is removed from each candidate before it is compared.
 						jarray2.Remove(jarray2[0]);
 						string item = jarray2.ToString(Formatting.None, new JsonConverter[0]);
@@ -2168,7 +2165,7 @@ namespace DesktopAutomation
 					return new List<SelectorProps>();
 				}
 			}
-			return BrowserTab.BCTmZUAXkE(list, list2);
+			return BrowserTab.CompareBulidSimileSelector(list, list2);
 		}
 
 		private List<SelectorProps> SelectBestSelector(List<SelectorProps> originalSelector, List<string> candidateSelectors)
@@ -2210,10 +2207,10 @@ namespace DesktopAutomation
 			// the first and last level with a difference (-1 when none), and its depth. For
 			// example, per-level differences of [0,1,0,2] give a total of 3, a first level of 1, a
 			// last level of 3 and a depth of 4.
-			List<MatchRecord<int, int, int, int, int>> list3 = (from m in dictionary
-			select new MatchRecord<int, int, int, int, int>(m.Key, m.Value.Sum(), m.Value.FindIndex((int n) => n > 0), m.Value.FindLastIndex((int n) => n > 0), m.Value.Count)).ToList<MatchRecord<int, int, int, int, int>>();
-			list3.RemoveAll((MatchRecord<int, int, int, int, int> x) => x.X1omNsDHk() == 0);
-			bool flag = list3.Count<MatchRecord<int, int, int, int, int>>() == 0;
+			List<Tuple<int, int, int, int, int>> list3 = (from m in dictionary
+			select new Tuple<int, int, int, int, int>(m.Key, m.Value.Sum(), m.Value.FindIndex((int n) => n > 0), m.Value.FindLastIndex((int n) => n > 0), m.Value.Count)).ToList<Tuple<int, int, int, int, int>>();
+			list3.RemoveAll((Tuple<int, int, int, int, int> x) => x.Item2 == 0);
+			bool flag = list3.Count<Tuple<int, int, int, int, int>>() == 0;
 			List<SelectorProps> result;
 			if (flag)
 			{
@@ -2221,34 +2218,34 @@ namespace DesktopAutomation
 			}
 			else
 			{
-				bool flag2 = list3.Count((MatchRecord<int, int, int, int, int> x) => x.XNufeoISG() == x.nErCJWMqi() && x.nErCJWMqi() == x.DXVUUx2Xx() - 1) < list3.Count<MatchRecord<int, int, int, int, int>>();
+				bool flag2 = list3.Count((Tuple<int, int, int, int, int> x) => x.Item3 == x.Item4 && x.Item4 == x.Item5 - 1) < list3.Count<Tuple<int, int, int, int, int>>();
 				if (flag2)
 				{
-					list3.RemoveAll((MatchRecord<int, int, int, int, int> m) => m.XNufeoISG() == m.nErCJWMqi() && m.nErCJWMqi() == m.DXVUUx2Xx() - 1);
+					list3.RemoveAll((Tuple<int, int, int, int, int> m) => m.Item3 == m.Item4 && m.Item4 == m.Item5 - 1);
 				}
-				int num2 = list3.Min((MatchRecord<int, int, int, int, int> m) => m.X1omNsDHk());
-				IEnumerable<MatchRecord<int, int, int, int, int>> enumerable = from m in list3
-				where m.X1omNsDHk() == num2
+				int num2 = list3.Min((Tuple<int, int, int, int, int> m) => m.Item2);
+				IEnumerable<Tuple<int, int, int, int, int>> enumerable = from m in list3
+				where m.Item2 == num2
 				select m;
-				bool flag3 = enumerable.Count<MatchRecord<int, int, int, int, int>>() > 0;
+				bool flag3 = enumerable.Count<Tuple<int, int, int, int, int>>() > 0;
 				if (flag3)
 				{
 					// The candidate with the lowest key is taken from the smallest
 					// first-difference group and the one with the highest key from the
 					// last-difference group. The larger of the two groups decides which one wins,
 					// and a tie picks the last-difference record.
-					MatchRecord<int, int, int, int, int> firstRange = enumerable.OrderBy((MatchRecord<int, int, int, int, int> m) => m.XNufeoISG()).First<MatchRecord<int, int, int, int, int>>();
-					MatchRecord<int, int, int, int, int> lastRange = enumerable.OrderBy((MatchRecord<int, int, int, int, int> m) => m.nErCJWMqi()).Last<MatchRecord<int, int, int, int, int>>();
-					int num3 = enumerable.Count((MatchRecord<int, int, int, int, int> m) => m.XNufeoISG() == firstRange.XNufeoISG());
-					int num4 = enumerable.Count((MatchRecord<int, int, int, int, int> m) => m.nErCJWMqi() == lastRange.nErCJWMqi());
+					Tuple<int, int, int, int, int> firstRange = enumerable.OrderBy((Tuple<int, int, int, int, int> m) => m.Item3).First<Tuple<int, int, int, int, int>>();
+					Tuple<int, int, int, int, int> lastRange = enumerable.OrderBy((Tuple<int, int, int, int, int> m) => m.Item4).Last<Tuple<int, int, int, int, int>>();
+					int num3 = enumerable.Count((Tuple<int, int, int, int, int> m) => m.Item3 == firstRange.Item3);
+					int num4 = enumerable.Count((Tuple<int, int, int, int, int> m) => m.Item4 == lastRange.Item4);
 					bool flag4 = num3 > num4;
 					if (flag4)
 					{
-						num = firstRange.uwuEp7V2I();
+						num = firstRange.Item1;
 					}
 					else
 					{
-						num = lastRange.uwuEp7V2I();
+						num = lastRange.Item1;
 					}
 				}
 				bool flag5 = num == -1;
@@ -2261,7 +2258,7 @@ namespace DesktopAutomation
 					// num is a candidate index into list2, taken from the record key. The result
 					// is merged from the untouched originalSelector, not from the filtered copy.
 					List<SelectorProps> list4 = list2[num];
-					result = BrowserTab.BCTmZUAXkE(originalSelector, list4);
+					result = BrowserTab.CompareBulidSimileSelector(originalSelector, list4);
 				}
 			}
 			return result;
@@ -2275,7 +2272,7 @@ namespace DesktopAutomation
 				UiElementNode.browserHost = (UiElementNode.browserHost ?? new BrowserHost(10));
 				for (int i = 0; i < 10; i++)
 				{
-					UiElementNode.browserTab = UiElementNode.browserHost.zbOrFqiQP("", "", "", "", false);
+					UiElementNode.browserTab = UiElementNode.browserHost.Acquire("", "", "", "", false);
 					if (UiElementNode.browserTab != null)
 					{
 						// An empty candidate list gets one empty string added, which also changes
@@ -2287,7 +2284,7 @@ namespace DesktopAutomation
 						}
 						foreach (string candidate in candidates)
 						{
-							string text = UiElementNode.browserTab.Pkg7RohAmU(candidate);
+							string text = UiElementNode.browserTab.GetNextElementBuildSelector(candidate);
 							bool flag2 = !string.IsNullOrEmpty(text);
 							if (flag2)
 							{
@@ -2313,21 +2310,21 @@ namespace DesktopAutomation
 		public static void WaitUntilValueReached(string json)
 		{
 			JObject jobject = JsonConvert.DeserializeObject<JObject>(json);
-			// The value under "timeout" is used as the target scroll offset. An empty string means
+			// The value under "scrollTop" is used as the target scroll offset. An empty string means
 			// 0.
-			int num = (jobject["timeout"].ToString() == "") ? 0 : Convert.ToInt32(jobject["timeout"].ToString());
+			int num = (jobject["scrollTop"].ToString() == "") ? 0 : Convert.ToInt32(jobject["scrollTop"].ToString());
 			int num2 = -1;
 			UiElementNode.browserHost = (UiElementNode.browserHost ?? new BrowserHost(10));
 			for (int i = 0; i < 10; i++)
 			{
-				UiElementNode.browserTab = UiElementNode.browserHost.zbOrFqiQP("", "", "", "", false);
+				UiElementNode.browserTab = UiElementNode.browserHost.Acquire("", "", "", "", false);
 				if (UiElementNode.browserTab != null)
 				{
 					for (;;)
 					{
 						float num3 = 0f;
 						// A reading that cannot be parsed counts as 0.
-						float.TryParse(UiElementNode.browserTab.xsNm1pMCgj("document.documentElement.scrollTop;"), out num3);
+						float.TryParse(UiElementNode.browserTab.GetScroll("top"), out num3);
 						int num4 = (int)num3;
 						// Stops when scrollTop reads the same twice, meaning the page no longer
 						// scrolls, or once it reaches the target.
@@ -2342,7 +2339,7 @@ namespace DesktopAutomation
 						{
 							return;
 						}
-						UiElementNode.browserTab.vjImkXD9sv("document.documentElement.scrollTop;", num);
+						UiElementNode.browserTab.Scroll("top", num);
 						Thread.Sleep(200);
 					}
 				}

@@ -37,16 +37,16 @@ namespace CYVARO.RPA.Plugin.Chrome
             var prefix = string.Empty;
             var realValue = string.Empty;
             ExtractViewData.SelectCommonProps(selector, out prefix, out realValue);
-            // A "css" selector is split into its CSS part and the remaining selector before the
+            // A "1.0" selector is split into its CSS part and the remaining selector before the
             // lookup. Either branch must run before SendElementValue, which acts on the node found
             // here.
-            if (realValue.Equals("css"))
+            if (realValue.Equals("1.0"))
             {
                 string cssStr = ExtractViewData.SelectorCssSelector(selector);
                 selector = ExtractViewData.ExtractSelectors(selector);
                 UiElementNode.FindNode(selector, cssStr, true, false);
             }
-            else UiElementNode.FindNode(selector, true, false);
+            else UiElementNode.FindNodeByLocator(selector, true, false);
             return UiElementNode.SendElementValue(scriptCode, @params);
         }
 
@@ -77,12 +77,12 @@ namespace CYVARO.RPA.Plugin.Chrome
                     throw new AutomationErrorException(eErrorMessageType.NotOpenWebPageType);
                 if (isActive)
                 {
-                    _currentTab.Focus();
+                    _currentTab.IsActive();
                 }
                 // The window id is saved here so that Navigate later waits on this window and not
                 // on whatever tab is current.
-                _maxWindowId = _currentTab.WindowId();
-                return _inspector.GetWindowId(_currentTab.WindowId()).ToString();
+                _maxWindowId = _currentTab.TabId;
+                return _inspector.GetWindowId(_currentTab.TabId).ToString();
             }
             catch (Exception ex)
             {
@@ -122,7 +122,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_currentTab != null)
             {
-                _currentTab.CloseHandle(0);
+                _currentTab.Close(0);
                 BrowserHost.CloseInstance();
                 _closeAll = true;
                 _currentTab = null;
@@ -201,7 +201,7 @@ namespace CYVARO.RPA.Plugin.Chrome
                     bri = new BrowserHost(timeout);
                     // Throws when no tab is active or its window id is below 1; the outer catch
                     // turns this into a null result.
-                    if (BrowserHost.ActiveTab == null || BrowserHost.ActiveTab.WindowId() < 1)
+                    if (BrowserHost.ActiveTab == null || BrowserHost.ActiveTab.TabId < 1)
                     {
                         throw new AutomationErrorException(eErrorMessageType.NotOpenWebPageType);
                     }
@@ -283,12 +283,12 @@ namespace CYVARO.RPA.Plugin.Chrome
                             _currentTab = BrowserHost.ActiveTab;
                         }
 
-                        if (_inspector.WaitTabCreated(_currentTab.WindowId(), 1000))
+                        if (_inspector.WaitTabCreated(_currentTab.TabId, 1000))
                         {
                             Maximized();
-                            _maxWindowId = _currentTab.WindowId();
+                            _maxWindowId = _currentTab.TabId;
 
-                            var result = _inspector.GetWindowId(_currentTab.WindowId()).ToString();
+                            var result = _inspector.GetWindowId(_currentTab.TabId).ToString();
                             sw.Stop();
                             return result;
                         }
@@ -316,13 +316,13 @@ namespace CYVARO.RPA.Plugin.Chrome
             ExtractViewData.SelectCommonProps(selector, out prefix, out realValue);
             // Same lookup as in ElementExecutejs; the matched node is what the download wait
             // watches.
-            if (realValue.Equals("css"))
+            if (realValue.Equals("1.0"))
             {
                 string cssStr = ExtractViewData.SelectorCssSelector(selector);
                 selector = ExtractViewData.ExtractSelectors(selector);
                 UiElementNode.FindNode(selector, cssStr, true, false);
             }
-            else UiElementNode.FindNode(selector, true, false);
+            else UiElementNode.FindNodeByLocator(selector, true, false);
 
             return UiElementNode.WaitForDownloadedFile(saveFile, fileName, timeout);
         }
@@ -333,8 +333,8 @@ namespace CYVARO.RPA.Plugin.Chrome
         }
 
         /// <summary>
-        /// The first call sets event.returnValue from scriptCode. The second call builds an
-        /// immediately invoked function with the comma-separated parameters as arguments. Parts
+        /// The first call defines the page function _rpa_callback_function as scriptCode. The
+        /// second call calls it with the comma-separated parameters as arguments. Parts
         /// that parse as int are passed as numbers; every other part is wrapped in double quotes
         /// without escaping.
         /// </summary>
@@ -343,20 +343,20 @@ namespace CYVARO.RPA.Plugin.Chrome
             if (_currentTab != null)
             {
                 ElementOperations executeJS = new ElementOperations(_currentTab, "");
-                var js = String.Format("event.returnValue={0}", scriptCode);
-                executeJS.EvalJsFunction(js);
+                var js = String.Format("window._rpa_callback_function={0}", scriptCode);
+                executeJS.Executejs(js);
                 // A fixed 100 ms pause between the two script calls.
                 Thread.Sleep(100);
                 if (String.IsNullOrEmpty(@params))
                 {
-                    return executeJS.EvalJsFunction(String.Format("(function(e){{{0}}})()", ""));
+                    return executeJS.Executejs("_rpa_callback_function()");
                 }
                 else
                 {
                     // Splitting on ',' means a string parameter cannot itself contain a comma.
                     String[] parms = @params.Split(',');
                     StringBuilder sb = new StringBuilder(256);
-                    sb.Append("(function(e,");
+                    sb.Append("_rpa_callback_function(");
                     for (int i = 0; i < parms.Length; i++)
                     {
                         int param;
@@ -375,8 +375,8 @@ namespace CYVARO.RPA.Plugin.Chrome
                                 sb.Append("\"" + parms[i] + "\"");
                         }
                     }
-                    sb.Append("){return event.result=()})()");
-                    return executeJS.EvalJsFunction(sb.ToString());
+                    sb.Append(")");
+                    return executeJS.Executejs(sb.ToString());
                 }
             }
             else
@@ -416,8 +416,8 @@ namespace CYVARO.RPA.Plugin.Chrome
                 // to it.
                 var newObject = new JObject
                 {
-                    {"topValue", _currentTab.ScrollInfo("y")},
-                    {"downValue", _currentTab.ScrollInfo("x")}
+                    {"topValue", _currentTab.GetScroll("top")},
+                    {"downValue", _currentTab.GetScroll("left")}
                 };
                 return newObject.ToString();
             }
@@ -441,7 +441,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_inspector != null && _currentTab != null)
             {
-                return _inspector.GetTitle(_currentTab.WindowId());
+                return _inspector.GetTitle(_currentTab.TabId);
             }
 
             throw new AutomationErrorException(eErrorMessageType.NotOpenWebPageType);
@@ -451,7 +451,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_inspector != null && _currentTab != null)
             {
-                return _inspector.GetUrl(_currentTab.WindowId());
+                return _inspector.GetUrl(_currentTab.TabId);
             }
 
             throw new AutomationErrorException(eErrorMessageType.NotOpenWebPageType);
@@ -461,7 +461,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_currentTab != null)
             {
-                _currentTab.NavigateBack();
+                _currentTab.GoBack();
             }
             else
             {
@@ -473,7 +473,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_currentTab != null)
             {
-                _currentTab.NavigateForward();
+                _currentTab.GoForward();
             }
             else
             {
@@ -485,7 +485,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_currentTab != null)
             {
-                return _currentTab.CheckCallback();
+                return _currentTab.IsLoaded();
             }
             else
             {
@@ -521,12 +521,12 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_inspector != null && _currentTab != null)
             {
-                _currentTab.NavigateUrl(url);
+                _currentTab.Navigate(url);
                 // Waits on the window saved by Acquire or Create (_maxWindowId), not on the
                 // current tab's id. The result of the wait is ignored, so a timeout does not raise
                 // an error.
                 _inspector.WaitTabCreated(_maxWindowId, timeout);
-                var result = _inspector.GetWindowId(_currentTab.WindowId()).ToString();
+                var result = _inspector.GetWindowId(_currentTab.TabId).ToString();
                 return result;
             }
             else
@@ -551,7 +551,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_currentTab != null)
             {
-                _currentTab.DeteleCookies(url, name);
+                _currentTab.RemoveCookie(url, name);
             }
             else
             {
@@ -597,7 +597,7 @@ namespace CYVARO.RPA.Plugin.Chrome
                 var height = metrics[@"contentSize"].Value<int>("height");
                 // decimal.Parse uses the current culture, so a script result such as "1.25"
                 // depends on that culture's decimal separator.
-                var ratio = decimal.Parse(_currentTab.ExecuteJS("window.devicePixelRatio"));
+                var ratio = decimal.Parse(_currentTab.ExecuteScript("window.devicePixelRatio"));
                 _currentTab.ExecuteCdp("Page.stopLoading", new JObject(), 5000);
                 // Sizing the emulated viewport to the whole content area lets a single clip reach
                 // any y offset. The page ratio is kept as the scale factor, so the returned PNGs
@@ -773,14 +773,14 @@ namespace CYVARO.RPA.Plugin.Chrome
                         {
                             if (curValue > 0)
                             {
-                                _currentTab.VerticalScroll("y", curValue);
+                                _currentTab.Scroll("top", curValue);
                             }
                         }
                         else
                         {
                             if (item.Key == "downValue" && curValue > 0)
                             {
-                                _currentTab.VerticalScroll("x", curValue);
+                                _currentTab.Scroll("left", curValue);
                             }
                         }
                     }
@@ -815,7 +815,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_currentTab != null)
             {
-                _currentTab.NavigateStop();
+                _currentTab.Stop();
             }
             else
             {
@@ -830,7 +830,7 @@ namespace CYVARO.RPA.Plugin.Chrome
         {
             if (_currentTab != null)
             {
-                if (_currentTab.WaitLoad(timeout))
+                if (_currentTab.Wait(timeout))
                     return true;
                 else
                     throw new AutomationErrorException(eErrorMessageType.GuiTimeout);

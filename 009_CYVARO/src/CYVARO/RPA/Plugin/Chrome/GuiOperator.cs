@@ -274,7 +274,7 @@ namespace CYVARO.RPA.Plugin.Chrome
             }
             else
             {
-                json = UiElementNode.FindNodeBySelector(args.Selector, args.isMove, args.isHighlighting);
+                json = UiElementNode.FindNodeByLocator(args.Selector, args.isMove, args.isHighlighting);
             }
 
             return json;
@@ -293,7 +293,7 @@ namespace CYVARO.RPA.Plugin.Chrome
             try
             {
                 NLogger.Default.Info(StringTable.Get(10164));
-                BrowserHost.Shutdown();
+                BrowserHost.CloseInstance();
             }
             catch (Exception ex)
             {

@@ -43,7 +43,7 @@ namespace CYVARO.RPA.Plugin.Chrome
             // The pipe name is the service client prefix followed by the browser process id, so
             // each browser process gets its own channel.
             var pipeName = $@"{Service.ClientName}{pid}";
-            var serverName = string.Concat(Config.PipeConfig.DefaultPipe.BasePipeAddress(), pipeName);
+            var serverName = string.Concat(PipeConfig.DefaultPipe.BasePipeAddress(), pipeName);
             var connection = new ServiceConnection(serverName);
             // IsConnected on ServiceConnection blocks for up to about 1.6 seconds while it
             // retries, so this check is not instant.
