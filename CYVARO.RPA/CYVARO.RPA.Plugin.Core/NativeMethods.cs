@@ -28,8 +28,14 @@ namespace CYVARO.RPA.Plugin.Core
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
 
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern IntPtr FindWindowEx(int hwndParent, int hwndChildAfter, string lpszClass, string lpszWindow);
+
         [DllImport("user32.dll")]
         public static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
+
+        [DllImport("user32.dll")]
+        public static extern bool SetForegroundWindow(IntPtr hWnd);
 
         [DllImport("user32.dll")]
         public static extern IntPtr WindowFromPoint(Point point);
@@ -54,6 +60,15 @@ namespace CYVARO.RPA.Plugin.Core
 
         [DllImport("gdi32.dll")]
         private static extern int GetDeviceCaps(IntPtr hdc, int nIndex);
+
+        /// <summary>屏幕横向 DPI: 96 at 100%.</summary>
+        public static float GetHorizontalScale()
+        {
+            using (Graphics screen = Graphics.FromHwnd(IntPtr.Zero))
+            {
+                return screen.DpiX;
+            }
+        }
 
         /// <summary>屏幕横向缩放: physical desktop width (DESKTOPHORZRES) over logical width (HORZRES).</summary>
         public static float ScaleX => Scale(118, 8);

@@ -22,7 +22,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer.IPC
                     Code = 200,
                     Result = new PipeResult()
                     {
-                        Content = jsresponse.result
+                        Content = jsresponse.result == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(jsresponse.result)
                     }
                 }.ToString();
             }
@@ -78,10 +78,10 @@ namespace CYVARO.RPA.Plugin.ZExplorer.IPC
         {
             var obj = new
             {
-                X = Browser.Location.X,
-                Y = Browser.Location.Y,
-                Width = Browser.Width,
-                Height = Browser.Height
+                x = Browser.Location.X,
+                y = Browser.Location.Y,
+                width = Browser.Width,
+                height = Browser.Height
             };
             return JsonConvert.SerializeObject(obj);
         }
