@@ -35,7 +35,7 @@ namespace ClientShutdown
             Send("debugger.attach", new JObject { { "tabId", TabId } }, attachTimeout);
         }
 
-        /// <summary>Detaches the debugger and frees the session.</summary>
+        /// <summary>Detaches the debugger and frees the session (when it is held).</summary>
         public void TabSemaphroteRelease()
         {
             try
@@ -44,7 +44,8 @@ namespace ClientShutdown
             }
             finally
             {
-                Debugger.Release();
+                if (Debugger.CurrentCount == 0)
+                    Debugger.Release();
             }
         }
 
