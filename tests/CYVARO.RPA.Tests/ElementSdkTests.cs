@@ -15,9 +15,6 @@ namespace CYVARO.RPA.Tests
     /// </summary>
     public class ElementSdkTests
     {
-        /// <summary>SDK.cs comes into the build with JavaNode (the Java issue); these run then.</summary>
-        private const string SdkWaitsForJavaNode = "SDK.cs waits for JavaNode (020 Java/JavaNode.cs)";
-
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
 
         /// <summary>A package root holding the build's packages of these names.</summary>
@@ -126,7 +123,7 @@ namespace CYVARO.RPA.Tests
             Assert.Null(GuiElement.FromSelector(plain, none, true, ""));
         }
 
-        [Fact(Skip = SdkWaitsForJavaNode)]
+        [Fact]
         public void SdkHighlightsARectangleAndRefusesAnEmptyOne()
         {
             var loader = Loader("Element");
@@ -134,7 +131,7 @@ namespace CYVARO.RPA.Tests
             Assert.Equal("FindSpecifiedElement: SelectorIsNullError", (string)Run(loader, "Element", "Highlighting", new JObject { ["rec"] = "0, 0, 0, 0" })["message"]);
         }
 
-        [Fact(Skip = SdkWaitsForJavaNode)]
+        [Fact]
         public void SdkAnswersElementNotFoundForASelectorThatFindsNothing()
         {
             var loader = Loader("Element");
@@ -146,7 +143,7 @@ namespace CYVARO.RPA.Tests
             Assert.StartsWith("MouseClick: ElementNotFound, ole32.dll", (string)uia["message"]);
         }
 
-        [Fact(Skip = SdkWaitsForJavaNode)]
+        [Fact]
         public void SdkUnlocksThroughTheHelperAndLocksThroughRdp()
         {
             // The helper, started as the code starts it (its path beside the program), knows one account.
@@ -180,7 +177,7 @@ namespace CYVARO.RPA.Tests
             }
         }
 
-        [Fact(Skip = SdkWaitsForJavaNode)]
+        [Fact]
         public void SdkBrowserFacadeAnswersWithItsErrorsWithoutTheExtension()
         {
             var loader = Loader("Element");
