@@ -49,7 +49,7 @@ namespace CYVARO.RPA.Tests
                 File.Copy(file, Path.Combine(package, Path.GetFileName(file)), true);
             if (start)
             {
-                Service(true);
+                Service();
                 started.Add(Start(AppXBin, "AppXSVC"));
                 started.Add(Start(BrowserHosts.HostBin, HostName, Url("a.html"), Url("b.html")));
             }
@@ -60,10 +60,14 @@ namespace CYVARO.RPA.Tests
 
         public string Run(string action, object json = null) => Loader.Run("GUIChrome", action, json == null ? "{}" : JsonConvert.SerializeObject(json));
 
-        /// <summary>Installs (or removes) the AppXSvc services key, as the stand-in's --install does.</summary>
-        public static void Service(bool installed)
+        /// <summary>Installs the AppXSvc services key, as the stand-in's --install does (into the registry
+        /// folder given, else the machine's; it stays, as on a machine that has the service).</summary>
+        public static void Service(string registry = null)
         {
-            using (var p = Process.Start(new ProcessStartInfo("mono", "AppXSVC.exe " + (installed ? "--install" : "--uninstall")) { WorkingDirectory = AppXBin, UseShellExecute = false }))
+            var info = new ProcessStartInfo("mono", "AppXSVC.exe --install") { WorkingDirectory = AppXBin, UseShellExecute = false };
+            if (registry != null)
+                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+            using (var p = Process.Start(info))
                 p.WaitForExit();
         }
 
@@ -100,7 +104,6 @@ namespace CYVARO.RPA.Tests
         {
             try { Run("CloseAll"); } catch (Exception) { }
             started.ForEach(Stop);
-            Service(false);
             Directory.Delete(Pages, true);
         }
     }
@@ -279,8 +282,8 @@ namespace CYVARO.RPA.Tests
             Assert.Contains("This is B", File.ReadAllText(target));
         }
 
-        [Fact]
-        public void RunPlugin_RunsTheDriverInThePluginProcess()
+        /// <summary>A RunPlugin session through the plugin process: one request a line; its output lines.</summary>
+        internal static List<string> RunPlugin(string registry, params string[] requests)
         {
             string runPlugin = Path.Combine(BrowserHosts.Root, "examples/RunPlugin/bin/Debug/net48/RunPlugin.exe");
             var info = new ProcessStartInfo("mono", $"\"{runPlugin}\" process \"{Path.Combine(BrowserHosts.Root, "out/packages")}\"")
@@ -288,19 +291,27 @@ namespace CYVARO.RPA.Tests
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Path.GetTempPath(),
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (registry != null)
+                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             using (var run = Process.Start(info))
             {
-                run.StandardInput.WriteLine("GUIChrome Acquire {\"value\":\"Page A\",\"mode\":\"title\"}");
-                run.StandardInput.WriteLine("GUIChrome GetTitle");
-                run.StandardInput.WriteLine("GUIChrome Acquire {\"value\":\"No such page\",\"mode\":\"title\"}");
+                foreach (var request in requests)
+                    run.StandardInput.WriteLine(request);
                 run.StandardInput.Close();
                 var error = run.StandardError.ReadToEndAsync();
                 string output = run.StandardOutput.ReadToEnd();
                 Assert.True(run.WaitForExit(60000));
-                var lines = output.Split('\n').Select(l => l.Trim()).ToList();
-                Assert.Contains("Page A", lines);
-                Assert.Contains(lines, l => l.StartsWith("{\"Code\":1") && l.Contains("NotOpenWebPageType"));
+                return output.Split('\n').Select(l => l.Trim()).ToList();
             }
+        }
+
+        [Fact]
+        public void RunPlugin_RunsTheDriverInThePluginProcess()
+        {
+            var lines = RunPlugin(null, "GUIChrome Acquire {\"value\":\"Page A\",\"mode\":\"title\"}", "GUIChrome GetTitle",
+                "GUIChrome Acquire {\"value\":\"No such page\",\"mode\":\"title\"}");
+            Assert.Contains("Page A", lines);
+            Assert.Contains(lines, l => l.StartsWith("{\"Code\":1") && l.Contains("NotOpenWebPageType"));
         }
     }
 
@@ -312,13 +323,31 @@ namespace CYVARO.RPA.Tests
     public class ChromeErrorTests
     {
         [Fact]
+        public void EnvironmentCheck_AsksForTheServicesKey_InTheMachinesHive()
+        {
+            // The plugin process reads a registry of its own (MONO_REGISTRY_PATH): first the services key
+            // without the service's key (Mono keeps a key as a folder), then with it.
+            string registry = Path.Combine(Path.GetTempPath(), "cyvaro_registry_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(registry, "LocalMachine/system/currentcontrolset/services"));
+            try
+            {
+                string acquire = "GUIChrome Acquire {\"value\":\"Page A\",\"mode\":\"title\"}";
+                Assert.Contains(ChromeTests.RunPlugin(registry, acquire), l => l.StartsWith("{\"Code\":1") && l.Contains("995"));
+                ChromeHost.Service(registry);
+                Assert.DoesNotContain(ChromeTests.RunPlugin(registry, acquire), l => l.Contains("995"));
+            }
+            finally
+            {
+                Directory.Delete(registry, true);
+            }
+        }
+
+        [Fact]
         public void EnvironmentCheck_MissingHostOrTab_AndClosedTabs_AnswerThePluginsErrors()
         {
             using (var c = new ChromeHost(false))
             {
-                ChromeHost.Service(false);
-                Assert.Contains("995", c.Run("Acquire", new { value = "Page A", mode = "title" }));
-                ChromeHost.Service(true);
+                ChromeHost.Service();
                 Assert.Contains("996", c.Run("Acquire", new { value = "Page A", mode = "title" }));
                 var appx = ChromeHost.Start(ChromeHost.AppXBin, "AppXSVC");
                 try
@@ -345,7 +374,6 @@ namespace CYVARO.RPA.Tests
                 finally
                 {
                     ChromeHost.Stop(appx);
-                    ChromeHost.Service(false);
                 }
             }
         }
