@@ -229,6 +229,63 @@ namespace CYVARO.RPA.Tests
             foreach (string file in Directory.GetFiles(".", name + "*")) File.Delete(file);
         }
 
+        /// <summary>RunPlugin with the process provider, the requests a line on its standard input; the replies it printed.</summary>
+        private static string[] RunPlugin(params string[] requests)
+        {
+            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+            var info = new ProcessStartInfo("mono", $"RunPlugin.exe process \"{Path.Combine(root, "out/packages")}\"")
+            {
+                WorkingDirectory = Path.Combine(root, "examples/RunPlugin/bin/Debug/net48"),
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            using (var process = Process.Start(info))
+            {
+                var output = process.StandardOutput.ReadToEndAsync();
+                process.StandardError.ReadToEndAsync();
+                foreach (string request in requests) process.StandardInput.WriteLine(request);
+                process.StandardInput.Close();
+                if (!process.WaitForExit(120000)) process.Kill();
+                return output.Result.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("{")).ToArray();
+            }
+        }
+
+        [Fact]
+        public void RunPlugin_ExecuteCVAndGetTextByCV_FindAndReadTheTextOfAScreenRegion()
+        {
+            using (Bitmap picture = KnownText())
+            using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Location = new Point(200, 300), ClientSize = picture.Size, BackgroundImage = picture })
+            {
+                form.Show();
+                for (int i = 0; i < 10; i++, Thread.Sleep(50)) Application.DoEvents();
+
+                string region = new JArray(new JObject { ["type"] = "image" }, new JObject { ["x"] = 200, ["y"] = 300, ["width"] = 640, ["height"] = 200 }).ToString(Newtonsoft.Json.Formatting.None);
+                string Request(string action, JObject args) => "Element " + action + " " + args.ToString(Newtonsoft.Json.Formatting.None);
+                string ocr = CvOcrServiceProcess.Address + "/cv/ocr";
+                string[] replies = RunPlugin(
+                    Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Total", ["server"] = ocr }),
+                    Request("GetTextByCV", new JObject { ["selector"] = region, ["server"] = ocr }),
+                    Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Banana", ["server"] = ocr }),
+                    Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Total", ["server"] = "http://127.0.0.1:1/cv/ocr" }),
+                    Request("GetCVText", new JObject { ["selector"] = "[{\"type\":\"uia\"},{\"Name\":\"OK\"}]", ["cvserver"] = CvOcrServiceProcess.Address + "/cv/text" }));
+                Assert.Equal(5, replies.Length);
+
+                // The centre of the "Total Amount 99.50" line (drawn at 20,80 of the picture), on the screen.
+                string[] point = ((string)JToken.Parse((string)JObject.Parse(replies[0])["info"])).Split(',');
+                int x = int.Parse(point[0]), y = int.Parse(point[1]);
+                Assert.InRange(x, 200 + 60, 200 + 300);
+                Assert.InRange(y, 300 + 80, 300 + 115);
+
+                Assert.Equal(new[] { "Invoice Number 4711", "Total Amount 99.50", "Submit" }, JArray.Parse((string)JObject.Parse(replies[1])["info"]).Select(t => (string)t));
+                Assert.Equal("{\"status\":0,\"message\":\"CVExecution: ElementNotFound\",\"info\":\"\"}", replies[2]);
+                // A service that is down: its error text is no JSON array, and the code answers not found with it.
+                Assert.StartsWith("{\"status\":0,\"message\":\"CVExecution: ElementNotFound, ", replies[3]);
+                Assert.Equal("{\"status\":0,\"message\":\"ImageGetText: NotImage\",\"info\":\"\"}", replies[4]);
+            }
+        }
+
         // 027's OcrRemoteService is internal: its static methods are called by name.
         private static object Ocr(string method, params object[] args) => Ocr(method, args, out _);
 

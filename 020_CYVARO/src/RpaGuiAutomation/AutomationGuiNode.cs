@@ -424,10 +424,10 @@ namespace RpaGuiAutomation
                     // that the service resolves against a fresh screenshot.
                     if (!oCVNode[2].Properties.Any(p => p.Name == "StartPoint"))
                     {
-                        int x = int.Parse(oCVNode[2].Properties.Where(p => p.Name == "Position_X").First().Value.ToString());
-                        int y = int.Parse(oCVNode[2].Properties.Where(p => p.Name == "Position_Y").First().Value.ToString());
+                        int x = int.Parse(oCVNode[2].Properties.Where(p => p.Name == "LocationX").First().Value.ToString());
+                        int y = int.Parse(oCVNode[2].Properties.Where(p => p.Name == "LocationY").First().Value.ToString());
                         int width = int.Parse(oCVNode[2].Properties.Where(p => p.Name == "Width").First().Value.ToString());
-                        int height = int.Parse(oCVNode[2].Properties.Where(p => p.Name == "Heigth").First().Value.ToString());
+                        int height = int.Parse(oCVNode[2].Properties.Where(p => p.Name == "Height").First().Value.ToString());
 
                         oCVNode.rectangle = new Rectangle(x, y, width, height);
                     }

@@ -194,6 +194,11 @@ namespace RpaSelectors
                     {
                         Properties.Add(new SelectorItemProperty("Application_ClassName", application_class_name));
                         Properties.Add(new SelectorItemProperty("Application_Id", application_id));
+                        // The recognised region, relative to the window, as ConstructCVNode reads it back.
+                        Properties.Add(new SelectorItemProperty("LocationX", xOffset.ToString()));
+                        Properties.Add(new SelectorItemProperty("LocationY", yOffset.ToString()));
+                        Properties.Add(new SelectorItemProperty("Width", width.ToString()));
+                        Properties.Add(new SelectorItemProperty("Height", height.ToString()));
                     }
                 }
                 catch (Exception e)
