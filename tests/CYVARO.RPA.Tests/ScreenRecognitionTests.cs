@@ -229,29 +229,6 @@ namespace CYVARO.RPA.Tests
             foreach (string file in Directory.GetFiles(".", name + "*")) File.Delete(file);
         }
 
-        /// <summary>RunPlugin with the process provider, the requests a line on its standard input; the replies it printed.</summary>
-        private static string[] RunPlugin(params string[] requests)
-        {
-            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-            var info = new ProcessStartInfo("mono", $"RunPlugin.exe process \"{Path.Combine(root, "out/packages")}\"")
-            {
-                WorkingDirectory = Path.Combine(root, "examples/RunPlugin/bin/Debug/net48"),
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            using (var process = Process.Start(info))
-            {
-                var output = process.StandardOutput.ReadToEndAsync();
-                process.StandardError.ReadToEndAsync();
-                foreach (string request in requests) process.StandardInput.WriteLine(request);
-                process.StandardInput.Close();
-                if (!process.WaitForExit(120000)) process.Kill();
-                return output.Result.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("{")).ToArray();
-            }
-        }
-
         [Fact]
         public void RunPlugin_ExecuteCVAndGetTextByCV_FindAndReadTheTextOfAScreenRegion()
         {
@@ -264,12 +241,13 @@ namespace CYVARO.RPA.Tests
                 string region = new JArray(new JObject { ["type"] = "image" }, new JObject { ["x"] = 200, ["y"] = 300, ["width"] = 640, ["height"] = 200 }).ToString(Newtonsoft.Json.Formatting.None);
                 string Request(string action, JObject args) => "Element " + action + " " + args.ToString(Newtonsoft.Json.Formatting.None);
                 string ocr = CvOcrServiceProcess.Address + "/cv/ocr";
-                string[] replies = RunPlugin(
+                string[] replies = ChromeTests.RunPlugin(null,
                     Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Total", ["server"] = ocr }),
                     Request("GetTextByCV", new JObject { ["selector"] = region, ["server"] = ocr }),
                     Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Banana", ["server"] = ocr }),
                     Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Total", ["server"] = "http://127.0.0.1:1/cv/ocr" }),
-                    Request("GetCVText", new JObject { ["selector"] = "[{\"type\":\"uia\"},{\"Name\":\"OK\"}]", ["cvserver"] = CvOcrServiceProcess.Address + "/cv/text" }));
+                    Request("GetCVText", new JObject { ["selector"] = "[{\"type\":\"uia\"},{\"Name\":\"OK\"}]", ["cvserver"] = CvOcrServiceProcess.Address + "/cv/text" }))
+                    .Where(l => l.StartsWith("{")).ToArray();
                 Assert.Equal(5, replies.Length);
 
                 // The centre of the "Total Amount 99.50" line (drawn at 20,80 of the picture), on the screen.
