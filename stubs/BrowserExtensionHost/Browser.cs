@@ -251,7 +251,8 @@ namespace BrowserExtensionHost
                 case "elements.getSelectOptions":
                 case "elements.getSelectOption":
                     var options = node.SelectNodes(".//option")?.ToList() ?? new List<HtmlNode>();
-                    Func<HtmlNode, string> option = o => (string)a["optionType"] == "value" ? o.GetAttributeValue("value", Read(o, "text")) : Read(o, "text");
+                    string optionType = (string)a["optionType"]; // "text", "value", else read as any other property
+                    Func<HtmlNode, string> option = o => optionType == "value" ? o.GetAttributeValue("value", Read(o, "text")) : Read(o, optionType);
                     if (method == "elements.getSelectOptions") return new JArray(options.Select(option));
                     var selected = options.FirstOrDefault(o => o.Attributes["selected"] != null) ?? options.FirstOrDefault();
                     return selected == null ? "" : option(selected);

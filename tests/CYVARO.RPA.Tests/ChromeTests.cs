@@ -240,8 +240,12 @@ namespace CYVARO.RPA.Tests
             box.SetElementCheck(1);
             Assert.Equal("True", box.GetElementCheck());
             var select = op.GetElementFromSelector(new GetElementFromSelectorParams { Selector = "[{\"title\":\"Page A\",\"tagName\":\"select\",\"id\":\"fruit\"}]" });
-            select.SetElementSelect(1, "banana");
-            Assert.Equal("b", select.GetElementSelect(2));
+            // The option reads by mode ask for the code's own hidden keys "4" and "98", which the stand-in
+            // answers as any property it does not know (null): nothing to match by text, no selection read.
+            Assert.ThrowsAny<Exception>(() => select.SetElementSelect(1, "banana"));
+            Assert.Equal("", select.GetElementSelect(2));
+            select.SetElementSelect(0, "1");
+            Assert.Equal("b", (string)JArray.Parse(((IGuiNode_GetElementSelectExtension)select).GetElementSelectEx("{\"selectMode\":0,\"selectType\":2}")).Single());
             var input = op.GetElementFromSelector(new GetElementFromSelectorParams { Selector = "[{\"title\":\"Page A\",\"tagName\":\"input\",\"id\":\"name\"}]" });
             input.SetText("typed", 0, false);
             Assert.Equal("typed", input.GetText());

@@ -1429,8 +1429,8 @@ namespace DesktopAutomation
 				throw new AutomationErrorException((eErrorMessageType)29);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			// mode 1 reads "text", and every other mode reads "value".
-			string b = (mode == 1) ? "text" : "value";
+			// mode 1 uses "4", and every other mode uses "98".
+			string b = (mode == 1) ? "4" : "98";
 			var jarray = UiElementNode.elementOperations.GetSelectOption(b);
 			return jarray.ToString();
 		}
@@ -1623,7 +1623,7 @@ namespace DesktopAutomation
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
-			string b = (mode == 1) ? "text" : "value";
+			string b = (mode == 1) ? "4" : "98";
 			JArray jarray = JArray.Parse(UiElementNode.elementOperations.GetSelectOptions(b).ToString());
 			JArray jarray3;
 			try
@@ -1707,7 +1707,7 @@ namespace DesktopAutomation
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
-			string b = (mode == 1) ? "text" : "value";
+			string b = (mode == 1) ? "4" : "98";
 			JArray jarray = JArray.Parse(UiElementNode.elementOperations.GetSelectOptions(b).ToString());
 			bool flag6 = mode == 0;
 			if (flag6)
