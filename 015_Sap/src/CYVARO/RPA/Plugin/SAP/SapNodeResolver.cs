@@ -27,6 +27,8 @@ namespace CYVARO.RPA.Plugin.SAP
                     return new SapCheckable();
                 case GuiRadioButton _:
                     return new SapToggleTarget();
+                case GuiTextField _:
+                    return new SapTextField();
                 case GuiOkCodeField _:
                     return new OkCodeFieldHandler();
                 case GuiTab _:
