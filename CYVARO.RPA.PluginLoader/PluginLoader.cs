@@ -166,19 +166,40 @@ namespace CYVARO.RPA.PluginLoader
         }
 
         /// <summary>
-        /// One instance of each browser driver (IActionBase) of the assembly for BrowserAction.
+        /// One instance of each browser driver (IActionBase) of the assembly for BrowserAction; when
+        /// not all of its types load, the exported ones that did.
         /// </summary>
         private static void AddBrowserActions(Assembly assembly)
         {
             var drivers = WebBrowserManager.Info.ActionBase;
-            foreach (var type in assembly.GetExportedTypes().Where(t => typeof(IActionBase).IsAssignableFrom(t)
-                         && t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+            Type[] types;
+            try
+            {
+                types = assembly.GetExportedTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types = ex.Types.Where(t => t != null && t.IsVisible).ToArray();
+            }
+            foreach (var type in types.Where(IsDriver))
             {
                 lock (drivers)
                 {
                     if (drivers.All(d => d.GetType() != type))
                         drivers.Add((IActionBase)Activator.CreateInstance(type));
                 }
+            }
+        }
+
+        private static bool IsDriver(Type t)
+        {
+            try
+            {
+                return typeof(IActionBase).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null;
+            }
+            catch (TypeLoadException)
+            {
+                return false; // a type whose fields' types can't be loaded is not one that did
             }
         }
 

@@ -73,10 +73,18 @@ namespace CYVARO.RPA.Tests
             Directory.CreateDirectory(Path.Combine(root, "IE"));
             File.Copy(build, Path.Combine(root, "IE", "plugin.json"), true);
 
+            // As in the plugin process, a WPF type of CYVARO.RPA.dll has already failed to load under Mono
+            // (so its exported types can't all be read) and no IE driver is registered yet.
+            var drivers = CYVARO.RPA.Plugin.WebBrowser.WebBrowserManager.Info.ActionBase;
+            drivers.RemoveAll(d => d.GuiType == CYVARO.RPA.WinAutomation.CommonUtility.eGuiType.IE);
+            try { typeof(CYVARO.RPA.WebBrowser.Common.IActionBase).IsAssignableFrom(typeof(SwitchIEWebbrowser).Assembly.GetType("CYVARO.RPA.Plugin.GUI.DataCollectingManager")); }
+            catch (TypeLoadException) { }
+
             var loader = new CYVARO.RPA.PluginLoader.PluginLoader();
             loader.Init(root, AppDomain.CurrentDomain.BaseDirectory);
             // BrowserAction picks a driver by its GuiType's name: eGuiType.IE (11) for "IE".
             Assert.Equal("{\"GuiType\":11}", loader.Run("IE", "GetActionBase", "{\"args\":{\"browserType\":\"IE\"}}"));
+            Assert.NotNull(CYVARO.RPA.Plugin.WebBrowser.BrowserAction.GetActionBase(new CYVARO.RPA.WebBrowser.Common.BrowserParams { browserType = "IE" }));
             // No IE window here: the acquired tab does not exist.
             Assert.Equal("false", loader.Run("IE", "IsExistTab", "{}"));
         }
