@@ -111,8 +111,8 @@ namespace CYVARO.RPA.Tests
             }
             finally
             {
-                drivers.Remove(edge.Driver);
-                drivers.Remove(sogou.Driver);
+                // By reference: List.Remove asks the proxies' Equals, which the recording drivers answer false.
+                drivers.RemoveAll(d => ReferenceEquals(d, edge.Driver) || ReferenceEquals(d, sogou.Driver));
             }
         }
 
