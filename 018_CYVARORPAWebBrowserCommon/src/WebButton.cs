@@ -1,8 +1,8 @@
 namespace CYVARO.RPA.WebBrowser.Common
 {
     /// <summary>
-    /// 网页按钮. BrowserAction imports its members with "using static"; no file of the first commit
-    /// uses one, so it holds none.
+    /// 网页按钮. BrowserAction imports its members with "using static"; no file uses one, so it holds
+    /// none.
     /// </summary>
     public static class WebButton
     {

@@ -1,8 +1,7 @@
 namespace CYVARO.RPA.Plugin.Mobile.Selector
 {
     /// <summary>
-    /// A captured mobile element: the fields AndroidSelectorItem builds its selector from (missing from
-    /// the first commit).
+    /// A captured mobile element: the fields AndroidSelectorItem builds its selector from.
     /// </summary>
     public class MobileElement
     {

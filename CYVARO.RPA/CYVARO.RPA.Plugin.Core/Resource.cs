@@ -2,7 +2,7 @@ namespace CYVARO.RPA.Plugin.Core
 {
     /// <summary>
     /// Names of the resources the plugin core loads from its assembly. _013 is the language XML
-    /// TargrtXmlHelper reads; the first commit holds no such file, so the stream is not found and
+    /// TargrtXmlHelper reads; the assembly holds no such resource, so the stream is not found and
     /// the helper gives back the code it was asked for.
     /// </summary>
     internal static class Resource

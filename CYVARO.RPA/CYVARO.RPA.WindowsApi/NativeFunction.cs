@@ -3,8 +3,7 @@ namespace CYVARO.RPA.WindowsApi
     /// <summary>
     /// The texts 020's SapGuiNode uses: a check state or success as "1"/"0", and, to reach SAP GUI, the
     /// CLSID of the ROT wrapper and the name of the ROT entry's method that gives the scripting engine.
-    /// The first commit holds neither of these two (the node's own ROT entry name is the placeholder
-    /// SapRotEntryName), so they are placeholders of the same kind.
+    /// These two are placeholders, of the same kind as the node's own ROT entry name SapRotEntryName.
     /// </summary>
     public static class NativeFunction
     {

@@ -11,7 +11,7 @@ using SHDocVw;
 namespace CYVARO.RPA.Plugin.IE
 {
     /// <summary>
-    /// The members of AbActionBase the IE driver of the first commit lacks: data capture goes to 012's
+    /// The IE driver's members of AbActionBase not in IEAction.cs: data capture goes to 012's
     /// IE capture form, downloads fetch the file with the page's cookies, cookies are removed by expiring
     /// them in the document.
     /// </summary>
