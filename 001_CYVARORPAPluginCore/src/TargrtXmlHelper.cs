@@ -72,10 +72,10 @@ namespace CYVARO.RPA.Plugin.Core
                             _cacheDic[item.Name.ToLower()] = item.InnerText;
                     }
 
-                    // On the first call a matching code returns the bare text, even when text is
-                    // given; the text is only appended later on.
+                    // On the first call a matching code goes through the cached lookup below, so
+                    // the text is appended just as on later calls.
                     if (_cacheDic.ContainsKey(code.ToLower()))
-                        return _cacheDic[code.ToLower()];
+                        return GetTranslatedNameByCode(code, text);
                 }
                 else
                 {
