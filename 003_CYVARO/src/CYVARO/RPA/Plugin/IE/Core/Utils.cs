@@ -100,10 +100,13 @@ namespace CYVARO.RPA.Plugin.IE.Core
             foreach (var ele in listeleSelectors)
             {
                 // getElementById searches the whole owning document, not just the subtree of ele;
-                // a missing id adds a null entry, and roots sharing a document add the same
+                // a missing id adds nothing, and roots sharing a document add the same
                 // element again.
                 IHTMLElement tmpEle = ((ele as IHTMLElement).document as IHTMLDocument3).getElementById(prop.Value);
-                listeles.Add(tmpEle as IElementSelector);
+                if (tmpEle != null)
+                {
+                    listeles.Add(tmpEle as IElementSelector);
+                }
             }
             return listeles;
         }
@@ -451,7 +454,10 @@ namespace CYVARO.RPA.Plugin.IE.Core
                 for (int i = 0; i < childNodes.length; i++)
                 {
                     simgleEle = childNodes.item(i) as IHTMLElement as IElementSelector;
-                    tempEles2.Add(simgleEle);
+                    if (simgleEle != null)
+                    {
+                        tempEles2.Add(simgleEle);
+                    }
                 }
             }
 
@@ -465,10 +471,11 @@ namespace CYVARO.RPA.Plugin.IE.Core
                 }
 
                 //第一层没有过滤条件
-                if (selectorItem.Props.Count == 0)
+                if (!selectorItem.Props.Any(p => p.Accurate.As<bool>()))
                 {
                     Paths.Add(index_k);
                 }
+                List<IElementSelector> segmentEles = null;
                 //存在过滤条件
                 foreach (var prop in selectorItem.Props)
                 {
@@ -514,7 +521,7 @@ namespace CYVARO.RPA.Plugin.IE.Core
 
                             if (tempEles.Count == 0)
                             {
-                                tempEles = ElementSelectorFindAll(tempEles2, path, index_k, prop);
+                                tempEles = ElementSelectorFindAll(tempEles2, string.IsNullOrEmpty(path) ? index_k : path, index_k, prop);
                             }
 
                             if (tempEles.Count == 0)
@@ -610,19 +617,22 @@ namespace CYVARO.RPA.Plugin.IE.Core
                             }
                         }
 
+                        // Each further exact prop narrows the matches of the previous ones.
+                        if (segmentEles != null)
+                        {
+                            tempEles = tempEles.Where(e => segmentEles.Contains(e)).ToList();
+                        }
+                        segmentEles = tempEles;
+                        tempEles = new List<IElementSelector>();
                     }
-
-                    // Paths is cleared after each prop, so only the first prop of a segment gets
-                    // the accumulated prefix; later props of the same segment search without it.
-                    Paths = new List<string>();
                 }
 
-                // A filtered segment's results become the roots for the next segment; an
-                // unfiltered segment keeps the current roots.
-                if (selectorItem.Props.Count != 0)
+                // A filtered segment's results become the roots for the next segment and the
+                // accumulated prefix is dropped; an unfiltered segment keeps the current roots.
+                if (segmentEles != null)
                 {
-                    tempEles2 = tempEles;
-                    tempEles = new List<IElementSelector>();
+                    tempEles2 = segmentEles;
+                    Paths = new List<string>();
                 }
                 // An empty candidate set ends the search with Invalid_Selector instead of
                 // returning an empty list.
@@ -864,6 +874,10 @@ namespace CYVARO.RPA.Plugin.IE.Core
                             InjectJavaScript(win);
                             foundElements.Clear();
                         }
+                    }
+                    else
+                    {
+                        break;
                     }
                 }
             }
