@@ -117,6 +117,13 @@ namespace MSHTML
         [DispId(-2147415103)] IHTMLWindow2 contentWindow { get; }
     }
 
+    [ComImport, Guid("3050F4AE-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IHTMLWindow3
+    {
+        [DispId(1170)] int screenLeft { get; }
+        [DispId(1171)] int screenTop { get; }
+    }
+
     [ComImport, Guid("3050F35C-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLScreen
     {

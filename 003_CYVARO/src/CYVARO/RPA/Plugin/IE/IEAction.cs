@@ -107,6 +107,10 @@ namespace CYVARO.RPA.Plugin.IE
                 }
 
                 m_doc = m_wb.Document as IHTMLDocument2;
+                if (m_doc == null)
+                {
+                    throw new AutomationException(eErrorMessageType.Acquire);
+                }
             }
 
             // The helper script is injected before activation so the scroll calls in `GetScroll`
@@ -224,6 +228,7 @@ namespace CYVARO.RPA.Plugin.IE
 
             Stopwatch sw = new Stopwatch();
             sw.Start();
+            m_doc = null;
             // The loop polls every 500 ms. With the default 1000 ms timeout it gets about two
             // tries before it throws `CreateException`.
             while (sw.ElapsedMilliseconds <= timeout)
@@ -242,8 +247,8 @@ namespace CYVARO.RPA.Plugin.IE
                         continue;
                     }
 
-                    // `m_doc` is filled only when empty, so a document kept from an earlier
-                    // `Acquire` or `Create` on this instance is reused rather than replaced.
+                    // `m_doc` is filled only when empty; it is cleared before the loop, so a
+                    // document kept from an earlier `Acquire` or `Create` on this instance is replaced.
                     if (m_doc == null)
                     {
                         m_doc = m_wb.Document as IHTMLDocument2;
@@ -337,13 +342,12 @@ namespace CYVARO.RPA.Plugin.IE
                 if (m_wb != null)
                 {
                     string doc = ((IHTMLDocument2)m_wb.Document).cookie;
-                    // Cookies are split on ';' and then on '='. Only the first '=' part is kept as
-                    // the value, so in "a=b=c" the value is "b". Names keep any leading space left
-                    // after the ';'.
+                    // Cookies are split on ';' and then each pair at its first '=', so in "a=b=c"
+                    // the value is "b=c". Names keep any leading space left after the ';'.
                     string[] cookies = doc.Split(';');
                     foreach (string cookie in cookies)
                     {
-                        string[] cookieValue = cookie.Split('=');
+                        string[] cookieValue = cookie.Split(new[] { '=' }, 2);
                         // A cookie without '=' is stored as a single-value holder instead of a
                         // name/value pair.
                         if (cookieValue.Count() > 1)
@@ -468,10 +472,11 @@ namespace CYVARO.RPA.Plugin.IE
 
         public override void Screenshot(string savePath = "")
         {
-            // The rectangle is relative to the page viewport but is used as a screen position, so
-            // the capture lines up only when the viewport starts at the screen origin.
+            // The rectangle is relative to the page viewport, so it is offset by the viewport's
+            // screen position before capture.
             var rect = (m_doc.body as IHTMLElement2).getBoundingClientRect();
-            Screenshot(new Rectangle(rect.left, rect.top, rect.right - rect.left, rect.bottom - rect.top), savePath);
+            var win = (IHTMLWindow3)m_doc.parentWindow;
+            Screenshot(new Rectangle(win.screenLeft + rect.left, win.screenTop + rect.top, rect.right - rect.left, rect.bottom - rect.top), savePath);
         }
 
         public override void Scroll(string value)
