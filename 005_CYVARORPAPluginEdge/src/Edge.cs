@@ -94,9 +94,8 @@ namespace CYVARO.RPA.Plugin.Edge
                 }
                 catch (System.Exception ex)
                 {
-                    // The exception is created but never thrown, so a failed ping or lookup leaves
-                    // edgeTab at its earlier value.
-                    new EdgeException(eErrorMessageType.EdgeNotInstalled, eComponentType.EdgeCore, ex);
+                    // A failed ping or lookup is raised to the caller.
+                    throw new EdgeException(eErrorMessageType.EdgeNotInstalled, eComponentType.EdgeCore, ex);
                 }
             }
             else
