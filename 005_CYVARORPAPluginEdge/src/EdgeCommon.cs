@@ -54,12 +54,17 @@ namespace CYVARO.RPA.Plugin.Edge
             }
             bool flag = false;
             System.Net.HttpWebRequest httpWebRequest = (System.Net.WebRequest.Create(urlToCheck) as System.Net.HttpWebRequest);
+            if (httpWebRequest == null)
+                return false;
             httpWebRequest.Method = "HEAD";
             try
             {
-                if ((httpWebRequest.GetResponse() as System.Net.HttpWebResponse).StatusCode == System.Net.HttpStatusCode.OK)
+                using (System.Net.HttpWebResponse response = httpWebRequest.GetResponse() as System.Net.HttpWebResponse)
                 {
-                    flag = true;
+                    if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                    {
+                        flag = true;
+                    }
                 }
             }
             catch (System.Net.WebException ex)
