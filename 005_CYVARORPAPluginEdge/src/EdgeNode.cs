@@ -392,8 +392,7 @@ namespace CYVARO.RPA.Plugin.Edge
                     {
                         jToken = edgeTab.Downloading();
                         // A failed poll is only logged, and polling continues. The while condition
-                        // dereferences jArray, so the first poll must succeed before the condition
-                        // is evaluated.
+                        // treats a missing array as empty.
                         jArray = JArray.Parse(jToken.ToString());
                     }
                     catch (Exception ex)
@@ -405,7 +404,7 @@ namespace CYVARO.RPA.Plugin.Edge
                 stopwatch.Stop();
                 throw new EdgeException(eErrorMessageType.UIAEdgeDownloadWindowNotFound);
 
-            } while (jArray.Count == 0);
+            } while (jArray == null || jArray.Count == 0);
 
             stopwatch.Stop();
             // 文件名地址验证
@@ -850,9 +849,9 @@ namespace CYVARO.RPA.Plugin.Edge
                             jforContain.Add(i);
                         }
                     }
-                    // The break only fires once more than one index has been collected and the
+                    // The break only fires once at least one index has been collected and the
                     // number of distinct indices equals the number of requested values.
-                    if (jforContain.Count > 1)
+                    if (jforContain.Count > 0)
                     {
                         jTokensNotFindValue = jforContain.Distinct();
                         if (jTokensNotFindValue.Count() == setValueArray.Count)
@@ -1949,12 +1948,12 @@ namespace CYVARO.RPA.Plugin.Edge
                             edgeTab = edge.Acquire(item.Value<string>("title").ToString(), item.Value<string>("url").ToString());
                             break;
                         }
-                        else if (!string.IsNullOrEmpty(item.Value<string>("title").ToString()))
+                        else if (!string.IsNullOrEmpty(item.Value<string>("title")))
                         {
                             edgeTab = edge.Acquire(item.Value<string>("title").ToString());
                             break;
                         }
-                        else if (!string.IsNullOrEmpty(item.Value<string>("url").ToString()))
+                        else if (!string.IsNullOrEmpty(item.Value<string>("url")))
                         {
                             edgeTab = edge.Acquire(null, item.Value<string>("url").ToString());
                             break;
@@ -2095,12 +2094,12 @@ namespace CYVARO.RPA.Plugin.Edge
                             edgeTab = edge.Acquire(item.Value<string>("title").ToString(), item.Value<string>("url").ToString());
                             break;
                         }
-                        else if (!string.IsNullOrEmpty(item.Value<string>("title").ToString()))
+                        else if (!string.IsNullOrEmpty(item.Value<string>("title")))
                         {
                             edgeTab = edge.Acquire(item.Value<string>("title").ToString());
                             break;
                         }
-                        else if (!string.IsNullOrEmpty(item.Value<string>("url").ToString()))
+                        else if (!string.IsNullOrEmpty(item.Value<string>("url")))
                         {
                             edgeTab = edge.Acquire(null, item.Value<string>("url").ToString());
                             break;
