@@ -62,12 +62,12 @@ namespace CYVARO.RPA.Plugin.Edge
                 // Waits 200 ms between starting capture and sending closeStart.
                 Thread.Sleep(200);
                 this.conn.Send("dataCapture.closeStart", new JObject(), 5000);
-                JArray reslut = null; 
+                JToken reslut = null; 
                 try
                 {
-                    // A reply that is not a JSON array is logged with its raw content and rethrown
+                    // A reply that is not valid JSON is logged with its raw content and rethrown
                     // as a general exception.
-                    reslut = JArray.Parse(pipeResponse.Result.Content.ToString());
+                    reslut = JToken.Parse(pipeResponse.Result.Content.ToString());
                 }
                 catch (Exception e)
                 {
@@ -76,9 +76,8 @@ namespace CYVARO.RPA.Plugin.Edge
                 }
                 if (reslut!=null)
                 {
-                    // On a JArray, Contains tests for an element equal to the token "method", not
-                    // for a property name.
-                    if (reslut.Contains("method"))
+                    // Only an object reply can carry the "method" property.
+                    if (reslut is JObject && ((JObject)reslut).ContainsKey("method"))
                     {
                         if (reslut.Value<string>("method")== "fail")
                         {
@@ -546,7 +545,7 @@ namespace CYVARO.RPA.Plugin.Edge
 
                 if (data!=null)
                 {
-                    return data.Result.Content.ToString();
+                    return data.Result.Content?.ToString();
                 }
                 return null;
             }
@@ -554,7 +553,7 @@ namespace CYVARO.RPA.Plugin.Edge
             {
                 // The error message is taken from the reply when one arrived, else from the
                 // exception.
-                NLogger.Default.Error(data != null ? data.Result.Error.Message.ToString() : e.Message, e);
+                NLogger.Default.Error(data?.Result?.Error != null ? data.Result.Error.Message.ToString() : e.Message, e);
                 return null;
             }
         }
