@@ -39,6 +39,7 @@ namespace CYVARO.RPA.Plugin.Edge
                             // Called only when the point lies on the page render surface, so the
                             // extension check runs only for points inside web content.
                             EdgeNode.IsExecution();
+                            sw_ChromeExtensionUnopen.Reset();
                             return true;
                         }
                     }
