@@ -471,10 +471,17 @@ namespace CYVARO.RPA.IE
                         {
                             // If reading the frame text or the document fails, only the document
                             // title is used.
-                            htmlDoc2 = iWeb.Document as IHTMLDocument2;
-                            String strText = htmlDoc2.title;
-                            RegMatchTextChange.DoChangeTitleIE(ref strText);
-                            strSrcUrlText = strText;
+                            try
+                            {
+                                htmlDoc2 = iWeb.Document as IHTMLDocument2;
+                                String strText = htmlDoc2.title;
+                                RegMatchTextChange.DoChangeTitleIE(ref strText);
+                                strSrcUrlText = strText;
+                            }
+                            catch (System.Exception)
+                            {
+                                return false;
+                            }
                             strSrcTitleText = String.Format("{0}", strTitle);
                         }
                     }
@@ -738,7 +745,10 @@ namespace CYVARO.RPA.IE
                     }
                 }
 
-                // The probe point moves only while nothing has been found.
+                // The probe point moves only while nothing has been found. A partial result
+                // from a failed attempt is discarded first.
+                iWeb = null;
+                htmlDoc2 = null;
                 if (iWeb == null)
                 {
                     if (htmlDoc2 == null)
