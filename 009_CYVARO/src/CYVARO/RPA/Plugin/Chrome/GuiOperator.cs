@@ -124,10 +124,10 @@ namespace CYVARO.RPA.Plugin.Chrome
                 foreach (var child in _chormeIAccessibles)
                 {
                     // The || applies to the whole left-hand &&, so any dialog child enters here
-                    // even when existPanes is false. Pattern is read without an IsSupported check
-                    // on this line.
+                    // even when existPanes is false. Pattern is read only when it is supported.
                     if (existPanes && child.Name != null && child.Name.Equals("Chrome Legacy Window") ||
-                        child.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_DIALOG)
+                        child.Patterns.LegacyIAccessible.IsSupported
+                        && child.Patterns.LegacyIAccessible.Pattern?.Role == AccessibilityRole.ROLE_SYSTEM_DIALOG)
                     {
                         var contentChilds = child.FindAllChildren();
                         var bounds = new List<Rectangle>();
@@ -141,7 +141,8 @@ namespace CYVARO.RPA.Plugin.Chrome
                             {
                                 // In a dialog, every child's bounds are kept; otherwise only
                                 // grouping children count as content areas.
-                                if (child.Patterns.LegacyIAccessible.Pattern.Role != AccessibilityRole.ROLE_SYSTEM_DIALOG)
+                                if (!child.Patterns.LegacyIAccessible.IsSupported
+                                    || child.Patterns.LegacyIAccessible.Pattern?.Role != AccessibilityRole.ROLE_SYSTEM_DIALOG)
                                     continue;
                             }
 
