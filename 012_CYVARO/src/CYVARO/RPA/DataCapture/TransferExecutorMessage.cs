@@ -137,7 +137,7 @@ namespace CYVARO.RPA.DataCapture
                     {
                         JObject jsonData = JObject.Parse(jsonText["data"].ToString());
                         // A missing method or payload throws into the inner catch, which reports
-                        // success with the parsed data.
+                        // success with the parsed data unless the method is fail.
                         if (jsonData["method"].ToString() == "fail")
                         {
                             JArray jsArray = JArray.Parse(jsonData["payload"].ToString());
@@ -159,7 +159,8 @@ namespace CYVARO.RPA.DataCapture
                     }
                     catch (System.Exception)
                     {
-                        PostExitMessage(executeData, false);
+                        bool bFail = executeData["method"] != null && executeData["method"].ToString() == "fail";
+                        PostExitMessage(executeData, bFail);
                     }
                 }
 
