@@ -421,11 +421,13 @@ namespace DORDERIX.Toolkit.WPF.CustomControls
             Canvas.SetLeft(thumb, valueX);
             if (thumb.Name == "PART_LeftThumb")
             {
+                _rightX = Canvas.GetLeft(_rightThumbPART);
                 _leftX = valueX;
                 ChangeValueRange(_leftX, _rightX);
             }
             else if (thumb.Name == "PART_RightThumb")
             {
+                _leftX = Canvas.GetLeft(_leftThumbPART);
                 _rightX = valueX;
                 ChangeValueRange(_leftX, _rightX);
             }
