@@ -386,9 +386,9 @@ namespace DORDERIX.Toolkit.WPF.CustomControls
             }
             else
             {
-                // Five pages from PageCount-7 to PageCount-3. With 10 pages and page 3 current,
-                // the list is 3 to 7, ..., 10.
-                for (int i = PageCount - 7; i <= (PageCount - 7 + 5 - 1); i++)
+                // Five pages from 1 to 5. With 10 pages and page 3 current,
+                // the list is 1 to 5, ..., 10.
+                for (int i = 1; i <= 5; i++)
                 {
                     _packInfoPageList.Add(i.ToString());
                 }
