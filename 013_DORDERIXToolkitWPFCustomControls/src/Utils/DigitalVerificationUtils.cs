@@ -6,8 +6,8 @@ namespace DORDERIX.Toolkit.WPF.CustomControls.Utils
     {
         public static bool IsNumber(string text)
         {
-            // True if any digit appears anywhere, so "a1" passes. Null text throws.
-            var regex = new Regex("[0-9]+");
+            // True only if the whole text consists of digits. Null text throws.
+            var regex = new Regex(@"\A[0-9]+\z");
             return regex.IsMatch(text);
         }
     }
