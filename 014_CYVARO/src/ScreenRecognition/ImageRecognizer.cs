@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using CYVARO.RPA.Plugin.Core;
 using System.IO;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -49,6 +50,7 @@ namespace ScreenRecognition
             var pwnd = UiCommon.UIAAutomation.GetDesktop().Capture();
             var wnd = new CVScreenWnd(pwnd, null);
             var cvr = string.Empty;
+            ExceptionDispatchInfo error = null;
             wnd.ShowDialog();
             this.SetFilePath(wnd.FilePath);
 
@@ -59,26 +61,39 @@ namespace ScreenRecognition
             {
                 // This runs on a worker thread, while the calling thread blocks inside
                 // WW.ShowDialog until the worker closes the window.
-                cvr = ReadImage(wnd.FilePath); // 运行次解析。
-                // 结果出来将其保存，以供调试使用。
-                using (FileStream fs = File.Create(Path.GetFileNameWithoutExtension(wnd.FilePath) + ".json"))
+                try
                 {
-                    byte[] bs = Encoding.UTF8.GetBytes(cvr);
-                    fs.Write(bs, 0, bs.Length);
-                    fs.Flush();
+                    cvr = ReadImage(wnd.FilePath); // 运行次解析。
+                    // 结果出来将其保存，以供调试使用。
+                    using (FileStream fs = File.Create(Path.GetFileNameWithoutExtension(wnd.FilePath) + ".json"))
+                    {
+                        byte[] bs = Encoding.UTF8.GetBytes(cvr);
+                        fs.Write(bs, 0, bs.Length);
+                        fs.Flush();
+                    }
                 }
-
-                // The window belongs to the UI thread, so closing it from the worker must go
-                // through its Dispatcher.
-                WW.Dispatcher.Invoke(() =>
+                catch (Exception ex)
                 {
-                    WW.Close();
-                });
+                    error = ExceptionDispatchInfo.Capture(ex);
+                }
+                finally
+                {
+                    // The window belongs to the UI thread, so closing it from the worker must go
+                    // through its Dispatcher.
+                    WW.Dispatcher.Invoke(() =>
+                    {
+                        WW.Close();
+                    });
+                }
             });
             t.Start();
             // ShowDialog returns only after the worker closes the window, so cvr holds the
             // recognition result when it is returned.
             WW.ShowDialog();
+            if (error != null)
+            {
+                error.Throw();
+            }
             return cvr;
         }
 
