@@ -429,9 +429,14 @@ namespace SapGuiAutomation
 					sapGuiNode.UserDefinedID = text;
 					list.Add(sapGuiNode);
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					throw ex;
+					// A failed pass is retried until the timeout, after which the error is
+					// rethrown.
+					if (stopwatch.Elapsed >= t)
+					{
+						throw;
+					}
 				}
 			}
 			while (list.Count == 0 && stopwatch.Elapsed < t);
@@ -519,7 +524,7 @@ namespace SapGuiAutomation
 			}
 			catch (Exception)
 			{
-				new SapOperationException(eErrorMessageType.AutomationApplicationReadUiElementPropertyFailed);
+				throw new SapOperationException(eErrorMessageType.AutomationApplicationReadUiElementPropertyFailed);
 			}
 			return string.Empty;
 		}
@@ -631,7 +636,7 @@ namespace SapGuiAutomation
 			catch (Exception ex2)
 			{
 				NLogger.Default.Error(MessageCatalog.O7OFVAraEW(1320) + ex2.ToString());
-				new SapOperationException(eErrorMessageType.AutomationApplicationReadUiElementPropertyFailed);
+				throw new SapOperationException(eErrorMessageType.AutomationApplicationReadUiElementPropertyFailed, ex2);
 			}
 			return result;
 		}
@@ -874,7 +879,7 @@ namespace SapGuiAutomation
 			}
 			catch (Exception)
 			{
-				new SapOperationException(eErrorMessageType.AutomationApplicationSetElementStateFailed);
+				throw new SapOperationException(eErrorMessageType.AutomationApplicationSetElementStateFailed);
 			}
 		}
 
