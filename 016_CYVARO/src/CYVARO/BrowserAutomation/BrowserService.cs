@@ -27,6 +27,7 @@ namespace CYVARO.BrowserAutomation
             {
                 Logger.Write(ex.Message);
                 Logger.Write(ex.StackTrace);
+                throw;
             }
         }
 
