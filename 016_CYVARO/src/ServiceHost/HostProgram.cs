@@ -38,7 +38,7 @@ namespace ServiceHost
                     cfg.SetServiceName(Assembly.GetExecutingAssembly().GetName().Name);
                     cfg.SetDisplayName("BrowserAutomationServer服务");
                     cfg.SetDescription("浏览器自动化服务");
-                    cfg.AfterInstall(src => ServiceController.GetServices().Where(o => o.ServiceName.Equals("BrowserAutomationServer服务")).FirstOrDefault()?.Start());
+                    cfg.AfterInstall(src => ServiceController.GetServices().Where(o => o.DisplayName.Equals("BrowserAutomationServer服务")).FirstOrDefault()?.Start());
                     cfg.StartAutomatically();
                 });
             }
