@@ -402,8 +402,10 @@ namespace CYVARO.RPA.Database
                     {
                         if (cmdParams.Count > 0)
                         {
-                            // BeginTransaction needs an open connection. If the shared connection
-                            // is closed, this throws before the reopen inside the loop is reached.
+                            // BeginTransaction needs an open connection, so a closed shared
+                            // connection is reopened first.
+                            if (myConnection.State != System.Data.ConnectionState.Open)
+                                myConnection.Open();
                             OleDbTransaction trans = myConnection.BeginTransaction();
                             try
                             {
@@ -444,10 +446,12 @@ namespace CYVARO.RPA.Database
                         }
                         else
                         {
-                            // An empty array, "[]", runs the SQL once without parameters. Here the
-                            // connection must already be open, since it is not reopened.
+                            // An empty array, "[]", runs the SQL once without parameters; a closed
+                            // connection is reopened first.
                             cmd.Connection = myConnection;
                             cmd.CommandText = sqlString;
+                            if (myConnection.State != System.Data.ConnectionState.Open)
+                                myConnection.Open();
                             cmdSqlRow = cmd.ExecuteNonQuery();
                         }
                     }
