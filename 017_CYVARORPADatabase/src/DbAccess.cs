@@ -388,8 +388,10 @@ namespace CYVARO.RPA.Database
                     {
                         if (cmdParams.Count > 0)
                         {
-                            // Starting a transaction needs an open connection. The reopen inside
-                            // the loop comes too late to help with this call.
+                            // Starting a transaction needs an open connection, so it is reopened
+                            // here if needed.
+                            if (myConnection.State != System.Data.ConnectionState.Open)
+                                myConnection.Open();
                             OleDbTransaction trans = myConnection.BeginTransaction();
                             try
                             {
@@ -429,9 +431,11 @@ namespace CYVARO.RPA.Database
                         else
                         {
                             // An empty array, "[]", runs the SQL once with no parameters and no
-                            // transaction, on the connection as it currently stands.
+                            // transaction, on the connection, reopened first if closed.
                             cmd.Connection = myConnection;
                             cmd.CommandText = sqlString;
+                            if (myConnection.State != System.Data.ConnectionState.Open)
+                                myConnection.Open();
                             cmdSqlRow = cmd.ExecuteNonQuery();
                         }
                     }
