@@ -168,15 +168,14 @@ namespace CYVARO.RPA.Database
                         for (int i = 0; i < parasArray.Count; i++)
                         {
                             // Each JSON token is mapped to one CLR type. For example, [1, "a",
-                            // 2.5] becomes { Int32 1, "a", Single 2.5f }. Integers outside the
-                            // Int32 range and the extra precision of doubles do not survive the
-                            // ToObject conversion. Null, object and array elements are rejected by
-                            // the default case.
+                            // 2.5] becomes { Int32 1, "a", Double 2.5 }; an integer outside the
+                            // Int32 range is passed as Int64. Null, object and array elements are
+                            // rejected by the default case.
                             switch (parasArray[i].Type)
                             {
                                 case JTokenType.String: paramArray[i] = parasArray[i].ToObject<String>(); break;
-                                case JTokenType.Integer: paramArray[i] = parasArray[i].ToObject<Int32>(); break;
-                                case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Single>(); break;
+                                case JTokenType.Integer: long integer = parasArray[i].ToObject<Int64>(); paramArray[i] = integer >= Int32.MinValue && integer <= Int32.MaxValue ? (object)(Int32)integer : integer; break;
+                                case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Double>(); break;
                                 case JTokenType.Boolean: paramArray[i] = parasArray[i].ToObject<Boolean>(); break;
                                 case JTokenType.Bytes: paramArray[i] = parasArray[i].ToObject<Byte>(); break;
                                 default: throw new Exception("不支持的入参类型");
@@ -261,8 +260,8 @@ namespace CYVARO.RPA.Database
                             switch (parasArray[i].Type)
                             {
                                 case JTokenType.String: paramArray[i] = parasArray[i].ToObject<String>(); break;
-                                case JTokenType.Integer: paramArray[i] = parasArray[i].ToObject<Int32>(); break;
-                                case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Single>(); break;
+                                case JTokenType.Integer: long integer = parasArray[i].ToObject<Int64>(); paramArray[i] = integer >= Int32.MinValue && integer <= Int32.MaxValue ? (object)(Int32)integer : integer; break;
+                                case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Double>(); break;
                                 case JTokenType.Boolean: paramArray[i] = parasArray[i].ToObject<Boolean>(); break;
                                 case JTokenType.Bytes: paramArray[i] = parasArray[i].ToObject<Byte>(); break;
                                 default: throw new Exception("不支持的入参类型");
@@ -364,8 +363,8 @@ namespace CYVARO.RPA.Database
                             switch (parasArray[i].Type)
                             {
                                 case JTokenType.String: paramArray[i] = parasArray[i].ToObject<String>(); break;
-                                case JTokenType.Integer: paramArray[i] = parasArray[i].ToObject<Int32>(); break;
-                                case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Single>(); break;
+                                case JTokenType.Integer: long integer = parasArray[i].ToObject<Int64>(); paramArray[i] = integer >= Int32.MinValue && integer <= Int32.MaxValue ? (object)(Int32)integer : integer; break;
+                                case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Double>(); break;
                                 case JTokenType.Boolean: paramArray[i] = parasArray[i].ToObject<Boolean>(); break;
                                 case JTokenType.Bytes: paramArray[i] = parasArray[i].ToObject<Byte>(); break;
                                 default: throw new Exception("不支持的入参类型");
