@@ -119,7 +119,8 @@ namespace CYVARO.RPA.Database
                 {
                     // Values bind by position to the @names found in the SQL text, so the count of
                     // values must equal the count of @name occurrences. A name repeated in the SQL
-                    // counts twice, and each occurrence needs its own value in the same order.
+                    // counts twice, and each occurrence needs a value in the same order; the first
+                    // value of a repeated name is the one bound.
                     if (cmdParams.Length > 0)
                     {
                         MySqlParameter[] parameters = new MySqlParameter[cmdParams.Length];
@@ -377,6 +378,12 @@ namespace CYVARO.RPA.Database
                     {
                         parameter.Value = DBNull.Value;
                     }
+                    // A name used twice in the SQL is one MySQL parameter: the collection takes
+                    // each name once, so the first value is bound to every use.
+                    if (cmd.Parameters.Contains(parameter.ParameterName))
+                    {
+                        continue;
+                    }
                     cmd.Parameters.Add(parameter);
                 }
             }
@@ -412,6 +419,10 @@ namespace CYVARO.RPA.Database
                     if (parasArrayList.Count > 0)
                     {
                         //开启事务之前必须已经打开连接，否则会引发异常
+                        if (myConnection.State != ConnectionState.Open)
+                        {
+                            myConnection.Open();
+                        }
                         MySqlTransaction sqlTrans = myConnection.BeginTransaction();
                         try
                         {
@@ -458,6 +469,10 @@ namespace CYVARO.RPA.Database
                     {
                         cmd.Connection = myConnection;
                         cmd.CommandText = sqlString;
+                        if (myConnection.State != ConnectionState.Open)
+                        {
+                            myConnection.Open();
+                        }
                         iCount += cmd.ExecuteNonQuery();
                     }
                     return iCount;
