@@ -147,8 +147,8 @@ namespace CYVARO.RPA.Database
                         int idx = 0;
 
                         List<string> paramNameList = ExtractParam(sqlString);
-                        // The number of "@name" occurrences must equal the number of values, or
-                        // nothing is executed. For example, "where a=@id and b=@id" needs two
+                        // The number of ":name" occurrences must equal the number of values, or
+                        // nothing is executed. For example, "where a=:id and b=:id" needs two
                         // values, not one.
                         if (paramNameList.Count != cmdParams.Length)
                         {
@@ -365,7 +365,9 @@ namespace CYVARO.RPA.Database
         private List<string> ExtractParam(string sql)
         {
             List<string> param = new List<string>();
-            MatchCollection paramsMatch = Regex.Matches(sql, @"@\w+");
+            // A colon right after a word character or another colon, as in 'HH24:MI:SS', is not
+            // a bind.
+            MatchCollection paramsMatch = Regex.Matches(sql, @"(?<![\w:]):\w+");
             foreach (var paramm in paramsMatch)
             {
                 param.Add(paramm.ToString());
@@ -427,8 +429,9 @@ namespace CYVARO.RPA.Database
                     // transaction.
                     if (paramList.Count > 0)
                     {
-                        // BeginTransaction needs an open connection, but the open check further
-                        // down runs only after this line.
+                        // BeginTransaction needs an open connection, so it is opened first.
+                        if (myConnection.State != ConnectionState.Open)
+                            myConnection.Open();
                         OracleTransaction tran = myConnection.BeginTransaction();
 
                         try
@@ -476,6 +479,8 @@ namespace CYVARO.RPA.Database
                     {
                         cmd.Connection = myConnection;
                         cmd.CommandText = sqlString;
+                        if (myConnection.State != ConnectionState.Open)
+                            myConnection.Open();
                         result = cmd.ExecuteNonQuery();
                     }
                 }
