@@ -390,8 +390,10 @@ namespace CYVARO.RPA.Database
                     // transaction.
                     if (paramList.Count > 0)
                     {
-                        // This requires the connection to be already open; the open check inside
-                        // the loop comes later.
+                        // The connection is opened here if needed, since a transaction requires
+                        // an open connection.
+                        if (myConnection.State != ConnectionState.Open)
+                            myConnection.Open();
                         NpgsqlTransaction tran = myConnection.BeginTransaction();
 
                         try
@@ -438,6 +440,8 @@ namespace CYVARO.RPA.Database
                     {
                         cmd.Connection = myConnection;
                         cmd.CommandText = sqlString;
+                        if (myConnection.State != ConnectionState.Open)
+                            myConnection.Open();
                         result = cmd.ExecuteNonQuery();
                     }
                 }
