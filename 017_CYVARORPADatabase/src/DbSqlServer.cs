@@ -356,6 +356,10 @@ namespace CYVARO.RPA.Database
                     {
                         parameter.Value = DBNull.Value;
                     }
+                    if (cmd.Parameters.Contains(parameter.ParameterName))
+                    {
+                        continue;
+                    }
                     cmd.Parameters.Add(parameter);
                 }
             }
@@ -384,6 +388,10 @@ namespace CYVARO.RPA.Database
                     if (listParams.Count > 0)
                     {
                         // The connection must already be open when the transaction starts.
+                        if (myConnection.State != ConnectionState.Open)
+                        {
+                            myConnection.Open();
+                        }
                         SqlTransaction mySqlTrans = myConnection.BeginTransaction();
                         try
                         {
@@ -432,6 +440,10 @@ namespace CYVARO.RPA.Database
                         // transaction.
                         cmd.Connection = myConnection;
                         cmd.CommandText = sqlString;
+                        if (myConnection.State != ConnectionState.Open)
+                        {
+                            myConnection.Open();
+                        }
                         rows = cmd.ExecuteNonQuery();
                     }
                 }
