@@ -421,8 +421,12 @@ namespace CYVARO.RPA.Database
                     // rather than at the parse step.
                     if (listParams.Count > 0)
                     {
-                        // BeginTransaction needs the connection to be open already; the reopen
-                        // check inside the loop comes too late to help this call.
+                        // BeginTransaction needs the connection to be open already, so it is
+                        // reopened on demand first.
+                        if (myConnection.State != ConnectionState.Open)
+                        {
+                            myConnection.Open();
+                        }
                         SQLiteTransaction mySqlTrans = myConnection.BeginTransaction();
                         try
                         {
@@ -474,6 +478,10 @@ namespace CYVARO.RPA.Database
                         // transaction.
                         cmd.Connection = myConnection;
                         cmd.CommandText = sqlString;
+                        if (myConnection.State != ConnectionState.Open)
+                        {
+                            myConnection.Open();
+                        }
                         rows = cmd.ExecuteNonQuery();
                     }
                 }
