@@ -91,7 +91,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             if (model.Equals("Automation.Process"))
             {
                
-                var dic = args.ExtendParam.GetParamDic();
+                var dic = args.ExtendParam.GetParamDic() ?? new Dictionary<string, object>();
 
                 // A zero process id, or a missing ExtendParam, means no process was chosen, so
                 // each running ZExplorer process is tried in turn and the first non-null
@@ -125,7 +125,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
             }
             else
             {
-                var dic = args.ExtendParam.GetParamDic();
+                var dic = args.ExtendParam.GetParamDic() ?? new Dictionary<string, object>();
 
                 if (args.ExtendParam.GetProcessId() == 0)
                 {
