@@ -605,7 +605,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                             ClickOpenButton();
                             // The copy is skipped when the browser already saved to the requested
                             // path, because copying a file onto itself would fail.
-                            if (File.Exists(item.Value<string>("filePath").ToString()))
+                            if (item.Value<string>("filePath") != null && File.Exists(item.Value<string>("filePath").ToString()))
                             {
                                 if (text != item.Value<string>("filePath").ToString())
                                 {
