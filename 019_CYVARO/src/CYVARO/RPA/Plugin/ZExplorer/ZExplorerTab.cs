@@ -280,14 +280,14 @@ namespace CYVARO.RPA.Plugin.ZExplorer
         public string GetCookies(string url = null, string name = null, string domain = null)
         {
             var code = "document.cookie";
-            // The document.cookie text is split on ';' and then each pair on '='. A value that
-            // itself contains '=' keeps only the part before the second '='. Names keep any
+            // The document.cookie text is split on ';' and then each pair at its first '='. A value
+            // that itself contains '=' is kept whole. Names keep any
             // leading space left after the ';'.
             var jdata = this._connection.Dom.ExecuteScript(new JObject { { "tabId", _tabId }, { "code", code } }.ToString()).ToPipeResponse().Result.Content.ToString().Split(';');
             var list = new List<dynamic>();
             foreach (string dita in jdata)
             {
-               var kv = dita.Split('=');
+               var kv = dita.Split(new[] { '=' }, 2);
                 if (kv.Length < 2)
                 {
                     continue;
