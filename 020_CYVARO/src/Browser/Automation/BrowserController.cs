@@ -25,8 +25,8 @@ namespace Browser.Automation
         }
 
         /// <summary>
-        /// browserType keeps its default value here, which matters when ExecuteScript later picks
-        /// the driver from it.
+        /// browserType keeps its default value here; ExecuteScript uses actionBase as given and picks
+        /// a driver from browserType only when actionBase is null.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public BrowserController(IActionBase actionBase)
@@ -37,9 +37,9 @@ namespace Browser.Automation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string ExecuteScript(string element, string script)
         {
-            // The action is rebuilt on every call, replacing any browser obtained through
-            // OpenBrowser, AcquireBrowser or the IActionBase constructor; for any other browser
-            // type the existing action is kept.
+            // The action is built here only when none exists yet, so a browser obtained through
+            // OpenBrowser, AcquireBrowser or the IActionBase constructor is kept.
+            if (action == null)
             switch (browserType)
             {
                 case BrowserType.Chrome:
