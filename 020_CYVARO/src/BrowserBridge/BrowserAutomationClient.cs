@@ -96,7 +96,7 @@ namespace BrowserBridge
 				}
 				catch (Exception exception)
 				{
-                    new CommandException(eErrorMessageType.ChromeConnectionError, eComponentType.Browser, exception);
+                    throw new CommandException(eErrorMessageType.ChromeConnectionError, eComponentType.Browser, exception);
 				}
 			}
 			else
@@ -552,7 +552,7 @@ namespace BrowserBridge
                     return text;
                 }
                 // GetValue("") reads the key's default value, which here is the open command line.
-                return Registry.LocalMachine.OpenSubKey("Applications\\Chrome.exe\\shell\\open\\command", writable: false).GetValue("").ToString();
+                return Registry.LocalMachine.OpenSubKey("Applications\\Chrome.exe\\shell\\open\\command", writable: false)?.GetValue("")?.ToString();
 			}
 			catch (CommandException exception)
 			{
