@@ -178,7 +178,7 @@ namespace BrowserPlugin
         /// <returns></returns>
         public PipeResponse Send(string method, object request, int timeOut = 10000)
         {
-            pipeReqContent = new PipeRequest
+            var pipeReqContent = new PipeRequest
             {
                 //get operation type
                 Method = method,
@@ -210,7 +210,7 @@ namespace BrowserPlugin
                                 return null;
                             }
                         }
-                        else if (sw.ElapsedMilliseconds > timeOut)
+                        if (sw.ElapsedMilliseconds > timeOut)
                         {
                             // Stop timing
                             sw.Stop();
