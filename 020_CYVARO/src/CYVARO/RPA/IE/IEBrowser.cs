@@ -428,7 +428,13 @@ namespace CYVARO.RPA.IE
                     }
                     catch (Exception)
                     {
-                        throw;
+                        // The document may not exist yet right after Navigate2; it is retried
+                        // within the same 5 seconds, then the error is thrown as before.
+                        if (stopwatch.Elapsed >= TimeSpan.FromSeconds(5.0))
+                        {
+                            throw;
+                        }
+                        Thread.Sleep(100);
                     }
                 }
             }
