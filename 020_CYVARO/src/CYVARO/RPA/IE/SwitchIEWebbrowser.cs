@@ -387,6 +387,8 @@ namespace CYVARO.RPA.IE
 						catch (Exception)
 						{
 							htmlDoc2 = webBrowser.Document as MSHTML.IHTMLDocument2;
+							if (htmlDoc2 == null)
+								return false;
 
 							strCurrentTitle = htmlDoc2.title;
 							RegMatchTextChange.DoChangeTitleIE(ref strCurrentTitle);
@@ -629,8 +631,9 @@ namespace CYVARO.RPA.IE
 					}
 				}
 
-				// Once htmlDoc2 is set the probe point no longer moves and nLoop stops counting,
-				// so the loop only ends through a return.
+				// A document that did not lead to a return is dropped here, so the probe point
+				// keeps moving and nLoop keeps counting.
+				htmlDoc2 = null;
 				if (ie == null)
 				{
 					if (htmlDoc2 == null)
