@@ -91,6 +91,27 @@ namespace WindowsAccessBridgeInterop
             return true;
         }
 
+        /// <summary>The text's length; x, y ask for the index at a point, which no caller reads.</summary>
+        public bool GetAccessibleTextInfo(int vmid, JavaObjectHandle ac, out AccessibleTextInfo textInfo, int x, int y)
+        {
+            var context = bridge.Context(vmid, ac);
+            textInfo = new AccessibleTextInfo();
+            if (context.text == null)
+                return false;
+            textInfo.charCount = context.text.Length;
+            return true;
+        }
+
+        /// <summary>The characters from start to end, both included, into text, at most len of them.</summary>
+        public bool GetAccessibleTextRange(int vmid, JavaObjectHandle ac, int start, int end, char[] text, short len)
+        {
+            var context = bridge.Context(vmid, ac);
+            if (context.text == null || start < 0 || end < start || end >= context.text.Length)
+                return false;
+            context.text.CopyTo(start, text, 0, Math.Min(Math.Min(end - start + 1, len), text.Length));
+            return true;
+        }
+
         /// <summary>Sets the text of an editable text context.</summary>
         public bool SetTextContents(int vmid, JavaObjectHandle ac, string text)
         {

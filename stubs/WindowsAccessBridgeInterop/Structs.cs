@@ -43,6 +43,11 @@ namespace WindowsAccessBridgeInterop
         public string sentence;
     }
 
+    public class AccessibleTextInfo
+    {
+        public int charCount;
+    }
+
     public class AccessibleTextSelectionInfo
     {
         public string selectedText;

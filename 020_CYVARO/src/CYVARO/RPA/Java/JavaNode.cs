@@ -751,6 +751,7 @@ namespace CYVARO.RPA.Java
             catch (Exception e)
             {
                 NLogger.Default.Error(e);
+                throw;
             }
         }
 
@@ -759,7 +760,7 @@ namespace CYVARO.RPA.Java
             if (clickParams == null)
                 clickParams = new UiElementClickParams();
             Point point = GetClickablePoint();
-            Mouse.Position = new Point(point.X, point.Y);
+            Mouse.Position = new Point(point.X + offsetX, point.Y + offsetY);
             Mouse.LeftDoubleClick();
         }
 
@@ -1112,6 +1113,15 @@ namespace CYVARO.RPA.Java
                 if (info.accessibleText != 0 && accessBridge.Functions.GetAccessibleTextItems(RootNode.JvmId, _contextNode.AccessibleContextHandle, out textItems, 0))
                 {
                     var sentence = textItems.sentence;
+                    AccessibleTextInfo textInfo;
+                    if (accessBridge.Functions.GetAccessibleTextInfo(RootNode.JvmId, _contextNode.AccessibleContextHandle, out textInfo, 0, 0) && textInfo.charCount > 0)
+                    {
+                        var buffer = new char[textInfo.charCount + 1];
+                        if (accessBridge.Functions.GetAccessibleTextRange(RootNode.JvmId, _contextNode.AccessibleContextHandle, 0, textInfo.charCount - 1, buffer, (short)Math.Min(buffer.Length, short.MaxValue)))
+                        {
+                            sentence = new string(buffer).TrimEnd('\0');
+                        }
+                    }
                     // Bridge strings may end with a null terminator, which is removed here.
                     if (sentence.EndsWith("\0"))
                     {
@@ -1261,7 +1271,7 @@ namespace CYVARO.RPA.Java
         /// <summary>
         /// 获取复选框对象的选中状态
         /// 
-        /// 支持Role.Contains("checkBox") state 是 checkable
+        /// 支持Role.Contains("check box") state 是 checkable
         /// 支持Role.Contains("radio button")  state 是 checkable
         /// </summary>
         /// <returns></returns>
@@ -1271,8 +1281,8 @@ namespace CYVARO.RPA.Java
             string strRet = string.Empty;
             try
             {
-                // The role match is case-sensitive and checks for "checkBox".
-                if (Role.Contains("checkBox") || Role.Contains("radio button"))
+                // The role match is case-sensitive and checks for "check box".
+                if (Role.Contains("check box") || Role.Contains("radio button"))
                 {
                     var reta = new StringBuilder(accessBridge.TextBufferLengthLimit);
                     if (accessBridge.Functions.GetCurrentAccessibleValueFromContext(RootNode.JvmId, _contextNode.AccessibleContextHandle, reta, (short)reta.Capacity))
@@ -1307,7 +1317,7 @@ namespace CYVARO.RPA.Java
         {
             try
             {
-                if (Role.Contains("checkBox") || Role.Contains("radio button"))
+                if (Role.Contains("check box") || Role.Contains("radio button"))
                 {
                     var reta = new StringBuilder(accessBridge.TextBufferLengthLimit);
                     if (accessBridge.Functions.GetCurrentAccessibleValueFromContext(RootNode.JvmId, _contextNode.AccessibleContextHandle, reta, (short)reta.Capacity))
