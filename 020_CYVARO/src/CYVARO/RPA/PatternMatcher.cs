@@ -129,7 +129,7 @@ namespace CYVARO.RPA
             step = 1;
 
             // Both buffers double together because they are swapped after every name character.
-            if (newPositionsLength >= 14)
+            if (newPositionsLength >= newPositions.Length - 2)
             {
               int size = newPositions.Length * 2;
               int[] newValues = new int[size];
