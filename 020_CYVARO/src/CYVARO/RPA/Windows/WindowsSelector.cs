@@ -46,13 +46,13 @@ namespace CYVARO.RPA.Windows
                 }
                 try
                 {
-                    // If reading the parent throws, element keeps its value and the loop reads the
-                    // same parent again.
+                    // If reading the parent throws, the walk stops at this element.
                     element = element.Parent;
                 }
                 catch (Exception ex)
                 {
                     NLogger.Default.Error(ex);
+                    element = null;
                 }
             }
             // Elements were collected from the leaf upward; reversing puts the top window first
