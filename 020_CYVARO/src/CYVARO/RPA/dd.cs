@@ -163,6 +163,7 @@ namespace CYVARO.RPA
         {
             UnhookInputEvents();
             timer.Stop();
+            timer.Tick -= b_Tick;
         }
 
         void b_Tick(object sender, EventArgs e)
@@ -292,6 +293,7 @@ namespace CYVARO.RPA
             {
                 components.Dispose();
             }
+            timer.Tick -= b_Tick;
             base.Dispose(disposing);
         }
 
