@@ -88,9 +88,9 @@ namespace ElementPaths
       IHTMLDOMNode node = (object) element as IHTMLDOMNode;
       IHTMLDOMNode sibling = node.previousSibling;
       IHTMLElement siblingElement = (object) sibling as IHTMLElement;
-      while (siblingElement != null)
+      while (sibling != null)
       {
-        if (siblingElement.tagName == element.tagName)
+        if (siblingElement != null && siblingElement.tagName == element.tagName)
           ++index;
         sibling = sibling.previousSibling;
         siblingElement = (object) sibling as IHTMLElement;
@@ -107,9 +107,9 @@ namespace ElementPaths
         // the first of a repeated group.
         IHTMLDOMNode nextNode = node.nextSibling;
         IHTMLElement nextElement = (object) nextNode as IHTMLElement;
-        while (nextElement != null)
+        while (nextNode != null)
         {
-          if (nextElement.tagName == element.tagName)
+          if (nextElement != null && nextElement.tagName == element.tagName)
           {
             tagName += StringTable.twngEIxItv(20772);
             break;
