@@ -663,8 +663,8 @@ namespace Fiwp83CAmLNoKGKvxxQ
 				CYVARO.RPA.Plugin.Core.NativeMethods.GetWindowRect(num, ref lpRect);
 				windowRect.X = lpRect.Left;
 				windowRect.Y = lpRect.Top;
-				windowRect.Width = lpRect.Right;
-				windowRect.Height = lpRect.Bottom;
+				windowRect.Width = lpRect.Right - lpRect.Left;
+				windowRect.Height = lpRect.Bottom - lpRect.Top;
 				return windowRect;
 			}
 			CYVARO.RPA.WinAutomation.CommonUtility.NLogger.Default.Info(Resources2.StringTable.twngEIxItv(28662));
