@@ -842,8 +842,8 @@ namespace RpaGuiAutomation
             }
         }
         /// <summary>
-        /// Clicks the region's centre, clears its contents, then types. Existing text is always
-        /// removed before typing.
+        /// Clicks the region's centre, clears its contents when isReplace is 0 (replace), then
+        /// types; any other isReplace keeps the text.
         /// </summary>
         public void SetText(string text, int isReplace, bool isSimulate)
         {
@@ -860,12 +860,15 @@ namespace RpaGuiAutomation
 
             // Ctrl+A then Delete, with the keys released in reverse order so no modifier stays
             // held.
-            Keyboard.Press(VirtualKeyShort.CONTROL);
-            Keyboard.Press(VirtualKeyShort.KEY_A);
-            Keyboard.Press(VirtualKeyShort.DELETE);
-            Keyboard.Release(VirtualKeyShort.DELETE);
-            Keyboard.Release(VirtualKeyShort.KEY_A);
-            Keyboard.Release(VirtualKeyShort.CONTROL);
+            if (isReplace == 0)
+            {
+                Keyboard.Press(VirtualKeyShort.CONTROL);
+                Keyboard.Press(VirtualKeyShort.KEY_A);
+                Keyboard.Press(VirtualKeyShort.DELETE);
+                Keyboard.Release(VirtualKeyShort.DELETE);
+                Keyboard.Release(VirtualKeyShort.KEY_A);
+                Keyboard.Release(VirtualKeyShort.CONTROL);
+            }
             Keyboard.Type(text);
         }
 
