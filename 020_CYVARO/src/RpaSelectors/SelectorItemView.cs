@@ -136,9 +136,10 @@ namespace RpaSelectors
                     else {
                         if (!string.IsNullOrEmpty(processInfo.Filename))
                         {
-                            // The check ignores case, so any executable under a WindowsApps folder
-                            // is stored as this one fixed path.
-                            if (processInfo.Filename.ToLower().Contains(@"WindowsApps\".ToLower()))
+                            // The check ignores case, so a notepad executable under a WindowsApps
+                            // folder is stored as this one fixed path.
+                            if (processInfo.Filename.ToLower().Contains(@"WindowsApps\".ToLower())
+                                && processInfo.Filename.ToLower().EndsWith(@"\notepad.exe"))
                             {
                                 processInfo.Filename = @"WindowsApp\notepad.exe";
                             }
