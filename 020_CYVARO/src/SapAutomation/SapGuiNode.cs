@@ -385,8 +385,8 @@ namespace SapAutomation
             Stopwatch ST = new Stopwatch();
             ST.Start();
 
-            // The loop repeats only while nothing has been added. Every pass either adds a node or
-            // throws, so the timeout never causes a second pass.
+            // The loop repeats only while nothing has been added. A failed pass is retried until
+            // the timeout, after which the last error is rethrown.
             do
             {
                 try
@@ -411,9 +411,12 @@ namespace SapAutomation
                     node.userId = index;
                     listNode.Add(node);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    throw ex;
+                    if (ST.Elapsed >= TimeOut)
+                    {
+                        throw;
+                    }
                 }
 
             } while (listNode.Count == 0 && ST.Elapsed < TimeOut);
@@ -515,9 +518,8 @@ namespace SapAutomation
             }
             catch (Exception)
             {
-                // This exception is created but not thrown. After a failure the method returns an
-                // empty string.
-                new VmWindowsOperationException(eErrorMessageType.GET_SELECT_FAILED);                
+                // After a failure the method reports GET_SELECT_FAILED.
+                throw new VmWindowsOperationException(eErrorMessageType.GET_SELECT_FAILED);                
             }
             return string.Empty;
         }
@@ -694,8 +696,8 @@ namespace SapAutomation
             }
             catch (Exception)
             {
-                // This exception is created but not thrown, so failures here pass silently.
-                new VmWindowsOperationException(eErrorMessageType.SET_CHECK_STATUS_FAIELD);
+                // Failures here are reported as SET_CHECK_STATUS_FAIELD.
+                throw new VmWindowsOperationException(eErrorMessageType.SET_CHECK_STATUS_FAIELD);
             }
         }
 
