@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
 using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -55,7 +56,11 @@ namespace ScreenCapture
             thread.Start();
             ScreenCapturePicker.waitingWindow.ShowDialog();
             // Returns only after the waiting window has closed, by which point the worker has set
-            // recognizedText.
+            // recognizedText, or its error, which is thrown here on the calling thread.
+            if (state.error != null)
+            {
+                state.error.Throw();
+            }
             return state.recognizedText;
         }
 
@@ -128,24 +133,36 @@ namespace ScreenCapture
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void RunRecognition()
             {
-                this.recognizedText = this.owner.RequestRecognition(this.screenWindow.FilePath);
-                // The file is created from the bare file name, so it lands in the current working
-                // directory, not beside the image.
-                using (FileStream fileStream = File.Create(Path.GetFileNameWithoutExtension(this.screenWindow.FilePath) + StringTable.twngEIxItv(30196)))
+                try
                 {
-                    byte[] bytes = Encoding.UTF8.GetBytes(this.recognizedText);
-                    fileStream.Write(bytes, 0, bytes.Length);
-                    fileStream.Flush();
+                    this.recognizedText = this.owner.RequestRecognition(this.screenWindow.FilePath);
+                    // The file is created from the bare file name, so it lands in the current working
+                    // directory, not beside the image.
+                    using (FileStream fileStream = File.Create(Path.GetFileNameWithoutExtension(this.screenWindow.FilePath) + StringTable.twngEIxItv(30196)))
+                    {
+                        byte[] bytes = Encoding.UTF8.GetBytes(this.recognizedText);
+                        fileStream.Write(bytes, 0, bytes.Length);
+                        fileStream.Flush();
+                    }
                 }
-                // Closing must run on the waiting window's own dispatcher thread because that
-                // window was created on the UI thread.
-                ScreenCapturePicker.waitingWindow.Dispatcher.Invoke(delegate ()
+                catch (Exception ex)
                 {
-                    ScreenCapturePicker.waitingWindow.Close();
-                });
+                    this.error = ExceptionDispatchInfo.Capture(ex);
+                }
+                finally
+                {
+                    // Closing must run on the waiting window's own dispatcher thread because that
+                    // window was created on the UI thread.
+                    ScreenCapturePicker.waitingWindow.Dispatcher.Invoke(delegate ()
+                    {
+                        ScreenCapturePicker.waitingWindow.Close();
+                    });
+                }
             }
 
             public string recognizedText;
+
+            public ExceptionDispatchInfo error;
 
             public ScreenCapturePicker owner;
 
