@@ -85,6 +85,7 @@ internal class UrlHelper
             {
                 flag = true;
             }
+            httpWebResponse.Close();
         }
         catch (System.Net.WebException ex)
         {
@@ -101,6 +102,8 @@ internal class UrlHelper
                 // check throws; this fallback then judges by the transport status alone.
                 flag = ex.Status == System.Net.WebExceptionStatus.Success;
             }
+            // An error response holds a pooled connection as well until it is closed.
+            ex.Response?.Close();
         }
         return flag;
     }
