@@ -108,9 +108,9 @@ namespace CYVARO.RPA.Plugin.Web360se
                 }
                 catch (Exception ex)
                 {
-                    // The exception object is only constructed, not thrown, so construction
-                    // completes with chrome360Tab possibly left at its previous value.
-                    new Chrome360Exception(eErrorMessageType.BROWSER_OPEN, eComponentType.WEBFORMWEBFORMBROWSER, ex);
+                    // The failure is thrown wrapped, so construction does not complete with
+                    // chrome360Tab possibly left at its previous value.
+                    throw new Chrome360Exception(eErrorMessageType.BROWSER_OPEN, eComponentType.WEBFORMWEBFORMBROWSER, ex);
                 }
             }
             else
@@ -715,10 +715,10 @@ namespace CYVARO.RPA.Plugin.Web360se
                         JToken response = GetTabDetail(Convert.ToInt32(tabIds));
                         windowId = response.Value<int>("windowId");
 
-                        // This tests whether the requested title contains the tab's title, not the
-                        // reverse. A tab with an empty title therefore matches any requested
-                        // title.
-                        if (!string.IsNullOrEmpty(title) && title.Contains(response.Value<string>("title")))
+                        // The requested title is the browser window's title, which holds the tab's
+                        // title. A tab with an empty title is skipped, as every title holds "".
+                        string tabTitle = response.Value<string>("title");
+                        if (!string.IsNullOrEmpty(title) && !string.IsNullOrEmpty(tabTitle) && title.Contains(tabTitle))
                         {
                             return Convert.ToInt32(tabIds);
                         }
