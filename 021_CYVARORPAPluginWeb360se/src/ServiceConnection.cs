@@ -146,8 +146,8 @@ namespace CYVARO.RPA.Plugin.Web360se
 
         /// <summary>
         /// Opens a new WCF client for every request. Calls on the same instance are serialized by
-        /// the lock. Any failure, including an empty reply, is swallowed, and the method returns
-        /// null, so callers that dereference .Result throw NullReferenceException.
+        /// the lock. Any failure, including an empty reply, is logged with its cause and the
+        /// method returns null, as Chrome360Connection does; callers test for null.
         /// </summary>
         public PipeResponse Send(string command, object @params, int timeout = 10000)
         {
@@ -199,7 +199,7 @@ namespace CYVARO.RPA.Plugin.Web360se
             }
             catch (Exception ex)
             {
-                new Chrome360Exception(eErrorMessageType.EXT_CONNECT_ERROR, ex);
+                NLogger.Default.Error(ex);
             }
             return null;
         }
