@@ -67,13 +67,13 @@ namespace CYVARO.RPA.Core.IPCExtension
             // empty.
             if(string.IsNullOrEmpty(data)) throw new ArgumentException("发送数据不能为空！");
             IServiceConfig config = PipeConfig.DefaultPipeAsync;
-            // SendTimeout is always TimeSpan.MaxValue here, so sendTimeout has no effect on how
-            // long the call may wait.
+            // SendTimeout follows sendTimeout, in milliseconds, and bounds how long the call may
+            // wait.
             PipeConfig ipcConfig = new PipeConfig
             {
                 CloseTimeout = config.CloseTimeout,
                 OpenTimeout = config.OpenTimeout,
-                SendTimeout = TimeSpan.MaxValue,
+                SendTimeout = new TimeSpan(0,0,0,0,sendTimeout),
                 ReceiveTimeout = config.ReceiveTimeout,
                 TransferMode = config.TransferMode,
                 TransactionFlow = config.TransactionFlow,
@@ -104,8 +104,8 @@ namespace CYVARO.RPA.Core.IPCExtension
         /// </summary>
         public static IResponseResult Send(string pipeName, string action, string data)
         {
-            // Int32.MaxValue stands for the largest timeout; the value is not used by the overload
-            // it calls.
+            // Int32.MaxValue stands for the largest timeout, in milliseconds, passed to the
+            // overload it calls.
             return Send(pipeName, action, data, Int32.MaxValue);
         }
 
