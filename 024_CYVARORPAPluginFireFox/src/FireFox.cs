@@ -86,9 +86,8 @@ namespace CYVARO.RPA.Plugin.FireFox
                 }
                 catch (Exception e)
                 {
-                    // The exception object is only constructed and is not thrown, so a failure
-                    // here leaves chromeTab unchanged and the constructor returns normally.
-                    new FireFoxException(eErrorMessageType.PluginError, eComponentType.WebBrowser, e);
+                    // A failed ping or lookup is raised to the caller.
+                    throw new FireFoxException(eErrorMessageType.PluginError, eComponentType.WebBrowser, e);
                 }
             }
             else
@@ -723,9 +722,9 @@ namespace CYVARO.RPA.Plugin.FireFox
         {
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            // The timeout is compared with elapsed milliseconds, so the default of 10 from the
-            // constructor allows only about 10 ms of polling. The loop does not sleep between
-            // polls.
+            // The timeout is in milliseconds (FireFoxAction passes 1000; FireFoxNode passes 10
+            // right after IsExecution has seen the host, so the first scan finds it). The loop
+            // sleeps 100 ms between polls.
             while (sw.Elapsed.TotalMilliseconds < timeout)
             {
                 // The process is looked up by name in the session returned by
@@ -739,6 +738,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                         return true;
                     }
                 }
+                Thread.Sleep(100);
             }
             // On failure pid is still assigned, because an out parameter must be set, but callers
             // ignore it when false is returned.
