@@ -67,14 +67,19 @@ namespace CYVARO.RPA.Plugin.FireFox
 
             // 采用HttpWebRequest请求状态码方法进行检测
             var httpRequest = WebRequest.Create(uri) as HttpWebRequest;
+            if (httpRequest == null)
+                return false;
 
             // HEAD fetches only the status, with no body. A 200 status counts as existing.
             httpRequest.Method = "HEAD";
             try
             {
-                if ((httpRequest.GetResponse() as HttpWebResponse).StatusCode == HttpStatusCode.OK)
+                using (var response = httpRequest.GetResponse() as HttpWebResponse)
                 {
-                    isurl = true;
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        isurl = true;
+                    }
                 }
             }
             catch (WebException we)
@@ -91,6 +96,8 @@ namespace CYVARO.RPA.Plugin.FireFox
                     // status is not Success, so the result is false.
                     isurl = we.Status == WebExceptionStatus.Success;
                 }
+                if (we.Response != null)
+                    we.Response.Close();
             }
             return isurl;
         }
