@@ -89,7 +89,7 @@ namespace CYVARO.RPA.Plugin.FireFox
 
         public PipeResponse Send(string command, object @params, int timeout = 10000)
         {
-            pipeRequest = new PipeRequest();
+            var pipeRequest = new PipeRequest();
             pipeRequest.Method = command;
             // params must be JSON object text once ToString is applied; a JSON array or plain
             // value fails the cast.
