@@ -19,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Management;
@@ -405,12 +406,12 @@ namespace CYVARO.RPA.Plugin.FireFox
                             chromeTab = firefox.Acquire(value.Value<string>("title").ToString(), value.Value<string>("url").ToString());
                             break;
                         }
-                        else if (!string.IsNullOrEmpty(value.Value<string>("title").ToString()))
+                        else if (!string.IsNullOrEmpty(value.Value<string>("title")))
                         {
                             chromeTab = firefox.Acquire(value.Value<string>("title").ToString(), null);
                             break;
                         }
-                        else if (!string.IsNullOrEmpty(value.Value<string>("url").ToString()))
+                        else if (!string.IsNullOrEmpty(value.Value<string>("url")))
                         {
                             chromeTab = firefox.Acquire(null, value.Value<string>("url").ToString());
                             break;
@@ -552,12 +553,12 @@ namespace CYVARO.RPA.Plugin.FireFox
                             chromeTab = firefox.Acquire(value.Value<string>("title").ToString(), value.Value<string>("url").ToString());
                             break;
                         }
-                        else if (!string.IsNullOrEmpty(value.Value<string>("title").ToString()))
+                        else if (!string.IsNullOrEmpty(value.Value<string>("title")))
                         {
                             chromeTab = firefox.Acquire(value.Value<string>("title").ToString(), null);
                             break;
                         }
-                        else if (!string.IsNullOrEmpty(value.Value<string>("url").ToString()))
+                        else if (!string.IsNullOrEmpty(value.Value<string>("url")))
                         {
                             chromeTab = firefox.Acquire(null, value.Value<string>("url").ToString());
                             break;
@@ -709,9 +710,10 @@ namespace CYVARO.RPA.Plugin.FireFox
                     _selector = null;
                 }
 
-                // Requires the node to carry an AutomationElement. Nodes created through the
-                // three-argument constructor leave it null.
-                string processPath = ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out string processName);
+                // Process details come from the AutomationElement when present. Nodes created
+                // through the three-argument constructor leave it null.
+                string processName = null;
+                string processPath = automationElement == null ? null : ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out processName);
                 var cssSelector = chromeTab.BuildCssSelector(userDefinedID);
                 return ExtractViewData.AddCommonProps(nodeSelector, eGuiType.FireFox, processPath, null, cssSelector, null, processName);
             }
@@ -788,9 +790,9 @@ namespace CYVARO.RPA.Plugin.FireFox
                                 paramsStr += Convert.ToInt32(value).ToString();
                                 break;
                             case JTokenType.Float:
-                                // Double.ToString uses the current culture, so the decimal
-                                // separator follows the machine's locale settings.
-                                paramsStr += Convert.ToDouble(value).ToString();
+                                // Double.ToString uses the invariant culture, so the decimal
+                                // separator is always a dot.
+                                paramsStr += Convert.ToDouble(value).ToString(CultureInfo.InvariantCulture);
                                 break;
                             case JTokenType.Boolean:
                                 paramsStr += Convert.ToBoolean(value).ToString().ToLower();
@@ -834,12 +836,20 @@ namespace CYVARO.RPA.Plugin.FireFox
         /// <param name="offsetY"></param>
         public void MouseConterClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+            {
+                clickParams = new UiElementClickParams();
+            }
             MouseMove(clickParams.cursorPos, offsetX, offsetY);
             FlaUI.Core.Input.Mouse.Click(MouseButton.Middle);
         }
 
         public void MouseConterDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+            {
+                clickParams = new UiElementClickParams();
+            }
             MouseMove(clickParams.cursorPos, offsetX, offsetY);
             FlaUI.Core.Input.Mouse.DoubleClick(MouseButton.Middle);
         }
@@ -1429,6 +1439,10 @@ namespace CYVARO.RPA.Plugin.FireFox
 
         public void MouseClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+            {
+                clickParams = new UiElementClickParams();
+            }
             if (string.IsNullOrEmpty(userDefinedID))
                 throw new FireFoxException(eErrorMessageType.QuerySelector);
             chromeElement = new FireFoxElement(chromeTab, userDefinedID);
@@ -1452,6 +1466,10 @@ namespace CYVARO.RPA.Plugin.FireFox
 
         public void MouseDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+            {
+                clickParams = new UiElementClickParams();
+            }
             if (string.IsNullOrEmpty(userDefinedID))
                 throw new FireFoxException(eErrorMessageType.QuerySelector);
             chromeElement = new FireFoxElement(chromeTab, userDefinedID);
@@ -1483,6 +1501,10 @@ namespace CYVARO.RPA.Plugin.FireFox
 
         public void MouseRightClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+            {
+                clickParams = new UiElementClickParams();
+            }
             if (string.IsNullOrEmpty(userDefinedID))
                 throw new FireFoxException(eErrorMessageType.QuerySelector);
             chromeElement = new FireFoxElement(chromeTab, userDefinedID);
@@ -1697,7 +1719,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                     // oldValue + text, so the field ends up as the old text followed by the new.
                     if (!string.IsNullOrEmpty(oldValue))
                     {
-                        chromeElement.Input("", replace);
+                        chromeElement.Input("", true);
                         Thread.Sleep(200);
                     }
 
@@ -1795,6 +1817,10 @@ namespace CYVARO.RPA.Plugin.FireFox
 
         public void MouseRightThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+            {
+                clickParams = new UiElementClickParams();
+            }
             if (string.IsNullOrEmpty(userDefinedID))
                 throw new FireFoxException(eErrorMessageType.QuerySelector);
             chromeElement = new FireFoxElement(chromeTab, userDefinedID);
@@ -1820,6 +1846,10 @@ namespace CYVARO.RPA.Plugin.FireFox
 
         public void MouseConterThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+            {
+                clickParams = new UiElementClickParams();
+            }
             MouseMove(clickParams.cursorPos, offsetX, offsetY);
             FlaUI.Core.Input.Mouse.DoubleClick(MouseButton.Middle);
             FlaUI.Core.Input.Mouse.Click(MouseButton.Middle);
@@ -1827,6 +1857,10 @@ namespace CYVARO.RPA.Plugin.FireFox
 
         public void MouseThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+            {
+                clickParams = new UiElementClickParams();
+            }
             if (string.IsNullOrEmpty(userDefinedID))
                 throw new FireFoxException(eErrorMessageType.QuerySelector);
             if (clickParams.operateType == 0 && offsetX == 0 && offsetY == 0 && clickParams.cursorPos == 0)
