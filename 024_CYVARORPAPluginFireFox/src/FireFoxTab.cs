@@ -78,13 +78,13 @@ namespace CYVARO.RPA.Plugin.FireFox
                 Thread.Sleep(200);
                 conn.Send("dataCapture.closeStart", new JObject(), 5000);
 
-                JArray infoList = null;
+                JToken infoList = null;
 
                 try
                 {
-                    // Content that is not a JSON array is reported as a data error. That exception
+                    // Content that is not valid JSON is reported as a data error. That exception
                     // is not a FireFoxException, so it reaches the caller unchanged.
-                    infoList = JArray.Parse(responseData.Result.Content.ToString());
+                    infoList = JToken.Parse(responseData.Result.Content.ToString());
                 }
                 catch (Exception)
                 {
@@ -94,7 +94,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                 if (infoList != null)
                 {
 
-                    if (infoList.Contains("method") && infoList.Value<string>("method") == "fail")
+                    if (infoList.Type == JTokenType.Object && ((JObject)infoList).ContainsKey("method") && infoList.Value<string>("method") == "fail")
                     {
                         JArray payload = infoList.Value<JArray>("payload");
                         if (payload.Count > 0)
