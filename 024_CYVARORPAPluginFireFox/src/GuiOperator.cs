@@ -59,6 +59,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                         // Probes the browser connection. If it fails with RPAException, the catch
                         // below decides whether to report the failure or to keep answering false.
                         FireFoxNode.IsExecution();
+                        sw_ChromeExtensionUnopen.Reset();
                         return true;
                     }
                     return false;
