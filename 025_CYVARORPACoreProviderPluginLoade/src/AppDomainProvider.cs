@@ -143,6 +143,7 @@ namespace CYVARO.RPA.Core.Provider.PluginLoaderProvider
                             }
                             else
                             {
+                                await completedTask;
                                 // 只有user ide进程（iirpa reboot）会执行
                                 if (Global.Client == ClientID.USER && needRestartflag)
                                 {
