@@ -152,6 +152,7 @@ namespace CYVARO.RPA.Core.Provider.PluginLoaderProvider
             // init command is queued.
             var currentPluginLoader = GetPluginLoaderToExecute(aPackagePath);
             PluginLoaderInitCommand command = new PluginLoaderInitCommand(currentPluginLoader, aPackagePath, anInstallationPath, m_Logger);
+            m_CurrentCommand = command;
             m_Consumer.Add(command);
             aCanellationToken.ThrowIfCancellationRequested();
             // The result is read right after queuing, so this returns whatever CommandResult holds
@@ -195,6 +196,7 @@ namespace CYVARO.RPA.Core.Provider.PluginLoaderProvider
             // run command is queued.
             await AutoInit(currentPluginLoader, aPackagePath);
             PluginLoaderRunCommand command = new PluginLoaderRunCommand(currentPluginLoader, aPackagePath, aPluginName, anAction, aJsonParam, m_Logger);
+            m_CurrentCommand = command;
             m_Consumer.Add(command);          
             return await Task.FromResult<object>(command.CommandResult);          
 
@@ -215,6 +217,7 @@ namespace CYVARO.RPA.Core.Provider.PluginLoaderProvider
             currentPluginLoader.NeedRestart = true;
             await AutoInit(currentPluginLoader, aPackagePath);
             PluginLoaderRunCommand command = new PluginLoaderRunCommand(currentPluginLoader, aPackagePath, aPluginName, anAction, aJsonParam, m_Logger,aTimeOutSecond);
+            m_CurrentCommand = command;
             m_Consumer.Add(command);
             return await Task.FromResult<object>(command.CommandResult);
 
@@ -235,6 +238,7 @@ namespace CYVARO.RPA.Core.Provider.PluginLoaderProvider
 
             await AutoInit(currentPluginLoader, aPackagePath);
             PluginLoaderRunCommand command = new PluginLoaderRunCommand(currentPluginLoader, aPackagePath, aPluginName, anAction, aJsonParam, m_Logger, aTimeOutSecond);
+            m_CurrentCommand = command;
             m_Consumer.Add(command);
             return await Task.FromResult<object>(command.CommandResult);
         }
