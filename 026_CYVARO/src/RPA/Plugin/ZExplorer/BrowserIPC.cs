@@ -32,8 +32,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                     var frame = tabWindow.WebBrowser.GetBrowser().GetFrame(f);
                     var ret = frame.EvaluateScriptAsync("rpa.handlers.getFrameUrl(" + JsonConvert.SerializeObject(eleId) + ")", "about:blank").Result.Result;
                     BrowserLog.Write("GetFrameUrl Result", ret);
-                    // A null script result would throw here before the comparison.
-                    if (ret.ToString() != "-1")
+                    // A null script result means this frame cannot answer, so it is skipped.
+                    if (ret != null && ret.ToString() != "-1")
                     {
                         return f;
                     }
@@ -421,6 +421,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                 var hWeb = tabWindow.HWeb;
                 var response = Background.RequestOnFrame(id.TabId, id.TargetFrame, "buildSelector", param);
                 BrowserLog.Write("buildSelector", response);
+                if ("未找到元素".Equals(response.result)) return BrowserIPC.Response(response);
                 // The result is a JSON string holding an array, so it is parsed twice. A tab
                 // descriptor with the title and url is then put at the front as the outermost
                 // selector level.
@@ -462,7 +463,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                 var tabWindow = BrowserIPC.Browser.GetTabWindow(id.TabId);
                 var frames = tabWindow.WebBrowser.GetBrowser().GetFrameIdentifiers();
 
-                // Each frame is asked in turn, and the first result without "error" wins. Its page
+                // Each frame is asked in turn, and the first result that is neither an error nor
+                // the not-found answer wins. Its page
                 // coordinates are converted to screen coordinates relative to the browser control.
                 foreach (var f in frames)
                 {
@@ -470,7 +472,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
                     var r = Background.RequestOnFrame(id.TabId, f, "getElementBounding", pJson.ToString());
                     BrowserLog.Write("ElementBounding", r.result);
-                    if (r.result.ToString().Contains("error"))
+                    if (r.result.ToString().Contains("error") || r.result.ToString() == "未找到元素")
                     {
                         continue;
                     }
