@@ -21,6 +21,8 @@ namespace CYVARO.RPA.Plugin.Java
         private NamedPipeClient<JavaMessage> _currentJavaMessageClient;
         private ManualResetEvent _manualEvent;
         private string _receiveJMessage;
+        private readonly object _replyLock = new object();
+        private int _staleReplies;
         private Task _connectTask;
 
         public PipeServiceWraper(string address)
@@ -64,6 +66,8 @@ namespace CYVARO.RPA.Plugin.Java
             _manualEvent.Reset();
             // The client is made by the connect task: wait for it (at most its five seconds).
             _connectTask.Wait();
+            // A message pushed with no connection is dropped by the client and gets no reply.
+            bool sent = _currentJavaMessageClient.isConnected;
             _currentJavaMessageClient.PushMessage(javaMessage);
             // Throws if no reply arrives within ten seconds.
             if (_manualEvent.WaitOne(10000))
@@ -72,6 +76,18 @@ namespace CYVARO.RPA.Plugin.Java
             }
             else
             {
+                lock (_replyLock)
+                {
+                    if (_manualEvent.WaitOne(0))
+                    {
+                        return JsonHelper.ToObject<JMessage>(_receiveJMessage);
+                    }
+                    // Its reply may still come on this connection: the next reply is dropped as its.
+                    if (sent)
+                    {
+                        _staleReplies++;
+                    }
+                }
                 throw new ErrorFactory.RpaException(eErrorMessageType.GetMessageErrorMessage);
             }
         }
@@ -79,14 +95,27 @@ namespace CYVARO.RPA.Plugin.Java
         private void ConnectCallBack(NamedPipeConnection<JavaMessage, JavaMessage> connection)
         {
             NLogger.Default.Info("连接成功");
+            // A new connection carries no reply to a request sent on an earlier one.
+            lock (_replyLock)
+            {
+                _staleReplies = 0;
+            }
             _connectAutoResetEvent.Set();
         }
 
         private void ReceiveCallBack(NamedPipeConnection<JavaMessage, JavaMessage> connection, JavaMessage message)
         {
             // Only the result text is kept; the next reply overwrites it.
-            _receiveJMessage = message.excuteResult;
-            _manualEvent.Set();
+            lock (_replyLock)
+            {
+                if (_staleReplies > 0)
+                {
+                    _staleReplies--;
+                    return;
+                }
+                _receiveJMessage = message.excuteResult;
+                _manualEvent.Set();
+            }
         }
     }
 }
