@@ -235,7 +235,7 @@ namespace CYVARO.RPA.Tentacle
             string windir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
             // A 32-bit process on 64-bit Windows is redirected from System32 to SysWOW64, so
             // Sysnative is used to reach the native cmd.exe.
-            string cmdPath = windir + @"\" + (Environment.Is64BitProcess ? "System32" : "Sysnative") + @"\cmd.exe";
+            string cmdPath = windir + @"\" + (Environment.Is64BitProcess || !Environment.Is64BitOperatingSystem ? "System32" : "Sysnative") + @"\cmd.exe";
 
             int sessionId = Process.GetCurrentProcess().SessionId;
             var argument = $"tscon.exe {sessionId} /dest:console";
