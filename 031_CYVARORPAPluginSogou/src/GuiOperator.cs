@@ -113,9 +113,8 @@ namespace CYVARO.RPA.Plugin.Sogou
             {
                 foreach (var item in rootElementChilds)
                 {
-                    // Role is read here without an IsSupported check, so a child lacking
-                    // LegacyIAccessible can throw.
-                    if ((multipleChrome_RenderWidgetHostHWND && item.Name != null && item.Name.Equals("DevTools")) || (AccessibilityRole)item.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_DIALOG)
+                    // Role is read here only when the child supports LegacyIAccessible.
+                    if ((multipleChrome_RenderWidgetHostHWND && item.Name != null && item.Name.Equals("DevTools")) || (item.Patterns.LegacyIAccessible.IsSupported && (AccessibilityRole)item.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_DIALOG))
                     {
                         var childrens = item.FindAllChildren();
                         List<Rectangle> devtoolsheros = new List<Rectangle>();
@@ -128,7 +127,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                             {
                                 //排除弹窗
                                 //排除角色不是聚焦窗，即选中弹窗外的区域
-                                if ((AccessibilityRole)item.Patterns.LegacyIAccessible.Pattern.Role != AccessibilityRole.ROLE_SYSTEM_DIALOG)
+                                if (!item.Patterns.LegacyIAccessible.IsSupported || (AccessibilityRole)item.Patterns.LegacyIAccessible.Pattern.Role != AccessibilityRole.ROLE_SYSTEM_DIALOG)
                                 {
                                     continue;
                                 }
