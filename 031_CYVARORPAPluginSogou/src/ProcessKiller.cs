@@ -22,12 +22,20 @@ namespace CYVARO.RPA.Plugin.Sogou
 
             foreach(var id in ids)
             {
-                // GetProcessById throws if a parent has already exited, and that exception
-                // propagates to KillProcess.
-                Process process = Process.GetProcessById((int)id);
-                if(process.ProcessName == processName)
+                // GetProcessById throws if a parent has already exited; such parents are skipped.
+                try
                 {
-                    ismatch.Add(id);
+                    Process process = Process.GetProcessById((int)id);
+                    if(process.ProcessName == processName)
+                    {
+                        ismatch.Add(id);
+                    }
+                }
+                catch (ArgumentException)
+                {
+                }
+                catch (InvalidOperationException)
+                {
                 }
             }
             return ismatch;
