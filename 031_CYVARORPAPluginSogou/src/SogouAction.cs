@@ -18,7 +18,7 @@ namespace CYVARO.RPA.Plugin.Sogou
         public override eGuiType GuiType => eGuiType.UIEleSogouBrowser;
 
         /// <summary>
-        /// Tab id saved by Create and Acquire; Navigate waits on this id rather than
+        /// Tab id saved by Create, Acquire and Active; Navigate waits on this id rather than
         /// SogouTab.TabId, so both must stay in step.
         /// </summary>
         private int tabId = 0;
@@ -115,6 +115,10 @@ namespace CYVARO.RPA.Plugin.Sogou
             if (!isClose)
             {
                 SogouTab = CYVARO.RPA.Plugin.Sogou.Sogou.SogouTab;
+                if (SogouTab != null)
+                {
+                    tabId = SogouTab.TabId;
+                }
             }
             
         }
