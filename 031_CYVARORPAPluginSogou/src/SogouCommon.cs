@@ -71,6 +71,10 @@ namespace CYVARO.RPA.Plugin.Sogou
             }
             bool result = false;
             System.Net.HttpWebRequest webrequest = System.Net.WebRequest.Create(uri) as System.Net.HttpWebRequest;
+            if (webrequest == null)
+            {
+                return false;
+            }
             webrequest.Method = "HEAD";
             try
             {
@@ -80,6 +84,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                 {
                     result = true;
                 }
+                webResponse.Close();
             }
             catch (System.Net.WebException webException)
             {
@@ -90,6 +95,10 @@ namespace CYVARO.RPA.Plugin.Sogou
                 catch
                 {
                     result = (webException.Status == System.Net.WebExceptionStatus.Success);
+                }
+                if (webException.Response != null)
+                {
+                    webException.Response.Close();
                 }
             }
             return result;
