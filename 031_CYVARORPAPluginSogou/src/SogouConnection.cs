@@ -67,9 +67,11 @@ namespace CYVARO.RPA.Plugin.Sogou
         }
 
         /// <summary>
-        /// The timeout argument is ignored; the value given to the constructor is used. The request
-        /// is sent again every second until a response arrives or the time runs out, so the service
-        /// can receive the same command more than once.
+        /// The timeout argument is ignored; the value given to the constructor is used. A tab query
+        /// (tabs.query, tabs.get, tabs.getDetail) is sent again every second until a response
+        /// arrives or the time runs out, as the relay drops a message sent before the browser
+        /// extension has joined (just after Create starts the browser); any other command is sent
+        /// once, so the browser never runs it twice.
         /// </summary>
         public PipeResponse Send(string command, object args, int timeout)
         {
@@ -77,28 +79,30 @@ namespace CYVARO.RPA.Plugin.Sogou
             NLogger.Default.Info(string.Format("Sogou Plugin Send:  {0} {1}",command,args));
 
             timeout = this.connection_timeout;
-            // Cleared before sending so that an earlier response is not read as the reply to this
-            // command.
-            waitEvent.Reset();
-            PipeResponse = null;
             lock (_object)
             {
+                // Cleared before sending so that an earlier response is not read as the reply to this
+                // command.
+                waitEvent.Reset();
+                PipeResponse = null;
                 if(IsConnected)
                 {
-                    while (timeout > 0)
+                    bool resend = command == "tabs.query" || command == "tabs.get" || command == "tabs.getDetail";
+                    for (bool first = true; timeout > 0; first = false)
                     {
-                        //开启一条线程异步发送请求
-                        var thread = new Thread(new ThreadStart(() =>
+                        if (first || resend)
                         {
-                            var tArgs = new b<string, object>(command, args);
-                            connection.Send(JsonConvert.SerializeObject(tArgs));
-                        }));
-                        thread.Start();
-
-
+                            //开启一条线程异步发送请求
+                            var thread = new Thread(new ThreadStart(() =>
+                            {
+                                var tArgs = new b<string, object>(command, args);
+                                connection.Send(JsonConvert.SerializeObject(tArgs));
+                            }));
+                            thread.Start();
+                        }
                         waitEvent.WaitOne(1000);
                         if (this.PipeResponse != null) break;
-                        // With a 10000 ms timeout this gives up to 10 sends and 10 one-second
+                        // With a 10000 ms timeout this gives up to 10 one-second
                         // waits, then returns null.
                         timeout -= 1000;
                     }
@@ -107,8 +111,8 @@ namespace CYVARO.RPA.Plugin.Sogou
                 else
                 {
                     NLogger.Default.Info("Service Disconnect!");
-                    // The exception is only constructed, never thrown, so callers get null.
-                    new SogouException(eErrorMessageType.SogouPluginNotLoaded);
+                    // The server process is not running, so the caller gets an exception.
+                    throw new SogouException(eErrorMessageType.SogouPluginNotLoaded);
                     return null;
                 }
                 
