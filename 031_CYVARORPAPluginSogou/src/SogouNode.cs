@@ -251,12 +251,12 @@ namespace CYVARO.RPA.Plugin.Sogou
 							SogouTab = Sogou.Acquire(json.Value<string>("title").ToString(), json.Value<string>("url").ToString());
 							break;
 						}
-						else if (!string.IsNullOrEmpty(json.Value<string>("title").ToString()))
+						else if (!string.IsNullOrEmpty(json.Value<string>("title")))
 						{
 							SogouTab = Sogou.Acquire(json.Value<string>("title").ToString(), null);
 							break;
 						}
-						else if (!string.IsNullOrEmpty(json.Value<string>("url").ToString()))
+						else if (!string.IsNullOrEmpty(json.Value<string>("url")))
 						{
 							SogouTab = Sogou.Acquire(null, json.Value<string>("url").ToString());
 							break;
@@ -398,12 +398,12 @@ namespace CYVARO.RPA.Plugin.Sogou
 							SogouTab = Sogou.Acquire(json.Value<string>("title").ToString(), json.Value<string>("url").ToString());
 							break;
 						}
-						else if (!string.IsNullOrEmpty(json.Value<string>("title").ToString()))
+						else if (!string.IsNullOrEmpty(json.Value<string>("title")))
 						{
 							SogouTab = Sogou.Acquire(json.Value<string>("title").ToString(), null);
 							break;
 						}
-						else if (!string.IsNullOrEmpty(json.Value<string>("url").ToString()))
+						else if (!string.IsNullOrEmpty(json.Value<string>("url")))
 						{
 							SogouTab = Sogou.Acquire(null, json.Value<string>("url").ToString());
 							break;
@@ -704,15 +704,15 @@ namespace CYVARO.RPA.Plugin.Sogou
 					int jArraycount = jArray.Count;
 					string paramslistsr = string.Empty;
 					// Parameters are joined with commas in order. For example, ["a", 2, 1.5]
-					// produces scriptCodeN('a',2,1.5). Strings are wrapped in single quotes as
-					// they are, and any other token type (null, object, array) throws
+					// produces scriptCodeN('a',2,1.5). Strings are escaped and wrapped in single
+					// quotes, and any other token type (null, object, array) throws
 					// ExtensionScriptError.
 					foreach (var item in jArray)
 					{
 						switch (item.Type)
 						{
 							case JTokenType.String:
-								paramslistsr += "'" + item.ToString() + "'";
+								paramslistsr += JsonConvert.ToString(item.ToString(), '\'');
 								break;
 							case JTokenType.Integer:
 								paramslistsr += System.Convert.ToInt32(item).ToString();
@@ -721,7 +721,7 @@ namespace CYVARO.RPA.Plugin.Sogou
 								paramslistsr += System.Convert.ToDouble(item).ToString();
 								break;
 							case JTokenType.Boolean:
-								paramslistsr += System.Convert.ToBoolean(item).ToString();
+								paramslistsr += System.Convert.ToBoolean(item) ? "true" : "false";
 								break;
 							default:
 								throw new SogouException(eErrorMessageType.ExtensionScriptError);
@@ -1509,9 +1509,9 @@ namespace CYVARO.RPA.Plugin.Sogou
 							jarray.Add(i);
 						}
 					}
-					// The early exit is checked only once more than one index has been collected.
+					// The early exit is checked once at least one index has been collected.
 					// At least one distinct match per requested value is required.
-					if (jarray.Count > 1)
+					if (jarray.Count > 0)
 					{
 						res = jarray.Distinct();
 						if (res.Count() == _setValue.Count)
