@@ -89,12 +89,12 @@ namespace CYVARO.RPA.Plugin.Sogou
 
                 Thread.Sleep(200);
                 conn.Send("dataCapture.closeStart", new JObject(), 5000);
-                JArray jarr = null;
+                JToken jarr = null;
                 try
                 {
-                    // The reply must be a JSON array. Any parse failure is logged with the raw
+                    // The reply is a JSON array, or a JSON object for a fail reply. Any parse failure is logged with the raw
                     // content and rethrown as a generic exception.
-                    jarr = (JArray)JToken.Parse(response.Result.Content.ToString());
+                    jarr = JToken.Parse(response.Result.Content.ToString());
                 }
                 catch (Exception ex)
                 {
@@ -104,7 +104,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                 }
                 if (jarr != null)
                 {
-                    if (jarr.Contains("method"))
+                    if (jarr is JObject && ((JObject)jarr).ContainsKey("method"))
                     {
                         if (((JToken)jarr).Value<string>("method") == "fail")
                         {
@@ -1148,7 +1148,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                                 string[] c2 = css2[j].Split(':');
                                 if (c1[0].Equals(c2[0]))
                                 {
-                                    if (c1[1].Equals(c2[1]))
+                                    if (c1.Length > 1 && c2.Length > 1 && c1[1].Equals(c2[1]))
                                     {
                                        
                                         p.Add("tagName", c1[0].ToString());
@@ -1189,7 +1189,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                                     string[] c2 = css2[j].Split(':');
                                     if (c1[0].Equals(c2[0]))
                                     {
-                                        if (c1[1].Equals(c2[1]))
+                                        if (c1.Length > 1 && c2.Length > 1 && c1[1].Equals(c2[1]))
                                         {
                                             
                                             p.Add("tagName", c1[0].ToString());
