@@ -59,22 +59,22 @@ namespace CYVARO.RPA.Plugin.Excel
             // Excel instance stays running.
             if (close.Equals("是") || tmp.Application.Workbooks.Count == 1)
             {
-                // Every tracked workbook is unregistered before the processes are killed, because
-                // all of them belong to the instance that is about to end.
-                foreach (var item in wbDic)
+                // The workbooks of this application end with it and are unregistered; those of
+                // other Excel instances stay open and tracked.
+                IntPtr hwnd = new IntPtr(tmp.Application.Hwnd);
+                foreach (var key in wbDic.Where(item => InApplication(item.Value, hwnd)).Select(item => item.Key).ToList())
                 {
-                    ExcelPlugin.Instance.Remove(item.Key);
+                    ExcelPlugin.Instance.Remove(key);
+                    wbDic.Remove(key);
                 }
-                wbDic.Clear();
-                // Killing every process named Excel or dllhost ends all such processes on the
-                // machine, not only the one that owns this workbook.
-                foreach (var item in Process.GetProcessesByName("Excel"))
+                // Only the Excel (or COM surrogate) process whose main window is this
+                // application's window is ended.
+                foreach (var item in Process.GetProcessesByName("Excel").Concat(Process.GetProcessesByName("dllhost")))
                 {
-                    item.Kill();
-                }
-                foreach (var item in Process.GetProcessesByName("dllhost"))
-                {
-                    item.Kill();
+                    if (item.MainWindowHandle == hwnd)
+                    {
+                        item.Kill();
+                    }
                 }
             }
             else
@@ -82,6 +82,22 @@ namespace CYVARO.RPA.Plugin.Excel
                 ((_Workbook)tmp).Close();
                 wbDic.Remove(workbook);
                 ExcelPlugin.Instance.Remove(workbook);
+            }
+        }
+
+        /// <summary>
+        /// Whether the workbook belongs to the application whose window is hwnd; a workbook whose
+        /// application is already gone counts as belonging, as it is gone too.
+        /// </summary>
+        private static bool InApplication(Workbook book, IntPtr hwnd)
+        {
+            try
+            {
+                return new IntPtr(book.Application.Hwnd) == hwnd;
+            }
+            catch (Exception)
+            {
+                return true;
             }
         }
 

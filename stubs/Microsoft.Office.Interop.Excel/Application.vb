@@ -19,6 +19,7 @@ Namespace Microsoft.Office.Interop.Excel
         ReadOnly Property Workbooks As Workbooks
         Property Caption As String
         ReadOnly Property WorksheetFunction As WorksheetFunction
+        ReadOnly Property Hwnd As Integer
     End Interface
 
     Public Class ApplicationClass
@@ -47,6 +48,13 @@ Namespace Microsoft.Office.Interop.Excel
         Public ReadOnly Property WorksheetFunction As WorksheetFunction Implements Application.WorksheetFunction
             Get
                 Return New WorksheetFunction()
+            End Get
+        End Property
+
+        ''' <summary>An in-memory application has no window: 0.</summary>
+        Public ReadOnly Property Hwnd As Integer Implements Application.Hwnd
+            Get
+                Return 0
             End Get
         End Property
     End Class
