@@ -25,10 +25,8 @@ namespace CYVARO.RPA.Plugin.Excel
                     // duplicate.
                     Dictionary<string, object[]> dicRows = new Dictionary<string, object[]>();
 
-                    // Rows run from column 1 to the used range's column count, not to its last
-                    // column, so a used range that starts right of column A loses its rightmost
-                    // columns.
-                    foreach (Range r in ExSheet.Range[ExSheet.Cells[startRow, 1], ExSheet.Cells[endRow, ExSheet.UsedRange.Columns.Count]].Rows)
+                    // Rows run from column 1 to the used range's last column.
+                    foreach (Range r in ExSheet.Range[ExSheet.Cells[startRow, 1], ExSheet.Cells[endRow, ExSheet.UsedRange.Column + ExSheet.UsedRange.Columns.Count - 1]].Rows)
                     {
                         // A one-cell row yields a scalar Value rather than an object[,], so it is
                         // wrapped as a one-element array.
@@ -54,9 +52,8 @@ namespace CYVARO.RPA.Plugin.Excel
                 case 2:
                     Dictionary<string, object[]> dicColumns = new Dictionary<string, object[]>();
 
-                    // Columns run from row 1 to the used range's row count, so a used range
-                    // starting below row 1 drops its lowest rows.
-                    foreach (Range c in ExSheet.Range[ExSheet.Cells[1, startColumn], ExSheet.Cells[ExSheet.UsedRange.Rows.Count, endColumn]].Columns)
+                    // Columns run from row 1 to the used range's last row.
+                    foreach (Range c in ExSheet.Range[ExSheet.Cells[1, startColumn], ExSheet.Cells[ExSheet.UsedRange.Row + ExSheet.UsedRange.Rows.Count - 1, endColumn]].Columns)
                     {
                         if (!(c.Value is Array))
                         {
