@@ -157,9 +157,9 @@ namespace CYVARO.RPA.Plugin.Excel
                     ((Worksheet)sheetCach).get_Range(string.Format("{0}:{0}", (object)row), Type.Missing).EntireRow.Delete(Type.Missing);
                     break;
                 case "Not Exist":
-                    // Deleting the Rows of a one-column range from startRow to lastRow removes
+                    // Deleting the EntireRow of a one-column range from startRow to lastRow removes
                     // those entire rows.
-                    sheetCach.Range[sheetCach.Cells[startRow, 1], sheetCach.Cells[lastRow, 1]].Rows.Delete();
+                    sheetCach.Range[sheetCach.Cells[startRow, 1], sheetCach.Cells[lastRow, 1]].EntireRow.Delete();
                     break;
                 case "Specify":
                     ((Worksheet)sheetCach).get_Range(rows.ConvertRangeString(), Type.Missing).Delete(Type.Missing);
