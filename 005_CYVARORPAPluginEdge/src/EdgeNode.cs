@@ -698,6 +698,8 @@ namespace CYVARO.RPA.Plugin.Edge
 
         public void MouseClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedID)) throw new EdgeException(eErrorMessageType.UIAEdgeSeekInformationIsNull);
             // The element is clicked through the extension only for a simulated click at the
             // centre with no offset. Every other case moves the real mouse after the window is
@@ -721,6 +723,8 @@ namespace CYVARO.RPA.Plugin.Edge
 
         public void MouseDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedID)) throw new EdgeException(eErrorMessageType.UIAEdgeSeekInformationIsNull);
             edgeElement = new EdgeElement(edgeTab, userDefinedID);
             if (clickParams.operateType == (int)MouseClickType.Simulate && offsetX == 0 && offsetY == 0)
@@ -748,6 +752,8 @@ namespace CYVARO.RPA.Plugin.Edge
 
         public void MouseRightClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedID)) throw new EdgeException(eErrorMessageType.UIAEdgeSeekInformationIsNull);
             edgeElement = new EdgeElement(edgeTab, userDefinedID);
             if (clickParams.operateType == (int)MouseClickType.Simulate && offsetX == 0 && offsetY == 0)
@@ -1156,12 +1162,16 @@ namespace CYVARO.RPA.Plugin.Edge
 
         public void MouseConterClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             MouseMove( clickParams.cursorPos, offsetX, offsetY);
             Mouse.Click(FlaUI.Core.Input.MouseButton.Middle);
         }
 
         public void MouseConterDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             MouseMove(clickParams.cursorPos, offsetX, offsetY);
             Mouse.DoubleClick(FlaUI.Core.Input.MouseButton.Middle);
         }
@@ -1414,6 +1424,8 @@ namespace CYVARO.RPA.Plugin.Edge
         }
         public void MouseRightThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedID)) throw new EdgeException(eErrorMessageType.UIAEdgeSeekInformationIsNull);
             edgeElement = new EdgeElement(edgeTab, userDefinedID);
             // Three clicks are performed as a double click followed by a single click.
@@ -1437,6 +1449,8 @@ namespace CYVARO.RPA.Plugin.Edge
 
         public void MouseConterThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             MouseMove(clickParams.cursorPos, offsetX, offsetY);
             Mouse.DoubleClick(FlaUI.Core.Input.MouseButton.Middle);
             Mouse.Click(FlaUI.Core.Input.MouseButton.Middle);
@@ -1444,6 +1458,8 @@ namespace CYVARO.RPA.Plugin.Edge
 
         public void MouseThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedID)) throw new EdgeException(eErrorMessageType.UIAEdgeSeekInformationIsNull);
             if (clickParams.operateType == (int)MouseClickType.Simulate && offsetX == 0 && offsetY == 0 && clickParams.cursorPos == (int)CursorPos.Center)
             {

@@ -764,6 +764,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 		/// <param name="offsetY">Y偏移</param> 
 		public void MouseConterClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			// clickParams must not be null here, because cursorPos is read from it without a
 			// check.
 			MouseMove(clickParams.cursorPos, offsetX, offsetY);
@@ -778,6 +780,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 		/// <param name="offsetY">Y偏移</param> 
 		public void MouseConterDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			MouseMove(clickParams.cursorPos, offsetX, offsetY);
 			Mouse.DoubleClick(MouseButton.Middle);
 			return;
@@ -1339,6 +1343,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 
 		public void MouseClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			if (string.IsNullOrEmpty(userDefinedID))
 			{
 				throw new SogouException(eErrorMessageType.ElementNotFound);
@@ -1361,6 +1367,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 
 		public void MouseDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			if (string.IsNullOrEmpty(userDefinedID))
 			{
 				throw new SogouException(eErrorMessageType.ElementNotFound);
@@ -1390,6 +1398,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 
 		public void MouseRightClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			if (string.IsNullOrEmpty(userDefinedID))
 			{
 				throw new SogouException(eErrorMessageType.ElementNotFound);
@@ -1744,6 +1754,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 
 		public void MouseRightThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			if (string.IsNullOrEmpty(userDefinedID))
 			{
 				throw new SogouException(eErrorMessageType.ElementNotFound);
@@ -1766,6 +1778,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 
 		public void MouseConterThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			MouseMove(clickParams.cursorPos, offsetX, offsetY);
 			Mouse.DoubleClick(MouseButton.Middle);
 			Mouse.Click(MouseButton.Middle);
@@ -1775,6 +1789,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 
 		public void MouseThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			if (string.IsNullOrEmpty(userDefinedID))
 			{
 				throw new SogouException(eErrorMessageType.ElementNotFound);

@@ -887,12 +887,16 @@ namespace DesktopAutomation
 
 		public void MouseConterClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			this.MoveCursorToAnchor(clickParams.cursorPos, offsetX, offsetY);
 			Mouse.Click(MouseButton.Middle);
 		}
 
 		public void MouseConterDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			this.MoveCursorToAnchor(clickParams.cursorPos, offsetX, offsetY);
 			Mouse.DoubleClick(MouseButton.Middle);
 		}
@@ -1494,6 +1498,8 @@ namespace DesktopAutomation
 
 		public void MouseClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
@@ -1521,6 +1527,8 @@ namespace DesktopAutomation
 
 		public void MouseDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
@@ -1559,6 +1567,8 @@ namespace DesktopAutomation
 
 		public void MouseRightClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
@@ -1912,6 +1922,8 @@ namespace DesktopAutomation
 
 		public void MouseRightThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
@@ -1940,6 +1952,8 @@ namespace DesktopAutomation
 
 		public void MouseConterThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			this.MoveCursorToAnchor(clickParams.cursorPos, offsetX, offsetY);
 			Mouse.DoubleClick(MouseButton.Middle);
 			Mouse.Click(MouseButton.Middle);
@@ -1947,6 +1961,8 @@ namespace DesktopAutomation
 
 		public void MouseThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
+			if (clickParams == null)
+				clickParams = new UiElementClickParams();
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{

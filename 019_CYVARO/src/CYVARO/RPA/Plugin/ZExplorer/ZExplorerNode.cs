@@ -329,6 +329,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
         public void MouseConterClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             MouseMove(clickParams.cursorPos, offsetX, offsetY);
             // clickParams must not be null, because its cursorPos is read before clicking.
             Mouse.Click(MouseButton.Middle);
@@ -336,6 +338,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
         public void MouseConterDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             MouseMove(clickParams.cursorPos, offsetX, offsetY);
             Mouse.DoubleClick(MouseButton.Middle);
         }
@@ -784,6 +788,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
         /// </summary>
         public void MouseClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedId))
             {
                 throw new PluginException(eErrorMessageType.ElementDisableCode);
@@ -803,6 +809,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
         public void MouseDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedId))
             {
                 throw new PluginException(eErrorMessageType.ElementDisableCode);
@@ -830,6 +838,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
         public void MouseRightClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedId))
             {
                 throw new PluginException(eErrorMessageType.ElementDisableCode);
@@ -1259,6 +1269,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
         /// </summary>
         public void MouseRightThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedId))
             {
                 throw new PluginException(eErrorMessageType.ElementDisableCode);
@@ -1280,6 +1292,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
         public void MouseConterThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             MouseMove(clickParams.cursorPos, offsetX, offsetY);
             Mouse.DoubleClick(MouseButton.Middle);
             Mouse.Click(MouseButton.Middle);
@@ -1287,6 +1301,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
         public void MouseThreeClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
         {
+            if (clickParams == null)
+                clickParams = new UiElementClickParams();
             if (string.IsNullOrEmpty(userDefinedId))
             {
                 throw new PluginException(eErrorMessageType.ElementDisableCode);
