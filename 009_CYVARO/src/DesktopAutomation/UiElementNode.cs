@@ -305,13 +305,13 @@ namespace DesktopAutomation
 						}
 						else
 						{
-							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString());
+							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("title"));
 							if (flag3)
 							{
 								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(jtoken2.Value<string>("title").ToString(), null);
 								break;
 							}
-							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString());
+							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("url"));
 							if (flag4)
 							{
 								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(null, jtoken2.Value<string>("url").ToString());
@@ -460,13 +460,13 @@ namespace DesktopAutomation
 						}
 						else
 						{
-							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString());
+							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("title"));
 							if (flag3)
 							{
 								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(jtoken2.Value<string>("title").ToString(), null);
 								break;
 							}
-							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString());
+							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("url"));
 							if (flag4)
 							{
 								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(null, jtoken2.Value<string>("url").ToString());

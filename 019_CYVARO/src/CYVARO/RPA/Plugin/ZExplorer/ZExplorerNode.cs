@@ -113,12 +113,12 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                         _browserTab = _browser.Acquire(item.Value<string>("title").ToString(), item.Value<string>("url").ToString());
                         break;
                     }
-                    if (!string.IsNullOrEmpty(item.Value<string>("url").ToString()))
+                    if (!string.IsNullOrEmpty(item.Value<string>("url")))
                     {
                         _browserTab = _browser.Acquire(null, item.Value<string>("url").ToString());
                         break;
                     }
-                    if (!string.IsNullOrEmpty(item.Value<string>("title").ToString()))
+                    if (!string.IsNullOrEmpty(item.Value<string>("title")))
                     {
                         _browserTab = _browser.Acquire(item.Value<string>("title").ToString(), null);
                         break;
