@@ -1121,9 +1121,8 @@ namespace CYVARO.RPA.Plugin.Edge
                             jsParas += Convert.ToInt32(item).ToString();
                             break;
                         case JTokenType.Float:
-                            // ToString() uses the current culture, so the decimal separator
-                            // follows the machine locale.
-                            jsParas += Convert.ToDouble(item).ToString();
+                            // The invariant culture keeps the decimal separator a dot.
+                            jsParas += Convert.ToDouble(item).ToString(System.Globalization.CultureInfo.InvariantCulture);
                             break;
                         case JTokenType.Boolean:
                             // Boolean.ToString gives "True" or "False". Lower-casing turns these
@@ -1295,9 +1294,9 @@ namespace CYVARO.RPA.Plugin.Edge
                     _selector = null;
                 }
                 // automationElement is set only by the inspect constructor, so nodes built from a
-                // selector alone have none here.
-                var pid = automationElement.Properties.ProcessId.Value;
-                var mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(pid, out string windowsProps);
+                // selector alone have no process details.
+                string windowsProps = null;
+                var mainModuleFilepath = automationElement == null ? null : ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out windowsProps);
                 //获取cssSelector
                 var cssSelector = edgeTab.BuildCssSelector(userDefinedID);
                 return ExtractViewData.AddCommonProps(nodeSelector, BrowserGuiType, mainModuleFilepath, clickRelativelyCoord: cssSelector, windowProps: windowsProps);

@@ -604,8 +604,8 @@ namespace CYVARO.RPA.Plugin.Sogou
 
 				// The process path and CSS selector are recomputed on every read, even when
 				// nodeSelector is cached.
-				string mainModeFilePath, appName;
-				mainModeFilePath = ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out appName);
+				string mainModeFilePath, appName = null;
+				mainModeFilePath = automationElement == null ? null : ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out appName);
 				var cssSelector = SogouTab.BuildCssSelector(userDefinedID);
 				return nodeSelector.AddCommonProps(eGuiType.Sogou, mainModeFilePath, null, cssSelector, null, appName);
 			}
@@ -718,7 +718,7 @@ namespace CYVARO.RPA.Plugin.Sogou
 								paramslistsr += System.Convert.ToInt32(item).ToString();
 								break;
 							case JTokenType.Float:
-								paramslistsr += System.Convert.ToDouble(item).ToString();
+								paramslistsr += System.Convert.ToDouble(item).ToString(System.Globalization.CultureInfo.InvariantCulture);
 								break;
 							case JTokenType.Boolean:
 								paramslistsr += System.Convert.ToBoolean(item) ? "true" : "false";

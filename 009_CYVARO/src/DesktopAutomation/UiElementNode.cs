@@ -715,8 +715,8 @@ namespace DesktopAutomation
 				}
 				string extraInfo = null;
 				// Reads the process id from automationElement, so only nodes built with an element
-				// can supply it.
-				string mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, out extraInfo);
+				// supply it.
+				string mainModuleFilepath = this.automationElement == null ? null : ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, out extraInfo);
 				string text = UiElementNode.browserTab.BuildCssSelector(UiElementNode.elementId);
 				return ExtractViewData.AddCommonProps(this.nodeSelector, eGuiType.WebBrowser, mainModuleFilepath, null, text, null, extraInfo);
 			}

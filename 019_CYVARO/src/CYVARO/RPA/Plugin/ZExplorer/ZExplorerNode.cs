@@ -273,7 +273,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
 
         /// <summary>
         /// The built selector is cached per instance, while the common props are added again on
-        /// each read. SourceElement must be set, which holds only for nodes made by InspectNode.
+        /// each read. Only nodes made by InspectNode have a SourceElement, so only they carry the
+        /// process details.
         /// </summary>
         public string NodeSelector
         {
@@ -284,7 +285,7 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                     _nodeSelector = _browserTab.BuildSelector(userDefinedId);
                 }
                 string extraInfo = null;
-                string path = ExtractViewData.GetMainModuleFilepath(SourceElement.Properties.ProcessId.Value, out extraInfo);
+                string path = SourceElement == null ? null : ExtractViewData.GetMainModuleFilepath(SourceElement.Properties.ProcessId.Value, out extraInfo);
                 return ExtractViewData.AddCommonProps(_nodeSelector, eGuiType.BROWSER
                     , path, null, null, null, extraInfo);
             }
