@@ -551,7 +551,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                 }
                 if (result != null)
                 {
-                    return result.Result.Content.ToString();
+                    return result.Result.Content?.ToString();
                 }
                 else
                 {
@@ -560,9 +560,9 @@ namespace CYVARO.RPA.Plugin.FireFox
             }
             catch (Exception ex)
             {
-                // When a response exists, its error text is logged instead of the exception
-                // message.
-                NLogger.Default.Error(result != null ? result.Result.Error.Message.ToString() : ex.Message, ex);
+                // When a response with an error exists, its error text is logged instead of the
+                // exception message.
+                NLogger.Default.Error(result?.Result?.Error != null ? result.Result.Error.Message.ToString() : ex.Message, ex);
                 return null;
             }
 
