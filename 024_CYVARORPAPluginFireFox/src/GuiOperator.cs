@@ -118,7 +118,7 @@ namespace CYVARO.RPA.Plugin.FireFox
 
             }
             else if (children.Any(child =>
-                child.BoundingRectangle.Contains(screenPoint) && child.Patterns.LegacyIAccessible.Pattern.Role.IsSupported
+                child.BoundingRectangle.Contains(screenPoint) && child.Patterns.LegacyIAccessible.IsSupported && child.Patterns.LegacyIAccessible.Pattern.Role.IsSupported
                             && child.Patterns.LegacyIAccessible.Pattern.State.IsSupported
                             && (((AccessibilityRole)child.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_PROPERTYPAGE)
                                 || ((AccessibilityRole)child.Patterns.LegacyIAccessible.Pattern.Role == AccessibilityRole.ROLE_SYSTEM_GROUPING
