@@ -640,8 +640,9 @@ namespace CYVARO.RPA.Plugin.Edge
                             JToken jToken = GetTabDetail(tabId);
                             windowId = jToken.Value<int>("windowId");
                             // This checks whether the given title contains the tab's title, not
-                            // the other way round, so a shorter tab title can still match.
-                            if (!string.IsNullOrEmpty(title) && title.Contains(jToken.Value<string>("title")))
+                            // the other way round, so a shorter tab title can still match; a tab
+                            // with an empty title is skipped, as every title holds "".
+                            if (!string.IsNullOrEmpty(title) && !string.IsNullOrEmpty(jToken.Value<string>("title")) && title.Contains(jToken.Value<string>("title")))
                                 return Convert.ToInt32(id);
                             if (!string.IsNullOrEmpty(url) && EdgeCommon.CheckPrefix(jToken.Value<string>("url"), true).Contains(EdgeCommon.CheckPrefix(url, true)))
                                 return Convert.ToInt32(id);

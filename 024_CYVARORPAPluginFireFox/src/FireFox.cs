@@ -641,8 +641,9 @@ namespace CYVARO.RPA.Plugin.FireFox
                             var t = k.Value<string>("title");
                             // The test checks whether the given title contains the tab's title,
                             // not the other way round. A title of exactly "Mozilla Firefox"
-                            // matches the first tab visited.
-                            if (title.Contains(k.Value<string>("title")) || title == "Mozilla Firefox")
+                            // matches the first tab visited. A tab with an empty title is skipped,
+                            // as every title holds "".
+                            if ((!string.IsNullOrEmpty(t) && title.Contains(t)) || title == "Mozilla Firefox")
                             {
                                 return Convert.ToInt32(tabId);
                             }

@@ -524,9 +524,10 @@ namespace CYVARO.RPA.Plugin.Sogou
                         bool b = true;
                         if (!string.IsNullOrEmpty(title))
                         {
-                            // The match is reversed: the given title must contain the tab's title,
-                            // not the other way round.
-                            b = title.Contains(tab.Value<string>("title"));
+                            // The given title must contain the tab's title, not the other way
+                            // round; a tab with an empty title does not match, as every title
+                            // holds "".
+                            b = !string.IsNullOrEmpty(tab.Value<string>("title")) && title.Contains(tab.Value<string>("title"));
                         }
                         if (b && !string.IsNullOrEmpty(url))
                         {
