@@ -47,6 +47,7 @@ namespace CYVARO.RPA.Plugin.Web360se
                         // Called only for its side effect; an RPAException it throws is handled by
                         // the catch below, any other exception propagates.
                         Chrome360Node.IsExecution();
+                        sw_ChromeExtensionUnopen.Reset();
 
                         return true;
 
@@ -62,11 +63,10 @@ namespace CYVARO.RPA.Plugin.Web360se
                         sw_ChromeExtensionUnopen.Start();
                     }
 
-                    // The stopwatch starts on the first RecordExtensionUnopen error and is not
-                    // reset on success, so the error is swallowed (returning false) until 5000 ms
-                    // have passed since that first error; only then is it rethrown and the timer
-                    // reset, so one missing-extension error reaches the caller at most every five
-                    // seconds.
+                    // The stopwatch starts on the first RecordExtensionUnopen error and is reset
+                    // on success, so the error is swallowed (returning false) until it has lasted
+                    // 5000 ms; only then is it rethrown and the timer reset, so one
+                    // missing-extension error reaches the caller at most every five seconds.
                     if (sw_ChromeExtensionUnopen.ElapsedMilliseconds >= 5000)
                     {
                         sw_ChromeExtensionUnopen.Reset();
