@@ -108,9 +108,9 @@ namespace CYVARO.RPA.Plugin.Edge
         /// <returns></returns>
         public PipeResponse Send(string command, object @params, int timeout = 10000)
         {
-            // The request is held in a shared field, so it is built outside the lock and
-            // concurrent callers can overwrite each other's request.
-            pipeRequest = new PipeRequest();
+            // The request is built per call, so concurrent callers cannot overwrite each other's
+            // request before it is pushed under the lock.
+            var pipeRequest = new PipeRequest();
             pipeRequest.Method = command;
             // @params must turn into a JSON object; an array or scalar makes the JObject cast
             // throw outside the try.

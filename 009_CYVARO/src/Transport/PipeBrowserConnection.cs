@@ -169,7 +169,7 @@ namespace Transport
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public PipeResponse Send(string command, object @params, int timeout = 2000)
         {
-            ConnectionString = new PipeRequest();
+            var ConnectionString = new PipeRequest();
             ConnectionString.Method = command;
             // @params must be a JSON object text; a null value or non-object JSON throws here,
             // outside the try block.
