@@ -522,10 +522,10 @@ namespace CYVARO.RPA.Plugin.Chrome
             if (_inspector != null && _currentTab != null)
             {
                 _currentTab.Navigate(url);
-                // Waits on the window saved by Acquire or Create (_maxWindowId), not on the
-                // current tab's id. The result of the wait is ignored, so a timeout does not raise
-                // an error.
-                _inspector.WaitTabCreated(_maxWindowId, timeout);
+                // Waits on the tab it navigated, which is also the one a driver that only went
+                // through Active holds. The result of the wait is ignored, so a timeout does not
+                // raise an error.
+                _inspector.WaitTabCreated(_currentTab.TabId, timeout);
                 var result = _inspector.GetWindowId(_currentTab.TabId).ToString();
                 return result;
             }
