@@ -1093,7 +1093,8 @@ namespace CYVARO.RPA.Java
                 ret = accessBridge.Functions.GetAccessibleTextItems(RootNode.JvmId, _contextNode.AccessibleContextHandle, out textItems, 0);
                 if (ret)
                 {
-                    if (!accessBridge.Functions.SetTextContents(RootNode.JvmId, _contextNode.AccessibleContextHandle, text))
+                    // isReplace 0 replaces the text; any other value appends to it.
+                    if (!accessBridge.Functions.SetTextContents(RootNode.JvmId, _contextNode.AccessibleContextHandle, isReplace == 0 ? text : GetText() + text))
                         throw new AutomationException(eErrorMessageType.setTextContentsFailed);
                 }
             }
