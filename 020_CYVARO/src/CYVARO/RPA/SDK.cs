@@ -194,6 +194,12 @@ namespace CYVARO.RPA
         /// over from an earlier reply does not release the new wait at once.
         /// </summary>
         ManualResetEvent allDone = new ManualResetEvent(false);
+        /// <summary>
+        /// Replies still owed to Java requests that timed out on a live connection; each such late
+        /// reply is dropped, so it cannot answer a later request.
+        /// </summary>
+        int staleJavaReplies;
+        readonly object javaReplyLock = new object();
         CursorPositionForm cursorPositionForm;
         ScreenCapturePicker screenCapturePicker = new ScreenCapturePicker();
 
@@ -205,6 +211,11 @@ namespace CYVARO.RPA
         private void Pipeclient_Connected(NamedPipeConnection<JavaMessage, JavaMessage> e)
         {
             NLogger.Default.Info($"多进程连接成功");
+            // A new connection carries no reply to a request sent on an earlier one.
+            lock (javaReplyLock)
+            {
+                staleJavaReplies = 0;
+            }
             // Wakes any thread waiting on semaConnect.
             semaConnect.Set();
         }     
@@ -218,9 +229,35 @@ namespace CYVARO.RPA
         {
             // Only the newest reply is kept. Requests share this one field and one event, so two
             // overlapping Java calls can read each other's reply.
-            msgRet = m.excuteResult;
-            // Set after msgRet is written, so a waiter released by this event sees the new value.
-            allDone.Set();
+            lock (javaReplyLock)
+            {
+                if (staleJavaReplies > 0)
+                {
+                    staleJavaReplies--;
+                    return;
+                }
+                msgRet = m.excuteResult;
+                // Set after msgRet is written, so a waiter released by this event sees the new value.
+                allDone.Set();
+            }
+        }
+
+        /// <summary>
+        /// Waits at most 10 s for the reply to the Java request just pushed. On a timeout on a live
+        /// connection the reply may still come; it is then counted as stale and dropped.
+        /// </summary>
+        private bool WaitJavaReply()
+        {
+            if (allDone.WaitOne(10 * 1000))
+                return true;
+            lock (javaReplyLock)
+            {
+                if (allDone.WaitOne(0))
+                    return true;
+                if (pipeclient.isConnected)
+                    staleJavaReplies++;
+            }
+            return false;
         }
 
         #endregion
@@ -1464,7 +1501,7 @@ namespace CYVARO.RPA
                     allDone.Reset();
                     this.pipeclient.PushMessage(message);
                     //超时10s
-                    if (allDone.WaitOne((10 * 1000)))
+                    if (WaitJavaReply())
                     {
                         // The Java reply is returned as received, without the StringToUniCode pass
                         // used for local replies.
@@ -2232,7 +2269,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -2528,7 +2565,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -2634,7 +2671,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -2731,7 +2768,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -2802,7 +2839,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -2927,7 +2964,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -2997,7 +3034,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -3070,7 +3107,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -3149,7 +3186,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -3219,7 +3256,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -3306,7 +3343,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -3382,7 +3419,7 @@ namespace CYVARO.RPA
                     allDone.Reset();
                     this.pipeclient.PushMessage(message);
                     //超时10s
-                    if (allDone.WaitOne((10 * 1000)))
+                    if (WaitJavaReply())
                     {
                         string result = msgRet;
                         var jobj = JsonHelper.JsonDesByNewtonJson<JMessage>(result);
@@ -3441,7 +3478,7 @@ namespace CYVARO.RPA
                     allDone.Reset();
                     this.pipeclient.PushMessage(message);
                     //超时10s
-                    if (allDone.WaitOne((10 * 1000)))
+                    if (WaitJavaReply())
                     {
                         return msgRet;
                     }
@@ -3508,7 +3545,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -3561,7 +3598,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -3631,7 +3668,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
@@ -3926,7 +3963,7 @@ namespace CYVARO.RPA
                 allDone.Reset();
                 this.pipeclient.PushMessage(message);
                 //超时10s
-                if (allDone.WaitOne((10 * 1000)))
+                if (WaitJavaReply())
                 {
                     return msgRet;
                 }
