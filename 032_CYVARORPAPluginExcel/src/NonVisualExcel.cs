@@ -194,8 +194,8 @@ namespace CYVARO.RPA.Plugin.Excel
                     {
                         Dictionary<string, object[]> dic = new Dictionary<string, object[]>();
                         // Case 2 takes the columns startColumn to endColumn from row 1 down to the
-                        // used row count.
-                        CellRange cellRange = sourceWorksheet[startColumn + "1:" + endColumn + (sourceUsedRange.RowCount)];
+                        // used range's last row.
+                        CellRange cellRange = sourceWorksheet[startColumn + "1:" + endColumn + (sourceUsedRange.BottomRowIndex + 1)];
                         for (int i = 0; i < cellRange.ColumnCount; i++)
                         {
                             object[] objArray = new object[cellRange.RowCount];
