@@ -161,6 +161,11 @@ namespace BrowserAutomation
         public string Create(string url, int timeOut = 1000)
         {
             string sReturn = BrowserAutomationClient.LocateChromeExecutable();
+            // No per-user install and no registry key: Chrome is not installed.
+            if (sReturn == null)
+            {
+                throw new CommandException(eErrorMessageType.ChromeNotInstalled);
+            }
             if (string.IsNullOrEmpty(url))
             {
                 RunShellCommand(sReturn.Replace(ActionLibStrings.ExeNameArg, ""), ActionLibStrings.ExeNameArg, ActionLibStrings.ExeNameArg2);
