@@ -118,6 +118,22 @@ namespace CYVARO.RPA.Tests
         [InlineData(0)]
         [InlineData(3)]
         [InlineData(4)]
+        public void Values_BigIntegersAndFractionsKeepTheirValue_ARepeatedNameTakesItsFirstValue(int dbtype)
+        {
+            var sdk = new DbSdk();
+            string id = Open(sdk, dbtype);
+            Run(sdk, id, "DROP TABLE IF EXISTS h6_num");
+            Run(sdk, id, "CREATE TABLE h6_num (id BIGINT, v DOUBLE PRECISION)");
+            Run(sdk, id, "INSERT INTO h6_num (id, v) VALUES (@id, @v)", "[3000000000, 0.1]");
+            Assert.Equal("[[\"3000000000\",0.1]]", (string)Answer(sdk.QueryAll(id, "SELECT id, v FROM h6_num WHERE v = @v", "[0.1]", 0))["info"]);
+            Assert.Equal("[[0.1]]", (string)Answer(sdk.QueryAll(id, "SELECT v FROM h6_num WHERE id = @id OR id = @id", "[3000000000, 3000000000]", 0))["info"]);
+            sdk.CloseConnection(id);
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(3)]
+        [InlineData(4)]
         public void QuerySingleAndQueryAll_AnswerRowsAsObjectsOrArrays(int dbtype)
         {
             var sdk = new DbSdk();

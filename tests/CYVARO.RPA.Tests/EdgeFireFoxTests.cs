@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -47,7 +48,8 @@ namespace CYVARO.RPA.Tests
             ownsLock = Lock();
             Directory.CreateDirectory(Pages);
             File.WriteAllText(Path.Combine(Pages, "a.html"), "<html><head><title>Page A</title></head><body><div id=\"main\" class=\"box\"><h1>Hello A</h1>"
-                + "<a id=\"link\" href=\"b.html\">to B</a><input id=\"name\" type=\"text\" value=\"x\"><ul class=\"list\"><li>one</li><li>two</li><li>three</li></ul></div></body></html>");
+                + "<a id=\"link\" href=\"b.html\">to B</a><input id=\"name\" type=\"text\" value=\"x\"><ul class=\"list\"><li>one</li><li>two</li><li>three</li></ul>"
+                + "<select id=\"colour\" multiple><option>red</option><option>green</option></select></div></body></html>");
             File.WriteAllText(Path.Combine(Pages, "b.html"), "<html><head><title>Page B</title></head><body><p id=\"p\">This is B</p></body></html>");
             File.WriteAllText(Path.Combine(Pages, "long.html"), "<html><head><title>Page Long</title></head><body>"
                 + string.Concat(Enumerable.Range(1, 100).Select(i => "<p>line " + i + "</p>")) + "</body></html>");
@@ -240,6 +242,17 @@ namespace CYVARO.RPA.Tests
             string selector = "[{\"type\":\"normal\",\"name\":\"tab\",\"props\":[{\"name\":\"title\",\"value\":\"Page A\",\"pattern\":\"equal\"}]},"
                 + "{\"type\":\"normal\",\"name\":\"h1\",\"props\":[]},{\"type\":\"common\",\"name\":\"" + browser + "\",\"props\":[{\"name\":\"version\",\"value\":\"1.0\"}]}]";
             Assert.Equal("Hello A!", b.Run(browser, "ElementExecutejs", new { selector, scriptCode = "function(s){return element.innerText + s}", @params = "[\"!\"]" }));
+            // A fractional parameter is written with a dot whatever the caller's culture.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1.5", b.Run(browser, "ElementExecutejs", new { selector, scriptCode = "function(n){return n}", @params = "[1.5]" }));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             b.Run(browser, "Acquire", new { value = "Page Long", mode = "title" });
             b.Run(browser, "GoBack");
         }
@@ -271,6 +284,14 @@ namespace CYVARO.RPA.Tests
             var link = op.GetElementFromSelector(new GetElementFromSelectorParams { Selector = Selector("{\"type\":\"normal\",\"name\":\"a\",\"props\":[{\"name\":\"id\",\"value\":\"link\"}]}") });
             Assert.Equal("to B", link.GetText());
             Assert.Equal("b.html", link.GetElementAttribute("href"));
+            // A node found by selector has no automation element, yet gives its selector.
+            Assert.Contains("\"link\"", link.NodeSelector);
+
+            // One value that matches one option selects it.
+            var colour = op.GetElementFromSelector(new GetElementFromSelectorParams { Selector = Selector("{\"type\":\"normal\",\"name\":\"select\",\"props\":[{\"name\":\"id\",\"value\":\"colour\"}]}") });
+            colour.SetElementMultipleSelect((int)ElementSelectType.SelectByValue, "[\"green\"]");
+            b.Run(browser, "Acquire", new { value = "Page A", mode = "title" });
+            Assert.Contains("<option selected=\"selected\">green</option>", b.Run(browser, "GetDocument"));
 
             string items = Selector("{\"type\":\"normal\",\"name\":\"ul\",\"props\":[]},{\"type\":\"normal\",\"name\":\"li\",\"props\":[]}");
             var ids = JArray.Parse(op.GetElementFromSelectorAll(new GetElementFromSelectorParams { Selector = items }));

@@ -342,6 +342,21 @@ namespace CYVARO.RPA.Tests
             Close(book, "true");
         }
 
+        [Theory]
+        [InlineData("false")]
+        [InlineData("true")]
+        public void Loop_RowsReachTheLastUsedColumn_ColumnsTheLastUsedRow(string visible)
+        {
+            string book = NewBook(visible);
+            Run("WriteCell", new { workbook = book, sheet = "Sheet1", row = 2, column = "C", content = "x" });
+            Run("WriteCell", new { workbook = book, sheet = "Sheet1", row = 3, column = "D", content = "y" });
+            var rows = JObject.Parse(Run("Loop", new { workbook = book, sheet = "Sheet1", startRow = 2, endRow = 3, startColumn = "C", endColumn = "D", regionType = 1 }));
+            Assert.Contains("y", rows["3"].Values<string>());
+            var columns = JObject.Parse(Run("Loop", new { workbook = book, sheet = "Sheet1", startRow = 0, endRow = 0, startColumn = "C", endColumn = "D", regionType = 2 }));
+            Assert.Equal("y", (string)columns["D"][2]);
+            Close(book, visible);
+        }
+
         [Fact]
         public void Visual_RowsColumns_InsertDeleteClearDuplicates()
         {

@@ -85,6 +85,9 @@ namespace CYVARO.RPA.Tests
             var customer = Find(OrderEntry, @"{""role"":""text"",""name"":""Customer name""}");
             customer.SetText("ACME", 0, false);
             Assert.Equal("ACME", Find(OrderEntry, @"{""name"":""Customer name""}").GetText());
+            // isReplace other than 0 appends.
+            customer.SetText(" Ltd", 1, false);
+            Assert.Equal("ACME Ltd", customer.GetText());
 
             var order = Find(OrderEntry, @"{""role"":""text"",""name"":""Order number""}");
             var e = Assert.Throws<AutomationException>(() => order.SetText("SO-2", 0, false));
@@ -97,6 +100,7 @@ namespace CYVARO.RPA.Tests
         {
             Assert.Equal("✓", Find(OrderEntry, @"{""name"":""Pay by card""}").GetElementCheck());
             Assert.Equal("X", Find(OrderEntry, @"{""name"":""Pay in cash""}").GetElementCheck());
+            Assert.Equal("X", Find(OrderEntry, @"{""name"":""Express""}").GetElementCheck());
             var e = Assert.Throws<AutomationException>(() => Find(OrderEntry, @"{""name"":""Save""}").GetElementCheck());
             Assert.Equal(eErrorMessageType.ElementTypeMismatch, e.ErrorMessageType);
         }

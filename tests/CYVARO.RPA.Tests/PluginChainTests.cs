@@ -205,6 +205,18 @@ namespace CYVARO.RPA.Tests
         }
 
         [Fact]
+        public async Task InstanceProvider_DisposeCancelsTheWaitForARunningCommand()
+        {
+            var logger = new ListLogger();
+            var provider = new InstanceProvider(logger, new CommandConsumer(logger));
+            var run = Task.Run(() => provider.PluginLoaderRun(Packages, "TestPlugin", "Sleep", "{\"milliseconds\":20000}"));
+            Thread.Sleep(1500);
+            await provider.PluginLoaderDispose(Packages);
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(5000)));
+            Assert.Equal("cancel", JObject.Parse((string)await run)["Message"].Value<string>());
+        }
+
+        [Fact]
         public async Task ProcessProvider_ATimeoutRestartsThePluginProcess_WhichGetsTheTokenBack()
         {
             var cwd = Environment.CurrentDirectory;

@@ -58,6 +58,8 @@ namespace CYVARO.RPA.Tests
             Assert.True(PatternMatcher.StrictMatchPattern("data1.csv", "data?.csv"));
             Assert.False(PatternMatcher.StrictMatchPattern("data12.csv", "data?.csv"));
             Assert.False(PatternMatcher.StrictMatchPattern("", "*"));
+            // Many stars over a long text stay within the match buffers.
+            Assert.True(PatternMatcher.StrictMatchPattern(new string('a', 40) + "b", "*a*a*a*a*a*a*a*a*b"));
         }
 
         [Fact]

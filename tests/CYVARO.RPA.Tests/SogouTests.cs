@@ -134,6 +134,9 @@ namespace CYVARO.RPA.Tests
             Assert.Equal("Shanghai", city.GetElementSelect(1));
             city.SetElementSelect(1, "Bei");
             Assert.Equal("Beijing", city.GetElementSelect(1));
+            // One value that matches one option selects it.
+            city.SetElementMultipleSelect(1, "[\"Shang\"]");
+            Assert.Equal("Shanghai", city.GetElementSelect(1));
 
             Assert.ThrowsAny<RPAException>(() => Find("搜狗 Shop", "p", "#nothing"));
 
