@@ -5,12 +5,13 @@ namespace CYVARO.RPA
 {
   public class ExtendedPanel : Panel
   {
-    // Swallow background erasing to avoid flicker.
+    // Hit-tests are answered HTTRANSPARENT (-1), so the marker panels let the mouse through to
+    // the window below.
     protected override void WndProc(ref Message message)
     {
-      const int WM_ERASEBKGND = 132;
+      const int WM_NCHITTEST = 132;
       // Returning early keeps this message from ever reaching the base Panel handler.
-      if (message.Msg == WM_ERASEBKGND)
+      if (message.Msg == WM_NCHITTEST)
       {
         message.Result = new IntPtr(-1);
         return;
