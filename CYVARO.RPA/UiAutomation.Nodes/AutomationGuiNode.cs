@@ -14,7 +14,6 @@ using CYVARO.RPA.Plugin.GUI.Commons.Params;
 using CYVARO.RPA.WinAutomation.CommonUtility;
 using Elements;
 using Errors;
-using Fiwp83CAmLNoKGKvxxQ;
 using FlaUI.Core.Input;
 using Microsoft.Win32;
 using Newtonsoft.Json;

@@ -23,7 +23,7 @@ using ParamTables;
 using Sap.Handlers.Button;
 using sapfewse;
 using wQQNukFM9K5YXjRvSaB;
-using ydBHoslQBlFoYTjSWH;
+using Sap.Handlers;
 using SAPSelectorItem = CYVARO.RPA.SAP.SAPSelectorItem;
 
 namespace SapGuiAutomation

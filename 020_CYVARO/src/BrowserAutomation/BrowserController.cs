@@ -11,7 +11,6 @@ namespace BrowserAutomation
     using CYVARO.RPA.Plugin.Core;
     using Newtonsoft.Json.Linq;
     using BrowserBridge;
-    using Fiwp83CAmLNoKGKvxxQ;
     using UiAutomation.Nodes;
     using Elements;
     using Errors;

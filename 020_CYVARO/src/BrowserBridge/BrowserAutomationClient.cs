@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using Fiwp83CAmLNoKGKvxxQ;
 using CYVARO.RPA;
 using CYVARO.RPA.Plugin.Core;
 using CYVARO.RPA.WinAutomation.CommonUtility;

@@ -23,7 +23,7 @@ namespace Elements
         /// </summary>
         private string _path;
 
-        private readonly Fiwp83CAmLNoKGKvxxQ.BrowserSession _session;
+        private readonly BrowserBridge.BrowserSession _session;
         public string Argument()
     {
         return _path;
@@ -32,7 +32,7 @@ namespace Elements
     {
         _path = path;
     }
-        internal PluginPipeClient(Fiwp83CAmLNoKGKvxxQ.BrowserSession session, string path)
+        internal PluginPipeClient(BrowserBridge.BrowserSession session, string path)
         {
             _session = session;
             // The context id is captured at construction and sent with every command that follows.

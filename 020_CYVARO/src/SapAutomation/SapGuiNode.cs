@@ -9,7 +9,7 @@ using CYVARO.RPA.Windows;
 using CYVARO.RPA.WindowsApi;
 using Newtonsoft.Json.Linq;
 using PipeExceptions;
-using qsqe3rnVGO9DLXDnBf;
+using Sap.Controls;
 using SapButtonHandlers;
 using SapCheckBoxHandlers;
 using SapGui.RadioButtons;

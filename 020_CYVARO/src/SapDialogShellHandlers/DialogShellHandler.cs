@@ -6,8 +6,7 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
-using qsqe3rnVGO9DLXDnBf;
-using eMgLfhc6NM4u1TTFBu;
+using Sap.Controls;
 
 namespace SapDialogShellHandlers
 {

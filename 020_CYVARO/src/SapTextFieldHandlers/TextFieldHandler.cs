@@ -6,7 +6,7 @@ using FlaUI.Core.Tools;
 using FlaUI.Core.Input;
 using FlaUI.Core.WindowsAPI;
 using CYVARO.RPA.SAP;
-using qsqe3rnVGO9DLXDnBf;
+using Sap.Controls;
 
 namespace SapTextFieldHandlers
 {

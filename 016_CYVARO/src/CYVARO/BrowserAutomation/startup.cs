@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Microsoft.Owin;
 using Owin;
-using rJm8uuoMO8eHyBm3N0;
 
 // Tell OWIN which method to invoke once the server has been initialised.
 // In this case it will invoke the Configuration method on this class.

@@ -18,7 +18,7 @@ namespace SapGui.TabStrips
 {
     using System.Runtime.CompilerServices;
     using System.Drawing;
-    using qsqe3rnVGO9DLXDnBf;
+    using Sap.Controls;
     using sapfewse;
 
     /// <summary>

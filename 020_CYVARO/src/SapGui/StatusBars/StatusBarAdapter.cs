@@ -3,7 +3,7 @@ namespace SapGui.StatusBars
     using CYVARO.RPA.SAP;
     using System.Runtime.CompilerServices;
     using System.Drawing;
-    using qsqe3rnVGO9DLXDnBf;
+    using Sap.Controls;
     using sapfewse;
 
     /// <summary>

@@ -1,6 +1,6 @@
 namespace SapGui.StubControls
 {
-    using qsqe3rnVGO9DLXDnBf;
+    using Sap.Controls;
 
     /// <summary>
     /// Adds nothing; it takes all behaviour from ControlAdapterBase.

@@ -2,7 +2,7 @@ namespace SapGui.Toolbars
 {
     using System.Runtime.CompilerServices;
     using System.Drawing;
-    using qsqe3rnVGO9DLXDnBf;
+    using Sap.Controls;
     using sapfewse;
 
     /// <summary>

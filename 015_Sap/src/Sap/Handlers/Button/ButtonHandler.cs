@@ -9,7 +9,7 @@ using CYVARO.RPA.Plugin.SAP;
 
 namespace Sap.Handlers.Button
 {
-    internal class ButtonHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
+    internal class ButtonHandler : Sap.Handlers.ControlHandlerBase
     {
         #region Methods
 

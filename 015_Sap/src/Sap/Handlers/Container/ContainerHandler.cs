@@ -7,7 +7,7 @@ namespace Sap.Handlers.Container
     /// <summary>
     /// Handles container shells for bounds and closes dialog shells by path.
     /// </summary>
-    class ContainerHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase, EMMIpTkCvLkxGwhbnA.IControlAccessor
+    class ContainerHandler : Sap.Handlers.ControlHandlerBase, Sap.Handlers.IControlAccessor
     {
         public override Rectangle GetBounds(GuiComponent o)
         {

@@ -7,7 +7,7 @@ namespace Sap.Handlers.ContextMenu
     /// <summary>
     /// Only reports screen bounds; menus have no text or close actions here.
     /// </summary>
-    class ContextMenuHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
+    class ContextMenuHandler : Sap.Handlers.ControlHandlerBase
     {
         public override Rectangle GetBounds(GuiComponent o)
         {

@@ -7,7 +7,7 @@ namespace Sap.Handlers.OkCodeField
     /// <summary>
     /// Handles the command field: open state, text, and bounds.
     /// </summary>
-    class OkCodeFieldHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
+    class OkCodeFieldHandler : Sap.Handlers.ControlHandlerBase
     {
         /// <summary>
         /// Sets the field's open state from o.opened rather than running a command.

@@ -7,7 +7,7 @@ namespace Sap.Handlers.Shell
     /// <summary>
     /// Bounds use the general shell type, but text and close work only on dialog shells.
     /// </summary>
-    class ShellHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase, EMMIpTkCvLkxGwhbnA.IControlAccessor
+    class ShellHandler : Sap.Handlers.ControlHandlerBase, Sap.Handlers.IControlAccessor
     {
         public override Rectangle GetBounds(GuiComponent o)
         {

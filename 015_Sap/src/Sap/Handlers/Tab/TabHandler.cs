@@ -7,7 +7,7 @@ namespace Sap.Handlers.Tab
     /// <summary>
     /// Handles tab pages: bounds, and reading and writing the tab's text.
     /// </summary>
-    class TabHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
+    class TabHandler : Sap.Handlers.ControlHandlerBase
     {
         public override Rectangle GetBounds(GuiComponent o)
         {

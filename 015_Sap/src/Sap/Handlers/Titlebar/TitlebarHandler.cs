@@ -7,7 +7,7 @@ namespace Sap.Handlers.Titlebar
     /// <summary>
     /// Bounds-only handler for title bars.
     /// </summary>
-    class TitlebarHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
+    class TitlebarHandler : Sap.Handlers.ControlHandlerBase
     {
         public override Rectangle GetBounds(GuiComponent o)
         {

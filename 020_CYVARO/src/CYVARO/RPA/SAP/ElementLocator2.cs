@@ -1,6 +1,6 @@
 using System.Drawing;
-using HrcyFMWq0QrNvZpkV4B;
-using qsqe3rnVGO9DLXDnBf;
+using Sap.Controls.GosShell;
+using Sap.Controls;
 using Sap.Controls.FrameWindow;
 using Sap.Controls.Label;
 using Sap.Controls.MainWindow;

@@ -7,7 +7,7 @@ namespace Sap.Controls.FrameWindow
     /// Adapter for frame windows; every call looks the element up again by context.path on
     /// context.session, so no element reference is held between calls.
     /// </summary>
-    class FrameWindowAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
+    class FrameWindowAdapter : Sap.Controls.ControlAdapterBase
     {
         /// <summary>
         ///     根据获取的组件创建

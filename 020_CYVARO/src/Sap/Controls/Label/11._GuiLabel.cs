@@ -6,7 +6,7 @@ namespace Sap.Controls.Label
     /// <summary>
     /// Adapter for labels; it offers focus, bounds and reading text, but no way to set text.
     /// </summary>
-    class LabelAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
+    class LabelAdapter : Sap.Controls.ControlAdapterBase
     {
         /// <summary>
         /// Unlike the other lookups, a null result from FindById is skipped by the null-conditional

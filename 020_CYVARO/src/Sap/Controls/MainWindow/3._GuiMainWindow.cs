@@ -8,7 +8,7 @@ namespace Sap.Controls.MainWindow
     /// Adapter for the main window, and the only one besides the modal window that also implements
     /// IBoundsProvider.
     /// </summary>
-    class MainWindowAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase, eMgLfhc6NM4u1TTFBu.IBoundsProvider
+    class MainWindowAdapter : Sap.Controls.ControlAdapterBase, Sap.Controls.IBoundsProvider
     {
         /// <summary>
         ///     根据获取的组件创建

@@ -5,7 +5,7 @@ namespace Sap.Controls.Menu
     /// <summary>
     /// Adapter for single menus; reads and writes Text through a fresh lookup each time.
     /// </summary>
-    class MenuAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
+    class MenuAdapter : Sap.Controls.ControlAdapterBase
     {
         /// <summary>
         ///     根据获取的组件创建

@@ -5,7 +5,7 @@ namespace Sap.Controls.Menubar
     /// <summary>
     /// Adapter for the menu bar; it only reports bounds.
     /// </summary>
-    class MenubarAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
+    class MenubarAdapter : Sap.Controls.ControlAdapterBase
     {
         /// <summary>
         ///     根据获取的组件创建

@@ -6,7 +6,7 @@ namespace Sap.Controls.ModalWindow
     /// <summary>
     /// Adapter for modal windows; like the main window it also implements IBoundsProvider.
     /// </summary>
-    class ModalWindowAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase, eMgLfhc6NM4u1TTFBu.IBoundsProvider
+    class ModalWindowAdapter : Sap.Controls.ControlAdapterBase, Sap.Controls.IBoundsProvider
     {
         /// <summary>
         ///     根据获取的组件创建

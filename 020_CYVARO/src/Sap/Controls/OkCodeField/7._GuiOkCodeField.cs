@@ -6,7 +6,7 @@ namespace Sap.Controls.OkCodeField
     /// <summary>
     /// Adapter for the command field; besides text it reads and sets the field's Opened state.
     /// </summary>
-    class OkCodeFieldAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
+    class OkCodeFieldAdapter : Sap.Controls.ControlAdapterBase
     {
         /// <summary>
         /// Perform uses context.opened, not a text value, so it only changes whether the field is

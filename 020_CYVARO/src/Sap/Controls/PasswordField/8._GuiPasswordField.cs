@@ -5,7 +5,7 @@ namespace Sap.Controls.PasswordField
     /// <summary>
     /// Adapter for password fields; Perform writes context.text, while SetText writes its argument.
     /// </summary>
-    class PasswordFieldAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
+    class PasswordFieldAdapter : Sap.Controls.ControlAdapterBase
     {
         /// <summary>
         /// The element is cast to GuiTextField here, while the other methods cast to

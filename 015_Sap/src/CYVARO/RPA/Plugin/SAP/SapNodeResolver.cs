@@ -7,9 +7,9 @@ using Sap.Handlers.OkCodeField;
 using Sap.Handlers.Shell;
 using Sap.Handlers.Tab;
 using Sap.Handlers.Titlebar;
-using qvLPqj9hCUftwHKMKj;
+using Sap.Handlers.CustomControl;
 using sapfewse;
-using ydBHoslQBlFoYTjSWH;
+using Sap.Handlers;
 
 namespace CYVARO.RPA.Plugin.SAP
 {

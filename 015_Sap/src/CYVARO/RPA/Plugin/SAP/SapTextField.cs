@@ -1,6 +1,6 @@
 using System.Drawing;
 using sapfewse;
-using ydBHoslQBlFoYTjSWH;
+using Sap.Handlers;
 
 namespace CYVARO.RPA.Plugin.SAP
 {

@@ -3,7 +3,7 @@ using System.Drawing;
 using CYVARO.RPA.SAP;
 using sapfewse;
 
-namespace qsqe3rnVGO9DLXDnBf
+namespace Sap.Controls
 {
     /// <summary>
     /// 020's adapter of one SAP GUI control type; ElementLocator2 gives the one for a component. An adapter

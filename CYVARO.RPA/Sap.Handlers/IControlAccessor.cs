@@ -1,4 +1,4 @@
-namespace EMMIpTkCvLkxGwhbnA
+namespace Sap.Handlers
 {
     /// <summary>
     /// Marks 015's handlers that close a dialog shell (ShellHandler, ContainerHandler: Close). No caller

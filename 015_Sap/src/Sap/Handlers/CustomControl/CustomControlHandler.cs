@@ -2,12 +2,12 @@ using sapfewse;
 using System;
 using System.Drawing;
 
-namespace qvLPqj9hCUftwHKMKj
+namespace Sap.Handlers.CustomControl
 {
     /// <summary>
     /// Bounds-only handler for custom controls.
     /// </summary>
-    class CustomControlHandler : ydBHoslQBlFoYTjSWH.ControlHandlerBase
+    class CustomControlHandler : Sap.Handlers.ControlHandlerBase
     {
         public override Rectangle GetBounds(GuiComponent o)
         {

@@ -1,9 +1,9 @@
-namespace HrcyFMWq0QrNvZpkV4B
+namespace Sap.Controls.GosShell
 {
     /// <summary>
     /// Adapter for the GOS shell; same lookup-by-path pattern as the other element adapters.
     /// </summary>
-    class GosShellAdapter : qsqe3rnVGO9DLXDnBf.ControlAdapterBase
+    class GosShellAdapter : Sap.Controls.ControlAdapterBase
     {
         /// <summary>
         ///     根据获取的组件创建

@@ -1,4 +1,4 @@
-namespace eMgLfhc6NM4u1TTFBu
+namespace Sap.Controls
 {
     /// <summary>
     /// Marks 020's adapters of the windows and shells that close (the container, dialog and general

@@ -3,7 +3,7 @@ using System.Drawing;
 using CYVARO.RPA.Plugin.SAP;
 using sapfewse;
 
-namespace ydBHoslQBlFoYTjSWH
+namespace Sap.Handlers
 {
     /// <summary>
     /// 015's handler of one SAP GUI control type; SapNodeResolver gives the one for a component. A handler

@@ -1,5 +1,5 @@
 using System;
-namespace Fiwp83CAmLNoKGKvxxQ
+namespace BrowserBridge
 {
 	/// <summary>
 	/// Wraps one browser tab, identified by sessionId, and sends every command for it through the

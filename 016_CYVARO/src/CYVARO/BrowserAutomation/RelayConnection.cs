@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR;
 using Logging;
-namespace rJm8uuoMO8eHyBm3N0 {
+namespace CYVARO.BrowserAutomation {
     class RelayConnection : PersistentConnection
      {
         protected override Task OnConnected(IRequest request, string connectionId)
