@@ -22,10 +22,10 @@ namespace CYVARO.RPA.Plugin.Excel
         /// </summary>
         public Action<string> SelectRuleCallback
         {
-            get => logger;
+            get => selectRuleCallback;
             set
             {
-                logger = value;
+                selectRuleCallback = value;
                 // Clearing the callback also drops the pending selection rule, so a later
                 // selection change runs nothing.
                 if (value == null) captureCallback = null;

@@ -20,7 +20,7 @@ namespace CYVARO.RPA.Plugin.Excel
         private static readonly Lazy<VisualExcel> lazy = new Lazy<VisualExcel>(() => new VisualExcel());
         private Dictionary<string, Microsoft.Office.Interop.Excel.Workbook> wbDic;
         private Dictionary<string, string> workbookNameDic;
-        private Action<string> logger;
+        private Action<string> selectRuleCallback;
         private Range selectionRange;
 
         [DllImport("ole32.dll")]

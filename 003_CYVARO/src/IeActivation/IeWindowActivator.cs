@@ -21,11 +21,5 @@ namespace IeActivation
             NLogger.Default.Trace(string.Format("IeWindowActivator {0} {1}", hWnd, url));
             new SwitchIEWebbrowser().DoSwitchWindow(hWnd);
         }
-
-        /// <summary>The same as Focus, under the name IeDocumentFinder calls.</summary>
-        public void BcxjRF3iF7(string url)
-        {
-            Focus(url);
-        }
     }
 }

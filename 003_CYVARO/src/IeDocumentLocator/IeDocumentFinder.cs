@@ -148,24 +148,24 @@ namespace IeDocumentLocator
                     {
                         if (href == o)
                         {
-                            new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                            new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                             return browser.Document as IHTMLDocument2;
                         }
 
                         PatternMatcher.RegexMatch(href, o);
-                        new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                        new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                         return browser.Document as IHTMLDocument2;
                     }
                     else if (PatternMatcher.RegexMatch(title, m))
                     {
                         if (href == o)
                         {
-                            new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                            new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                             return browser.Document as IHTMLDocument2;
                         }
 
                         PatternMatcher.RegexMatch(href, o);
-                        new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                        new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                         return browser.Document as IHTMLDocument2;
                     }
                 }
@@ -178,24 +178,24 @@ namespace IeDocumentLocator
                     {
                         if (href == o)
                         {
-                            new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                            new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                             return browser.Document as IHTMLDocument2;
                         }
 
                         PatternMatcher.RegexMatch(href, o);
-                        new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                        new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                         return browser.Document as IHTMLDocument2;
                     }
                     else if (PatternMatcher.RegexMatch(title, m))
                     {
                         if (href == o)
                         {
-                            new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                            new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                             return browser.Document as IHTMLDocument2;
                         }
 
                         PatternMatcher.RegexMatch(href, o);
-                        new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                        new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                         return browser.Document as IHTMLDocument2;
                     }
                 }
@@ -207,14 +207,14 @@ namespace IeDocumentLocator
                     string href = browser.LocationURL;
                     if (href == o)
                     {
-                        new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                        new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                         return browser.Document as IHTMLDocument2;
                     }
                     else if (
                         PatternMatcher.RegexMatch(href, o)
                     )
                     {
-                        new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                        new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                         return browser.Document as IHTMLDocument2;
                     }
                 }
@@ -223,14 +223,14 @@ namespace IeDocumentLocator
                     string href = browser.LocationURL;
                     if (href == o)
                     {
-                        new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                        new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                         return browser.Document as IHTMLDocument2;
                     }
                     else if (
                         PatternMatcher.RegexMatch(href, o)
                     )
                     {
-                        new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                        new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                         return browser.Document as IHTMLDocument2;
                     }
                 }
@@ -241,7 +241,7 @@ namespace IeDocumentLocator
                 // browser when one exists.
                 foreach (var browser in browsers)
                 {
-                    new IeWindowActivator(new IntPtr(browser.HWND)).BcxjRF3iF7(browser.LocationURL);
+                    new IeWindowActivator(new IntPtr(browser.HWND)).Focus(browser.LocationURL);
                     return browser.Document as IHTMLDocument2;
                 }
             }

@@ -337,7 +337,7 @@ namespace SapGuiAutomation
 					text = (string)collection.ElementAt(0);
 				}
 				GuiComponent guiComponent = SharedSession.FindById(text);
-				Rectangle rectangle = SapNodeResolver.s5dnXLxuV(guiComponent);
+				Rectangle rectangle = SapNodeResolver.GetBounds(guiComponent);
 				// An all-zero rectangle counts as no element at that position, and no node is
 				// created.
 				if (rectangle.X != 0 || rectangle.Y != 0 || rectangle.Width != 0 || rectangle.Height != 0)
@@ -480,7 +480,7 @@ namespace SapGuiAutomation
 				{
 					throw new SapOperationException(eErrorMessageType.AutomationApplicationUiElementOperationIncorrect);
 				}
-				ControlHandlerBase handler = SapNodeResolver.xIVTjKnNu(guiComponent);
+				ControlHandlerBase handler = SapNodeResolver.GetHandler(guiComponent);
 				SapCheckable obj = handler as SapCheckable;
 				ApplicationContext nodeContext = new ApplicationContext
 				{
@@ -491,11 +491,11 @@ namespace SapGuiAutomation
 				{
 					// Both checkable and toggle handlers report their state through the same pair
 					// of catalog strings.
-					return obj.MOtQwZPhr(nodeContext) ? MessageCatalog.O7OFVAraEW(988) : MessageCatalog.O7OFVAraEW(974);
+					return obj.IsSelected(nodeContext) ? MessageCatalog.O7OFVAraEW(988) : MessageCatalog.O7OFVAraEW(974);
 				}
 				if (handler is SapToggleTarget sapToggleTarget)
 				{
-					return sapToggleTarget.ScouYl1bj(nodeContext) ? MessageCatalog.O7OFVAraEW(988) : MessageCatalog.O7OFVAraEW(974);
+					return sapToggleTarget.IsSelected(nodeContext) ? MessageCatalog.O7OFVAraEW(988) : MessageCatalog.O7OFVAraEW(974);
 				}
 				throw new SapOperationException(eErrorMessageType.AutomationApplicationUiElementTypeIncorrect);
 			}
@@ -649,7 +649,7 @@ namespace SapGuiAutomation
 			{
 				AttachSession();
 				GuiComponent guiComponent = SharedSession.FindById(UserDefinedID);
-				result = SapNodeResolver.s5dnXLxuV(guiComponent);
+				result = SapNodeResolver.GetBounds(guiComponent);
 				return result;
 			}
 			catch (Exception ex)
@@ -666,7 +666,7 @@ namespace SapGuiAutomation
 			{
 				AttachSession();
 				GuiComponent guiComponent = SharedSession.FindById(UserDefinedID);
-				ControlHandlerBase controlHandler = SapNodeResolver.xIVTjKnNu(guiComponent);
+				ControlHandlerBase controlHandler = SapNodeResolver.GetHandler(guiComponent);
 				if (controlHandler != null)
 				{
 					ApplicationContext nodeContext = new ApplicationContext
@@ -701,7 +701,7 @@ namespace SapGuiAutomation
 					GuiComponent guiComponent = SharedSession.FindById(UserDefinedID);
 					// Buttons are invoked through their handler. Labels, C-text fields and text
 					// fields only receive focus. Any other type is rejected.
-					if (SapNodeResolver.xIVTjKnNu(guiComponent) is ButtonHandler buttonHandler)
+					if (SapNodeResolver.GetHandler(guiComponent) is ButtonHandler buttonHandler)
 					{
 						ApplicationContext context = new ApplicationContext
 						{
@@ -783,7 +783,7 @@ namespace SapGuiAutomation
 				{
 					AttachSession();
 					GuiComponent guiComponent = SharedSession.FindById(UserDefinedID);
-					if (SapNodeResolver.xIVTjKnNu(guiComponent) is ButtonHandler buttonHandler)
+					if (SapNodeResolver.GetHandler(guiComponent) is ButtonHandler buttonHandler)
 					{
 						ApplicationContext context = new ApplicationContext
 						{
@@ -858,7 +858,7 @@ namespace SapGuiAutomation
 				{
 					AttachSession();
 				}
-				ControlHandlerBase handler = SapNodeResolver.xIVTjKnNu(_component);
+				ControlHandlerBase handler = SapNodeResolver.GetHandler(_component);
 				SapCheckable val = handler as SapCheckable;
 				ApplicationContext nodeContext = new ApplicationContext
 				{
@@ -870,12 +870,12 @@ namespace SapGuiAutomation
 					if (handler is SapToggleTarget sapToggleTarget)
 					{
 						// Any checkType above 0 means checked. 0 or below means unchecked.
-						sapToggleTarget.EUI3q6Jc0(nodeContext, checkType > 0);
+						sapToggleTarget.SetSelected(nodeContext, checkType > 0);
 						return;
 					}
 					throw new SapOperationException(eErrorMessageType.AutomationApplicationUiElementTypeIncorrect);
 				}
-				val.cwhNqY8GF(nodeContext, checkType > 0);
+				val.SetSelected(nodeContext, checkType > 0);
 			}
 			catch (Exception)
 			{
@@ -966,7 +966,7 @@ namespace SapGuiAutomation
 			{
 				AttachSession();
 				GuiComponent guiComponent = SharedSession.FindById(UserDefinedID);
-				ControlHandlerBase controlHandler = SapNodeResolver.xIVTjKnNu(guiComponent);
+				ControlHandlerBase controlHandler = SapNodeResolver.GetHandler(guiComponent);
 				if (controlHandler != null)
 				{
 					ApplicationContext nodeContext = new ApplicationContext
@@ -1037,7 +1037,7 @@ namespace SapGuiAutomation
 			AttachSession();
 			// Parameters are parsed before the session is attached, so bad JSON fails without
 			// touching the client.
-			ITableDataProvider tableDataProvider = SapNodeResolver.EubgO9Tpd(SharedSession.FindById(UserDefinedID));
+			ITableDataProvider tableDataProvider = SapNodeResolver.GetTableDataProvider(SharedSession.FindById(UserDefinedID));
 			if (tableDataProvider != null)
 			{
 				return JsonHelper.JsonByNewtonJson(tableDataProvider.GetTableData(UserDefinedID, paramTableModel));
@@ -1155,7 +1155,7 @@ namespace SapGuiAutomation
 				{
 					AttachSession();
 					GuiComponent guiComponent = SharedSession.FindById(UserDefinedID);
-					if (SapNodeResolver.xIVTjKnNu(guiComponent) is ButtonHandler buttonHandler)
+					if (SapNodeResolver.GetHandler(guiComponent) is ButtonHandler buttonHandler)
 					{
 						ApplicationContext context = new ApplicationContext
 						{
@@ -1206,7 +1206,7 @@ namespace SapGuiAutomation
 			{
 				AttachSession();
 				GuiComponent guiComponent = SharedSession.FindById(UserDefinedID);
-				ControlHandlerBase controlHandler = SapNodeResolver.xIVTjKnNu(guiComponent);
+				ControlHandlerBase controlHandler = SapNodeResolver.GetHandler(guiComponent);
 				if (controlHandler != null)
 				{
 					ApplicationContext nodeContext = new ApplicationContext
@@ -1304,7 +1304,7 @@ namespace SapGuiAutomation
 		{
 			get
 			{
-				if (SapNodeResolver.EubgO9Tpd(SharedSession.FindById(UserDefinedID)) != null)
+				if (SapNodeResolver.GetTableDataProvider(SharedSession.FindById(UserDefinedID)) != null)
 				{
 					return true;
 				}

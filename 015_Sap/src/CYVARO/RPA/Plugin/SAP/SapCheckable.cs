@@ -4,15 +4,15 @@ using Sap.Handlers;
 
 namespace CYVARO.RPA.Plugin.SAP
 {
-    /// <summary>015's check box handler: reads (MOtQwZPhr) and sets (cwhNqY8GF) the box's Selected state.</summary>
+    /// <summary>015's check box handler: reads (IsSelected) and sets (SetSelected) the box's Selected state.</summary>
     internal class SapCheckable : ControlHandlerBase
     {
-        public bool MOtQwZPhr(ApplicationContext o)
+        public bool IsSelected(ApplicationContext o)
         {
             return ((GuiCheckBox)((GuiSession)o.session).FindById(o.path)).Selected;
         }
 
-        public void cwhNqY8GF(ApplicationContext o, bool selected)
+        public void SetSelected(ApplicationContext o, bool selected)
         {
             ((GuiCheckBox)((GuiSession)o.session).FindById(o.path)).Selected = selected;
         }

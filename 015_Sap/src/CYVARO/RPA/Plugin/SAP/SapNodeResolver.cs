@@ -17,7 +17,7 @@ namespace CYVARO.RPA.Plugin.SAP
     internal static class SapNodeResolver
     {
         /// <summary>The handler of the component's control type; null for a type 015 has no handler of.</summary>
-        internal static ControlHandlerBase xIVTjKnNu(GuiComponent component)
+        internal static ControlHandlerBase GetHandler(GuiComponent component)
         {
             switch (component)
             {
@@ -51,13 +51,13 @@ namespace CYVARO.RPA.Plugin.SAP
         }
 
         /// <summary>The component's screen rectangle as its handler reads it; zero when no handler takes it.</summary>
-        internal static Rectangle s5dnXLxuV(GuiComponent component)
+        internal static Rectangle GetBounds(GuiComponent component)
         {
-            return xIVTjKnNu(component)?.GetBounds(component) ?? Rectangle.Empty;
+            return GetHandler(component)?.GetBounds(component) ?? Rectangle.Empty;
         }
 
         /// <summary>The rows of a grid view; null for any other component.</summary>
-        internal static ITableDataProvider EubgO9Tpd(GuiComponent component)
+        internal static ITableDataProvider GetTableDataProvider(GuiComponent component)
         {
             return component is GuiGridView grid ? new GridViewTableProvider(grid) : null;
         }

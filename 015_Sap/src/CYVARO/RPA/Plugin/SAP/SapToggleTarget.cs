@@ -4,15 +4,15 @@ using Sap.Handlers;
 
 namespace CYVARO.RPA.Plugin.SAP
 {
-    /// <summary>015's radio button handler: reads (ScouYl1bj) and sets (EUI3q6Jc0) the button's Selected state.</summary>
+    /// <summary>015's radio button handler: reads (IsSelected) and sets (SetSelected) the button's Selected state.</summary>
     internal class SapToggleTarget : ControlHandlerBase
     {
-        public bool ScouYl1bj(ApplicationContext o)
+        public bool IsSelected(ApplicationContext o)
         {
             return ((GuiRadioButton)((GuiSession)o.session).FindById(o.path)).Selected;
         }
 
-        public void EUI3q6Jc0(ApplicationContext o, bool selected)
+        public void SetSelected(ApplicationContext o, bool selected)
         {
             ((GuiRadioButton)((GuiSession)o.session).FindById(o.path)).Selected = selected;
         }
