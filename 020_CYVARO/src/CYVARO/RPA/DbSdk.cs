@@ -1,5 +1,5 @@
-// DbSdk, the Database plugin's entry class, moved here whole from dd.cs (which also holds
-// CursorPositionForm and DataCaptureSDK) so that the plugin builds it without them.
+// DbSdk, the Database plugin's entry class, moved here whole from the file that held
+// CursorPositionForm and DataCaptureSDK, so that the plugin builds it without them.
 namespace CYVARO.RPA
 {
     using System;
