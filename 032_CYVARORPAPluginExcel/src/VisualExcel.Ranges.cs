@@ -9,7 +9,7 @@ namespace CYVARO.RPA.Plugin.Excel
 {
 	public partial class VisualExcel : IExcel
 	{
-		// Instance: the lazy one in VisualExcel.7.cs (which also has Context) is the one built.
+		// Instance: the lazy one in VisualExcel.CountsSearchAndEvents.cs (which also has Context) is the one built.
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void IExcel.WriteRange(string workbook, string sheet, int row, string column, string contents)
