@@ -2,7 +2,7 @@ namespace CYVARO.RPA.WinAutomation.CommonUtility
 {
     /// <summary>
     /// The error kinds every part reports through RPAException; each member is one some file names.
-    /// Members the 009 Chrome plugin names only by number keep that number (matched by the same
+    /// Members the 009 Chrome plugin named only by number keep that number (matched by the same
     /// checks in the Sogou plugin): 4, 8, 14, 16, 17, 23, 29, 118, 967. Its other numbers (121, 995,
     /// 996, 997) have no name in any file and are left free.
     /// </summary>

@@ -175,7 +175,7 @@ namespace DesktopAutomation
 						bool flag4 = jarray.Count == 0;
 						if (flag4)
 						{
-							throw new AutomationErrorException((eErrorMessageType)29);
+							throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 						}
 						return jarray.ToString();
 					}
@@ -190,7 +190,7 @@ namespace DesktopAutomation
 			}
 			catch (Exception ex)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29, ex);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound, ex);
 			}
 			return result;
 		}
@@ -220,7 +220,7 @@ namespace DesktopAutomation
 			}
 			catch (Exception ex)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29, ex);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound, ex);
 			}
 		}
 
@@ -348,7 +348,7 @@ namespace DesktopAutomation
 						bool flag8 = jarray2.Count == 0;
 						if (flag8)
 						{
-							throw new AutomationErrorException((eErrorMessageType)29);
+							throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 						}
 						foreach (JToken jtoken3 in jarray2)
 						{
@@ -366,7 +366,7 @@ namespace DesktopAutomation
 			}
 			catch (Exception)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			return result;
 		}
@@ -400,7 +400,7 @@ namespace DesktopAutomation
 						bool flag3 = string.IsNullOrEmpty(UiElementNode.elementId);
 						if (flag3)
 						{
-							throw new AutomationErrorException((eErrorMessageType)29);
+							throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 						}
 						UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 						if (scrollIntoView)
@@ -428,7 +428,7 @@ namespace DesktopAutomation
 			}
 			catch (Exception)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			return result;
 		}
@@ -505,7 +505,7 @@ namespace DesktopAutomation
 						bool flag9 = string.IsNullOrEmpty(UiElementNode.elementId);
 						if (flag9)
 						{
-							throw new AutomationErrorException((eErrorMessageType)29);
+							throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 						}
 						UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 						if (scrollIntoView)
@@ -609,7 +609,7 @@ namespace DesktopAutomation
 				bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 				if (flag)
 				{
-					throw new AutomationErrorException((eErrorMessageType)29);
+					throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 				}
 				UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 				return UiElementNode.elementOperations.GetAttribute("");
@@ -807,7 +807,7 @@ namespace DesktopAutomation
 				bool flag2 = string.IsNullOrEmpty(UiElementNode.elementId);
 				if (flag2)
 				{
-					throw new AutomationErrorException((eErrorMessageType)29);
+					throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 				}
 				ElementOperations child = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 				// Milliseconds since 1970 make the callback name unique per call. Two calls within
@@ -834,7 +834,7 @@ namespace DesktopAutomation
 				}
 				catch (Exception)
 				{
-					throw new AutomationErrorException((eErrorMessageType)23);
+					throw new AutomationErrorException(eErrorMessageType.ExtensionScriptError);
 				}
 				int num2 = jarray.Count;
 				string text = string.Empty;
@@ -862,7 +862,7 @@ namespace DesktopAutomation
 						break;
 					// Null, arrays, objects and other token types are rejected with error 23.
 					default:
-						throw new AutomationErrorException((eErrorMessageType)23);
+						throw new AutomationErrorException(eErrorMessageType.ExtensionScriptError);
 					}
 					// num2 counts the items still left, so a comma goes between items but never
 					// after the last one.
@@ -877,7 +877,7 @@ namespace DesktopAutomation
 				stringBuilder.Append(string.Format("_rpa_callback_function_{0}({1});", num, text));
 				return child.Executejs(stringBuilder.ToString());
 			}
-			throw new AutomationErrorException((eErrorMessageType)8);
+			throw new AutomationErrorException(eErrorMessageType.CurrentActiveTabNotFound);
 		}
 
 		public static void CaptureToFile(string title, string path = "")
@@ -966,7 +966,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			return UiElementNode.elementOperations.GetChild();
 		}
@@ -977,7 +977,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
 		}
@@ -998,7 +998,7 @@ namespace DesktopAutomation
 			}
 			catch (Exception ex)
 			{
-				throw new AutomationErrorException((eErrorMessageType)967, ex);
+				throw new AutomationErrorException(eErrorMessageType.ScreenShootExceptionOccurred, ex);
 			}
 		}
 
@@ -1132,7 +1132,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
@@ -1152,7 +1152,7 @@ namespace DesktopAutomation
 				if (!flag2)
 				{
 					stopwatch.Stop();
-					throw new AutomationErrorException((eErrorMessageType)17);
+					throw new AutomationErrorException(eErrorMessageType.DownloadTimeout);
 				}
 				try
 				{
@@ -1208,7 +1208,7 @@ namespace DesktopAutomation
 				bool flag7 = jtoken[0] == null;
 				if (flag7)
 				{
-					throw new AutomationErrorException((eErrorMessageType)16);
+					throw new AutomationErrorException(eErrorMessageType.DownloadFailure);
 				}
 				Stopwatch stopwatch2 = new Stopwatch();
 				stopwatch2.Start();
@@ -1245,11 +1245,11 @@ namespace DesktopAutomation
 				}
 				catch (Exception ex2)
 				{
-					throw new AutomationErrorException((eErrorMessageType)16, ex2);
+					throw new AutomationErrorException(eErrorMessageType.DownloadFailure, ex2);
 				}
 				// Reaching this line means the record never showed an existing file within
 				// timeout, and the result is error 17.
-				throw new AutomationErrorException((eErrorMessageType)17);
+				throw new AutomationErrorException(eErrorMessageType.DownloadTimeout);
 			}
 		}
 
@@ -1288,11 +1288,11 @@ namespace DesktopAutomation
 				}
 				// This error 17 is caught just below and rethrown as error 16, with the timeout as
 				// the inner exception.
-				throw new AutomationErrorException((eErrorMessageType)17);
+				throw new AutomationErrorException(eErrorMessageType.DownloadTimeout);
 			}
 			catch (AutomationErrorException ex)
 			{
-				throw new AutomationErrorException((eErrorMessageType)16, ex);
+				throw new AutomationErrorException(eErrorMessageType.DownloadFailure, ex);
 			}
 		}
 
@@ -1391,7 +1391,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
@@ -1419,7 +1419,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			return UiElementNode.elementOperations.GetCheckStatus();
@@ -1430,7 +1430,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			// mode 1 uses "4", and every other mode uses "98".
@@ -1444,7 +1444,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			var jarray = UiElementNode.elementOperations.GetSelectOptionEx(filter);
@@ -1460,7 +1460,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			// Runs before the kind checks, so it also runs for kinds that throw.
 			BrowserTab.GetMousePosition(UiElementNode.ForegroundWindowTitle);
@@ -1490,7 +1490,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			return UiElementNode.elementOperations.GetText();
@@ -1503,7 +1503,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			// The script-driven click is used only when operateType, both offsets and cursorPos
 			// are all 0. Any other combination moves the real mouse after bringing the window
@@ -1532,7 +1532,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			// Unlike MouseClick, this test ignores cursorPos, so a non-zero anchor with no offsets
@@ -1572,7 +1572,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0;
@@ -1596,7 +1596,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.browserTab.IsActive();
 			this.SetForeground();
@@ -1608,7 +1608,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
@@ -1629,7 +1629,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
@@ -1642,7 +1642,7 @@ namespace DesktopAutomation
 			}
 			catch (Exception ex)
 			{
-				throw new AutomationErrorException((eErrorMessageType)118, ex);
+				throw new AutomationErrorException(eErrorMessageType.OptionIndexNotFound, ex);
 			}
 			bool flag6 = mode == 0;
 			if (flag6)
@@ -1654,14 +1654,14 @@ namespace DesktopAutomation
 					bool flag7 = int.TryParse(jarray3[i].ToString(), out num2);
 					if (!flag7)
 					{
-						throw new AutomationErrorException((eErrorMessageType)118);
+						throw new AutomationErrorException(eErrorMessageType.OptionIndexNotFound);
 					}
 					// Indices from 0 up to and including the option count pass this check. A
 					// negative or larger index gives error 4.
 					bool flag8 = jarray.Count >= num2 && num2 >= 0;
 					if (!flag8)
 					{
-						throw new AutomationErrorException((eErrorMessageType)4);
+						throw new AutomationErrorException(eErrorMessageType.IndexOutOfRange);
 					}
 					jarray2.Add(num2);
 				}
@@ -1700,7 +1700,7 @@ namespace DesktopAutomation
 				bool flag12 = arg.Count<JToken>() == 0 || arg.Count<JToken>() != jarray3.Count;
 				if (flag12)
 				{
-					throw new AutomationErrorException((eErrorMessageType)23);
+					throw new AutomationErrorException(eErrorMessageType.ExtensionScriptError);
 				}
 				// jarray4, not the distinct set, is passed on, so an option matched by two values
 				// appears twice.
@@ -1713,7 +1713,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
@@ -1732,12 +1732,12 @@ namespace DesktopAutomation
 					bool flag7 = int.TryParse(value, out num2);
 					if (!flag7)
 					{
-						throw new AutomationErrorException((eErrorMessageType)118);
+						throw new AutomationErrorException(eErrorMessageType.OptionIndexNotFound);
 					}
 					bool flag8 = jarray.Count >= num2 && num2 >= 0;
 					if (!flag8)
 					{
-						throw new AutomationErrorException((eErrorMessageType)4);
+						throw new AutomationErrorException(eErrorMessageType.IndexOutOfRange);
 					}
 					jarray2.Add(num2);
 					break;
@@ -1762,7 +1762,7 @@ namespace DesktopAutomation
 				bool flag11 = jarray3.Count == 0;
 				if (flag11)
 				{
-					throw new AutomationErrorException((eErrorMessageType)23);
+					throw new AutomationErrorException(eErrorMessageType.ExtensionScriptError);
 				}
 			}
 		}
@@ -1778,7 +1778,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
@@ -1825,7 +1825,7 @@ namespace DesktopAutomation
 			}
 			else
 			{
-				throw new AutomationErrorException((eErrorMessageType)14);
+				throw new AutomationErrorException(eErrorMessageType.ElementIsNotOperateAble);
 			}
 		}
 
@@ -1834,7 +1834,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			bool flag2 = UiElementNode.elementOperations.GetProperty("disabled");
@@ -1848,7 +1848,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.SetAttribute(name, value);
@@ -1860,7 +1860,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			return UiElementNode.elementOperations.GetAttribute(name);
@@ -1902,7 +1902,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
@@ -1914,7 +1914,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			return UiElementNode.elementOperations.GetHtml();
@@ -1927,7 +1927,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0;
@@ -1966,7 +1966,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0 && clickParams.cursorPos == 0;
 			if (flag2)
@@ -1992,7 +1992,7 @@ namespace DesktopAutomation
 			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
 			if (flag)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
@@ -2074,7 +2074,7 @@ namespace DesktopAutomation
 			}
 			else
 			{
-				throw new AutomationErrorException((eErrorMessageType)14);
+				throw new AutomationErrorException(eErrorMessageType.ElementIsNotOperateAble);
 			}
 		}
 
@@ -2318,7 +2318,7 @@ namespace DesktopAutomation
 			}
 			catch (Exception)
 			{
-				throw new AutomationErrorException((eErrorMessageType)29);
+				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			return result;
 		}
