@@ -95,7 +95,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                             //开启一条线程异步发送请求
                             var thread = new Thread(new ThreadStart(() =>
                             {
-                                var tArgs = new b<string, object>(command, args);
+                                var tArgs = new { command, args };
                                 connection.Send(JsonConvert.SerializeObject(tArgs));
                             }));
                             thread.Start();

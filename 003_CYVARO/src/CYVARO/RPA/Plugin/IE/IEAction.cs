@@ -18,9 +18,7 @@ using Microsoft.Win32;
 using MSHTML;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Pairs;
 using SHDocVw;
-using Wrappers;
 
 namespace CYVARO.RPA.Plugin.IE
 {
@@ -352,12 +350,12 @@ namespace CYVARO.RPA.Plugin.IE
                         // name/value pair.
                         if (cookieValue.Count() > 1)
                         {
-                            var pair = new NameValuePair<string, string>(cookieValue[0], cookieValue[1]);
+                            var pair = new { name = cookieValue[0], value = cookieValue[1] };
                             ja.Add(JsonConvert.DeserializeObject(JsonHelper.ToJson(pair)));
                         }
                         else
                         {
-                            var holder = new Holder<string>(cookieValue[0]);
+                            var holder = new { value = cookieValue[0] };
                             ja.Add(JsonConvert.DeserializeObject(JsonHelper.ToJson(holder)));
                         }
                     }
