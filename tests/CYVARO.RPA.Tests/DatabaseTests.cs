@@ -88,15 +88,15 @@ namespace CYVARO.RPA.Tests
         {
             var sdk = new DbSdk();
             string id = Open(sdk, dbtype);
-            Run(sdk, id, "DROP TABLE IF EXISTS h6_exec");
-            Run(sdk, id, "CREATE TABLE h6_exec (id INT PRIMARY KEY, name VARCHAR(20))");
+            Run(sdk, id, "DROP TABLE IF EXISTS test_exec");
+            Run(sdk, id, "CREATE TABLE test_exec (id INT PRIMARY KEY, name VARCHAR(20))");
 
             // The values go to @name, @id by position, whatever their names.
-            Assert.Equal("1", (string)Answer(sdk.ExecuteSql(id, "INSERT INTO h6_exec (name, id) VALUES (@name, @id)", "[\"a\", 1]"))["info"]);
-            Assert.Equal("2", (string)Answer(sdk.BatchExecuteSql(id, "INSERT INTO h6_exec (id, name) VALUES (@id, @name)", "[[2, \"b\"], [3, \"c\"]]"))["info"]);
+            Assert.Equal("1", (string)Answer(sdk.ExecuteSql(id, "INSERT INTO test_exec (name, id) VALUES (@name, @id)", "[\"a\", 1]"))["info"]);
+            Assert.Equal("2", (string)Answer(sdk.BatchExecuteSql(id, "INSERT INTO test_exec (id, name) VALUES (@id, @name)", "[[2, \"b\"], [3, \"c\"]]"))["info"]);
 
             // Row 4 goes in, row 1 fails on the key: the batch is rolled back, 4 is not kept.
-            var failed = Answer(sdk.BatchExecuteSql(id, "INSERT INTO h6_exec (id, name) VALUES (@id, @name)", "[[4, \"d\"], [1, \"e\"]]"));
+            var failed = Answer(sdk.BatchExecuteSql(id, "INSERT INTO test_exec (id, name) VALUES (@id, @name)", "[[4, \"d\"], [1, \"e\"]]"));
             if (dbtype == 0)
             {
                 // DbMySQL logs the error and answers 0 rows; the others pass the error on.
@@ -106,10 +106,10 @@ namespace CYVARO.RPA.Tests
             {
                 Assert.Equal(0, (int)failed["status"]);
             }
-            Assert.Equal("[[1,\"a\"],[2,\"b\"],[3,\"c\"]]", (string)Answer(sdk.QueryAll(id, "SELECT id, name FROM h6_exec ORDER BY id", "", 0))["info"]);
+            Assert.Equal("[[1,\"a\"],[2,\"b\"],[3,\"c\"]]", (string)Answer(sdk.QueryAll(id, "SELECT id, name FROM test_exec ORDER BY id", "", 0))["info"]);
 
             // A count of values that does not match the @names is the code's own error.
-            var mismatch = Answer(sdk.ExecuteSql(id, "DELETE FROM h6_exec WHERE id = @id", "[1, 2]"));
+            var mismatch = Answer(sdk.ExecuteSql(id, "DELETE FROM test_exec WHERE id = @id", "[1, 2]"));
             Assert.Equal("SQL语句参数错误", (string)mismatch["message"]);
             sdk.CloseConnection(id);
         }
@@ -122,11 +122,11 @@ namespace CYVARO.RPA.Tests
         {
             var sdk = new DbSdk();
             string id = Open(sdk, dbtype);
-            Run(sdk, id, "DROP TABLE IF EXISTS h6_num");
-            Run(sdk, id, "CREATE TABLE h6_num (id BIGINT, v DOUBLE PRECISION)");
-            Run(sdk, id, "INSERT INTO h6_num (id, v) VALUES (@id, @v)", "[3000000000, 0.1]");
-            Assert.Equal("[[\"3000000000\",0.1]]", (string)Answer(sdk.QueryAll(id, "SELECT id, v FROM h6_num WHERE v = @v", "[0.1]", 0))["info"]);
-            Assert.Equal("[[0.1]]", (string)Answer(sdk.QueryAll(id, "SELECT v FROM h6_num WHERE id = @id OR id = @id", "[3000000000, 3000000000]", 0))["info"]);
+            Run(sdk, id, "DROP TABLE IF EXISTS test_num");
+            Run(sdk, id, "CREATE TABLE test_num (id BIGINT, v DOUBLE PRECISION)");
+            Run(sdk, id, "INSERT INTO test_num (id, v) VALUES (@id, @v)", "[3000000000, 0.1]");
+            Assert.Equal("[[\"3000000000\",0.1]]", (string)Answer(sdk.QueryAll(id, "SELECT id, v FROM test_num WHERE v = @v", "[0.1]", 0))["info"]);
+            Assert.Equal("[[0.1]]", (string)Answer(sdk.QueryAll(id, "SELECT v FROM test_num WHERE id = @id OR id = @id", "[3000000000, 3000000000]", 0))["info"]);
             sdk.CloseConnection(id);
         }
 
@@ -138,10 +138,10 @@ namespace CYVARO.RPA.Tests
         {
             var sdk = new DbSdk();
             string id = Open(sdk, dbtype);
-            Run(sdk, id, "DROP TABLE IF EXISTS h6_query");
-            Run(sdk, id, "CREATE TABLE h6_query (id INT, name VARCHAR(20), score DOUBLE PRECISION, note VARCHAR(20))");
-            Run(sdk, id, "INSERT INTO h6_query VALUES (1, 'a', 2.5, NULL), (2, 'b', NULL, 'x')");
-            const string sql = "SELECT id, name, score, note FROM h6_query WHERE id >= @id ORDER BY id";
+            Run(sdk, id, "DROP TABLE IF EXISTS test_query");
+            Run(sdk, id, "CREATE TABLE test_query (id INT, name VARCHAR(20), score DOUBLE PRECISION, note VARCHAR(20))");
+            Run(sdk, id, "INSERT INTO test_query VALUES (1, 'a', 2.5, NULL), (2, 'b', NULL, 'x')");
+            const string sql = "SELECT id, name, score, note FROM test_query WHERE id >= @id ORDER BY id";
 
             // Int32 and Double stay numbers, NULL and the rest become text.
             Assert.True(JToken.DeepEquals(JToken.Parse("{\"id\":1,\"name\":\"a\",\"score\":2.5,\"note\":\"\"}"),

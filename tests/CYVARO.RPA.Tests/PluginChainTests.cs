@@ -145,7 +145,7 @@ namespace CYVARO.RPA.Tests
         [InlineData("process")]
         public void RunPlugin_RunsTheDatabasePackagesConnectionTestOnAnSQLiteFileThroughEachProvider(string kind)
         {
-            var file = Path.Combine(Path.GetTempPath(), $"h5-{kind}-{Guid.NewGuid():N}.db");
+            var file = Path.Combine(Path.GetTempPath(), $"pluginchain-{kind}-{Guid.NewGuid():N}.db");
             var json = "{\\\"dbtype\\\":4,\\\"connectStr\\\":{\\\"Filepath\\\":\\\"" + file + "\\\"}}";
             try
             {
@@ -181,7 +181,7 @@ namespace CYVARO.RPA.Tests
         public async Task SetParam_SavesTheTokenInTokenJson_AndANewLoaderGetsItBack()
         {
             var cwd = Environment.CurrentDirectory;
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "h5-token-" + Guid.NewGuid().ToString("N"))).FullName;
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pluginchain-token-" + Guid.NewGuid().ToString("N"))).FullName;
             Environment.CurrentDirectory = folder;
             try
             {
@@ -220,7 +220,7 @@ namespace CYVARO.RPA.Tests
         public async Task ProcessProvider_ATimeoutRestartsThePluginProcess_WhichGetsTheTokenBack()
         {
             var cwd = Environment.CurrentDirectory;
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "h5-timeout-" + Guid.NewGuid().ToString("N"))).FullName;
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pluginchain-timeout-" + Guid.NewGuid().ToString("N"))).FullName;
             Environment.CurrentDirectory = folder;
             var logger = new ListLogger();
             var broker = new MessageBroker();

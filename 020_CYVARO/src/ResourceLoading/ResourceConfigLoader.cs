@@ -60,7 +60,7 @@ namespace ResourceLoading
 
         /// <summary>
         /// The runtime initializer runs before any StringTable lookup, and the assembly loads
-        /// before the reads in steps 70–71 that use it. This constructor fills Primary, Secondary
+        /// before the reads below that use it. This constructor fills Primary, Secondary
         /// and Tertiary but leaves FilePath null.
         /// </summary>
         public ResourceConfigLoader()
