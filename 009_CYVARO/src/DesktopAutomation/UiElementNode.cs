@@ -71,14 +71,12 @@ namespace DesktopAutomation
 			// Reads the services key of the machine's hive. If the key is missing, OpenSubKey
 			// returns null and the call throws. The check passes when either service name is listed.
 			string[] array = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services").GetSubKeyNames();
-			bool flag = !array.Contains("AppXSvc") && !array.Contains("uCPDSvc");
-			if (flag)
+			if (!array.Contains("AppXSvc") && !array.Contains("uCPDSvc"))
 			{
 				throw new AutomationErrorException((eErrorMessageType)995);
 			}
 			// The process name is searched for in all sessions, not only the current user's.
-			bool flag2 = Process.GetProcessesByName("AppXSVC").Length == 0;
-			if (flag2)
+			if (Process.GetProcessesByName("AppXSVC").Length == 0)
 			{
 				throw new AutomationErrorException((eErrorMessageType)996);
 			}
@@ -93,8 +91,7 @@ namespace DesktopAutomation
 		{
 			// An empty override leaves any earlier SelectorOverride in place. NodeSelector
 			// consumes and clears it.
-			bool flag = !string.IsNullOrEmpty(selectorOverride);
-			if (flag)
+			if (!string.IsNullOrEmpty(selectorOverride))
 			{
 				UiElementNode.SelectorOverride = selectorOverride;
 			}
@@ -109,8 +106,7 @@ namespace DesktopAutomation
 				UiElementNode.elementId = UiElementNode.browserHost.ElementFormPoint(point);
 				// An empty id means nothing was found under the point. The node is still created
 				// with a null tab argument, because all state is kept in the static fields.
-				bool flag2 = !string.IsNullOrEmpty(UiElementNode.elementId);
-				if (flag2)
+				if (!string.IsNullOrEmpty(UiElementNode.elementId))
 				{
 					UiElementNode.elementRegion = UiElementNode.browserHost.GetElementBounding(point, UiElementNode.elementId);
 					UiElementNode.browserTab = BrowserHost.ActiveTab;
@@ -144,8 +140,7 @@ namespace DesktopAutomation
 				for (int i = 0; i < 10; i++)
 				{
 					UiElementNode.browserTab = UiElementNode.FindBrowserTab(list);
-					bool flag = UiElementNode.browserTab == null;
-					if (!flag)
+					if (UiElementNode.browserTab != null)
 					{
 						// A filtered search waits 10 s for the tab, and other searches wait 1 s.
 						int msToWait = string.IsNullOrEmpty(extraFilter) ? 1000 : 10000;
@@ -154,15 +149,13 @@ namespace DesktopAutomation
 						string text = string.Empty;
 						// extraSelector takes precedence, and extraFilter is used only when
 						// extraSelector is empty.
-						bool flag2 = !string.IsNullOrEmpty(extraSelector);
-						if (flag2)
+						if (!string.IsNullOrEmpty(extraSelector))
 						{
 							text = UiElementNode.browserTab.QuerySelectorAll(selector, extraSelector, -1, null, null);
 						}
 						else
 						{
-							bool flag3 = !string.IsNullOrEmpty(extraFilter);
-							if (flag3)
+							if (!string.IsNullOrEmpty(extraFilter))
 							{
 								text = UiElementNode.browserTab.QuerySelectorAllAttr(selector, extraFilter);
 							}
@@ -172,8 +165,7 @@ namespace DesktopAutomation
 							}
 						}
 						JArray jarray = JArray.Parse(text);
-						bool flag4 = jarray.Count == 0;
-						if (flag4)
+						if (jarray.Count == 0)
 						{
 							throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 						}
@@ -292,11 +284,9 @@ namespace DesktopAutomation
 					foreach (JToken jtoken2 in jtoken)
 					{
 						text = jtoken2.Value<string>("cssSelector");
-						bool flag = jtoken2.Value<string>("title") != null && jtoken2.Value<string>("url") != null;
-						if (flag)
+						if (jtoken2.Value<string>("title") != null && jtoken2.Value<string>("url") != null)
 						{
-							bool flag2 = string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString()) || string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString());
-							if (flag2)
+							if (string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString()) || string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString()))
 							{
 								break;
 							}
@@ -305,14 +295,12 @@ namespace DesktopAutomation
 						}
 						else
 						{
-							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("title"));
-							if (flag3)
+							if (!string.IsNullOrEmpty(jtoken2.Value<string>("title")))
 							{
 								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(jtoken2.Value<string>("title").ToString(), null);
 								break;
 							}
-							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("url"));
-							if (flag4)
+							if (!string.IsNullOrEmpty(jtoken2.Value<string>("url")))
 							{
 								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(null, jtoken2.Value<string>("url").ToString());
 								break;
@@ -321,8 +309,7 @@ namespace DesktopAutomation
 							break;
 						}
 					}
-					bool flag5 = UiElementNode.browserTab != null;
-					if (flag5)
+					if (UiElementNode.browserTab != null)
 					{
 						JArray jarray = new JArray();
 						UiElementNode.browserHost.WaitTabCreated(UiElementNode.browserTab.TabId, 1000);
@@ -330,12 +317,10 @@ namespace DesktopAutomation
 						JArray jarray2 = new JArray();
 						// A cssSelector asks for a single element, trying QuerySelectorOld first and then
 						// QueryCssSelector. Without one, all matches are returned.
-						bool flag6 = !string.IsNullOrEmpty(text);
-						if (flag6)
+						if (!string.IsNullOrEmpty(text))
 						{
 							UiElementNode.elementId = UiElementNode.browserTab.QuerySelectorOld(locator, 0, null);
-							bool flag7 = string.IsNullOrEmpty(UiElementNode.elementId);
-							if (flag7)
+							if (string.IsNullOrEmpty(UiElementNode.elementId))
 							{
 								UiElementNode.elementId = UiElementNode.browserTab.QueryCssSelector(locator, 0, null);
 							}
@@ -345,8 +330,7 @@ namespace DesktopAutomation
 						{
 							jarray2 = JArray.Parse(UiElementNode.browserTab.QuerySelectorAllOld(locator, -1, null));
 						}
-						bool flag8 = jarray2.Count == 0;
-						if (flag8)
+						if (jarray2.Count == 0)
 						{
 							throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 						}
@@ -382,13 +366,11 @@ namespace DesktopAutomation
 				for (int i = 0; i < 10; i++)
 				{
 					UiElementNode.browserTab = UiElementNode.FindBrowserTab(list);
-					bool flag = UiElementNode.browserTab != null;
-					if (flag)
+					if (UiElementNode.browserTab != null)
 					{
 						UiElementNode.browserHost.WaitTabCreated(UiElementNode.browserTab.TabId, 1000);
 						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.TabId);
-						bool flag2 = !string.IsNullOrEmpty(anchor);
-						if (flag2)
+						if (!string.IsNullOrEmpty(anchor))
 						{
 							UiElementNode.elementId = UiElementNode.browserTab.QuerySelector(selector, anchor, 0, null);
 						}
@@ -397,8 +379,7 @@ namespace DesktopAutomation
 							UiElementNode.elementId = UiElementNode.browserTab.QuerySelector(selector, 0, null);
 						}
 						NLogger.Default.Trace("自动修复元素结果：" + UiElementNode.elementId);
-						bool flag3 = string.IsNullOrEmpty(UiElementNode.elementId);
-						if (flag3)
+						if (string.IsNullOrEmpty(UiElementNode.elementId))
 						{
 							throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 						}
@@ -447,11 +428,9 @@ namespace DesktopAutomation
 					foreach (JToken jtoken2 in jtoken)
 					{
 						text = jtoken2.Value<string>("cssSelector");
-						bool flag = jtoken2.Value<string>("title") != null && jtoken2.Value<string>("url") != null;
-						if (flag)
+						if (jtoken2.Value<string>("title") != null && jtoken2.Value<string>("url") != null)
 						{
-							bool flag2 = string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString()) || string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString());
-							if (flag2)
+							if (string.IsNullOrEmpty(jtoken2.Value<string>("title").ToString()) || string.IsNullOrEmpty(jtoken2.Value<string>("url").ToString()))
 							{
 								break;
 							}
@@ -460,14 +439,12 @@ namespace DesktopAutomation
 						}
 						else
 						{
-							bool flag3 = !string.IsNullOrEmpty(jtoken2.Value<string>("title"));
-							if (flag3)
+							if (!string.IsNullOrEmpty(jtoken2.Value<string>("title")))
 							{
 								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(jtoken2.Value<string>("title").ToString(), null);
 								break;
 							}
-							bool flag4 = !string.IsNullOrEmpty(jtoken2.Value<string>("url"));
-							if (flag4)
+							if (!string.IsNullOrEmpty(jtoken2.Value<string>("url")))
 							{
 								UiElementNode.browserTab = UiElementNode.browserHost.Acquire(null, jtoken2.Value<string>("url").ToString());
 								break;
@@ -476,19 +453,16 @@ namespace DesktopAutomation
 							break;
 						}
 					}
-					bool flag5 = UiElementNode.browserTab != null;
-					if (flag5)
+					if (UiElementNode.browserTab != null)
 					{
 						UiElementNode.browserHost.WaitTabCreated(UiElementNode.browserTab.TabId, 1000);
 						UiElementNode.ForegroundWindowTitle = UiElementNode.ResolveTitle(UiElementNode.browserTab.TabId);
 						// The order of the two lookups depends on cssSelector: an empty value tries
 						// QuerySelectorOld first, and any other value tries QueryCssSelector first.
-						bool flag6 = string.IsNullOrEmpty(text);
-						if (flag6)
+						if (string.IsNullOrEmpty(text))
 						{
 							UiElementNode.elementId = UiElementNode.browserTab.QuerySelectorOld(locator, 0, null);
-							bool flag7 = string.IsNullOrEmpty(UiElementNode.elementId);
-							if (flag7)
+							if (string.IsNullOrEmpty(UiElementNode.elementId))
 							{
 								UiElementNode.elementId = UiElementNode.browserTab.QueryCssSelector(locator, 0, null);
 							}
@@ -496,14 +470,12 @@ namespace DesktopAutomation
 						else
 						{
 							UiElementNode.elementId = UiElementNode.browserTab.QueryCssSelector(locator, 0, null);
-							bool flag8 = string.IsNullOrEmpty(UiElementNode.elementId);
-							if (flag8)
+							if (string.IsNullOrEmpty(UiElementNode.elementId))
 							{
 								UiElementNode.elementId = UiElementNode.browserTab.QuerySelectorOld(locator, 0, null);
 							}
 						}
-						bool flag9 = string.IsNullOrEmpty(UiElementNode.elementId);
-						if (flag9)
+						if (string.IsNullOrEmpty(UiElementNode.elementId))
 						{
 							throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 						}
@@ -584,8 +556,7 @@ namespace DesktopAutomation
 					{
 						'/'
 					});
-					bool flag2 = array.Length != 0;
-					if (flag2)
+					if (array.Length != 0)
 					{
 						result = array[array.Length - 1];
 					}
@@ -606,8 +577,7 @@ namespace DesktopAutomation
 		{
 			get
 			{
-				bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-				if (flag)
+				if (string.IsNullOrEmpty(UiElementNode.elementId))
 				{
 					throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 				}
@@ -637,8 +607,7 @@ namespace DesktopAutomation
 			get
 			{
 				// A failed lookup caches an empty string, so the lookup is not tried again.
-				bool flag = this.processFullPath == null;
-				if (flag)
+				if (this.processFullPath == null)
 				{
 					try
 					{
@@ -658,8 +627,7 @@ namespace DesktopAutomation
 		{
 			get
 			{
-				bool flag = this.processName == null;
-				if (flag)
+				if (this.processName == null)
 				{
 					try
 					{
@@ -681,11 +649,9 @@ namespace DesktopAutomation
 			{
 				// The selector is built once per instance. The common props are computed again on
 				// every read.
-				bool flag = string.IsNullOrEmpty(this.nodeSelector);
-				if (flag)
+				if (string.IsNullOrEmpty(this.nodeSelector))
 				{
-					bool flag2 = string.IsNullOrEmpty(UiElementNode.SelectorOverride);
-					if (flag2)
+					if (string.IsNullOrEmpty(UiElementNode.SelectorOverride))
 					{
 						this.nodeSelector = UiElementNode.browserTab.BuildSelector(UiElementNode.elementId);
 					}
@@ -694,8 +660,7 @@ namespace DesktopAutomation
 						this.nodeSelector = UiElementNode.browserTab.BuildSelector(UiElementNode.elementId);
 						try
 						{
-							bool flag3 = string.IsNullOrEmpty(UiElementNode.SelectorOverride);
-							if (flag3)
+							if (string.IsNullOrEmpty(UiElementNode.SelectorOverride))
 							{
 								throw new AutomationErrorException((eErrorMessageType)121);
 							}
@@ -777,8 +742,7 @@ namespace DesktopAutomation
 			UiElementNode.browserHost = new BrowserHost(10000);
 			UiElementNode.browserTab = BrowserHost.ActiveTab;
 			UiElementNode.browserTab.IsActive();
-			bool flag = !UiElementNode.browserTab.IsExecutorJavaScript();
-			if (flag)
+			if (!UiElementNode.browserTab.IsExecutorJavaScript())
 			{
 				EdgeExtensionProvider selectorBuilder = new EdgeExtensionProvider(selectorText);
 				string builtSelector = selectorBuilder.LoadInjectCode();
@@ -801,11 +765,9 @@ namespace DesktopAutomation
 
 		public static string SendElementValue(string script, string args)
 		{
-			bool flag = UiElementNode.browserTab != null;
-			if (flag)
+			if (UiElementNode.browserTab != null)
 			{
-				bool flag2 = string.IsNullOrEmpty(UiElementNode.elementId);
-				if (flag2)
+				if (string.IsNullOrEmpty(UiElementNode.elementId))
 				{
 					throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 				}
@@ -820,8 +782,7 @@ namespace DesktopAutomation
 				// The pause gives the assignment time to take effect in the page before the call
 				// that uses it.
 				Thread.Sleep(100);
-				bool flag3 = string.IsNullOrEmpty(args) || args == "null";
-				if (flag3)
+				if (string.IsNullOrEmpty(args) || args == "null")
 				{
 					// The format string is applied twice. This is harmless because the inner
 					// result holds no braces.
@@ -867,8 +828,7 @@ namespace DesktopAutomation
 					// num2 counts the items still left, so a comma goes between items but never
 					// after the last one.
 					num2--;
-					bool flag4 = num2 > 0;
-					if (flag4)
+					if (num2 > 0)
 					{
 						text += ",";
 					}
@@ -912,44 +872,38 @@ namespace DesktopAutomation
 			// The region is refreshed once here even for anchor 0, which reads it again through
 			// GetClickablePoint.
 			Rectangle region = this.GetRegion(3);
-			bool flag = anchor == 0;
-			if (flag)
+			if (anchor == 0)
 			{
 				Point clickablePoint = this.GetClickablePoint();
 				Mouse.Position = new Point(clickablePoint.X + offsetX, clickablePoint.Y + offsetY);
 			}
 			else
 			{
-				bool flag2 = anchor == 1;
-				if (flag2)
+				if (anchor == 1)
 				{
 					Mouse.Position = new Point(region.X + offsetX, region.Y + offsetY);
 				}
 				else
 				{
-					bool flag3 = anchor == 2;
-					if (flag3)
+					if (anchor == 2)
 					{
 						Mouse.Position = new Point(region.X + region.Width + offsetX, region.Y + offsetY);
 					}
 					else
 					{
-						bool flag4 = anchor == 3;
-						if (flag4)
+						if (anchor == 3)
 						{
 							Mouse.Position = new Point(region.X + offsetX, region.Y + region.Height + offsetY);
 						}
 						else
 						{
-							bool flag5 = anchor == 4;
-							if (flag5)
+							if (anchor == 4)
 							{
 								Mouse.Position = new Point(region.X + region.Width + offsetX, region.Y + region.Height + offsetY);
 							}
 							else
 							{
-								bool flag6 = anchor == 5;
-								if (flag6)
+								if (anchor == 5)
 								{
 									Mouse.Position = region.GetRandomPoint();
 								}
@@ -963,8 +917,7 @@ namespace DesktopAutomation
 		public string GetSubElements()
 		{
 			UiElementNode.VerifyEnvironment();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -974,8 +927,7 @@ namespace DesktopAutomation
 		public static void ActivateNode()
 		{
 			UiElementNode.VerifyEnvironment();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1021,8 +973,7 @@ namespace DesktopAutomation
 			try
 			{
 				IntPtr intPtr = NativeMethods.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, UiElementNode.ForegroundWindowTitle + "_ahk_class_FrameWindow");
-				bool flag = intPtr != IntPtr.Zero;
-				if (flag)
+				if (intPtr != IntPtr.Zero)
 				{
 					Thread.Sleep(200);
 					AutomationElement window = UiCommon.UIAAutomation.FromHandle(intPtr);
@@ -1031,8 +982,7 @@ namespace DesktopAutomation
 						new PropertyCondition(UiCommon.UIAAutomation.PropertyLibrary.Element.Name, "ahk_class FrameWindow")
 					});
 					AutomationElement automationElement = window.FindAll(TreeScope.Descendants, condition).FirstOrDefault<AutomationElement>();
-					bool flag2 = automationElement == null;
-					if (flag2)
+					if (automationElement == null)
 					{
 						return false;
 					}
@@ -1055,8 +1005,7 @@ namespace DesktopAutomation
 			for (int i = 0; i < 4; i++)
 			{
 				Thread.Sleep(1000);
-				bool flag = NativeMethods.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, title) != IntPtr.Zero;
-				if (flag)
+				if (NativeMethods.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, title) != IntPtr.Zero)
 				{
 					return true;
 				}
@@ -1068,8 +1017,7 @@ namespace DesktopAutomation
 		{
 			Thread.Sleep(200);
 			IntPtr intPtr = NativeMethods.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, "提取保存页面");
-			bool flag = intPtr != IntPtr.Zero;
-			if (flag)
+			if (intPtr != IntPtr.Zero)
 			{
 				AutomationElement window = UiCommon.UIAAutomation.FromHandle(intPtr);
 				AutomationElement automationElement = UiElementNode.FindChildByNameAndClass(window, "保存按钮", "Button");
@@ -1085,16 +1033,14 @@ namespace DesktopAutomation
 			{
 				Thread.Sleep(1000);
 				IntPtr intPtr = NativeMethods.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, "下载");
-				bool flag = intPtr != IntPtr.Zero;
-				if (flag)
+				if (intPtr != IntPtr.Zero)
 				{
 					Thread.Sleep(200);
 					AutomationElement automationElement = UiCommon.UIAAutomation.FromHandle(intPtr);
 					AutomationElement automationElement2 = UiElementNode.FindChildByNameAndClass(automationElement, "文件名:", "ComboBox");
 					// When the caller gave no name, the name proposed in the dialog is kept and
 					// handed back through fileName.
-					bool flag2 = string.IsNullOrEmpty(fileName);
-					if (flag2)
+					if (string.IsNullOrEmpty(fileName))
 					{
 						fileName = automationElement2.AsComboBox().EditableText;
 					}
@@ -1105,8 +1051,7 @@ namespace DesktopAutomation
 					Mouse.LeftClick(new Point(boundingRectangle.X + boundingRectangle.Width / 2, boundingRectangle.Y + boundingRectangle.Height / 2));
 					// When the combo text no longer equals the folder after the first click, Save
 					// is clicked again after 200 ms.
-					bool flag3 = automationElement2.AsComboBox().EditableText != folder;
-					if (flag3)
+					if (automationElement2.AsComboBox().EditableText != folder)
 					{
 						Thread.Sleep(200);
 						Mouse.LeftClick(new Point(boundingRectangle.X + boundingRectangle.Width / 2, boundingRectangle.Y + boundingRectangle.Height / 2));
@@ -1129,8 +1074,7 @@ namespace DesktopAutomation
 			// The tab must already be set by an earlier find, because it is used before the
 			// element id is checked.
 			UiElementNode.browserTab.IsActive();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1148,8 +1092,7 @@ namespace DesktopAutomation
 				Thread.Sleep(100);
 				// The timeout is checked before each poll. An empty download list after timeout
 				// milliseconds gives error 17.
-				bool flag2 = stopwatch.ElapsedMilliseconds <= timeout;
-				if (!flag2)
+				if (stopwatch.ElapsedMilliseconds > timeout)
 				{
 					stopwatch.Stop();
 					throw new AutomationErrorException(eErrorMessageType.DownloadTimeout);
@@ -1171,8 +1114,7 @@ namespace DesktopAutomation
 			string result = string.Empty;
 			// With no fileName given, the target name comes from the downloaded file's own path,
 			// placed in folder.
-			bool flag3 = string.IsNullOrEmpty(fileName);
-			if (flag3)
+			if (string.IsNullOrEmpty(fileName))
 			{
 				result = Path.Combine(folder, Path.GetFileName(jtoken[0].Value<string>("filename")));
 			}
@@ -1182,19 +1124,16 @@ namespace DesktopAutomation
 			}
 			// When the save dialog appears within about 4 s, the file goes through the dialog.
 			// Otherwise the method waits for the browser's download record and copies the file.
-			bool flag4 = UiElementNode.WaitForWindow("下载");
-			if (flag4)
+			if (UiElementNode.WaitForWindow("下载"))
 			{
 				// One retry after 200 ms covers a dialog that was not ready on the first pass.
 				// fileName may be filled in by the dialog's suggested name.
-				bool flag5 = !UiElementNode.FillDownloadDialog(folder, ref fileName);
-				if (flag5)
+				if (!UiElementNode.FillDownloadDialog(folder, ref fileName))
 				{
 					Thread.Sleep(200);
 					UiElementNode.FillDownloadDialog(folder, ref fileName);
 				}
-				bool flag6 = UiElementNode.WaitForWindow("提取保存页面");
-				if (flag6)
+				if (UiElementNode.WaitForWindow("提取保存页面"))
 				{
 					UiElementNode.ClickExtractSaveButton();
 					// Collapses doubled backslashes left by joining paths. For example,
@@ -1205,8 +1144,7 @@ namespace DesktopAutomation
 			}
 			else
 			{
-				bool flag7 = jtoken[0] == null;
-				if (flag7)
+				if (jtoken[0] == null)
 				{
 					throw new AutomationErrorException(eErrorMessageType.DownloadFailure);
 				}
@@ -1221,17 +1159,14 @@ namespace DesktopAutomation
 						int.TryParse(jtoken[0].Value<string>("id"), out num);
 						foreach (JToken jtoken2 in UiElementNode.browserTab.DownLoadSearch(num))
 						{
-							bool flag8 = jtoken[0].Value<string>("id") == jtoken2.Value<string>("id").ToString() && result != null;
-							if (flag8)
+							if (jtoken[0].Value<string>("id") == jtoken2.Value<string>("id").ToString() && result != null)
 							{
 								UiElementNode.ClickFrameWindow();
-								bool flag9 = File.Exists(jtoken2.Value<string>("filename").ToString());
-								if (flag9)
+								if (File.Exists(jtoken2.Value<string>("filename").ToString()))
 								{
 									// No copy is made when the browser already saved to the target
 									// path.
-									bool flag10 = result != jtoken2.Value<string>("filename").ToString();
-									if (flag10)
+									if (result != jtoken2.Value<string>("filename").ToString())
 									{
 										File.Copy(jtoken2.Value<string>("filename").ToString(), result, true);
 									}
@@ -1271,11 +1206,9 @@ namespace DesktopAutomation
 					{
 						// Only records whose id matches the download started here and that carry a
 						// filename are considered.
-						bool flag = downloadId == jtoken.Value<string>("id").ToString() && jtoken.Value<string>("filename") != null;
-						if (flag)
+						if (downloadId == jtoken.Value<string>("id").ToString() && jtoken.Value<string>("filename") != null)
 						{
-							bool flag2 = File.Exists(jtoken.Value<string>("filename").ToString());
-							if (flag2)
+							if (File.Exists(jtoken.Value<string>("filename").ToString()))
 							{
 								// The copy overwrites targetPath. The download id is returned, not
 								// the path.
@@ -1318,8 +1251,7 @@ namespace DesktopAutomation
 		{
 			// Creates a host only when none exists yet, so a host made by an earlier find is
 			// reused.
-			bool flag = UiElementNode.browserHost == null;
-			if (flag)
+			if (UiElementNode.browserHost == null)
 			{
 				UiElementNode.browserHost = new BrowserHost(10);
 			}
@@ -1365,8 +1297,7 @@ namespace DesktopAutomation
 					string.Empty
 				};
 				object[] args = array;
-				bool flag = Convert.ToInt32(managementObject.InvokeMethod("GetOwner", args)) == 0;
-				if (flag)
+				if (Convert.ToInt32(managementObject.InvokeMethod("GetOwner", args)) == 0)
 				{
 					return array[0];
 				}
@@ -1388,8 +1319,7 @@ namespace DesktopAutomation
 
 		public void Focus()
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1416,8 +1346,7 @@ namespace DesktopAutomation
 
 		public string GetElementCheck()
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1427,8 +1356,7 @@ namespace DesktopAutomation
 
 		public string GetElementSelect(int mode = 2)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1441,8 +1369,7 @@ namespace DesktopAutomation
 
 		public string GetElementSelectEx(string filter)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1457,27 +1384,23 @@ namespace DesktopAutomation
 		/// </summary>
 		public Rectangle GetRegion(int kind)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			// Runs before the kind checks, so it also runs for kinds that throw.
 			BrowserTab.GetMousePosition(UiElementNode.ForegroundWindowTitle);
-			bool flag2 = kind == 1;
-			if (flag2)
+			if (kind == 1)
 			{
 				throw new AutomationErrorException((eErrorMessageType)997);
 			}
-			bool flag3 = kind == 2;
-			if (flag3)
+			if (kind == 2)
 			{
 				UiElementNode.elementRegion = UiElementNode.browserTab.BuildRelativeElementBounding(UiElementNode.elementId);
 			}
 			else
 			{
-				bool flag4 = kind == 3;
-				if (flag4)
+				if (kind == 3)
 				{
 					UiElementNode.elementRegion = UiElementNode.browserTab.BuildElementBounding(UiElementNode.elementId);
 				}
@@ -1487,8 +1410,7 @@ namespace DesktopAutomation
 
 		public string GetText()
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1500,16 +1422,14 @@ namespace DesktopAutomation
 		{
 			if (clickParams == null)
 				clickParams = new UiElementClickParams();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			// The script-driven click is used only when operateType, both offsets and cursorPos
 			// are all 0. Any other combination moves the real mouse after bringing the window
 			// forward. clickParams must be non-null.
-			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0 && clickParams.cursorPos == 0;
-			if (flag2)
+			if (clickParams.operateType == 0 && offsetX == 0 && offsetY == 0 && clickParams.cursorPos == 0)
 			{
 				UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 				UiElementNode.elementOperations.Click();
@@ -1529,16 +1449,14 @@ namespace DesktopAutomation
 		{
 			if (clickParams == null)
 				clickParams = new UiElementClickParams();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			// Unlike MouseClick, this test ignores cursorPos, so a non-zero anchor with no offsets
 			// still uses the script path.
-			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0;
-			if (flag2)
+			if (clickParams.operateType == 0 && offsetX == 0 && offsetY == 0)
 			{
 				UiElementNode.elementOperations.DoubleClick();
 			}
@@ -1555,8 +1473,7 @@ namespace DesktopAutomation
 
 		public void MouseHover(UiElementHoverParams hoverParams = null)
 		{
-			bool flag = hoverParams == null;
-			if (flag)
+			if (hoverParams == null)
 			{
 				// Missing params default to a new instance, so anchor and offsets take that type's
 				// defaults.
@@ -1569,14 +1486,12 @@ namespace DesktopAutomation
 		{
 			if (clickParams == null)
 				clickParams = new UiElementClickParams();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0;
-			if (flag2)
+			if (clickParams.operateType == 0 && offsetX == 0 && offsetY == 0)
 			{
 				UiElementNode.elementOperations.RightClick();
 			}
@@ -1593,8 +1508,7 @@ namespace DesktopAutomation
 
 		public void MouseRightDoubleClick(int offsetX, int offsetY, UiElementClickParams clickParams = null)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1605,16 +1519,14 @@ namespace DesktopAutomation
 
 		public void SetElementCheck(int state)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
 			// state 0 unchecks, and any other value checks.
-			bool flag2 = state == 0;
-			if (flag2)
+			if (state == 0)
 			{
 				UiElementNode.elementOperations.SetCheckStatus(false);
 			}
@@ -1626,8 +1538,7 @@ namespace DesktopAutomation
 
 		public void SetElementMultipleSelect(int mode, string values)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1644,22 +1555,19 @@ namespace DesktopAutomation
 			{
 				throw new AutomationErrorException(eErrorMessageType.OptionIndexNotFound, ex);
 			}
-			bool flag6 = mode == 0;
-			if (flag6)
+			if (mode == 0)
 			{
 				JArray jarray2 = new JArray();
 				for (int i = 0; i < jarray3.Count; i++)
 				{
 					int num2 = 0;
-					bool flag7 = int.TryParse(jarray3[i].ToString(), out num2);
-					if (!flag7)
+					if (!int.TryParse(jarray3[i].ToString(), out num2))
 					{
 						throw new AutomationErrorException(eErrorMessageType.OptionIndexNotFound);
 					}
 					// Indices from 0 up to and including the option count pass this check. A
 					// negative or larger index gives error 4.
-					bool flag8 = jarray.Count >= num2 && num2 >= 0;
-					if (!flag8)
+					if (!(jarray.Count >= num2 && num2 >= 0))
 					{
 						throw new AutomationErrorException(eErrorMessageType.IndexOutOfRange);
 					}
@@ -1677,8 +1585,7 @@ namespace DesktopAutomation
 					{
 						// Matching is by substring, so one value can pick several options. For
 						// example, "app" matches both "apple" and "pineapple".
-						bool flag9 = jarray[j].ToString().Contains(jarray3[k].ToString());
-						if (flag9)
+						if (jarray[j].ToString().Contains(jarray3[k].ToString()))
 						{
 							jarray4.Add(j);
 						}
@@ -1686,19 +1593,16 @@ namespace DesktopAutomation
 					// Distinct is only applied once more than one index is collected. Selection
 					// succeeds only when the number of distinct matched options equals the number
 					// of requested values.
-					bool flag10 = jarray4.Count > 1;
-					if (flag10)
+					if (jarray4.Count > 1)
 					{
 						arg = jarray4.Distinct<JToken>();
-						bool flag11 = arg.Count<JToken>() == jarray3.Count;
-						if (flag11)
+						if (arg.Count<JToken>() == jarray3.Count)
 						{
 							break;
 						}
 					}
 				}
-				bool flag12 = arg.Count<JToken>() == 0 || arg.Count<JToken>() != jarray3.Count;
-				if (flag12)
+				if (arg.Count<JToken>() == 0 || arg.Count<JToken>() != jarray3.Count)
 				{
 					throw new AutomationErrorException(eErrorMessageType.ExtensionScriptError);
 				}
@@ -1710,8 +1614,7 @@ namespace DesktopAutomation
 
 		public void SetElementSelect(int mode, string value)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1719,8 +1622,7 @@ namespace DesktopAutomation
 			UiElementNode.elementOperations.Focus();
 			string b = (mode == 1) ? "4" : "98";
 			JArray jarray = JArray.Parse(UiElementNode.elementOperations.GetSelectOptions(b).ToString());
-			bool flag6 = mode == 0;
-			if (flag6)
+			if (mode == 0)
 			{
 				JArray jarray2 = new JArray();
 				int i = 0;
@@ -1729,13 +1631,11 @@ namespace DesktopAutomation
 				while (i < jarray.Count)
 				{
 					int num2 = 0;
-					bool flag7 = int.TryParse(value, out num2);
-					if (!flag7)
+					if (!int.TryParse(value, out num2))
 					{
 						throw new AutomationErrorException(eErrorMessageType.OptionIndexNotFound);
 					}
-					bool flag8 = jarray.Count >= num2 && num2 >= 0;
-					if (!flag8)
+					if (!(jarray.Count >= num2 && num2 >= 0))
 					{
 						throw new AutomationErrorException(eErrorMessageType.IndexOutOfRange);
 					}
@@ -1751,16 +1651,14 @@ namespace DesktopAutomation
 				{
 					// The first option whose text contains the value is selected, and the method
 					// returns at once. Later matches are ignored.
-					bool flag10 = jarray[j].ToString().Contains(value);
-					if (flag10)
+					if (jarray[j].ToString().Contains(value))
 					{
 						jarray3.Add(j);
 						UiElementNode.elementOperations.SetSelectOptions(jarray3);
 						return;
 					}
 				}
-				bool flag11 = jarray3.Count == 0;
-				if (flag11)
+				if (jarray3.Count == 0)
 				{
 					throw new AutomationErrorException(eErrorMessageType.ExtensionScriptError);
 				}
@@ -1775,15 +1673,13 @@ namespace DesktopAutomation
 
 		public void SetText(string text, int mode, bool simulate)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
-			bool flag2 = UiElementNode.elementOperations.IsEditable();
-			if (flag2)
+			if (UiElementNode.elementOperations.IsEditable())
 			{
 				if (simulate)
 				{
@@ -1794,8 +1690,7 @@ namespace DesktopAutomation
 					// from an empty field because any existing text is deleted first.
 					bool overwrite = mode == 0;
 					string currentText = UiElementNode.elementOperations.GetText();
-					bool flag5 = !string.IsNullOrEmpty(currentText);
-					if (flag5)
+					if (!string.IsNullOrEmpty(currentText))
 					{
 						// Ctrl+A followed by Delete clears the field. The keys are released in
 						// reverse order so no modifier stays held down.
@@ -1831,8 +1726,7 @@ namespace DesktopAutomation
 
 		public string GetEnableClick()
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1845,8 +1739,7 @@ namespace DesktopAutomation
 		public void SetElementAttribute(string name, string value)
 		{
 			UiElementNode.VerifyEnvironment();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1857,8 +1750,7 @@ namespace DesktopAutomation
 		public string GetElementAttribute(string name)
 		{
 			UiElementNode.VerifyEnvironment();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1899,8 +1791,7 @@ namespace DesktopAutomation
 		public void IntoView()
 		{
 			UiElementNode.VerifyEnvironment();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1911,8 +1802,7 @@ namespace DesktopAutomation
 		public string GetHtml()
 		{
 			UiElementNode.VerifyEnvironment();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
@@ -1924,14 +1814,12 @@ namespace DesktopAutomation
 		{
 			if (clickParams == null)
 				clickParams = new UiElementClickParams();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0;
-			if (flag2)
+			if (clickParams.operateType == 0 && offsetX == 0 && offsetY == 0)
 			{
 				UiElementNode.elementOperations.RightDoubleClick();
 				UiElementNode.elementOperations.RightClick();
@@ -1963,13 +1851,11 @@ namespace DesktopAutomation
 		{
 			if (clickParams == null)
 				clickParams = new UiElementClickParams();
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
-			bool flag2 = clickParams.operateType == 0 && offsetX == 0 && offsetY == 0 && clickParams.cursorPos == 0;
-			if (flag2)
+			if (clickParams.operateType == 0 && offsetX == 0 && offsetY == 0 && clickParams.cursorPos == 0)
 			{
 				UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 				UiElementNode.elementOperations.DoubleClick();
@@ -1989,26 +1875,22 @@ namespace DesktopAutomation
 
 		public void SetText(string text, int mode, int inputType, int interval = 0)
 		{
-			bool flag = string.IsNullOrEmpty(UiElementNode.elementId);
-			if (flag)
+			if (string.IsNullOrEmpty(UiElementNode.elementId))
 			{
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
 			UiElementNode.elementOperations.Focus();
-			bool flag2 = UiElementNode.elementOperations.IsEditable();
-			if (flag2)
+			if (UiElementNode.elementOperations.IsEditable())
 			{
 				// inputType 1 sends keystrokes, 0 sets the value directly, and 2 pastes through
 				// the clipboard. Any other value does nothing.
-				bool flag3 = inputType == 1;
-				if (flag3)
+				if (inputType == 1)
 				{
 					UiElementNode.browserTab.IsActive();
 					this.SetForeground();
 					UiElementNode.elementOperations.ScrollIntoViewIfNeeded();
-					bool flag4 = mode == 0;
-					if (flag4)
+					if (mode == 0)
 					{
 						Keyboard.Press(VirtualKeyShort.CONTROL);
 						Keyboard.Press(VirtualKeyShort.KEY_A);
@@ -2033,8 +1915,7 @@ namespace DesktopAutomation
 					}
 					// With an interval, each character is sent separately with interval ms between
 					// them. For example, "abc" with 50 ms takes about 150 ms.
-					bool flag7 = interval > 0;
-					if (flag7)
+					if (interval > 0)
 					{
 						foreach (string character in this.SplitIntoChars(text))
 						{
@@ -2049,11 +1930,9 @@ namespace DesktopAutomation
 				}
 				else
 				{
-					bool flag8 = inputType == 0;
-					if (flag8)
+					if (inputType == 0)
 					{
-						bool flag9 = mode == 0;
-						if (flag9)
+						if (mode == 0)
 						{
 							UiElementNode.elementOperations.Input(text, true);
 						}
@@ -2064,8 +1943,7 @@ namespace DesktopAutomation
 					}
 					else
 					{
-						bool flag12 = inputType == 2;
-						if (flag12)
+						if (inputType == 2)
 						{
 							UiCommon.ClipboardPaste(text, mode, "");
 						}
@@ -2106,8 +1984,7 @@ namespace DesktopAutomation
 		{
 			get
 			{
-				bool flag = string.IsNullOrEmpty(this.tableNodeSelector);
-				if (flag)
+				if (string.IsNullOrEmpty(this.tableNodeSelector))
 				{
 					this.tableNodeSelector = UiElementNode.browserTab.BuildSelector(UiElementNode.tableElementId);
 				}
@@ -2141,8 +2018,7 @@ namespace DesktopAutomation
 				foreach (JToken jtoken in jarray)
 				{
 					// The element itself is skipped so that only the other matches are compared.
-					bool flag2 = jtoken.ToString() == this.UserDefinedID;
-					if (!flag2)
+					if (jtoken.ToString() != this.UserDefinedID)
 					{
 						JArray jarray2 = JArray.Parse(UiElementNode.browserTab.BuildSelector(jtoken.ToString()));
 						// The first level is removed from each candidate before it is compared.
@@ -2161,13 +2037,11 @@ namespace DesktopAutomation
 			List<SelectorProps> list = JsonHelper.ToObject<List<SelectorProps>>(model.OriginalSelector);
 			List<SelectorProps> list2 = JsonHelper.ToObject<List<SelectorProps>>(model.CompareOriginalSelector);
 			// Both selectors are cut to the shorter depth before the level-by-level comparison.
-			bool flag = list.Count > list2.Count;
-			if (flag)
+			if (list.Count > list2.Count)
 			{
 				list.RemoveRange(list2.Count, list.Count - list2.Count);
 			}
-			bool flag2 = list.Count < list2.Count;
-			if (flag2)
+			if (list.Count < list2.Count)
 			{
 				list2.RemoveRange(list.Count, list2.Count - list.Count);
 			}
@@ -2175,8 +2049,7 @@ namespace DesktopAutomation
 			{
 				// Any level where Type or Name differ makes the two selectors incompatible, and an
 				// empty list is returned.
-				bool flag3 = list[i].Type != list2[i].Type || list[i].Name != list2[i].Name;
-				if (flag3)
+				if (list[i].Type != list2[i].Type || list[i].Name != list2[i].Name)
 				{
 					return new List<SelectorProps>();
 				}
@@ -2234,8 +2107,7 @@ namespace DesktopAutomation
 			}
 			else
 			{
-				bool flag2 = list3.Count((Tuple<int, int, int, int, int> x) => x.Item3 == x.Item4 && x.Item4 == x.Item5 - 1) < list3.Count<Tuple<int, int, int, int, int>>();
-				if (flag2)
+				if (list3.Count((Tuple<int, int, int, int, int> x) => x.Item3 == x.Item4 && x.Item4 == x.Item5 - 1) < list3.Count<Tuple<int, int, int, int, int>>())
 				{
 					list3.RemoveAll((Tuple<int, int, int, int, int> m) => m.Item3 == m.Item4 && m.Item4 == m.Item5 - 1);
 				}
@@ -2243,8 +2115,7 @@ namespace DesktopAutomation
 				IEnumerable<Tuple<int, int, int, int, int>> enumerable = from m in list3
 				where m.Item2 == num2
 				select m;
-				bool flag3 = enumerable.Count<Tuple<int, int, int, int, int>>() > 0;
-				if (flag3)
+				if (enumerable.Count<Tuple<int, int, int, int, int>>() > 0)
 				{
 					// The candidate with the lowest key is taken from the smallest
 					// first-difference group and the one with the highest key from the
@@ -2254,8 +2125,7 @@ namespace DesktopAutomation
 					Tuple<int, int, int, int, int> lastRange = enumerable.OrderBy((Tuple<int, int, int, int, int> m) => m.Item4).Last<Tuple<int, int, int, int, int>>();
 					int num3 = enumerable.Count((Tuple<int, int, int, int, int> m) => m.Item3 == firstRange.Item3);
 					int num4 = enumerable.Count((Tuple<int, int, int, int, int> m) => m.Item4 == lastRange.Item4);
-					bool flag4 = num3 > num4;
-					if (flag4)
+					if (num3 > num4)
 					{
 						num = firstRange.Item1;
 					}
@@ -2264,8 +2134,7 @@ namespace DesktopAutomation
 						num = lastRange.Item1;
 					}
 				}
-				bool flag5 = num == -1;
-				if (flag5)
+				if (num == -1)
 				{
 					result = list;
 				}
@@ -2293,16 +2162,14 @@ namespace DesktopAutomation
 					{
 						// An empty candidate list gets one empty string added, which also changes
 						// the caller's list. The first non-empty result wins.
-						bool flag = candidates.Count == 0;
-						if (flag)
+						if (candidates.Count == 0)
 						{
 							candidates.Add("");
 						}
 						foreach (string candidate in candidates)
 						{
 							string text = UiElementNode.browserTab.GetNextElementBuildSelector(candidate);
-							bool flag2 = !string.IsNullOrEmpty(text);
-							if (flag2)
+							if (!string.IsNullOrEmpty(text))
 							{
 								return text;
 							}
@@ -2344,14 +2211,12 @@ namespace DesktopAutomation
 						int num4 = (int)num3;
 						// Stops when scrollTop reads the same twice, meaning the page no longer
 						// scrolls, or once it reaches the target.
-						bool flag = num2 == num4;
-						if (flag)
+						if (num2 == num4)
 						{
 							return;
 						}
 						num2 = num4;
-						bool flag2 = num4 < num;
-						if (!flag2)
+						if (num4 >= num)
 						{
 							return;
 						}
