@@ -361,7 +361,7 @@ namespace CYVARO.RPA.Plugin.Edge
                         // whatever the mode says. The mode is used only in the second loop below.
                         if (!compareMode.Compare(title, value) && !compareMode.Compare(url, value))
                             continue;
-                        if (((object)jToken["windowdetail"]["focused"]).ToString().ToLower() == "true")
+                        if (jToken["windowdetail"]["focused"].ToString().ToLower() == "true")
                             tag = new EdgeTab(tabId, conn);
                         else if (taget2 == null)
                             taget2 = new EdgeTab(tabId, conn);
@@ -373,7 +373,7 @@ namespace CYVARO.RPA.Plugin.Edge
                 if (tag != null || taget2 != null)
                     return tag ?? taget2;
 
-                var tabs = JsonHelper.ToObject<List<int>>(((object)GetTabAll().Result.Content).ToString());
+                var tabs = JsonHelper.ToObject<List<int>>(GetTabAll().Result.Content.ToString());
                 // Only tabs that are not active are searched here, since every active tab was
                 // already checked above and did not match.
                 tabs.RemoveAll(id => activetabIds.IndexOf(id) >= 0);
@@ -411,7 +411,7 @@ namespace CYVARO.RPA.Plugin.Edge
                     var tabId = Convert.ToInt32(id);
                     JToken jToken = GetTabDetail(tabId, tabDetails);
 
-                    if (((object)jToken["windowdetail"]["focused"]).ToString().ToLower() == "true")
+                    if (jToken["windowdetail"]["focused"].ToString().ToLower() == "true")
                         tag = new EdgeTab(tabId, conn);
 
                     else if (taget2 == null)
@@ -480,13 +480,13 @@ namespace CYVARO.RPA.Plugin.Edge
                             // A match in the focused window is returned at once. Matches in
                             // windows without focus are only held as fallbacks, so the other tabs
                             // are still checked for a focused match.
-                            if (((object)jToken["windowdetail"]["focused"]).ToString().ToLower() == "true")
+                            if (jToken["windowdetail"]["focused"].ToString().ToLower() == "true")
                             {
                                 return new EdgeTab(tabId, conn);
                             }
                             else
                             {
-                                if (((object)jToken["windowdetail"]["type"]).ToString() == "popup" && tag2 == null)
+                                if (jToken["windowdetail"]["type"].ToString() == "popup" && tag2 == null)
                                     tag2 = new EdgeTab(tabId, conn); //当前为弹窗浏览器标签页
                                 else if (tag == null)
                                     tag = new EdgeTab(tabId, conn);//当前为普通浏览器标签页
@@ -500,7 +500,7 @@ namespace CYVARO.RPA.Plugin.Edge
                 if (tag2 != null || tag != null || i == 1)
                     return tag2 ?? tag;
 
-                var tabs = JsonHelper.ToObject<List<int>>(((object)GetTabAll().Result.Content).ToString());
+                var tabs = JsonHelper.ToObject<List<int>>(GetTabAll().Result.Content.ToString());
                 tabs.RemoveAll(id => tabIds.IndexOf(id) >= 0);
                 tabIds = tabs;
             }
@@ -580,7 +580,7 @@ namespace CYVARO.RPA.Plugin.Edge
                 // If parsing fails, the tab id is 0. If the result is empty or the call throws,
                 // the method waits 200 ms and returns 0, so 0 always means no active tab was
                 // found.
-                int.TryParse(((object)conn.Send("tabs.query", new JObject()
+                int.TryParse((conn.Send("tabs.query", new JObject()
                 {
                         {"active",true},
                         {"windowId", windowId}

@@ -1828,7 +1828,7 @@ namespace CYVARO.RPA.Plugin.Edge
         {
             JObject jo = JsonConvert.DeserializeObject<JObject>(srcoll);
             // 上一次
-            int _scrollTopEdge = ((((object)jo["scrollTop"]).ToString()) == "" ? 0 : Convert.ToInt32(((object)jo["scrollTop"]).ToString()));
+            int _scrollTopEdge = ((jo["scrollTop"].ToString()) == "" ? 0 : Convert.ToInt32(jo["scrollTop"].ToString()));
             int _scrollTop = -1;
             edge = edge ?? new Edge(10);
             // 重试10次

@@ -2122,7 +2122,7 @@ namespace CYVARO.RPA.Plugin.Sogou
 		{
 			JObject param = JsonConvert.DeserializeObject<JObject>(srcoll);
 			// An empty scrollTop means 0. A missing key throws.
-			int scrollTop = ((object)param["scrollTop"]).ToString() == "" ? 0 : System.Convert.ToInt32(((object)param["scrollTop"]).ToString());
+			int scrollTop = param["scrollTop"].ToString() == "" ? 0 : System.Convert.ToInt32(param["scrollTop"].ToString());
 
 			int oldScrollTop = -1;
 			Sogou = Sogou ?? new Sogou(10000);

@@ -154,7 +154,7 @@ namespace CYVARO.RPA.Plugin.Excel
             switch (mode)
             {
                 case "All":
-                    ((Worksheet)sheetCach).get_Range(string.Format("{0}:{0}", (object)row), Type.Missing).EntireRow.Delete(Type.Missing);
+                    ((Worksheet)sheetCach).get_Range(string.Format("{0}:{0}", row), Type.Missing).EntireRow.Delete(Type.Missing);
                     break;
                 case "Not Exist":
                     // Deleting the EntireRow of a one-column range from startRow to lastRow removes
@@ -176,7 +176,7 @@ namespace CYVARO.RPA.Plugin.Excel
             // a vertical block. The target range spans items.Length rows from row down, e.g. row 4
             // with 3 items fills rows 4 to 6.
             sheetCach.Range[sheetCach.Cells[row, column], sheetCach.Cells[items.Length + (row - 1), column]].Value =
-                sheetCach.Application.WorksheetFunction.Transpose((object)items);
+                sheetCach.Application.WorksheetFunction.Transpose(items);
         }
     }
 }

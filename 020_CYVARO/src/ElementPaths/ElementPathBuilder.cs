@@ -29,7 +29,7 @@ namespace ElementPaths
         string segment = GetElementSegment(current);
         if (segment != null)
         {
-          segments.Add((object) segment);
+          segments.Add(segment);
           // A segment that begins with the separator is one the element could be located by on its
           // own, so the walk stops there and ancestors above it are left out.
           if (segment.StartsWith(StringTable.twngEIxItv(22452)))
@@ -85,15 +85,15 @@ namespace ElementPaths
       // Position counts only earlier siblings with the same tag name, starting at 1 for the first
       // such element.
       int index = 1;
-      IHTMLDOMNode node = (object) element as IHTMLDOMNode;
+      IHTMLDOMNode node = element as IHTMLDOMNode;
       IHTMLDOMNode sibling = node.previousSibling;
-      IHTMLElement siblingElement = (object) sibling as IHTMLElement;
+      IHTMLElement siblingElement = sibling as IHTMLElement;
       while (sibling != null)
       {
         if (siblingElement != null && siblingElement.tagName == element.tagName)
           ++index;
         sibling = sibling.previousSibling;
-        siblingElement = (object) sibling as IHTMLElement;
+        siblingElement = sibling as IHTMLElement;
       }
       // An index is appended only for the second or later match; the first of several same-tag
       // siblings gets a different suffix from the forward scan below.
@@ -106,7 +106,7 @@ namespace ElementPaths
         // Scans later siblings only when no earlier sibling shares the tag, to mark the element as
         // the first of a repeated group.
         IHTMLDOMNode nextNode = node.nextSibling;
-        IHTMLElement nextElement = (object) nextNode as IHTMLElement;
+        IHTMLElement nextElement = nextNode as IHTMLElement;
         while (nextNode != null)
         {
           if (nextElement != null && nextElement.tagName == element.tagName)
@@ -115,7 +115,7 @@ namespace ElementPaths
             break;
           }
           nextNode = nextNode.nextSibling;
-          nextElement = (object) nextNode as IHTMLElement;
+          nextElement = nextNode as IHTMLElement;
         }
       }
       return tagName;

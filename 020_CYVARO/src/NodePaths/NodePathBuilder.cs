@@ -18,16 +18,16 @@ namespace NodePaths
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string GetNodePath(HtmlNode node, bool useId)
     {
-      if ((object) node == null)
+      if (node == null)
         return string.Empty;
       HtmlNode current = node;
       ArrayList segments = new ArrayList();
-      for (; (object) current != null; current = current.ParentNode)
+      for (; current != null; current = current.ParentNode)
       {
         string segment = GetNodeSegment(current, useId);
         if (segment != null)
         {
-          segments.Add((object) segment);
+          segments.Add(segment);
           // Stops climbing once a segment contains this text, so that segment becomes the path
           // root.
           if (segment.Contains(StringTable.twngEIxItv(19826)))
@@ -60,7 +60,7 @@ namespace NodePaths
       // Counts earlier siblings with the same name, so the first one stays unindexed and later
       // ones get 2, 3 and so on.
       int index = 1;
-      for (HtmlNode sibling = node.PreviousSibling; (object) sibling != null; sibling = sibling.PreviousSibling)
+      for (HtmlNode sibling = node.PreviousSibling; sibling != null; sibling = sibling.PreviousSibling)
       {
         if (sibling.Name == node.Name)
           ++index;

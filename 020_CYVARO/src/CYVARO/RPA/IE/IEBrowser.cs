@@ -391,17 +391,17 @@ namespace CYVARO.RPA.IE
                         string text2 = item.LocationURL.Replace('\\', ' ').Replace('/', ' ').Replace(wpc2K5BlyDiQWt5disG.pxU5MIBfVylGG5pNjwM.twngEIxItv(8126), "");
                         if (text == text2)
                         {
-                            iEBrowser.wBrowser = (object)item as SHDocVw.WebBrowser;
+                            iEBrowser.wBrowser = item as SHDocVw.WebBrowser;
                             break;
                         }
                     }
                     catch (Exception e)
                     {
-                        NLogger.Default.Error((object)e);
+                        NLogger.Default.Error(e);
                     }
                 }
             }
-            if ((object)iEBrowser.wBrowser == null && !string.IsNullOrEmpty(url))
+            if (iEBrowser.wBrowser == null && !string.IsNullOrEmpty(url))
             {
                 object empty = null;
                 InternetExplorer internetExplorer = new InternetExplorerClass();
@@ -414,7 +414,7 @@ namespace CYVARO.RPA.IE
                 // The loop waits until the document reports one of two ready states, or until 5
                 // seconds have passed since navigation started; after that the browser is used
                 // whatever its state.
-                while ((object)iEBrowser.wBrowser == null)
+                while (iEBrowser.wBrowser == null)
                 {
                     try
                     {
@@ -438,7 +438,7 @@ namespace CYVARO.RPA.IE
                     }
                 }
             }
-            if ((object)iEBrowser.wBrowser == null)
+            if (iEBrowser.wBrowser == null)
             {
                 return null;
             }
@@ -613,7 +613,7 @@ namespace CYVARO.RPA.IE
             }
             catch (Exception e)
             {
-                NLogger.Default.Error((object)e);
+                NLogger.Default.Error(e);
             }
             return result;
         }
@@ -661,7 +661,7 @@ namespace CYVARO.RPA.IE
             DpiScaleX = 1.0;
             string e = "";
             AttachToDocumentUnderCursor(ref e);
-            if ((object)wBrowser != null)
+            if (wBrowser != null)
             {
                 StringBuilder param = new StringBuilder(255);
                 IEBrowser.SendMessageText((IntPtr)wBrowser.HWND, IEBrowser.WM_GETTEXT, 255, param);
