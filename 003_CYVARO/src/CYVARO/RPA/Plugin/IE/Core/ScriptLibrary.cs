@@ -2,13 +2,13 @@ namespace CYVARO.RPA.Plugin.IE.Core
 {
     /// <summary>
     /// The scripts Utils.InjectJavaScript puts into a page: the functions the driver and the selector
-    /// engine call by name (GetType, GetIEVersion, getScroll, scrollStep, tg2yOE, Vr_GrdcmOiD and the
+    /// engine call by name (GetType, GetIEVersion, getScroll, scrollStep, __rpa_query, __rpa_foundAt and the
     /// unique-id counter), and for IE below 9 a querySelectorAll. Written for IE's JScript (ES3).
     /// </summary>
     public class ScriptLibrary
     {
         /// <summary>The marker GetType answers once injected, and the document mode.</summary>
-        public string OvParentNode()
+        public string TypeMarkerScript()
         {
             return @"
 function GetType() { return 'IE'; }
@@ -16,10 +16,10 @@ function GetIEVersion() { return document.documentMode ? document.documentMode :
         }
 
         /// <summary>
-        /// Scrolling, the selector query (tg2yOE keeps its matches for Vr_GrdcmOiD and returns their
+        /// Scrolling, the selector query (__rpa_query keeps its matches for __rpa_foundAt and returns their
         /// count) and the data-uniqueid counter.
         /// </summary>
-        public string three_inject()
+        public string SelectorScript()
         {
             return @"
 var __rpa_found = [];
@@ -50,7 +50,7 @@ function __rpa_css(segments) {
   }
   return { css: path.join(' '), text: text };
 }
-function tg2yOE(selector, css) {
+function __rpa_query(selector, css) {
   var q = __rpa_css(eval('(' + selector + ')'));
   var list = document.querySelectorAll(css ? css : q.css);
   __rpa_found = [];
@@ -59,7 +59,7 @@ function tg2yOE(selector, css) {
   }
   return __rpa_found.length;
 }
-function Vr_GrdcmOiD(index) { return __rpa_found[index]; }
+function __rpa_foundAt(index) { return __rpa_found[index]; }
 function GetUniqueId() { return __rpa_uid; }
 function InitUniqueId() { __rpa_uid = 0; }
 function SetUniqueId() { __rpa_uid++; }

@@ -62,8 +62,8 @@ namespace CYVARO.RPA.Plugin.IE.Core
                 injectStatus = InvokeScript(window2, "GetType", new string[] { });
                 if (string.IsNullOrEmpty(injectStatus))
                 {
-                    InvokeScript(window2, min.OvParentNode(), new string[] { });
-                    InvokeScript(window2, min.three_inject(), new string[] { });
+                    InvokeScript(window2, min.TypeMarkerScript(), new string[] { });
+                    InvokeScript(window2, min.SelectorScript(), new string[] { });
                     InvokeScript(window2, "GetType", new string[] { });
                 }
                 // Set on every call, whether or not the scripts were just injected.
@@ -1492,7 +1492,7 @@ namespace CYVARO.RPA.Plugin.IE.Core
         public static IHTMLElement GetElementByIndex(IHTMLWindow2 window, string selector, int index)
         {
             // selector is not passed to the script; only the position is sent.
-            return scriptRunner.Execute(window, "Vr_GrdcmOiD", false, new object[] { index }) as IHTMLElement;
+            return scriptRunner.Execute(window, "__rpa_foundAt", false, new object[] { index }) as IHTMLElement;
         }
 
 
@@ -1518,7 +1518,7 @@ namespace CYVARO.RPA.Plugin.IE.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static object QuerySelector(IHTMLWindow2 window, object selector, string cssSelector = "")
         {
-            return scriptRunner.Execute(window, "tg2yOE", false, new object[] { selector, cssSelector ?? "" });
+            return scriptRunner.Execute(window, "__rpa_query", false, new object[] { selector, cssSelector ?? "" });
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
