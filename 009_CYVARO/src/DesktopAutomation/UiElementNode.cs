@@ -546,9 +546,8 @@ namespace DesktopAutomation
 		{
 			get
 			{
-				bool flag = !string.IsNullOrEmpty(UiElementNode.elementId);
 				string result;
-				if (flag)
+				if (!string.IsNullOrEmpty(UiElementNode.elementId))
 				{
 					// The control type is the last '/' segment of the element id. For example,
 					// "a/b/input" gives "input".
@@ -1234,9 +1233,8 @@ namespace DesktopAutomation
 			UiElementNode.VerifyEnvironment();
 			UiElementNode.browserHost = new BrowserHost(10);
 			// Always true just after construction. The null branch is kept only as a fallback.
-			bool flag = UiElementNode.browserHost != null;
 			string result;
-			if (flag)
+			if (UiElementNode.browserHost != null)
 			{
 				result = UiElementNode.browserHost.GetUrl(id);
 			}
@@ -1255,9 +1253,8 @@ namespace DesktopAutomation
 			{
 				UiElementNode.browserHost = new BrowserHost(10);
 			}
-			bool flag2 = UiElementNode.browserHost != null;
 			string result;
-			if (flag2)
+			if (UiElementNode.browserHost != null)
 			{
 				result = UiElementNode.browserHost.GetTitle(tabId);
 			}
@@ -1270,9 +1267,8 @@ namespace DesktopAutomation
 
 		public static Process[] GetProcessesByName(string name, bool currentUserOnly)
 		{
-			bool flag = !currentUserOnly;
 			Process[] result;
-			if (flag)
+			if (!currentUserOnly)
 			{
 				result = Process.GetProcessesByName(name);
 			}
@@ -1731,9 +1727,8 @@ namespace DesktopAutomation
 				throw new AutomationErrorException(eErrorMessageType.ElementNotFound);
 			}
 			UiElementNode.elementOperations = new ElementOperations(UiElementNode.browserTab, UiElementNode.elementId);
-			bool flag2 = UiElementNode.elementOperations.GetProperty("disabled");
 			// Returns the text "True" or "False", the opposite of the disabled check.
-			return (!flag2).ToString();
+			return (!UiElementNode.elementOperations.GetProperty("disabled")).ToString();
 		}
 
 		public void SetElementAttribute(string name, string value)
@@ -2007,9 +2002,8 @@ namespace DesktopAutomation
 			string json = UiElementNode.FindElementJson(JsonHelper.ToJson(model.OnlyContainsTagsSelector), null, null);
 			List<string> list = new List<string>();
 			JArray jarray = JArray.Parse(json);
-			bool flag = jarray.Count == 1;
 			List<SelectorProps> result;
-			if (flag)
+			if (jarray.Count == 1)
 			{
 				result = model.OriginalSelector;
 			}
@@ -2099,9 +2093,8 @@ namespace DesktopAutomation
 			List<Tuple<int, int, int, int, int>> list3 = (from m in dictionary
 			select new Tuple<int, int, int, int, int>(m.Key, m.Value.Sum(), m.Value.FindIndex((int n) => n > 0), m.Value.FindLastIndex((int n) => n > 0), m.Value.Count)).ToList<Tuple<int, int, int, int, int>>();
 			list3.RemoveAll((Tuple<int, int, int, int, int> x) => x.Item2 == 0);
-			bool flag = list3.Count<Tuple<int, int, int, int, int>>() == 0;
 			List<SelectorProps> result;
-			if (flag)
+			if (list3.Count<Tuple<int, int, int, int, int>>() == 0)
 			{
 				result = list;
 			}
