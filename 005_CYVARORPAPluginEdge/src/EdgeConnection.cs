@@ -18,7 +18,6 @@ namespace CYVARO.RPA.Plugin.Edge
         private NamedPipeClient<PipeResponse, PipeRequest> pipeClient;
         public AutoResetEvent initWait;
         public ManualResetEvent waitEvent;
-        private PipeRequest pipeRequest;
         private readonly string pipeName = "8440b9eb7d03917b2509b5baeab2a299ce257eb0";
         private bool isConnected;
 

@@ -19,7 +19,6 @@ namespace CYVARO.RPA.Plugin.FireFox
         public AutoResetEvent initWait;
         public ManualResetEvent waitEvent;
         private PipeResponse _pipeResponse;
-        private PipeRequest pipeRequest;
         private bool isConnected = false;
         public bool IsConnected
         {

@@ -35,10 +35,6 @@ namespace Transport
         /// </summary>
         public ManualResetEvent ResponseSignal;
         /// <summary>
-        /// 请求管道
-        /// </summary>
-        private PipeRequest ConnectionString;
-        /// <summary>
         /// 快速发送标记
         /// </summary>
         private bool IsFastSend = false;
@@ -169,11 +165,11 @@ namespace Transport
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public PipeResponse Send(string command, object @params, int timeout = 2000)
         {
-            var ConnectionString = new PipeRequest();
-            ConnectionString.Method = command;
+            var request = new PipeRequest();
+            request.Method = command;
             // @params must be a JSON object text; a null value or non-object JSON throws here,
             // outside the try block.
-            ConnectionString.Params = (Newtonsoft.Json.Linq.JObject)JsonHelper.JsonDesByNewtonJson(@params.ToString());
+            request.Params = (Newtonsoft.Json.Linq.JObject)JsonHelper.JsonDesByNewtonJson(@params.ToString());
             try
             {
                 var sw = new Stopwatch();
@@ -191,7 +187,7 @@ namespace Transport
                         {
                             //重置发送消息通知
                             ResponseSignal.Reset();
-                            _pipe.PushMessage(ConnectionString);
+                            _pipe.PushMessage(request);
                             // A single wait already spans the whole timeout, so after a miss the
                             // elapsed check almost always ends the call; e.g. timeout 2000 gives
                             // about 2 s in all.

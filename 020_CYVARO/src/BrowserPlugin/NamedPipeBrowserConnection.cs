@@ -52,11 +52,6 @@ namespace BrowserPlugin
         }
 
         /// <summary>
-        /// Message processing pipeline request data
-        /// </summary>
-        PipeRequest pipeReqContent;
-
-        /// <summary>
         /// Whether the communication connection is successful
         /// </summary>
         bool isConnected;

@@ -21,7 +21,6 @@ namespace CYVARO.RPA.Plugin.Chrome
 {
     public class ChromeAction : AbActionBase
     {
-        private int _maxWindowId;
         private BrowserHost _inspector;
         private BrowserTab _currentTab;
         private bool _closeAll = false;
@@ -79,9 +78,6 @@ namespace CYVARO.RPA.Plugin.Chrome
                 {
                     _currentTab.IsActive();
                 }
-                // The window id is saved here so that Navigate later waits on this window and not
-                // on whatever tab is current.
-                _maxWindowId = _currentTab.TabId;
                 return _inspector.GetWindowId(_currentTab.TabId).ToString();
             }
             catch (Exception ex)
@@ -286,7 +282,6 @@ namespace CYVARO.RPA.Plugin.Chrome
                         if (_inspector.WaitTabCreated(_currentTab.TabId, 1000))
                         {
                             Maximized();
-                            _maxWindowId = _currentTab.TabId;
 
                             var result = _inspector.GetWindowId(_currentTab.TabId).ToString();
                             sw.Stop();
