@@ -174,7 +174,7 @@ namespace CYVARO.RPA.Database
                             switch (parasArray[i].Type)
                             {
                                 case JTokenType.String: paramArray[i] = parasArray[i].ToObject<String>(); break;
-                                case JTokenType.Integer: long integer = parasArray[i].ToObject<Int64>(); paramArray[i] = integer >= Int32.MinValue && integer <= Int32.MaxValue ? (object)(Int32)integer : integer; break;
+                                case JTokenType.Integer: paramArray[i] = IntegerParameter(parasArray[i]); break;
                                 case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Double>(); break;
                                 case JTokenType.Boolean: paramArray[i] = parasArray[i].ToObject<Boolean>(); break;
                                 case JTokenType.Bytes: paramArray[i] = parasArray[i].ToObject<Byte>(); break;
@@ -260,7 +260,7 @@ namespace CYVARO.RPA.Database
                             switch (parasArray[i].Type)
                             {
                                 case JTokenType.String: paramArray[i] = parasArray[i].ToObject<String>(); break;
-                                case JTokenType.Integer: long integer = parasArray[i].ToObject<Int64>(); paramArray[i] = integer >= Int32.MinValue && integer <= Int32.MaxValue ? (object)(Int32)integer : integer; break;
+                                case JTokenType.Integer: paramArray[i] = IntegerParameter(parasArray[i]); break;
                                 case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Double>(); break;
                                 case JTokenType.Boolean: paramArray[i] = parasArray[i].ToObject<Boolean>(); break;
                                 case JTokenType.Bytes: paramArray[i] = parasArray[i].ToObject<Byte>(); break;
@@ -363,7 +363,7 @@ namespace CYVARO.RPA.Database
                             switch (parasArray[i].Type)
                             {
                                 case JTokenType.String: paramArray[i] = parasArray[i].ToObject<String>(); break;
-                                case JTokenType.Integer: long integer = parasArray[i].ToObject<Int64>(); paramArray[i] = integer >= Int32.MinValue && integer <= Int32.MaxValue ? (object)(Int32)integer : integer; break;
+                                case JTokenType.Integer: paramArray[i] = IntegerParameter(parasArray[i]); break;
                                 case JTokenType.Float: paramArray[i] = parasArray[i].ToObject<Double>(); break;
                                 case JTokenType.Boolean: paramArray[i] = parasArray[i].ToObject<Boolean>(); break;
                                 case JTokenType.Bytes: paramArray[i] = parasArray[i].ToObject<Byte>(); break;
@@ -443,6 +443,13 @@ namespace CYVARO.RPA.Database
             {
                 throw new Exception("无效的数据库连接");
             }
+        }
+
+        /// <summary>An integer value as Int32 when it fits, else as Int64.</summary>
+        private static object IntegerParameter(JToken token)
+        {
+            long integer = token.ToObject<Int64>();
+            return integer >= Int32.MinValue && integer <= Int32.MaxValue ? (object)(Int32)integer : integer;
         }
 
         private void AddToCache(string id, IDatabase db)
