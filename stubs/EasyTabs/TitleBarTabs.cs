@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace EasyTabs
@@ -13,6 +14,8 @@ namespace EasyTabs
         private readonly FlowLayoutPanel _strip = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 30, WrapContents = false, BackColor = Color.Gainsboro };
         private readonly Panel _content = new Panel { Dock = DockStyle.Fill };
         private readonly Button _add = new Button { Text = "+", Width = 30, Height = 26 };
+        private readonly Thread _thread = Thread.CurrentThread;
+        private readonly ManualResetEvent _running = new ManualResetEvent(false);
 
         protected TitleBarTabs()
         {
@@ -21,6 +24,7 @@ namespace EasyTabs
             _strip.Controls.Add(_add);
             _add.Click += (s, e) => { Tabs.Add(CreateTab()); SelectedTabIndex = Tabs.Count - 1; };
             _tabs.ItemAdded += tab => OnUi(() => AddTabControls(tab));
+            Application.Idle += OnFirstIdle;
         }
 
         public ListWithEvents<TitleBarTab> Tabs => _tabs;
@@ -83,10 +87,23 @@ namespace EasyTabs
             _strip.Controls.SetChildIndex(_add, _strip.Controls.Count - 1);
         }
 
-        // Tabs and windows may be asked for from other threads: the work runs on the window's thread.
+        private void OnFirstIdle(object sender, EventArgs e)
+        {
+            Application.Idle -= OnFirstIdle;
+            _running.Set();
+        }
+
+        // Tabs and windows may be asked for from other threads, also while the window is still being
+        // shown: the work waits for the window's message loop and runs on its thread.
         private void OnUi(Action action)
         {
-            if (InvokeRequired) Invoke(action); else action();
+            if (Thread.CurrentThread == _thread)
+            {
+                action();
+                return;
+            }
+            _running.WaitOne();
+            Invoke(action);
         }
     }
 
