@@ -462,7 +462,7 @@ namespace CYVARO.RPA.Database
                         {
                             NLogger.Default.Error("MySQL Exception:" + ex.Message);
                             sqlTrans.Rollback();
-                            return 0;
+                            throw ex;
                         }
                     }
                     else

@@ -97,15 +97,7 @@ namespace CYVARO.RPA.Tests
 
             // Row 4 goes in, row 1 fails on the key: the batch is rolled back, 4 is not kept.
             var failed = Answer(sdk.BatchExecuteSql(id, "INSERT INTO test_exec (id, name) VALUES (@id, @name)", "[[4, \"d\"], [1, \"e\"]]"));
-            if (dbtype == 0)
-            {
-                // DbMySQL logs the error and answers 0 rows; the others pass the error on.
-                Assert.Equal("0", (string)failed["info"]);
-            }
-            else
-            {
-                Assert.Equal(0, (int)failed["status"]);
-            }
+            Assert.Equal(0, (int)failed["status"]);
             Assert.Equal("[[1,\"a\"],[2,\"b\"],[3,\"c\"]]", (string)Answer(sdk.QueryAll(id, "SELECT id, name FROM test_exec ORDER BY id", "", 0))["info"]);
 
             // A count of values that does not match the @names is the code's own error.
