@@ -107,6 +107,15 @@ namespace CYVARO.RPA.Tests
         }
 
         [Fact]
+        public void InspectorFirstF2PausesSoEscapeReportsThePause()
+        {
+            GuiElement.overlayForm.StartInspect("", false, "", 0);
+            GuiElement.overlayForm.inspectorStatus.InspectStatusChange();
+            GuiElement.overlayForm.KeyCancel();
+            Assert.Equal("拾取已暂停", GuiElement.overlayForm.IsPause);
+        }
+
+        [Fact]
         public void SelectorKindStepNamesTheNodeAndNothingFoundIsNull()
         {
             string selector = "[{\"type\":\"chrome\"},{\"tag\":\"input\",\"id\":\"kw\"}]";

@@ -17,8 +17,8 @@ namespace CYVARO.RPA
     public class InspectorStatusForm : Form
     {
         /// <summary>
-        /// Starts false, yet the label starts as "CANCEL", so the first F2 takes the else branch
-        /// and calls ReStartHighlight.
+        /// Starts false with the label "CANCEL": the inspector is highlighting, so the first F2
+        /// pauses it.
         /// </summary>
         bool isPause = false;
 
@@ -63,10 +63,10 @@ namespace CYVARO.RPA
         {
             // The flag flips on every call; the label shows "START" after a pause and "CANCEL"
             // after a restart.
-            if (isPause)
+            if (!isPause)
             {
                 GuiElement.overlayForm.PauseHighlight();
-                isPause = false;
+                isPause = true;
                 bCancelInspect.ForeColor = System.Drawing.Color.FromArgb(0, 190, 90);
                 bCancelInspect.Text = "START";
                 // Only the pause branch reasserts TopMost; WindowType also sets it when it was
@@ -75,7 +75,7 @@ namespace CYVARO.RPA
             } else
             {
                 GuiElement.overlayForm.ReStartHighlight();
-                isPause = true;
+                isPause = false;
                 bCancelInspect.ForeColor = System.Drawing.Color.FromArgb(238, 66, 3);
                 bCancelInspect.Text = "CANCEL";
             }
