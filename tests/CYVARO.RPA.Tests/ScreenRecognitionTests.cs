@@ -246,9 +246,10 @@ namespace CYVARO.RPA.Tests
                     Request("GetTextByCV", new JObject { ["selector"] = region, ["server"] = ocr }),
                     Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Banana", ["server"] = ocr }),
                     Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Total", ["server"] = "http://127.0.0.1:1/cv/ocr" }),
+                    Request("GetTextByCV", new JObject { ["selector"] = region, ["server"] = "http://127.0.0.1:1/cv/ocr" }),
                     Request("GetCVText", new JObject { ["selector"] = "[{\"type\":\"uia\"},{\"Name\":\"OK\"}]", ["cvserver"] = CvOcrServiceProcess.Address + "/cv/text" }))
                     .Where(l => l.StartsWith("{")).ToArray();
-                Assert.Equal(5, replies.Length);
+                Assert.Equal(6, replies.Length);
 
                 // The centre of the "Total Amount 99.50" line (drawn at 20,80 of the picture), on the screen.
                 string[] point = ((string)JToken.Parse((string)JObject.Parse(replies[0])["info"])).Split(',');
@@ -260,7 +261,8 @@ namespace CYVARO.RPA.Tests
                 Assert.Equal("{\"status\":0,\"message\":\"CVExecution: ElementNotFound\",\"info\":\"\"}", replies[2]);
                 // A service that is down: its error text is no JSON array, and the code answers not found with it.
                 Assert.StartsWith("{\"status\":0,\"message\":\"CVExecution: ElementNotFound, ", replies[3]);
-                Assert.Equal("{\"status\":0,\"message\":\"ImageGetText: NotImage\",\"info\":\"\"}", replies[4]);
+                Assert.StartsWith("{\"status\":0,\"message\":\"CVExecution: ElementNotFound, ", replies[4]);
+                Assert.Equal("{\"status\":0,\"message\":\"ImageGetText: NotImage\",\"info\":\"\"}", replies[5]);
             }
         }
 

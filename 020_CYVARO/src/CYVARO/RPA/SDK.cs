@@ -747,6 +747,7 @@ namespace CYVARO.RPA
             catch (Exception ex)
             {
                 NLogger.Default.Error(ex);
+                return RPAExceptionErroMessage(new RPAException(eGuiType.DefaultErrro, eErrorMessageType.ElementNotFound, eComponentType.CVExecution, ex));
             }
 
             string result = JsonHelper.JsonByNewtonJson(j);
