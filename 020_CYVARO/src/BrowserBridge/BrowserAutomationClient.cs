@@ -553,10 +553,9 @@ namespace BrowserBridge
                 // GetValue("") reads the key's default value, which here is the open command line.
                 return Registry.LocalMachine.OpenSubKey("Applications\\Chrome.exe\\shell\\open\\command", writable: false)?.GetValue("")?.ToString();
 			}
-			catch (CommandException exception)
+			catch (Exception exception)
 			{
-                new CommandException(eErrorMessageType.ChromeNotInstalled, exception);
-                return null;
+                throw new CommandException(eErrorMessageType.ChromeNotInstalled, exception);
 			}
         }
 
