@@ -118,6 +118,20 @@ namespace CYVARO.RPA.Tests
         }
 
         [Fact]
+        public void AnExtensionPageMayCallTheRelayAcrossOrigins_AWebPageMayNot()
+        {
+            string AllowedOrigin(string origin)
+            {
+                var client = new WebClient();
+                client.Headers["Origin"] = origin;
+                client.DownloadString(RelayProcess.Url + "/negotiate?clientProtocol=2.1");
+                return client.ResponseHeaders["Access-Control-Allow-Origin"];
+            }
+            Assert.Equal("chrome-extension://abcdefgh", AllowedOrigin("chrome-extension://abcdefgh"));
+            Assert.Null(AllowedOrigin("http://example.com"));
+        }
+
+        [Fact]
         public async Task MessagesSentBetweenTwoPollsReachTheOtherClientAllAndInOrder()
         {
             var toBrowser = new BlockingCollection<string>();
