@@ -17,14 +17,6 @@ namespace CYVARO.RPA.Plugin.Excel
         /// <summary>按 "\r\n" 分行、按逗号分列的文本转为二维数组（T 为 object[,]）。</summary>
         internal static T ToArray<T>(this string text) => (T)(object)ExcelExtension.Grid(text, "\r\n", ",");
 
-        /// <summary>一维数组作为一行的二维数组。</summary>
-        internal static object[,] To2DArray(this string[] items)
-        {
-            var grid = new object[1, items.Length];
-            for (int i = 0; i < items.Length; i++) grid[0, i] = items[i];
-            return grid;
-        }
-
         /// <summary>取出每对起止标记之间的文本。</summary>
         internal static string[] JsonConvertToArray(this string text, string start, string end) =>
             Regex.Matches(text, Regex.Escape(start) + "(.*?)" + Regex.Escape(end), RegexOptions.Singleline).Cast<Match>().Select(m => m.Groups[1].Value).ToArray();

@@ -1,3 +1,4 @@
+using CYVARO.RPA.WinAutomation.CommonUtility.Extension;
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Office.Interop.Excel;
 using System;
@@ -14,13 +15,9 @@ namespace CYVARO.RPA.Plugin.Excel
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void IExcel.WriteRange(string workbook, string sheet, int row, string column, string contents)
 		{
-			// Commas and semicolons both act as separators, so a mix of the two in contents is
-			// split the same way.
-			object[,] targetArray = contents.Split(new char[]
-			{
-				',',
-				';'
-			}).To2DArray();
+			// Semicolons separate the rows and commas the cells of a row; a short row is padded
+			// with empty cells.
+			object[,] targetArray = ExcelExtension.Grid(contents, ";", ",");
 			Microsoft.Office.Interop.Excel.Worksheet workSheet = this.CheckWorksheetMembershipInWorkbook(workbook, sheet);
 			int colIndex = column.GetColIndex();
 			// The target block is sized from the split array. For example, 2 rows and 3 columns

@@ -342,6 +342,15 @@ namespace CYVARO.RPA.Tests
             Close(book, "true");
         }
 
+        [Fact]
+        public void Visual_WriteRange_SemicolonsSeparateRows()
+        {
+            string book = NewBook("true");
+            Run("WriteRange", new { workbook = book, sheet = "Sheet1", row = 2, column = "B", contents = "1,2;3,4" });
+            Assert.Equal("[[\"1\",\"2\"],[\"3\",\"4\"]]", ReadRange(book, "B2:C3"));
+            Close(book, "true");
+        }
+
         [Theory]
         [InlineData("false")]
         [InlineData("true")]
