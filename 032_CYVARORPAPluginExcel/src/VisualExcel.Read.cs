@@ -44,9 +44,9 @@ namespace CYVARO.RPA.Plugin.Excel
             {
                 if (returnValue is string)
                 {
-                    // A single string value is quoted by hand but not escaped, so embedded quotes
-                    // pass through unchanged.
-                    arrayRet = string.Format("\"{0}\"", returnValue);
+                    // A single string value is written as a JSON string, its quotes and
+                    // backslashes escaped.
+                    arrayRet = JsonHelper.SerializeObject(returnValue);
                 }
                 else
                 {
@@ -58,8 +58,8 @@ namespace CYVARO.RPA.Plugin.Excel
                 arrayRet = JsonHelper.SerializeObject(returnValue);
             }
 
-            // Strips the quotes around serialized object text so a value holding JSON comes out as
-            // an object rather than a string. This runs on every branch, including the quoted
+            // Strips the quotes around serialized object text (a value that starts with { and ends
+            // with }); the quotes inside it stay escaped. This runs on every branch, including the
             // single string.
             arrayRet = arrayRet.Replace("\"{", "{");
             arrayRet = arrayRet.Replace("}\"", "}");
@@ -104,11 +104,9 @@ namespace CYVARO.RPA.Plugin.Excel
                 // The one-row or one-column block is written as a flat list, as NonVisualExcel
                 // does, so the counting and empty-cell commands can read it back.
                 arrayRet = JsonHelper.SerializeObject(((Array)returnValue).Cast<object>());
-                // Unquotes nested array text and then drops every backslash, which also removes
-                // backslashes that are part of cell values.
+                // Unquotes nested array text; the escapes in cell values stay.
                 arrayRet = arrayRet.Replace("\"[", "[");
                 arrayRet = arrayRet.Replace("]\"", "]");
-                arrayRet = arrayRet.Replace("\\", "");
             }
 
             arrayRet = arrayRet.Replace("\"{", "{");
@@ -140,7 +138,6 @@ namespace CYVARO.RPA.Plugin.Excel
                 arrayRet = JsonHelper.SerializeObject(((Array)returnValue).Cast<object>());
                 arrayRet = arrayRet.Replace("\"[", "[");
                 arrayRet = arrayRet.Replace("]\"", "]");
-                arrayRet = arrayRet.Replace("\\", "");
             }
 
             arrayRet = arrayRet.Replace("\"{", "{");

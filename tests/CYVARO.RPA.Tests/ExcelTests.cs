@@ -351,6 +351,19 @@ namespace CYVARO.RPA.Tests
             Close(book, "true");
         }
 
+        [Fact]
+        public void Visual_Reads_KeepQuotesAndBackslashes()
+        {
+            const string text = "5\" C:\\x";
+            string book = NewBook("true");
+            Run("WriteCell", new { workbook = book, sheet = "Sheet1", row = 1, column = "A", content = text });
+            Run("WriteCell", new { workbook = book, sheet = "Sheet1", row = 2, column = "B", content = "b" });
+            Assert.Equal(text, (string)JToken.Parse(ReadRange(book, "A1:A1")));
+            Assert.Equal(new[] { text, null }, JArray.Parse(Run("ReadRow", new { workbook = book, sheet = "Sheet1", rowIndex = 1 })).Values<string>());
+            Assert.Equal(new[] { text, null }, JArray.Parse(Run("ReadColumn", new { workbook = book, sheet = "Sheet1", columnName = "A" })).Values<string>());
+            Close(book, "true");
+        }
+
         [Theory]
         [InlineData("false")]
         [InlineData("true")]
