@@ -118,15 +118,15 @@ namespace CYVARO.RPA.Plugin.Excel
             // after, so removing 3 of 10 rows returns "3".
             int rowColum = worksheet.UsedRange.Rows.Count;
 
-            // A header value equal to "No header" passes xlYes, and any other value passes xlNo;
-            // the Excel flag is the reverse of what the option text says.
+            // A header value equal to "No header" passes xlNo, so row 1 is compared as data; any
+            // other value passes xlYes and row 1 is kept as the header.
             if (header.Equals("No header"))
             {
-                worksheet.UsedRange.RemoveDuplicates(Utils.ReadColumns(columns), XlYesNoGuess.xlYes);
+                worksheet.UsedRange.RemoveDuplicates(Utils.ReadColumns(columns), XlYesNoGuess.xlNo);
             }
             else
             {
-                worksheet.UsedRange.RemoveDuplicates(Utils.ReadColumns(columns), XlYesNoGuess.xlNo);
+                worksheet.UsedRange.RemoveDuplicates(Utils.ReadColumns(columns), XlYesNoGuess.xlYes);
             }
             
             int rowColum2 = worksheet.UsedRange.Rows.Count;

@@ -386,7 +386,7 @@ namespace CYVARO.RPA.Tests
             Run("WriteRange", new { workbook = book, sheet = "Sheet1", row = 1, column = "A", contents = "1,2" });
             Run("WriteRange", new { workbook = book, sheet = "Sheet1", row = 2, column = "A", contents = "3,4" });
             Run("WriteRange", new { workbook = book, sheet = "Sheet1", row = 3, column = "A", contents = "1,2" });
-            Assert.Equal("1", Run("DeleteDuplicates", new { workbook = book, sheet = "Sheet1", columns = "[1,2]", header = "有标题" }));
+            Assert.Equal("1", Run("DeleteDuplicates", new { workbook = book, sheet = "Sheet1", columns = "[1,2]", header = "No header" }));
             Run("InsertRow", new { workbook = book, sheet = "Sheet1", index = 1, count = 1, contents = "h1,h2", direction = 0 });
             Run("InsertColumn", new { workbook = book, sheet = "Sheet1", index = 1, count = 1, contents = "n,1,2", direction = 0 });
             Run("DeleteRow", new { workbook = book, sheet = "Sheet1", mode = "All", row = 3, startRow = 0, lastRow = 0, rows = "" });
