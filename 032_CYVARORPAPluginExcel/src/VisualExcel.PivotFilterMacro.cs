@@ -171,7 +171,7 @@ namespace CYVARO.RPA.Plugin.Excel
                 {
                     // The macro name is taken from the first Sub or Function declaration in the
                     // supplied code, up to its opening parenthesis.
-                    Regex regex = new Regex(@"Sub\s+(.+?)\(|Function\s+(.+?)\(", RegexOptions.IgnoreCase);
+                    Regex regex = new Regex(@"(?:Sub|Function)\s+(.+?)\(", RegexOptions.IgnoreCase);
                     string modelName = string.Empty;
                     Match match = regex.Match(code);
                     if (match.Success && match.Groups.Count > 1)
