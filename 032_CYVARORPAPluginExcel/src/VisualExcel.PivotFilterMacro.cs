@@ -234,8 +234,9 @@ namespace CYVARO.RPA.Plugin.Excel
                 throw new CYVARO.RPA.Driver.Bot.Exceptions.RobotException($"该表单中不存在指定的源范围单元格:{range}");
             }
             // A single-cell address has no colon, so it is doubled to "X1:X1". That way the
-            // pattern always yields four groups: first column, first row, last column, last row.
-            Match srcAtt = Regex.Match(srcRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1].Contains(":") ? srcRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1] : srcRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1] + ":" + srcRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1], @"([A-Z]+)([0-9]+):([A-Z]+)([0-9]+)");
+            // pattern always yields four groups: first column, first row, last column, last row
+            // (the $ signs of the absolute address are skipped).
+            Match srcAtt = Regex.Match(srcRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1].Contains(":") ? srcRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1] : srcRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1] + ":" + srcRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1], @"\$?([A-Z]+)\$?([0-9]+):\$?([A-Z]+)\$?([0-9]+)");
 
             string dstRange;
             if (isCol == 0)
@@ -248,7 +249,8 @@ namespace CYVARO.RPA.Plugin.Excel
                 }
                 // The far edge is the source size times (distance + 1), counted from the source's
                 // first cell. For example, B2:B3 (2 rows starting at row 2) with distance 2 gives
-                // 2 * 3 + 2 - 1 = 7, so "L" fills B2:B7.
+                // 2 * 3 + 2 - 1 = 7, so "L" fills B2:B7. "R" and "U" reach as far the other way
+                // from the source's last cell, stopping at column A and row 1.
                 int rowMax = (srcRange.Rows.Count * (distance + 1)) + srcRange.Row - 1;
                 int colMax = (srcRange.Columns.Count * (distance + 1)) + srcRange.Column - 1;
                 switch (jdesRange.Value<string>(Config.FormDir))
@@ -257,11 +259,11 @@ namespace CYVARO.RPA.Plugin.Excel
                         dstRange = $"{srcAtt.Groups[1].Value}{srcAtt.Groups[2].Value}:{srcAtt.Groups[3].Value}{rowMax}";
                         break;
                     case "R":
-                        string colMaxname = colMax >= srcRange.Column ? "A" : GetColumnName(colMax);
+                        string colMaxname = GetColumnName(Math.Max(1, srcRange.Column - (srcRange.Columns.Count * distance)));
                         dstRange = $"{colMaxname}{srcAtt.Groups[2].Value}:{srcAtt.Groups[3].Value}{srcAtt.Groups[4].Value}";
                         break;
                     case "U":
-                        int rowmax = colMax >= srcRange.Row ? 1 : rowMax;
+                        int rowmax = Math.Max(1, srcRange.Row - (srcRange.Rows.Count * distance));
                         dstRange = $"{srcAtt.Groups[1].Value}{rowmax}:{srcAtt.Groups[3].Value}{srcAtt.Groups[4].Value}";
                         break;
                     case "Y":
@@ -283,7 +285,7 @@ namespace CYVARO.RPA.Plugin.Excel
             }
             // The destination address is normalised the same way, so its groups line up with
             // srcAtt for the comparison below.
-            Match desAtt = Regex.Match(desRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1].Contains(":") ? desRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1] : desRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1] + ":" + desRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1], @"([A-Z]+)([0-9]+):([A-Z]+)([0-9]+)");
+            Match desAtt = Regex.Match(desRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1].Contains(":") ? desRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1] : desRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1] + ":" + desRange.Address[Missing.Value, Missing.Value, XlReferenceStyle.xlA1], @"\$?([A-Z]+)\$?([0-9]+):\$?([A-Z]+)\$?([0-9]+)");
             bool progressive;
             // AutoFill needs the destination to contain the source and grow along one axis. When
             // both column letters match, it must either start on the source's first row and end

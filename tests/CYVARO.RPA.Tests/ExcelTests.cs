@@ -400,6 +400,20 @@ namespace CYVARO.RPA.Tests
         }
 
         [Fact]
+        public void Visual_AutoFillLeftAndUp_ReachesTheDistanceOnly()
+        {
+            string book = NewBook("true");
+            Run("WriteCell", new { workbook = book, sheet = "Sheet1", row = 7, column = "C", content = "x" });
+            string source = "{\"RowOrCol\":0,\"RowIndex\":\"C\",\"RowNum\":7}";
+            Run("AutoFill", new { workbook = book, sheet = "Sheet1", sourceRange = source, destination = "{\"RowOrCol\":0,\"Distance\":\"1\",\"FormDir\":\"R\"}" });
+            Run("AutoFill", new { workbook = book, sheet = "Sheet1", sourceRange = source, destination = "{\"RowOrCol\":0,\"Distance\":\"1\",\"FormDir\":\"U\"}" });
+
+            Assert.Equal("[[null,\"x\",\"x\"]]", ReadRange(book, "A7:C7"));
+            Assert.Equal("[[null],[\"x\"],[\"x\"]]", ReadRange(book, "C5:C7"));
+            Close(book, "true");
+        }
+
+        [Fact]
         public void Visual_SearchReplaceAndFilter()
         {
             string book = NewBook("true");
