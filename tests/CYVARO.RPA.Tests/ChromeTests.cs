@@ -58,6 +58,9 @@ namespace CYVARO.RPA.Tests
 
         public string Url(string page) => new Uri(Path.Combine(Pages, page)).AbsoluteUri;
 
+        /// <summary>The browser stand-in's process (its raw pipe is the host's name, "_" and this id).</summary>
+        public Process Browser => started[1];
+
         public string Run(string action, object json = null) => Loader.Run("GUIChrome", action, json == null ? "{}" : JsonConvert.SerializeObject(json));
 
         /// <summary>Installs the AppXSvc services key, as the stand-in's --install does (into the registry
@@ -284,6 +287,28 @@ namespace CYVARO.RPA.Tests
             string target = Path.Combine(c.Pages, "saved.html");
             Assert.NotEqual("", c.Run("DownloadUrl", new { downLoadUrl = c.Url("b.html"), saveFile = target, timeout = 5000 }));
             Assert.Contains("This is B", File.ReadAllText(target));
+        }
+
+        [Fact]
+        public void PipeConnection_DropsTheLateReplyOfATimedOutSend_AndAnswersTheNextSendWithItsOwn()
+        {
+            // The raw pipe the plugin falls back to when the plugin service does not answer.
+            var type = InstanceManager.GetAssembly("CYVARO.RPA.Plugin.Chrome").GetType("Transport.PipeBrowserConnection", true);
+            var pipe = (IBrowserConnection)Activator.CreateInstance(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic,
+                null, new object[] { ChromeHost.HostName + "_" + c.Browser.Id }, null);
+            pipe.Start();
+            try
+            {
+                Assert.True(pipe.IsConnected);
+                // A picture of the tab takes the stand-in longer than 1 ms: that Send times out and its reply comes later.
+                Assert.Null(pipe.Send("tabs.captureVisibleTab", new JObject { { "tabId", 1 }, { "format", "png" } }, 1));
+                Assert.Equal("pong", (string)pipe.Send("ping", new JObject(), 5000).Result.Content);
+                Assert.Equal(2, (int)pipe.Send("tabs.get", new JObject { { "tabId", 2 } }, 5000).Result.Content["id"]);
+            }
+            finally
+            {
+                pipe.Stop();
+            }
         }
 
         /// <summary>A RunPlugin session through the plugin process: one request a line; its output lines.</summary>

@@ -46,6 +46,12 @@ namespace Transport
         /// 接收到的值
         /// </summary>
         private PipeResponse _pipeResponse;
+        /// <summary>
+        /// Replies still owed to Sends that timed out on a live connection; each such late reply
+        /// is dropped, so it cannot answer a later Send.
+        /// </summary>
+        private int _staleReplies;
+        private readonly object _replyLock = new object();
         #endregion
         #region Ctor.
         /// <summary>
@@ -90,6 +96,11 @@ namespace Transport
         private void Client_Connected(NamedPipeConnection<PipeResponse, PipeRequest> connection)
         {
             NLogger.Default.Info("新版管道模式通道已经创建完成");
+            // A new connection carries no reply to a request sent on an earlier one.
+            lock (_replyLock)
+            {
+                _staleReplies = 0;
+            }
             ConnectedSignal.Set();
         }
         /// <summary>
@@ -100,11 +111,19 @@ namespace Transport
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Client_ServerMessage(NamedPipeConnection<PipeResponse, PipeRequest> connection, PipeResponse message)
         {
-            // The latest reply overwrites the previous one; Send reads this field right after the
-            // signal, so replies are matched by order, not by id.
-            _pipeResponse = message;
-            //信号量恢复
-            ResponseSignal.Set();
+            // Replies carry no id: they are matched by order, and the late reply of a Send that
+            // timed out is dropped.
+            lock (_replyLock)
+            {
+                if (_staleReplies > 0)
+                {
+                    _staleReplies--;
+                    return;
+                }
+                _pipeResponse = message;
+                //信号量恢复
+                ResponseSignal.Set();
+            }
         }
         #endregion
         /// <summary>
@@ -201,6 +220,15 @@ namespace Transport
                             }
                             else
                             {
+                                // Its reply may still come on this connection: it is dropped
+                                // when it does.
+                                lock (_replyLock)
+                                {
+                                    if (ResponseSignal.WaitOne(0))
+                                        return _pipeResponse;
+                                    if (_pipe.isConnected)
+                                        _staleReplies++;
+                                }
                                 //未超时则继续等待
                                 if (sw.ElapsedMilliseconds > timeout)
                                 {
