@@ -67,6 +67,17 @@ namespace BrowserPlugin
         PipeResponse servicePipeResponse;
 
         /// <summary>
+        /// Replies still owed to Sends that timed out on a live connection; each such late reply
+        /// is dropped, so it cannot answer a later Send.
+        /// </summary>
+        int staleReplies;
+
+        /// <summary>
+        /// Lock object for the reply and the stale count
+        /// </summary>
+        readonly object replyLock = new object();
+
+        /// <summary>
         /// Message processing pipeline response
         /// </summary>
         public PipeResponse PipeResponse
@@ -119,6 +130,11 @@ namespace BrowserPlugin
         private void ClientConnected(NamedPipeConnection<PipeResponse, PipeRequest> connection)
         {
             NLogger.Default.Info(BrowserConstants.PipeConnectionCly);
+            // A new connection carries no reply to a request sent on an earlier one.
+            lock (replyLock)
+            {
+                staleReplies = 0;
+            }
             connectedSignal.Set();
         }
 
@@ -130,8 +146,18 @@ namespace BrowserPlugin
         private void ClientServerMessage(NamedPipeConnection<PipeResponse, PipeRequest> connection,
             PipeResponse messageBack)
         {
-            PipeResponse = messageBack;
-            waitResponse.Set();
+            // Replies carry no id: they are matched by order, and the late reply of a Send that
+            // timed out is dropped.
+            lock (replyLock)
+            {
+                if (staleReplies > 0)
+                {
+                    staleReplies--;
+                    return;
+                }
+                PipeResponse = messageBack;
+                waitResponse.Set();
+            }
         }
 
         #endregion
@@ -203,6 +229,18 @@ namespace BrowserPlugin
                                     return PipeResponse;
                                 }
                                 return null;
+                            }
+                            // Its reply may still come on this connection: it is dropped when it does.
+                            lock (replyLock)
+                            {
+                                if (waitResponse.WaitOne(0))
+                                {
+                                    return PipeResponse;
+                                }
+                                if (pluginPipeClient.isConnected)
+                                {
+                                    staleReplies++;
+                                }
                             }
                         }
                         if (sw.ElapsedMilliseconds > timeOut)
