@@ -157,7 +157,7 @@ namespace CYVARO.RPA.Plugin.Chrome
                 p.Start();
                 p.StandardInput.WriteLine(@"H:");
                 if (path.StartsWith(@"C:") || path.StartsWith(@"D:"))
-                    p.StandardInput.WriteLine(@"cd " + path);
+                    p.StandardInput.WriteLine(@"cd /d " + path);
                 else
                 {
                     string driveStr = path.Substring(0, 2);
