@@ -590,9 +590,9 @@ namespace CYVARO.RPA.Plugin.Chrome
                 var metrics = _currentTab.ExecuteCdp("Page.getLayoutMetrics", new JObject(), 5000);
                 var width = metrics[@"contentSize"].Value<int>("width");
                 var height = metrics[@"contentSize"].Value<int>("height");
-                // decimal.Parse uses the current culture, so a script result such as "1.25"
-                // depends on that culture's decimal separator.
-                var ratio = decimal.Parse(_currentTab.ExecuteScript("window.devicePixelRatio"));
+                // The script result is a JavaScript number such as "1.25", read with the invariant
+                // culture's decimal point.
+                var ratio = decimal.Parse(_currentTab.ExecuteScript("window.devicePixelRatio"), System.Globalization.CultureInfo.InvariantCulture);
                 _currentTab.ExecuteCdp("Page.stopLoading", new JObject(), 5000);
                 // Sizing the emulated viewport to the whole content area lets a single clip reach
                 // any y offset. The page ratio is kept as the scale factor, so the returned PNGs
