@@ -636,12 +636,11 @@ namespace CYVARO.RPA.Plugin.Chrome
         private Image CaptureViewport()
         {
             // The driver returns a data URL, so the PNG prefix is removed before base64 decoding.
-            using (var stream =
+            // The image reads its stream for as long as it is used, so the stream is left open with it.
+            var stream =
                 new MemoryStream(Convert.FromBase64String(_currentTab.CaptureScreenshotByDriver(5000)
-                    .ToString().Replace(@"data:image/png;base64,", ""))))
-            {
-                return Image.FromStream(stream);
-            }
+                    .ToString().Replace(@"data:image/png;base64,", "")));
+            return Image.FromStream(stream);
         }
 
         /// <summary>
