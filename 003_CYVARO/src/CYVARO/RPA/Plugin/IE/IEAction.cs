@@ -70,22 +70,22 @@ namespace CYVARO.RPA.Plugin.IE
             {
                 if (mode.Equals("title"))
                 {
-                    // In "title" mode the fallback filters on `LocationURL`, and "url" mode below
-                    // filters on `LocationName`. Both accept either a plain substring or a regex
-                    // match.
+                    // In "title" mode the fallback filters on `LocationName` (the page title), and
+                    // "url" mode below filters on `LocationURL`. Both accept either a plain substring
+                    // or a regex match.
                     ieInstances =
                         new ShellWindowsClass()
                             .Cast<IWebBrowser2>()
-                            .Where(x => x.LocationURL.Contains(value) ||
-                                        PatternMatcher.RegexMatch(x.LocationURL, value)).ToList();
+                            .Where(x => x.LocationName.Contains(value) ||
+                                        PatternMatcher.RegexMatch(x.LocationName, value)).ToList();
                 }
                 else if (mode.Equals("url"))
                 {
                     ieInstances =
                         new ShellWindowsClass()
                             .Cast<IWebBrowser2>()
-                            .Where(x => x.LocationName.Contains(value) ||
-                                        PatternMatcher.RegexMatch(x.LocationName, value)).ToList();
+                            .Where(x => x.LocationURL.Contains(value) ||
+                                        PatternMatcher.RegexMatch(x.LocationURL, value)).ToList();
                 }
                 else
                 {
