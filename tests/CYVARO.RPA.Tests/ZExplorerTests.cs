@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CYVARO.RPA.Plugin.ZExplorer.IPC;
 using Newtonsoft.Json.Linq;
@@ -164,6 +165,32 @@ namespace CYVARO.RPA.Tests
             Assert.Equal(200, JObject.Parse(_zx.Browser.Stop(Json(id))).Value<int>("code"));
             ZExplorerProcess.Until(() => _zx.Tab(id).Value<string>("documentReadyState") == "complete");
             _zx.Browser.Close(Json(id));
+        }
+
+        /// <summary>The plugin's tab search (ZExplorerNode's, by a selector's url or title) on this browser.</summary>
+        [Fact]
+        public void PluginAcquire_MatchesOnlyTheFieldTheModeNames()
+        {
+            string url = ZExplorerProcess.Page("other page");
+            int id = _zx.Browser.NewTab("other", url);
+            try
+            {
+                ZExplorerProcess.Until(() => _zx.Browser.GetTitle(id) == "other page");
+                var type = Assembly.LoadFrom(Path.Combine(ZExplorerProcess.Root, "out/packages/ZExplorer/CYVARO.RPA.Plugin.ZExplorer.dll"))
+                    .GetType("CYVARO.RPA.Plugin.ZExplorer.ZExplorer", true);
+                object browser = Activator.CreateInstance(type, _zx.Pid);
+                Func<string, string, object> acquire = (value, mode) => type.GetMethod("Acquire", new[] { typeof(string), typeof(string), typeof(string), typeof(int) })
+                    .Invoke(browser, new object[] { value, mode, "equal", 1 });
+
+                var tab = acquire(url, "url");
+                Assert.Equal(id, (int)tab.GetType().GetProperty("TabId").GetValue(tab));
+                Assert.Null(acquire("other page", "url"));
+                Assert.Null(acquire(url, "title"));
+            }
+            finally
+            {
+                _zx.Browser.Close(Json(id));
+            }
         }
 
         // Under Xvfb no window manager acts on the window state: the calls reach the form's WindowState.

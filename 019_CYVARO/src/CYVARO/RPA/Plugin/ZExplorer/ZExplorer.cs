@@ -136,8 +136,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
                     string url = Detail.Value<string>("url");
                     var matchMode = CormpareFactory.GenerateStringMode(pattern);
 
-                    if (((Detail != null) && (matchMode.Compare(title, value))) || 
-                         (matchMode.Compare(url, value)))
+                    if ((Detail != null) && ((mode == "title" && matchMode.Compare(title, value)) ||
+                         (mode == "url" && matchMode.Compare(url, value))))
                     {
                         return new ZExplorerTab(intId, RemoteBrowser);
                     }
