@@ -357,9 +357,9 @@ namespace CYVARO.RPA.Plugin.Edge
                     ICompareMode<string> compareMode = CormpareFactory.GenerateStringMode(pattern);
                     if (jToken != null)
                     {
-                        // A tab is kept if the title or the address matches with the same pattern,
-                        // whatever the mode says. The mode is used only in the second loop below.
-                        if (!compareMode.Compare(title, value) && !compareMode.Compare(url, value))
+                        // A tab is kept if the field the mode names (title or address) matches; the
+                        // first index - 1 matching tabs are passed over.
+                        if ((!(mode == "title" && compareMode.Compare(title, value)) && !(mode == "url" && compareMode.Compare(url, value))) || --index > 0)
                             continue;
                         if (jToken["windowdetail"]["focused"].ToString().ToLower() == "true")
                             tag = new EdgeTab(tabId, conn);
@@ -375,7 +375,7 @@ namespace CYVARO.RPA.Plugin.Edge
 
                 var tabs = JsonHelper.ToObject<List<int>>(GetTabAll().Result.Content.ToString());
                 // Only tabs that are not active are searched here, since every active tab was
-                // already checked above and did not match.
+                // already checked above (a match there only counted towards the index).
                 tabs.RemoveAll(id => activetabIds.IndexOf(id) >= 0);
                 tabs.Sort();
                 tabs.Reverse();
@@ -389,12 +389,12 @@ namespace CYVARO.RPA.Plugin.Edge
                     ICompareMode<string> compareMode = CormpareFactory.GenerateStringMode(pattern);
                     if (mode == "title")
                     {
-                        if (compareMode.Compare(title, value))
+                        if (compareMode.Compare(title, value) && --index <= 0)
                             return new EdgeTab(tabId, conn);
                     }
                     else if (mode == "url")
                     {
-                        if (compareMode.Compare(url, value))
+                        if (compareMode.Compare(url, value) && --index <= 0)
                             return new EdgeTab(tabId, conn);
                     }
                 }

@@ -66,10 +66,10 @@ namespace CYVARO.RPA.Plugin.Edge
                 edge = new Edge(10);
                 if (!string.IsNullOrEmpty(mode))
                 {
-                    edgeTab = edge.Acquire(value, mode, "equal", 1);
+                    edgeTab = edge.Acquire(value, mode, "equal", index);
                     if (edgeTab == null)
                     {
-                        edgeTab = edge.Acquire(value, mode, "regular", 1);
+                        edgeTab = edge.Acquire(value, mode, "regular", index);
                     }
                 }
                 else

@@ -377,13 +377,13 @@ namespace CYVARO.RPA.Plugin.Web360se
                     string title = tabDetail.Value<string>("title");
                     string url = tabDetail.Value<string>("url");
 
-                    // In this first pass the value may match either the title or the url, whatever
-                    // mode is. tabDetail is dereferenced before its null check, so a missing
-                    // detail throws.
+                    // In this first pass the value must match the field mode names, and the first
+                    // index - 1 matching tabs are passed over. tabDetail is dereferenced before its
+                    // null check, so a missing detail throws.
                     ICompareMode<string> compareMode = CormpareFactory.GenerateStringMode(pattern);
                     if (tabDetail != null)
                     {
-                        if (compareMode.Compare(title, value) || compareMode.Compare(url, value))
+                        if (((mode == "title" && compareMode.Compare(title, value)) || (mode == "url" && compareMode.Compare(url, value))) && --index <= 0)
                         {
                             if (tabDetail["windowdetail"]["focused"].ToString().ToLower() == "true")
                             {
@@ -417,11 +417,11 @@ namespace CYVARO.RPA.Plugin.Web360se
                     string title = tabDetail.Value<string>("title");
                     string url = tabDetail.Value<string>("url");
                     ICompareMode<string> compareMode = CormpareFactory.GenerateStringMode(pattern);
-                    if (mode== "title" && compareMode.Compare(title, value))
+                    if (mode== "title" && compareMode.Compare(title, value) && --index <= 0)
                     {
                         return new Chrome360Tab(id, conn);
                     }
-                    else if(mode== "url" && compareMode.Compare(url, value))
+                    else if(mode== "url" && compareMode.Compare(url, value) && --index <= 0)
                     {
                         return new Chrome360Tab(id, conn);
                     }
