@@ -335,7 +335,9 @@ namespace CYVARO.RPA.Plugin.FireFox
                     ICompareMode<string> titlepattern = CormpareFactory.GenerateStringMode(pattern);
                     if (tabDetail != null)
                     {
-                        if (titlepattern.Compare(title, value) || titlepattern.Compare(url, value))
+                        // The field the mode names must match; the first index - 1 matching tabs
+                        // are passed over.
+                        if (((mode == "title" && titlepattern.Compare(title, value)) || (mode == "url" && titlepattern.Compare(url, value))) && --index <= 0)
                         {
                             // A match in the focused window replaces any earlier focused match, so
                             // the last focused match visited wins. OtherTab keeps only the first
@@ -354,7 +356,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                         }
                     }
                 }
-                // Tabs that are not active are searched only when no active tab matched. Those
+                // Tabs that are not active are searched only when no active tab was taken. Those
                 // already checked are removed first so they are not fetched again.
                 if (popupTab != null || OtherTab != null)
                 {
@@ -374,11 +376,11 @@ namespace CYVARO.RPA.Plugin.FireFox
                     var url = tabDetail.Value<string>("url");
                     ICompareMode<string> compareMode = CormpareFactory.GenerateStringMode(pattern);
                     // In this pass the mode selects a single field, and the first match in
-                    // descending id order is returned. An unknown mode matches nothing and falls
-                    // through to null.
+                    // descending id order that the index does not pass over is returned. An unknown
+                    // mode matches nothing and falls through to null.
                     if (mode == "title")
                     {
-                        if (!compareMode.Compare(title, value))
+                        if (!compareMode.Compare(title, value) || --index > 0)
                         {
                             continue;
                         }
@@ -388,7 +390,7 @@ namespace CYVARO.RPA.Plugin.FireFox
                     }
                     else if (mode == "url")
                     {
-                        if (!compareMode.Compare(url, value))
+                        if (!compareMode.Compare(url, value) || --index > 0)
                         {
                             continue;
                         }

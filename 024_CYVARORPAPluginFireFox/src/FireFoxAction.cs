@@ -749,11 +749,11 @@ namespace CYVARO.RPA.Plugin.FireFox
                 chrome = new FireFox(10);
                 if (!string.IsNullOrEmpty(mode))
                 {
-                    chromeTab = chrome.Acquire(value, mode, "equal", 1);
+                    chromeTab = chrome.Acquire(value, mode, "equal", index);
 
                     if (chromeTab == null)
                     {
-                        chromeTab = chrome.Acquire(value, mode, "regular", 1);
+                        chromeTab = chrome.Acquire(value, mode, "regular", index);
                     }
                 }
                 else
