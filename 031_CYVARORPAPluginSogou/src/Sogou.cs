@@ -346,17 +346,16 @@ namespace CYVARO.RPA.Plugin.Sogou
 
             var tabDetails = new Dictionary<int, JToken>();
             
-            // With a mode, active tabs are matched on title or url, then the remaining tabs on the
-            // field named by mode; with no mode, the first focused active tab is returned without
-            // any matching.
+            // With a mode, active tabs and then the remaining tabs are matched on the field named
+            // by mode, the first index - 1 matches passed over; with no mode, the first focused
+            // active tab is returned without any matching.
             if (!String.IsNullOrEmpty(mode))
             {
                 JToken data = GetActiveTabsId();
 
                 var activetabIds = JsonHelper.ToObject<List<int>>(data.ToString());
 
-                // Ids are sorted in descending order, so higher ids are checked first; the index
-                // parameter is not used.
+                // Ids are sorted in descending order, so higher ids are checked first.
                 activetabIds.Sort();
                 activetabIds.Reverse();
 
@@ -371,7 +370,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                     ICompareMode<string> comparemode = CormpareFactory.GenerateStringMode(pattern);
                     if (detail != null)
                     {
-                        if (comparemode.Compare(title, value) || comparemode.Compare(url, value))
+                        if (((mode == "title" && comparemode.Compare(title, value)) || (mode == "url" && comparemode.Compare(url, value))) && --index <= 0)
                         {
                             // A later focused match overwrites an earlier one, so the last focused
                             // match in descending id order, the lowest id, is returned.
@@ -391,7 +390,7 @@ namespace CYVARO.RPA.Plugin.Sogou
                 {
                     return popupTab ?? commonTab;
                 }
-                // This second scan runs only when no active tab matched, and a mode other than
+                // This second scan runs only when no active tab was taken, and a mode other than
                 // "title" or "url" never matches here.
                 var allTabIds = JsonHelper.ToObject<List<int>>(GetTabAll().Result.Content.ToString());
 
@@ -410,11 +409,11 @@ namespace CYVARO.RPA.Plugin.Sogou
                     switch (mode)
                     {
                         case "title":
-                            if (comparemode.Compare(title, value)) return new SogouTab(id, conn);
+                            if (comparemode.Compare(title, value) && --index <= 0) return new SogouTab(id, conn);
                             break;
 
                         case "url":
-                            if (comparemode.Compare(url, value)) return new SogouTab(id, conn);
+                            if (comparemode.Compare(url, value) && --index <= 0) return new SogouTab(id, conn);
                             break;
 
                         default:

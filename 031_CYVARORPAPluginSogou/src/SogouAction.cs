@@ -70,10 +70,10 @@ namespace CYVARO.RPA.Plugin.Sogou
 
                 if (!string.IsNullOrEmpty(mode))
                 {
-                    SogouTab = Sogou.Acquire(value, mode, "equal", 1);
+                    SogouTab = Sogou.Acquire(value, mode, "equal", index);
                     if (SogouTab == null)
                     {
-                        SogouTab = Sogou.Acquire(value, mode, "regular", 1);
+                        SogouTab = Sogou.Acquire(value, mode, "regular", index);
                     }
                 }
                 else
