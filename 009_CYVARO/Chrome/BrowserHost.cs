@@ -133,8 +133,9 @@ namespace ClientShutdown
 
         /// <summary>
         /// A tab by title or url under the pattern (CormpareFactory's mode name): among the active tabs
-        /// one whose title or url matches, the focused window's first; else the first other tab whose
-        /// mode value matches. An empty mode takes the focused window's active tab.
+        /// one whose mode value matches, the focused window's first; else the first other tab whose
+        /// mode value matches. The first index - 1 matching tabs are passed over. An empty mode takes
+        /// the focused window's active tab.
         /// </summary>
         public BrowserTab GetChrome(string value, string mode, string pattern = "equal", int index = 1)
         {
@@ -144,7 +145,7 @@ namespace ClientShutdown
             foreach (int id in active)
             {
                 JToken tab = GetWindowId(id);
-                if (!string.IsNullOrEmpty(mode) && !compare.Compare((string)tab["title"], value) && !compare.Compare((string)tab["url"], value))
+                if (!string.IsNullOrEmpty(mode) && ((!(mode == "title" && compare.Compare((string)tab["title"], value)) && !(mode == "url" && compare.Compare((string)tab["url"], value))) || --index > 0))
                     continue;
                 if (tab["windowdetail"]["focused"].ToString().ToLower() == "true")
                     focused = new BrowserTab(id, conn);
@@ -154,7 +155,7 @@ namespace ClientShutdown
             if (focused != null || other != null || string.IsNullOrEmpty(mode))
                 return focused ?? other;
             var rest = GetCount().ToObject<List<int>>().Except(active).OrderByDescending(id => id);
-            return rest.Where(id => compare.Compare(GetTabDetail(id, mode), value)).Select(id => new BrowserTab(id, conn)).FirstOrDefault();
+            return rest.Where(id => compare.Compare(GetTabDetail(id, mode), value) && --index <= 0).Select(id => new BrowserTab(id, conn)).FirstOrDefault();
         }
 
         /// <summary>A tab by title and url; an empty one is no condition, and a value that does not match

@@ -140,6 +140,25 @@ namespace CYVARO.RPA.Tests
         }
 
         [Fact]
+        public void Acquire_TakesTheIndexthMatchingTab_AndMatchesOnlyTheFieldTheModeNames()
+        {
+            // Page A's tab goes to b.html, so two tabs show Page B.
+            int a = (int)Json(c.Run("Acquire", new { value = "Page A", mode = "title" }))["id"];
+            c.Run("Navigate", new { url = c.Url("b.html") });
+            int first = (int)Json(c.Run("Acquire", new { value = "Page B", mode = "title", index = 1 }))["id"];
+            int second = (int)Json(c.Run("Acquire", new { value = "Page B", mode = "title", index = 2 }))["id"];
+            Assert.NotEqual(first, second);
+
+            Assert.Contains("NotOpenWebPageType", c.Run("Acquire", new { value = c.Url("b.html"), mode = "title" }));
+            Assert.Contains("NotOpenWebPageType", c.Run("Acquire", new { value = "Page B", mode = "url" }));
+
+            // Page A's tab goes back.
+            if ((int)Json(c.Run("Acquire", new { value = "Page B", mode = "title" }))["id"] != a)
+                c.Run("Acquire", new { value = "Page B", mode = "title", index = 2 });
+            c.Run("GoBack");
+        }
+
+        [Fact]
         public void Navigation_MovesThroughTheTabsHistory_AndReadsTitleUrlDetailAndDocument()
         {
             c.Run("Acquire", new { value = "Page B", mode = "title" });

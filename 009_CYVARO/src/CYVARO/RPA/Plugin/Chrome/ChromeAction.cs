@@ -62,10 +62,10 @@ namespace CYVARO.RPA.Plugin.Chrome
                 _inspector = new BrowserHost(10);
                 if (!string.IsNullOrEmpty(mode))
                 {
-                    _currentTab = _inspector.GetChrome(value, mode, "Chrome_WidgetWin_1", 1);
+                    _currentTab = _inspector.GetChrome(value, mode, "Chrome_WidgetWin_1", index);
                     if (_currentTab == null)
                     {
-                        _currentTab = _inspector.GetChrome(value, mode, "Intermediate D3D Window", 1);
+                        _currentTab = _inspector.GetChrome(value, mode, "Intermediate D3D Window", index);
                     }
                 }
                 else
