@@ -108,20 +108,7 @@ namespace CYVARO.RPA.Tests
         [Fact]
         public void Acquire_TakesTheIndexthMatchingTab_AndMatchesOnlyTheFieldTheModeNames()
         {
-            // 360 A's tab goes to b.html, so two tabs show 360 B.
-            int a = (int)Json(b.Run("Acquire", new { value = "360 A", mode = "title" }))["id"];
-            b.Run("Navigate", new { url = b.Url("b.html") });
-            int first = (int)Json(b.Run("Acquire", new { value = "360 B", mode = "title", index = 1 }))["id"];
-            int second = (int)Json(b.Run("Acquire", new { value = "360 B", mode = "title", index = 2 }))["id"];
-            Assert.NotEqual(first, second);
-
-            Assert.Contains("get_tab_was_null", b.Run("Acquire", new { value = b.Url("b.html"), mode = "title" }));
-            Assert.Contains("get_tab_was_null", b.Run("Acquire", new { value = "360 B", mode = "url" }));
-
-            // 360 A's tab goes back (the active tab comes first).
-            if ((int)Json(b.Run("Acquire", new { value = "360 B", mode = "title" }))["id"] != a)
-                b.Run("Acquire", new { value = "360 B", mode = "title", index = 2 });
-            b.Run("GoBack");
+            ChromeTests.AcquireByIndexAndMode(b.Run, "360 A", "360 B", b.Url("b.html"), "get_tab_was_null");
         }
 
         [Fact]

@@ -142,20 +142,27 @@ namespace CYVARO.RPA.Tests
         [Fact]
         public void Acquire_TakesTheIndexthMatchingTab_AndMatchesOnlyTheFieldTheModeNames()
         {
-            // Page A's tab goes to b.html, so two tabs show Page B.
-            int a = (int)Json(c.Run("Acquire", new { value = "Page A", mode = "title" }))["id"];
-            c.Run("Navigate", new { url = c.Url("b.html") });
-            int first = (int)Json(c.Run("Acquire", new { value = "Page B", mode = "title", index = 1 }))["id"];
-            int second = (int)Json(c.Run("Acquire", new { value = "Page B", mode = "title", index = 2 }))["id"];
+            AcquireByIndexAndMode(c.Run, "Page A", "Page B", c.Url("b.html"), "NotOpenWebPageType");
+        }
+
+        /// <summary>Acquire on a browser driver (run: action and arguments to the answer): the tab titled
+        /// keptTitle goes to sharedUrl, so two tabs show sharedTitle; index 2 takes the other one, a value
+        /// of the field the mode does not name finds no tab (noTab), and the kept tab goes back (the active
+        /// tab comes first).</summary>
+        internal static void AcquireByIndexAndMode(Func<string, object, string> run, string keptTitle, string sharedTitle, string sharedUrl, string noTab)
+        {
+            int kept = (int)Json(run("Acquire", new { value = keptTitle, mode = "title" }))["id"];
+            run("Navigate", new { url = sharedUrl });
+            int first = (int)Json(run("Acquire", new { value = sharedTitle, mode = "title", index = 1 }))["id"];
+            int second = (int)Json(run("Acquire", new { value = sharedTitle, mode = "title", index = 2 }))["id"];
             Assert.NotEqual(first, second);
 
-            Assert.Contains("NotOpenWebPageType", c.Run("Acquire", new { value = c.Url("b.html"), mode = "title" }));
-            Assert.Contains("NotOpenWebPageType", c.Run("Acquire", new { value = "Page B", mode = "url" }));
+            Assert.Contains(noTab, run("Acquire", new { value = sharedUrl, mode = "title" }));
+            Assert.Contains(noTab, run("Acquire", new { value = sharedTitle, mode = "url" }));
 
-            // Page A's tab goes back.
-            if ((int)Json(c.Run("Acquire", new { value = "Page B", mode = "title" }))["id"] != a)
-                c.Run("Acquire", new { value = "Page B", mode = "title", index = 2 });
-            c.Run("GoBack");
+            if ((int)Json(run("Acquire", new { value = sharedTitle, mode = "title" }))["id"] != kept)
+                run("Acquire", new { value = sharedTitle, mode = "title", index = 2 });
+            run("GoBack", null);
         }
 
         [Fact]

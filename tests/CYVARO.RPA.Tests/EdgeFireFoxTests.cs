@@ -205,20 +205,7 @@ namespace CYVARO.RPA.Tests
         [InlineData("FireFox", "Exit_Error")]
         public void Acquire_TakesTheIndexthMatchingTab_AndMatchesOnlyTheFieldTheModeNames(string browser, string noTab)
         {
-            // Page A's tab goes to b.html, so two tabs show Page B.
-            int a = (int)Json(b.Run(browser, "Acquire", new { value = "Page A", mode = "title" }))["id"];
-            b.Run(browser, "Navigate", new { url = b.Url("b.html") });
-            int first = (int)Json(b.Run(browser, "Acquire", new { value = "Page B", mode = "title", index = 1 }))["id"];
-            int second = (int)Json(b.Run(browser, "Acquire", new { value = "Page B", mode = "title", index = 2 }))["id"];
-            Assert.NotEqual(first, second);
-
-            Assert.Contains(noTab, b.Run(browser, "Acquire", new { value = b.Url("b.html"), mode = "title" }));
-            Assert.Contains(noTab, b.Run(browser, "Acquire", new { value = "Page B", mode = "url" }));
-
-            // Page A's tab goes back (the active tab comes first).
-            if ((int)Json(b.Run(browser, "Acquire", new { value = "Page B", mode = "title" }))["id"] != a)
-                b.Run(browser, "Acquire", new { value = "Page B", mode = "title", index = 2 });
-            b.Run(browser, "GoBack");
+            ChromeTests.AcquireByIndexAndMode((action, json) => b.Run(browser, action, json), "Page A", "Page B", b.Url("b.html"), noTab);
         }
 
         [Theory]

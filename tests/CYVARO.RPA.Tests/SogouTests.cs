@@ -93,21 +93,7 @@ namespace CYVARO.RPA.Tests
         [Fact]
         public void Driver_TakesTheIndexthMatchingTab_AndMatchesOnlyTheFieldTheModeNames()
         {
-            // The shop's tab goes to start.html, so two tabs show Start page.
-            int shop = (int)JObject.Parse(sogou.Run("Acquire", new { value = "搜狗 Shop", mode = "title" }))["id"];
-            string start = sogou.Run("GetUrl").Replace("shop.html", "start.html");
-            sogou.Run("Navigate", new { url = start });
-            int first = (int)JObject.Parse(sogou.Run("Acquire", new { value = "Start page", mode = "title", index = 1 }))["id"];
-            int second = (int)JObject.Parse(sogou.Run("Acquire", new { value = "Start page", mode = "title", index = 2 }))["id"];
-            Assert.NotEqual(first, second);
-
-            Assert.Contains("TabNotFound", sogou.Run("Acquire", new { value = start, mode = "title" }));
-            Assert.Contains("TabNotFound", sogou.Run("Acquire", new { value = "Start page", mode = "url" }));
-
-            // The shop's tab goes back (the active tab comes first).
-            if ((int)JObject.Parse(sogou.Run("Acquire", new { value = "Start page", mode = "title" }))["id"] != shop)
-                sogou.Run("Acquire", new { value = "Start page", mode = "title", index = 2 });
-            sogou.Run("GoBack");
+            ChromeTests.AcquireByIndexAndMode(sogou.Run, "搜狗 Shop", "Start page", new Uri(Path.Combine(sogou.Pages, "start.html")).AbsoluteUri, "TabNotFound");
         }
 
         [Fact]
