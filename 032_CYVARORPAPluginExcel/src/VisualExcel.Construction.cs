@@ -51,21 +51,21 @@ namespace CYVARO.RPA.Plugin.Excel
                 }
                 else if (position == "Next")
                 {
-                    // "Next" moves the sheet one place left, in front of its previous sibling; the
-                    // first sheet stays where it is.
-                    if (ws.Previous != null)
+                    // "Next" moves the sheet one place right, behind its next sibling; the
+                    // last sheet stays where it is.
+                    if (ws.Next != null)
                     {
-                        ws.Move(Before: ws.Previous);
+                        ws.Move(After: ws.Next);
                     }
                     
                 }
                 else if (position == "Previous")
                 {
-                    // "Previous" moves one place right, behind the next sheet; the last sheet
-                    // stays where it is.
-                    if (ws.Next != null)
+                    // "Previous" moves one place left, in front of the previous sheet; the first
+                    // sheet stays where it is.
+                    if (ws.Previous != null)
                     {
-                        ws.Move(After: ws.Next);
+                        ws.Move(Before: ws.Previous);
                     }
                     
                 }

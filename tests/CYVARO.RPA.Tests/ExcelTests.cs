@@ -312,11 +312,13 @@ namespace CYVARO.RPA.Tests
             Run("Move", new { workbook = book, sheet = "Facts2", mode = "Position", index = 0, name = "", option = "", position = "First" });
             Run("Move", new { workbook = book, sheet = "Sheet1", mode = "Relative", index = 4, name = "", option = "", position = "" });
             Run("Delete", new { workbook = book, sheet = "First" });
+            Run("Move", new { workbook = book, sheet = "Facts2", mode = "Position", index = 0, name = "", option = "", position = "Next" });
+            Run("Move", new { workbook = book, sheet = "Sheet1", mode = "Position", index = 0, name = "", option = "", position = "Previous" });
             Run("Active", new { workbook = book, mode = "工作表名", sheet = "Facts", index = 0 });
             Assert.Equal("Facts", Run("GetName", new { workbook = book, range = "当前" }));
 
             book = Reopen(book, "true");
-            Assert.Equal(new[] { "Facts2", "Facts", "Sheet1" }, SheetNames(book, "所有"));
+            Assert.Equal(new[] { "Facts", "Sheet1", "Facts2" }, SheetNames(book, "所有"));
             Assert.Equal("x", Run("ReadCell", new { workbook = book, sheet = "Facts2", column = "B", row = "2" }));
             Assert.Equal("新表名不可与现表名相同", Error("Insert", new { workbook = book, name = "Facts", position = "当前表前" }));
             Close(book, "true");
