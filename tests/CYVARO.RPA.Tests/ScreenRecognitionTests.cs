@@ -239,6 +239,8 @@ namespace CYVARO.RPA.Tests
                 for (int i = 0; i < 10; i++, Thread.Sleep(50)) Application.DoEvents();
 
                 string region = new JArray(new JObject { ["type"] = "image" }, new JObject { ["x"] = 200, ["y"] = 300, ["width"] = 640, ["height"] = 200 }).ToString(Newtonsoft.Json.Formatting.None);
+                // The same region dragged from its bottom-right corner up and left.
+                string dragged = new JArray(new JObject { ["type"] = "image" }, new JObject { ["x"] = 840, ["y"] = 500, ["width"] = -640, ["height"] = -200 }).ToString(Newtonsoft.Json.Formatting.None);
                 string Request(string action, JObject args) => "Element " + action + " " + args.ToString(Newtonsoft.Json.Formatting.None);
                 string ocr = CvOcrServiceProcess.Address + "/cv/ocr";
                 string[] replies = ChromeTests.RunPlugin(null,
@@ -247,9 +249,11 @@ namespace CYVARO.RPA.Tests
                     Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Banana", ["server"] = ocr }),
                     Request("ExecuteCV", new JObject { ["selector"] = region, ["textToFind"] = "Total", ["server"] = "http://127.0.0.1:1/cv/ocr" }),
                     Request("GetTextByCV", new JObject { ["selector"] = region, ["server"] = "http://127.0.0.1:1/cv/ocr" }),
-                    Request("GetCVText", new JObject { ["selector"] = "[{\"type\":\"uia\"},{\"Name\":\"OK\"}]", ["cvserver"] = CvOcrServiceProcess.Address + "/cv/text" }))
+                    Request("GetCVText", new JObject { ["selector"] = "[{\"type\":\"uia\"},{\"Name\":\"OK\"}]", ["cvserver"] = CvOcrServiceProcess.Address + "/cv/text" }),
+                    Request("ExecuteCV", new JObject { ["selector"] = dragged, ["textToFind"] = "Total", ["server"] = ocr }),
+                    Request("GetTextByCV", new JObject { ["selector"] = dragged, ["server"] = ocr }))
                     .Where(l => l.StartsWith("{")).ToArray();
-                Assert.Equal(6, replies.Length);
+                Assert.Equal(8, replies.Length);
 
                 // The centre of the "Total Amount 99.50" line (drawn at 20,80 of the picture), on the screen.
                 string[] point = ((string)JToken.Parse((string)JObject.Parse(replies[0])["info"])).Split(',');
@@ -263,6 +267,8 @@ namespace CYVARO.RPA.Tests
                 Assert.StartsWith("{\"status\":0,\"message\":\"CVExecution: ElementNotFound, ", replies[3]);
                 Assert.StartsWith("{\"status\":0,\"message\":\"CVExecution: ElementNotFound, ", replies[4]);
                 Assert.Equal("{\"status\":0,\"message\":\"ImageGetText: NotImage\",\"info\":\"\"}", replies[5]);
+                Assert.Equal(replies[0], replies[6]);
+                Assert.Equal(replies[1], replies[7]);
             }
         }
 

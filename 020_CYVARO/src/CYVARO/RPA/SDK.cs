@@ -630,11 +630,14 @@ namespace CYVARO.RPA
                 JObject jo = (JObject)ja.Last<JToken>();
                 int x = (int)jo.GetValue("x");
                 int y = (int)jo.GetValue("y");
-                // Absolute values undo the negative sizes an upward or leftward drag produces, but
-                // x and y stay where the drag began, so such a region is taken from the start
-                // point towards the right and down.
-                int width = Math.Abs((int)jo.GetValue("width"));
-                int height = Math.Abs((int)jo.GetValue("height"));
+                // An upward or leftward drag stores negative sizes; the region then starts that
+                // far left or up of where the drag began.
+                int width = (int)jo.GetValue("width");
+                int height = (int)jo.GetValue("height");
+                x = Math.Min(x, x + width);
+                y = Math.Min(y, y + height);
+                width = Math.Abs(width);
+                height = Math.Abs(height);
                 Bitmap secBitmap = GuiElement.GetSreenShot(new Rectangle(x, y, width, height));
                 // The vision reply must be a JSON array of objects. Each property name is
                 // recognised text and each value holds corner points tl, tr, bl and br, each
@@ -723,9 +726,13 @@ namespace CYVARO.RPA
                 JObject jo = (JObject)ja.Last<JToken>();
                 int x = (int)jo.GetValue("x");
                 int y = (int)jo.GetValue("y");
-                // Unlike ExecuteCV, width and height are used as stored, without absolute values.
+                // As in ExecuteCV, a region dragged upward or leftward starts where the drag ended.
                 int width = (int)jo.GetValue("width");
                 int height = (int)jo.GetValue("height");
+                x = Math.Min(x, x + width);
+                y = Math.Min(y, y + height);
+                width = Math.Abs(width);
+                height = Math.Abs(height);
                 Bitmap secBitmap = GuiElement.GetSreenShot(new Rectangle(x, y, width, height));
                 JArray cvResult = JArray.Parse(GetCvResult(secBitmap, server));
                 List<string> list = new List<string>();
