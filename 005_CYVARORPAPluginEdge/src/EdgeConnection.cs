@@ -36,6 +36,12 @@ namespace CYVARO.RPA.Plugin.Edge
             private set => _pipeResponse = value;
         }
         private object _object = new object();
+        /// <summary>
+        /// Replies still owed to Sends that timed out on a live connection; each such late reply
+        /// is dropped, so it cannot answer a later Send.
+        /// </summary>
+        private int _staleReplies;
+        private readonly object _replyLock = new object();
         private int timeout = 1000;
 
         /// <summary>
@@ -67,15 +73,28 @@ namespace CYVARO.RPA.Plugin.Edge
         private void PipeClient_Connected(NamedPipeConnection<PipeResponse, PipeRequest> connection)
         {
             NLogger.Default.Info($"Edge Pipeclient_Connected Succeed");
+            // A new connection carries no reply to a request sent on an earlier one.
+            lock (_replyLock)
+            {
+                _staleReplies = 0;
+            }
             initWait.Set();
         }
 
         private void PipeClient_ServerMessage(NamedPipeConnection<PipeResponse, PipeRequest> connection, PipeResponse message)
         {
-            // Only the latest reply is kept, and it is not tied to a request; a late reply to a
-            // timed-out request can be returned for the next one.
-            _pipeResponse = message;
-            waitEvent.Set();
+            // Replies carry no id: they are matched by order, and the late reply of a Send that
+            // timed out is dropped.
+            lock (_replyLock)
+            {
+                if (_staleReplies > 0)
+                {
+                    _staleReplies--;
+                    return;
+                }
+                _pipeResponse = message;
+                waitEvent.Set();
+            }
         }
 
         public void Start()
@@ -141,6 +160,15 @@ namespace CYVARO.RPA.Plugin.Edge
                             }
                             else
                             {
+                                // Its reply may still come on this connection: it is dropped
+                                // when it does.
+                                lock (_replyLock)
+                                {
+                                    if (waitEvent.WaitOne(0))
+                                        return _pipeResponse;
+                                    if (pipeClient.isConnected)
+                                        _staleReplies++;
+                                }
                                 if (timer.ElapsedMilliseconds > timeout)
                                 {
                                     timer.Stop();

@@ -34,6 +34,12 @@ namespace CYVARO.RPA.Plugin.FireFox
         }
 
         private object _object = new object();
+        /// <summary>
+        /// Replies still owed to Sends that timed out on a live connection; each such late reply
+        /// is dropped, so it cannot answer a later Send.
+        /// </summary>
+        private int _staleReplies;
+        private readonly object _replyLock = new object();
         private readonly string pipeName = "66819f50ea4d7ec659d7013416a623f1fd8ca6da";
         int timeout = 1000;
         public FireFoxConnection(string pipeName)
@@ -59,14 +65,29 @@ namespace CYVARO.RPA.Plugin.FireFox
         private void PipeClient_Connected(NamedPipeConnection<PipeResponse, PipeRequest> connection)
         {
             NLogger.Default.Info("FrieFox Pipeclient_Connected Succeed");
+            // A new connection carries no reply to a request sent on an earlier one.
+            lock (_replyLock)
+            {
+                _staleReplies = 0;
+            }
             // Releases Start, which waits up to timeout (1000 ms) for the connection.
             initWait.Set();
         }
         private void PipeClient_ServerMessage(NamedPipeConnection<PipeResponse, PipeRequest> connection, PipeResponse message)
         {
-            // Stores the reply before signalling, so Send reads it only after the wait completes.
-            _pipeResponse = message;
-            waitEvent.Set();
+            // Replies carry no id: they are matched by order, and the late reply of a Send that
+            // timed out is dropped. The reply is stored before signalling, so Send reads it only
+            // after the wait completes.
+            lock (_replyLock)
+            {
+                if (_staleReplies > 0)
+                {
+                    _staleReplies--;
+                    return;
+                }
+                _pipeResponse = message;
+                waitEvent.Set();
+            }
         }
 
         public void Start()
@@ -110,8 +131,6 @@ namespace CYVARO.RPA.Plugin.FireFox
                             // cannot be taken as this reply.
                             waitEvent.Reset();
                             pipeClient.PushMessage(pipeRequest);
-                            // A reply that arrives late may be stored and returned by a later
-                            // Send, because _pipeResponse is shared.
                             if (waitEvent.WaitOne(timeout))
                             {
                                 _timeout.Stop();
@@ -122,6 +141,15 @@ namespace CYVARO.RPA.Plugin.FireFox
                             }
                             else
                             {
+                                // Its reply may still come on this connection: it is dropped
+                                // when it does.
+                                lock (_replyLock)
+                                {
+                                    if (waitEvent.WaitOne(0))
+                                        return _pipeResponse;
+                                    if (pipeClient.isConnected)
+                                        _staleReplies++;
+                                }
                                 if (_timeout.ElapsedMilliseconds > timeout)
                                 {
                                     _timeout.Stop();

@@ -320,6 +320,32 @@ namespace CYVARO.RPA.Tests
             Assert.Equal(new[] { "one", "two", "three" }, rows.Select(r => r.Single()));
         }
 
+        [Theory]
+        [InlineData("Edge", "CYVARO.RPA.Plugin.Edge.EdgeConnection", "8440b9eb7d03917b2509b5baeab2a299ce257eb0")]
+        [InlineData("FireFox", "CYVARO.RPA.Plugin.FireFox.FireFoxConnection", "66819f50ea4d7ec659d7013416a623f1fd8ca6da")]
+        public void PipeConnection_DropsTheLateReplyOfATimedOutSend_AndAnswersTheNextSendWithItsOwn(string browser, string connection, string pipeId)
+        {
+            int tab = (int)Json(b.Run(browser, "Acquire", new { value = "Page A", mode = "title" }))["id"];
+            // The raw pipe the plugin falls back to when the plugin service does not answer.
+            var type = InstanceManager.GetAssembly(connection.Substring(0, connection.LastIndexOf('.'))).GetType(connection, true);
+            int host = Process.GetProcessesByName(BrowserHosts.Browsers[browser][1]).Single().Id;
+            var pipe = (IBrowserConnection)Activator.CreateInstance(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic,
+                null, new object[] { pipeId + "_" + host }, null);
+            pipe.Start();
+            try
+            {
+                Assert.True(pipe.IsConnected);
+                // A picture of the tab takes the stand-in longer than 1 ms: that Send times out and its reply comes later.
+                Assert.Null(pipe.Send("tabs.captureVisibleTab", new JObject { { "tabId", tab }, { "format", "png" } }, 1));
+                Assert.Equal("pong", (string)pipe.Send("ping", new JObject(), 5000).Result.Content);
+                Assert.Equal(tab, (int)pipe.Send("tabs.get", new JObject { { "tabId", tab } }, 5000).Result.Content["id"]);
+            }
+            finally
+            {
+                pipe.Stop();
+            }
+        }
+
         private static string ExtractSteps(string selector) => CYVARO.RPA.WinAutomation.CommonUtility.ExtractViewData.ExtractSelectors(selector);
 
         [Theory]
