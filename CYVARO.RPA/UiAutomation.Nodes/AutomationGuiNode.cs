@@ -66,9 +66,6 @@ namespace UiAutomation.Nodes
 
         private static AutomationGuiNode Last => lastNode ?? throw new CommandException(eErrorMessageType.ElementNotFound);
 
-        /// <summary>SDK's SetAttribute: sets the attribute of the element found last.</summary>
-        public static void GetElementProperty(string name, string value) => Last.SetElementAttribute(name, value);
-
         /// <summary>SDK's GetAttribute: the attribute of the element found last.</summary>
         public static string GetElementName(string name) => Last.GetElementAttribute(name);
 

@@ -150,6 +150,25 @@ namespace CYVARO.RPA.Tests
             // A Windows selector goes to UIANode and FlaUI's UI Automation, which needs Windows' COM.
             JObject uia = Run(loader, "Element", "MouseClick", new JObject { ["selector"] = "[{\"type\":\"uia\"},{\"ProcessName\":\"notepad\"},{\"Name\":\"OK\"}]" });
             Assert.StartsWith("MouseClick: ElementNotFound, ole32.dll", (string)uia["message"]);
+            JObject tree = Run(loader, "Element", "FindAllTree", new JObject { ["selector"] = "[{\"type\":\"uia\"},{\"ProcessName\":\"notepad\"},{\"Name\":\"OK\"}]" });
+            Assert.StartsWith("TraverseElementTree: ElementTreeIsEmpty, ole32.dll", (string)tree["message"]);
+        }
+
+        [Fact]
+        public void SdkOperationScreenshotAnswersTheScreenshotsErrorWhenThePickFindsNothing()
+        {
+            var loader = Loader("Element");
+            // The user leaves the inspector with Escape: nothing is picked, so there is no element to take.
+            var escape = new Thread(() =>
+            {
+                for (int i = 0; i < 300 && !GuiElement.overlayForm.Visible; i++) Thread.Sleep(100);
+                GuiElement.overlayForm.BeginInvoke((Action)GuiElement.overlayForm.KeyCancel);
+            });
+            escape.Start();
+            JObject reply = Run(loader, "Element", "OperationScreenshot", new JObject { ["savePath"] = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png") });
+            escape.Join();
+            Assert.Equal(0, (int)reply["status"]);
+            Assert.StartsWith("ElementScreenshot: ", (string)reply["message"]);
         }
 
         [Fact]

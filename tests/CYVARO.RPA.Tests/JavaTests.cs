@@ -198,6 +198,11 @@ namespace CYVARO.RPA.Tests
                 Assert.Equal("600", (string)region["x"]);
                 Assert.Equal("30", (string)region["height"]);
 
+                // A highlighted existence check of an element without size is answered with the refusal.
+                JObject hidden = sdk("IsElementExist", new JObject { ["selector"] = Java(@"{""name"":""Hint""}"), ["isHighlighting"] = true });
+                Assert.Equal(0, (int)hidden["status"]);
+                Assert.Equal("FindSpecifiedElement: NegativeNumberOfPixels", (string)hidden["message"]);
+
                 JObject missing = sdk("GetText", new JObject { ["selector"] = Java(@"{""name"":""Print""}") });
                 Assert.Equal(0, (int)missing["status"]);
                 Assert.Equal("ElementGetText: ElementNotFound", (string)missing["message"]);

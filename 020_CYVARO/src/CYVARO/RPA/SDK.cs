@@ -843,13 +843,12 @@ namespace CYVARO.RPA
             // ParseSelector rewrites selector in place and puts its type prefix in firstSelector;
             // every method below depends on both.
             GuiElement.ParseSelector(ref selector, out firstSelector);
-            // Element lookup runs outside the try, so a failed lookup here escapes as an exception
-            // instead of a JSON reply.
-            var element = GuiElement.FromSelector(selector, firstSelector, false, "");
             JObject jo = new JObject();
             string tree = string.Empty;
             try
             {
+                // A failed lookup is answered by the catch below as a JSON reply.
+                var element = GuiElement.FromSelector(selector, firstSelector, false, "");
                 // For uia2 and java only the type is set and tree stays empty, so these paths end
                 // in the empty-tree error.
                 if (firstSelector.ToLower() == "uia2" || firstSelector.ToLower() == "java")
@@ -916,10 +915,8 @@ namespace CYVARO.RPA
                     // An existing file is never overwritten; that case returns an error reply.
                     if (!File.Exists(savePath))
                     {
-                        // The reply of ElementScreenshot is discarded, so a failure reported
-                        // inside it still leaves this method replying with an empty success
-                        // message.
-                        ElementScreenshot(selector, savePath);
+                        // ElementScreenshot's reply, success or failure, is this method's reply.
+                        return ElementScreenshot(selector, savePath);
                     }
                     else
                     {
@@ -1374,7 +1371,8 @@ namespace CYVARO.RPA
                         throw new RPAException(eErrorMessageType.ElementNotFound);
                     }
 
-                    UiNode.GetElementProperty(name, value);
+                    // Chrome, as IE, writes the attribute on the found element.
+                    element.SetAttribute(name, value);
                 }
                 else if (type.ToLower() == "ie")
                 {
@@ -3429,46 +3427,58 @@ namespace CYVARO.RPA
                     //超时10s
                     if (WaitJavaReply())
                     {
-                        string result = msgRet;
-                        var jobj = JsonHelper.JsonDesByNewtonJson<JMessage>(result);
-                        string rrr = jobj.info;
-                        // No ")" after the first character means no rectangle, and the Java reply
-                        // is passed back untouched.
-                        if (rrr.IndexOf(")") > 0)
+                        try
                         {
-                            // Takes the text between the first "(" and the first ")"; for example
-                            // "found(10:20:30:40)" gives 10, 20, 30 and 40. Fewer than four parts
-                            // or a non-number throws, and that escapes this method.
-                            rrr = rrr.Substring(rrr.IndexOf("(") + 1, rrr.IndexOf(")") - rrr.IndexOf("(") - 1);
-                            string[] aaa = rrr.Split(':');
-                            Rectangle rectangle = new Rectangle(int.Parse(aaa[0]), int.Parse(aaa[1]), int.Parse(aaa[2]), int.Parse(aaa[3]));
-                            if (rectangle != Rectangle.Empty)
+                            string result = msgRet;
+                            var jobj = JsonHelper.JsonDesByNewtonJson<JMessage>(result);
+                            string rrr = jobj.info;
+                            // No ")" after the first character means no rectangle, and the Java reply
+                            // is passed back untouched.
+                            if (rrr.IndexOf(")") > 0)
                             {
-                                // Only a rectangle whose width and height are both non-positive is
-                                // rejected; one that is non-positive in just one dimension is
-                                // still highlighted.
-                                if (rectangle.Width <= 0 && rectangle.Height <= 0)
+                                // Takes the text between the first "(" and the first ")"; for example
+                                // "found(10:20:30:40)" gives 10, 20, 30 and 40. Fewer than four parts
+                                // or a non-number throws, which is answered as an error.
+                                rrr = rrr.Substring(rrr.IndexOf("(") + 1, rrr.IndexOf(")") - rrr.IndexOf("(") - 1);
+                                string[] aaa = rrr.Split(':');
+                                Rectangle rectangle = new Rectangle(int.Parse(aaa[0]), int.Parse(aaa[1]), int.Parse(aaa[2]), int.Parse(aaa[3]));
+                                if (rectangle != Rectangle.Empty)
                                 {
-                                    // This is thrown outside any try block and escapes to the
-                                    // caller.
-                                    throw new AutomationException(eErrorMessageType.NegativeNumberOfPixels);
+                                    // Only a rectangle whose width and height are both non-positive is
+                                    // rejected; one that is non-positive in just one dimension is
+                                    // still highlighted.
+                                    if (rectangle.Width <= 0 && rectangle.Height <= 0)
+                                    {
+                                        // Answered as an error reply by the catch below.
+                                        throw new AutomationException(eErrorMessageType.NegativeNumberOfPixels);
+                                    }
+                                    return Highlighting(rectangle);
                                 }
-                                return Highlighting(rectangle);
+                                else
+                                {
+                                    var msg = JsonHelper.JsonByNewtonJson(new JMessage()
+                                    {
+                                        status = jobj.status,
+                                        message = jobj.message,
+                                        info = "ok",
+                                    });
+                                    return StringToUniCode(msg);
+                                }
                             }
                             else
                             {
-                                var msg = JsonHelper.JsonByNewtonJson(new JMessage()
-                                {
-                                    status = jobj.status,
-                                    message = jobj.message,
-                                    info = "ok",
-                                });
-                                return StringToUniCode(msg);
+                                return result;
                             }
                         }
-                        else
+                        catch (RPAException rpa)
                         {
-                            return result;
+                            rpa.ComponentType = eComponentType.FindSpecifiedElement;
+                            return RPAExceptionErroMessage(rpa);
+                        }
+                        catch (Exception ex)
+                        {
+                            RPAException rpa = new RPAException(eErrorMessageType.GetElementEnableStatus, eComponentType.FindSpecifiedElement, ex);
+                            return RPAExceptionErroMessage(rpa);
                         }
                     }
                     else
