@@ -1588,7 +1588,9 @@ namespace CYVARO.RPA.Plugin.Edge
                     tableNodeSelector = edgeTab.BuildSelector(table_userDefinedID);
                 }
 
-                var mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out string windowsProps);
+                // A node found by selector alone has no automation element, so no process details.
+                string windowsProps = null;
+                var mainModuleFilepath = automationElement == null ? null : ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out windowsProps);
                 //获取cssSelector
                 var cssSelector = edgeTab.BuildCssSelector(table_userDefinedID);
                 return ExtractViewData.AddCommonProps(tableNodeSelector, BrowserGuiType, mainModuleFilepath, clickRelativelyCoord: cssSelector, windowProps: windowsProps);

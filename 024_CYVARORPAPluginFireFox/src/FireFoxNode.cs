@@ -1995,7 +1995,9 @@ namespace CYVARO.RPA.Plugin.FireFox
                 {
                     tableNodeSelector = chromeTab.BuildSelector(table_userDefinedID);
                 }
-                string processPath = ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out string processName);
+                // A node found by selector alone has no automation element, so no process details.
+                string processName = null;
+                string processPath = automationElement == null ? null : ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out processName);
                 var cssSelector = chromeTab.BuildCssSelector(table_userDefinedID);
                 return ExtractViewData.AddCommonProps(tableNodeSelector, eGuiType.FireFox, processPath, null, cssSelector, null, processName);
             }

@@ -1917,8 +1917,9 @@ namespace CYVARO.RPA.Plugin.Sogou
 				{
 					tableNodeSelector = SogouTab.BuildSelector(table_userDefinedID);
 				}
-				string mainModeFilePath, appName;
-				mainModeFilePath = ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out appName);
+				// A node found by selector alone has no automation element, so no process details.
+				string mainModeFilePath, appName = null;
+				mainModeFilePath = automationElement == null ? null : ExtractViewData.GetMainModuleFilepath(automationElement.Properties.ProcessId.Value, out appName);
 				var cssSelector = SogouTab.BuildCssSelector(table_userDefinedID);
 				return tableNodeSelector.AddCommonProps(eGuiType.Sogou, mainModeFilePath, null, cssSelector, null, appName);
 			}

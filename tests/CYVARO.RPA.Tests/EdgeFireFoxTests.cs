@@ -49,7 +49,7 @@ namespace CYVARO.RPA.Tests
             Directory.CreateDirectory(Pages);
             File.WriteAllText(Path.Combine(Pages, "a.html"), "<html><head><title>Page A</title></head><body><div id=\"main\" class=\"box\"><h1>Hello A</h1>"
                 + "<a id=\"link\" href=\"b.html\">to B</a><input id=\"name\" type=\"text\" value=\"x\"><ul class=\"list\"><li>one</li><li>two</li><li>three</li></ul>"
-                + "<select id=\"colour\" multiple><option>red</option><option>green</option></select></div></body></html>");
+                + "<select id=\"colour\" multiple><option>red</option><option>green</option></select><table id=\"sheet\"><tr><td>cell</td></tr></table></div></body></html>");
             File.WriteAllText(Path.Combine(Pages, "b.html"), "<html><head><title>Page B</title></head><body><p id=\"p\">This is B</p></body></html>");
             File.WriteAllText(Path.Combine(Pages, "long.html"), "<html><head><title>Page Long</title></head><body>"
                 + string.Concat(Enumerable.Range(1, 100).Select(i => "<p>line " + i + "</p>")) + "</body></html>");
@@ -294,6 +294,11 @@ namespace CYVARO.RPA.Tests
             Assert.Equal("b.html", link.GetElementAttribute("href"));
             // A node found by selector has no automation element, yet gives its selector.
             Assert.Contains("\"link\"", link.NodeSelector);
+            // The table check asks the browser's active tab.
+            b.Run(browser, "Acquire", new { value = "Page A", mode = "title" });
+            var cell = (IGuiNode_6_1_0)op.GetElementFromSelector(new GetElementFromSelectorParams { Selector = Selector("{\"type\":\"normal\",\"name\":\"td\",\"props\":[]}") });
+            Assert.True(cell.IsTable);
+            Assert.Contains("\"sheet\"", cell.TableNodeSelector);
 
             // One value that matches one option selects it.
             var colour = op.GetElementFromSelector(new GetElementFromSelectorParams { Selector = Selector("{\"type\":\"normal\",\"name\":\"select\",\"props\":[{\"name\":\"id\",\"value\":\"colour\"}]}") });

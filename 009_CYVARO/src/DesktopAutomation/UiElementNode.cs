@@ -1984,7 +1984,8 @@ namespace DesktopAutomation
 					this.tableNodeSelector = UiElementNode.browserTab.BuildSelector(UiElementNode.tableElementId);
 				}
 				string extraInfo = null;
-				string mainModuleFilepath = ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, out extraInfo);
+				// A node found by selector alone has no automation element, so no process details.
+				string mainModuleFilepath = this.automationElement == null ? null : ExtractViewData.GetMainModuleFilepath(this.automationElement.Properties.ProcessId.Value, out extraInfo);
 				string text = UiElementNode.browserTab.BuildCssSelector(UiElementNode.tableElementId);
 				return ExtractViewData.AddCommonProps(this.tableNodeSelector, eGuiType.WebBrowser, mainModuleFilepath, null, text, null, extraInfo);
 			}
