@@ -224,11 +224,14 @@ namespace CYVARO.RPA.Tests
         private static readonly string Packages = Path.Combine(ZExplorerProcess.Root, "out/packages");
 
         /// <summary>The lines RunPlugin prints for the requests (one a line on its standard input).</summary>
-        private static string[] RunPlugin(params string[] requests)
+        private static string[] RunPlugin(params string[] requests) => RunPluginIn(Path.Combine(ZExplorerProcess.Root, "examples/RunPlugin/bin/Debug/net48"), requests);
+
+        /// <summary>The same, with RunPlugin (and the plugin process) run from the program folder given.</summary>
+        private static string[] RunPluginIn(string program, params string[] requests)
         {
             string output = Path.GetTempFileName();
             // The browser the plugin starts keeps the inherited output open, so the output goes to a file.
-            var info = new ProcessStartInfo("sh", $"-c 'exec mono \"$0\" process \"$1\" > \"$2\"' \"{Path.Combine(ZExplorerProcess.Root, "examples/RunPlugin/bin/Debug/net48/RunPlugin.exe")}\" \"{Packages}\" \"{output}\"")
+            var info = new ProcessStartInfo("sh", $"-c 'exec mono \"$0\" process \"$1\" > \"$2\"' \"{Path.Combine(program, "RunPlugin.exe")}\" \"{Packages}\" \"{output}\"")
             {
                 UseShellExecute = false, RedirectStandardInput = true, WorkingDirectory = Path.GetTempPath()
             };
@@ -290,6 +293,27 @@ namespace CYVARO.RPA.Tests
             finally
             {
                 foreach (var pid in Browsers(first)) Process.GetProcessById(pid).Kill();
+            }
+        }
+
+        [Fact]
+        public void Create_StartsTheBrowserBesideAProgramInAShallowFolder()
+        {
+            // RunPlugin's folder copied to one folder under the temporary folder: fewer than five parents.
+            string program = Path.Combine(Path.GetTempPath(), "zx" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(program);
+            foreach (var file in Directory.GetFiles(Path.Combine(ZExplorerProcess.Root, "examples/RunPlugin/bin/Debug/net48")))
+                File.Copy(file, Path.Combine(program, Path.GetFileName(file)));
+            string page = ZExplorerProcess.Page("shallow page");
+            try
+            {
+                InOrder(RunPluginIn(program, "ZExplorer Create {\"url\":\"" + page + "\"}", "ZExplorer Close"), "\"url\": \"" + page + "\",");
+                Assert.True(SpinWait.SpinUntil(() => Browsers(page).Length == 0, 10000));
+            }
+            finally
+            {
+                foreach (var pid in Browsers(page)) Process.GetProcessById(pid).Kill();
+                Directory.Delete(program, true);
             }
         }
 

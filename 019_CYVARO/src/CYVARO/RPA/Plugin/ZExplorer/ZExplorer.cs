@@ -296,7 +296,8 @@ namespace CYVARO.RPA.Plugin.ZExplorer
         {
             string currentPath = AppDomain.CurrentDomain.BaseDirectory;
 
-            string solutionPath = System.IO.Directory.GetParent(currentPath).Parent.Parent.Parent.Parent.Parent.FullName;
+            // Null when the program folder has fewer than five parent folders.
+            string solutionPath = System.IO.Directory.GetParent(currentPath)?.Parent?.Parent?.Parent?.Parent?.Parent?.FullName;
 
 
 
