@@ -818,14 +818,15 @@ namespace CYVARO.RPA.IE
         /// <param name="hWnd">窗口句柄</param>
         public void DoSwitchWindow(IntPtr hWnd)
         {
-            // If the target already belongs to the same thread as the top window, nothing is done.
+            // If the target is the top window itself, nothing is done; another window of the same
+            // process is still brought forward.
             IntPtr oldHwnd = SwitchIEWebbrowser.GetTopWindow(IntPtr.Zero);
             int OldDestThread;
             //获取当前焦点窗体
             SwitchIEWebbrowser.GetWindowThreadProcessId(hWnd, out OldDestThread);
             int OldSrcThread;
             SwitchIEWebbrowser.GetWindowThreadProcessId(oldHwnd, out OldSrcThread);
-            if (OldDestThread != OldSrcThread)
+            if (hWnd != oldHwnd)
             {
                 IntPtr hWndTop = new IntPtr(0);
                 //获取当前线程的ID

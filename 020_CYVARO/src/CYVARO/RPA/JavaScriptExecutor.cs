@@ -717,8 +717,9 @@ namespace CYVARO.RPA
         }
 
         /// <summary>
-        /// This brings hWnd to the front when its process differs from the process of the top
-        /// window. It always returns true, whether or not the window actually came forward.
+        /// This brings hWnd to the front unless it is the top window itself (another window of the
+        /// same process is brought forward too). It always returns true, whether or not the window
+        /// actually came forward.
         /// </summary>
         public bool DoSwitchWindow(IntPtr hWnd)
         {
@@ -727,7 +728,7 @@ namespace CYVARO.RPA
             GetWindowThreadProcessId(hWnd, out int hPriId);
             GetWindowThreadProcessId(wnd, out int hRealPriId);
 
-            if (hPriId != hRealPriId)
+            if (hWnd != wnd)
             {
                 int hwndTempThread = 0;
                 int hwndTempID = 0;

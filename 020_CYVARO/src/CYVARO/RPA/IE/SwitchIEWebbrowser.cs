@@ -711,9 +711,9 @@ namespace CYVARO.RPA.IE
 			int wndProcId;
 			GetWindowThreadProcessId(wndMain, out wndProcId);
 
-			// Only the first window in the Z-order is compared: if it already belongs to the same
-			// thread, the target is taken to be in front and nothing is done.
-			if (xProcID != wndProcId)
+			// Only the first window in the Z-order is compared: if it is the target itself, the
+			// target is in front and nothing is done; another window of the same process is not.
+			if (hWnd != wndMain)
 			{
 				const int SWP_NOSIZE = 0x0001; //cx, cy가 무시되고 기존 윈도우의 크기가 사용된다.
 				const int SWP_NOMOVE = 0x0002; //X, Y가 무시되고 기존 윈도우의 위치가 사용된다.
