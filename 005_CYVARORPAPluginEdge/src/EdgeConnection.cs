@@ -37,11 +37,9 @@ namespace CYVARO.RPA.Plugin.Edge
         }
         private object _object = new object();
         /// <summary>
-        /// Replies still owed to Sends that timed out on a live connection; each such late reply
-        /// is dropped, so it cannot answer a later Send.
+        /// Drops the late reply of a Send that timed out, so it cannot answer a later Send.
         /// </summary>
-        private int _staleReplies;
-        private readonly object _replyLock = new object();
+        private readonly LateReplies _lateReplies = new LateReplies();
         private int timeout = 1000;
 
         /// <summary>
@@ -73,11 +71,7 @@ namespace CYVARO.RPA.Plugin.Edge
         private void PipeClient_Connected(NamedPipeConnection<PipeResponse, PipeRequest> connection)
         {
             NLogger.Default.Info($"Edge Pipeclient_Connected Succeed");
-            // A new connection carries no reply to a request sent on an earlier one.
-            lock (_replyLock)
-            {
-                _staleReplies = 0;
-            }
+            _lateReplies.Connected();
             initWait.Set();
         }
 
@@ -85,16 +79,11 @@ namespace CYVARO.RPA.Plugin.Edge
         {
             // Replies carry no id: they are matched by order, and the late reply of a Send that
             // timed out is dropped.
-            lock (_replyLock)
+            _lateReplies.Received(() =>
             {
-                if (_staleReplies > 0)
-                {
-                    _staleReplies--;
-                    return;
-                }
                 _pipeResponse = message;
                 waitEvent.Set();
-            }
+            });
         }
 
         public void Start()
@@ -162,13 +151,8 @@ namespace CYVARO.RPA.Plugin.Edge
                             {
                                 // Its reply may still come on this connection: it is dropped
                                 // when it does.
-                                lock (_replyLock)
-                                {
-                                    if (waitEvent.WaitOne(0))
-                                        return _pipeResponse;
-                                    if (pipeClient.isConnected)
-                                        _staleReplies++;
-                                }
+                                if (_lateReplies.TimedOut(waitEvent, pipeClient.isConnected))
+                                    return _pipeResponse;
                                 if (timer.ElapsedMilliseconds > timeout)
                                 {
                                     timer.Stop();

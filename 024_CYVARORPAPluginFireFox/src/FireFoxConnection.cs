@@ -35,11 +35,9 @@ namespace CYVARO.RPA.Plugin.FireFox
 
         private object _object = new object();
         /// <summary>
-        /// Replies still owed to Sends that timed out on a live connection; each such late reply
-        /// is dropped, so it cannot answer a later Send.
+        /// Drops the late reply of a Send that timed out, so it cannot answer a later Send.
         /// </summary>
-        private int _staleReplies;
-        private readonly object _replyLock = new object();
+        private readonly LateReplies _lateReplies = new LateReplies();
         private readonly string pipeName = "66819f50ea4d7ec659d7013416a623f1fd8ca6da";
         int timeout = 1000;
         public FireFoxConnection(string pipeName)
@@ -65,11 +63,7 @@ namespace CYVARO.RPA.Plugin.FireFox
         private void PipeClient_Connected(NamedPipeConnection<PipeResponse, PipeRequest> connection)
         {
             NLogger.Default.Info("FrieFox Pipeclient_Connected Succeed");
-            // A new connection carries no reply to a request sent on an earlier one.
-            lock (_replyLock)
-            {
-                _staleReplies = 0;
-            }
+            _lateReplies.Connected();
             // Releases Start, which waits up to timeout (1000 ms) for the connection.
             initWait.Set();
         }
@@ -78,16 +72,11 @@ namespace CYVARO.RPA.Plugin.FireFox
             // Replies carry no id: they are matched by order, and the late reply of a Send that
             // timed out is dropped. The reply is stored before signalling, so Send reads it only
             // after the wait completes.
-            lock (_replyLock)
+            _lateReplies.Received(() =>
             {
-                if (_staleReplies > 0)
-                {
-                    _staleReplies--;
-                    return;
-                }
                 _pipeResponse = message;
                 waitEvent.Set();
-            }
+            });
         }
 
         public void Start()
@@ -143,13 +132,8 @@ namespace CYVARO.RPA.Plugin.FireFox
                             {
                                 // Its reply may still come on this connection: it is dropped
                                 // when it does.
-                                lock (_replyLock)
-                                {
-                                    if (waitEvent.WaitOne(0))
-                                        return _pipeResponse;
-                                    if (pipeClient.isConnected)
-                                        _staleReplies++;
-                                }
+                                if (_lateReplies.TimedOut(waitEvent, pipeClient.isConnected))
+                                    return _pipeResponse;
                                 if (_timeout.ElapsedMilliseconds > timeout)
                                 {
                                     _timeout.Stop();

@@ -47,11 +47,9 @@ namespace Transport
         /// </summary>
         private PipeResponse _pipeResponse;
         /// <summary>
-        /// Replies still owed to Sends that timed out on a live connection; each such late reply
-        /// is dropped, so it cannot answer a later Send.
+        /// Drops the late reply of a Send that timed out, so it cannot answer a later Send.
         /// </summary>
-        private int _staleReplies;
-        private readonly object _replyLock = new object();
+        private readonly LateReplies _lateReplies = new LateReplies();
         #endregion
         #region Ctor.
         /// <summary>
@@ -96,11 +94,7 @@ namespace Transport
         private void Client_Connected(NamedPipeConnection<PipeResponse, PipeRequest> connection)
         {
             NLogger.Default.Info("新版管道模式通道已经创建完成");
-            // A new connection carries no reply to a request sent on an earlier one.
-            lock (_replyLock)
-            {
-                _staleReplies = 0;
-            }
+            _lateReplies.Connected();
             ConnectedSignal.Set();
         }
         /// <summary>
@@ -113,17 +107,12 @@ namespace Transport
         {
             // Replies carry no id: they are matched by order, and the late reply of a Send that
             // timed out is dropped.
-            lock (_replyLock)
+            _lateReplies.Received(() =>
             {
-                if (_staleReplies > 0)
-                {
-                    _staleReplies--;
-                    return;
-                }
                 _pipeResponse = message;
                 //信号量恢复
                 ResponseSignal.Set();
-            }
+            });
         }
         #endregion
         /// <summary>
@@ -222,13 +211,8 @@ namespace Transport
                             {
                                 // Its reply may still come on this connection: it is dropped
                                 // when it does.
-                                lock (_replyLock)
-                                {
-                                    if (ResponseSignal.WaitOne(0))
-                                        return _pipeResponse;
-                                    if (_pipe.isConnected)
-                                        _staleReplies++;
-                                }
+                                if (_lateReplies.TimedOut(ResponseSignal, _pipe.isConnected))
+                                    return _pipeResponse;
                                 //未超时则继续等待
                                 if (sw.ElapsedMilliseconds > timeout)
                                 {

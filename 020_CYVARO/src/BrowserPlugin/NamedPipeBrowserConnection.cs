@@ -67,15 +67,9 @@ namespace BrowserPlugin
         PipeResponse servicePipeResponse;
 
         /// <summary>
-        /// Replies still owed to Sends that timed out on a live connection; each such late reply
-        /// is dropped, so it cannot answer a later Send.
+        /// Drops the late reply of a Send that timed out, so it cannot answer a later Send.
         /// </summary>
-        int staleReplies;
-
-        /// <summary>
-        /// Lock object for the reply and the stale count
-        /// </summary>
-        readonly object replyLock = new object();
+        readonly LateReplies lateReplies = new LateReplies();
 
         /// <summary>
         /// Message processing pipeline response
@@ -130,11 +124,7 @@ namespace BrowserPlugin
         private void ClientConnected(NamedPipeConnection<PipeResponse, PipeRequest> connection)
         {
             NLogger.Default.Info(BrowserConstants.PipeConnectionCly);
-            // A new connection carries no reply to a request sent on an earlier one.
-            lock (replyLock)
-            {
-                staleReplies = 0;
-            }
+            lateReplies.Connected();
             connectedSignal.Set();
         }
 
@@ -148,16 +138,11 @@ namespace BrowserPlugin
         {
             // Replies carry no id: they are matched by order, and the late reply of a Send that
             // timed out is dropped.
-            lock (replyLock)
+            lateReplies.Received(() =>
             {
-                if (staleReplies > 0)
-                {
-                    staleReplies--;
-                    return;
-                }
                 PipeResponse = messageBack;
                 waitResponse.Set();
-            }
+            });
         }
 
         #endregion
@@ -231,16 +216,9 @@ namespace BrowserPlugin
                                 return null;
                             }
                             // Its reply may still come on this connection: it is dropped when it does.
-                            lock (replyLock)
+                            if (lateReplies.TimedOut(waitResponse, pluginPipeClient.isConnected))
                             {
-                                if (waitResponse.WaitOne(0))
-                                {
-                                    return PipeResponse;
-                                }
-                                if (pluginPipeClient.isConnected)
-                                {
-                                    staleReplies++;
-                                }
+                                return PipeResponse;
                             }
                         }
                         if (sw.ElapsedMilliseconds > timeOut)

@@ -21,8 +21,7 @@ namespace CYVARO.RPA.Plugin.Java
         private NamedPipeClient<JavaMessage> _currentJavaMessageClient;
         private ManualResetEvent _manualEvent;
         private string _receiveJMessage;
-        private readonly object _replyLock = new object();
-        private int _staleReplies;
+        private readonly LateReplies _lateReplies = new LateReplies();
         private Task _connectTask;
 
         public PipeServiceWraper(string address)
@@ -76,17 +75,10 @@ namespace CYVARO.RPA.Plugin.Java
             }
             else
             {
-                lock (_replyLock)
+                // Its reply may still come on this connection: the next reply is dropped as its.
+                if (_lateReplies.TimedOut(_manualEvent, sent))
                 {
-                    if (_manualEvent.WaitOne(0))
-                    {
-                        return JsonHelper.ToObject<JMessage>(_receiveJMessage);
-                    }
-                    // Its reply may still come on this connection: the next reply is dropped as its.
-                    if (sent)
-                    {
-                        _staleReplies++;
-                    }
+                    return JsonHelper.ToObject<JMessage>(_receiveJMessage);
                 }
                 throw new ErrorFactory.RpaException(eErrorMessageType.GetMessageErrorMessage);
             }
@@ -95,27 +87,18 @@ namespace CYVARO.RPA.Plugin.Java
         private void ConnectCallBack(NamedPipeConnection<JavaMessage, JavaMessage> connection)
         {
             NLogger.Default.Info("连接成功");
-            // A new connection carries no reply to a request sent on an earlier one.
-            lock (_replyLock)
-            {
-                _staleReplies = 0;
-            }
+            _lateReplies.Connected();
             _connectAutoResetEvent.Set();
         }
 
         private void ReceiveCallBack(NamedPipeConnection<JavaMessage, JavaMessage> connection, JavaMessage message)
         {
             // Only the result text is kept; the next reply overwrites it.
-            lock (_replyLock)
+            _lateReplies.Received(() =>
             {
-                if (_staleReplies > 0)
-                {
-                    _staleReplies--;
-                    return;
-                }
                 _receiveJMessage = message.excuteResult;
                 _manualEvent.Set();
-            }
+            });
         }
     }
 }
